@@ -1,0 +1,23 @@
+using System.Runtime.CompilerServices;
+using System.Xml.Serialization;
+using Assets.Scripts.Content;
+using BestHTTP;
+using BestHTTP.SignalRCore;
+using BestHTTP.SignalRCore.Messages;
+using BestHTTP.SignalRCore.Transports;
+using App.Chat;
+using UnityEngine;
+using m;
+
+namespace App.States
+{
+    public abstract class StateBase : CommandBase
+    {
+        /// <summary>
+        /// Passes state and name unchanged to CommandBase, adding no checks of its own.
+        /// </summary>
+        protected StateBase(State state, string name) : base(state, name)
+        {
+        }
+    }
+}

@@ -1,0 +1,289 @@
+using SkiJumping;
+using B;
+using c;
+using Magic.Gui.Unity.Controls;
+using System;
+using UnityEngine;
+using Canvas = Magic.Gui.Unity.Controls.Canvas;
+using SkiJumperState = SkiJumping.SkiJumperController.SkiJumperState;
+
+namespace Race.Base
+{
+    public class SkiJumpScreen : State
+    {
+        public Canvas CanvasJumpInfo;
+        public Canvas CanvasJumpNr;
+        public Canvas CanvasStat;
+        public Canvas CanvasWindBar;
+        public Image ImageFlyBack;
+        public Image ImageFlyMarker;
+        public Image ImageWindBall;
+        public Label LabelJumpInfo;
+        public Label LabelJumpNr;
+        protected JumperInput RaceInfo;
+        private SkiJumperState previousState;
+        private SkiJumpPhysics jumper;
+        private JumpRaceState race;
+        private const float MaxJumpTiming = 16f;
+
+        public override void OnEnable2()
+        {
+            base.OnEnable2();
+            this.a((JumpSettings) GetState<JumpRaceState>().GetHudControl());
+            this.race = base.GetState<JumpRaceState>();
+            this.jumper = (SkiJumpPhysics) this.race.GetActiveJumper();
+            this.previousState = this.jumper.CurrentState;
+            this.CanvasJumpInfo.OQ = false;
+            this.RaceInfo = this.race.GetReplayDirector();
+            // The wind bar is shown only when there is no windsock object or beginner controls are
+            // on.
+            bool flag = (this.jumper.WindsockObject == null) || this.jumper.BeginnerControls;
+            this.CanvasStat.OQ = false;
+            this.CanvasWindBar.OQ = flag;
+            this.jumper.BeginWind();
+            this.CanvasJumpNr.OQ = ((RaceModeState) this.race).F() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+            if (this.CanvasJumpNr.OQ)
+            {
+                // The round index au counts from zero, so it is shown as 1/4 to 4/4.
+                this.LabelJumpNr.A((this.race.GetActiveJumper().GetCurrentRound().au + 1).ToString() + "/4");
+            }
+            this.race.SetAdVisible("AdTop", false);
+            this.race.SetAdVisible("AdBottom", true);
+            this.race.SetAdVisible("AdResult", false);
+        }
+
+        public override void AllowExit(ref bool k)
+        {
+            // Exit is always allowed; the hint is added only when race.h() is false.
+            k = true;
+            if (!this.race.h())
+            {
+                this.AddHintIfNeeded();
+            }
+        }
+
+        public override void UpdateJump()
+        {
+            base.UpdateJump();
+            if (global::UnityEngine.Input.GetKeyUp(KeyCode.R))
+            {
+                base.GetState<RestartState>().DK = true;
+                this.ChangeState<RestartState>();
+                return;
+            }
+            // Each state-entry action below runs once, because it is guarded by comparing against
+            // previousState, which is only updated after the switch.
+            SkiJumperState bL = this.jumper.CurrentState;
+            switch (bL)
+            {
+                case SkiJumperState.WIND:
+                    {
+                        // Maps BD from -100..100 across the bar width: -100 puts the ball at the
+                        // left edge, 0 at the centre and 100 at the right edge; other values fall
+                        // outside the bar.
+                        float windX = this.CanvasWindBar.H().x + this.CanvasWindBar.H().width * (((SkiJumperController) this.jumper).GetCurrentJump().BD + 100) / 200f;
+                        // Offsets by half the ball width so the ball is centred on the computed
+                        // point rather than starting there.
+                        this.ImageWindBall.D(windX - this.ImageWindBall.H().width / 2f);
+                        break;
+                    }
+                case SkiJumperState.STARTING:
+                    {
+                        if (this.previousState != bL)
+                        {
+                            if (DebugLog.FE)
+                            {
+                                DebugLog.a(LogCat.PHYSICS, "  Wind: " + ((SkiJumperController) this.jumper).GetCurrentJump().BD, null);
+                            }
+                            this.CanvasJumpNr.OQ = this.CanvasWindBar.OQ = false;
+                        }
+                        break;
+                    }
+                case SkiJumperState.RUNNING:
+                case SkiJumperState.JUMPING:
+                    break;
+                case SkiJumperState.FLYING:
+                    {
+                        if (this.previousState != bL)
+                        {
+                            this.CanvasJumpInfo.OQ = true;
+                            // Multiplying by 3.6 converts metres per second to km/h, so 25 gives
+                            // "90.0 km/h".
+                            this.LabelJumpInfo.A((this.jumper.GetTakeoffTime() * 3.6f).ToString("0.0 km/h"));
+                            // Hides the takeoff speed 1.5 seconds after takeoff; the landing case
+                            // calls Scheduler.A() with no arguments before it shows the distance
+                            // in the same label.
+                            Scheduler.A(new Action(this.HideJumpInfo), 1.5);
+                            if (DebugLog.FE)
+                            {
+                                DebugLog.a(LogCat.PHYSICS, "  Jump Position: " + (((SkiJumperController) this.jumper).GetCurrentJump().az / 1000f), null);
+                                DebugLog.a(LogCat.PHYSICS, "  Jump Force: " + ((SkiJumperController) this.jumper).GetCurrentJump().aZ, null);
+                            }
+                        }
+                        break;
+                    }
+                case SkiJumperState.LANDING:
+                    if (this.previousState != bL)
+                    {
+                        // Runs before the distance is written, so the pending hide from the flying
+                        // case is not left to blank the label.
+                        Scheduler.A();
+                        string str = this.jumper.JumpDistance.ToString("0.00 m");
+                        this.LabelJumpInfo.A(str);
+                        this.CanvasJumpInfo.OQ = true;
+                        ShowStatBars(this.CanvasStat);
+                        this.CanvasStat.m();
+                        if (DebugLog.FE)
+                        {
+                            DebugLog.a(LogCat.PHYSICS, "  Distance: " + (((SkiJumperController) this.jumper).GetCurrentJump().aY / 1000f), null);
+                            DebugLog.a(LogCat.PHYSICS, "  Landing points: " + ((SkiJumperController) this.jumper).GetCurrentJump().Bb, null);
+                        }
+                    }
+                    break;
+
+                case SkiJumperState.LANDING_DONE:
+                case SkiJumperState.FINISH:
+                case SkiJumperState.CRASH:
+                    if (this.previousState != bL)
+                    {
+                        this.NavigateNext();
+                    }
+                    break;
+            }
+            // Must stay after the switch; assigning it earlier would make every previousState !=
+            // bL guard false and the entry actions would never run.
+            this.previousState = bL;
+            if (((this.jumper != null) && (this.ImageFlyMarker != null)) && (this.ImageFlyBack != null))
+            {
+                if (DebugLog.FE)
+                {
+                    // The marker is only positioned while debug logging is on; otherwise both
+                    // images are hidden. A run offset of -1..1 spans the back image from top to
+                    // bottom around its centre.
+                    this.ImageFlyMarker.d((this.ImageFlyBack.H().y + (this.ImageFlyBack.H().height / 2f)) + ((this.ImageFlyBack.H().height / 2f) * this.jumper.GetRunOffset()));
+                }
+                else
+                {
+                    this.ImageFlyMarker.OQ = this.ImageFlyBack.OQ = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Scales each stat bar from the width of ImageStatBackWind; when that has no value, every
+        /// bar gets no value and stays hidden.
+        /// </summary>
+        public static void ShowStatBars(Canvas k)
+        {
+            SkiJumpPhysics l = GetState<JumpRaceState>().GetActiveJumper() as SkiJumpPhysics;
+            if ((l != null) && (k != null))
+            {
+                k.OQ = true;
+                float? m = k.GetControlById<Image>("ImageStatBackWind").k();
+                Image n = k.GetControlById<Image>("ImageStatFrontWind");
+                Image o = k.GetControlById<Image>("ImageStatFrontJump1");
+                Image p = k.GetControlById<Image>("ImageStatFrontJump2");
+                Image q = k.GetControlById<Image>("ImageStatFrontFly");
+                Image r = k.GetControlById<Image>("ImageStatFrontLand");
+                Label s = k.GetControlById<Label>("LabelStatJump2");
+                // A wind of 0 gives a full bar and a wind of ±100 gives an empty one; for example,
+                // BD = -40 gives 60% of the back width.
+                n.d(m.HasValue ?
+                    new float?(m.Value * (1f - Math.Abs(((SkiJumperController) l).GetCurrentJump().BD) / 100f)) : 
+                    new float?());
+
+                o.d(m.HasValue ?
+                    new float?(m.Value * (1f - Math.Abs(((SkiJumperController) l).GetCurrentJump().aZ) / 100f)) : 
+                    new float?());
+
+                // The timing score is clamped at 16, so 4 gives (16-4)/16 = 75% of the width, and
+                // 16 or more gives zero.
+                float? nullable3 = m.HasValue ?
+                    new float?(m.Value * (MaxJumpTiming - Math.Min(MaxJumpTiming, l.GetCurrentJump()))) : 
+                    new float?();
+
+                p.d(nullable3.HasValue ?
+                    new float?(nullable3.Value / MaxJumpTiming) :
+                    new float?());
+
+                q.d(m.HasValue ?
+                    new float?(m.Value * (1f - l.GetSpeedScale())) : 
+                    new float?());
+
+                // Bb is read as a 0..100 score, so 80 landing points fill 80% of the width.
+                float? nullable4 = m.HasValue ?
+                    new float?(m.Value * ((SkiJumperController) l).GetCurrentJump().Bb) : 
+                    new float?();
+
+                float? nullable2 = nullable4 != null ?
+                    new float?(nullable4.Value / 100f) : 
+                    new float?();
+
+                r.d(nullable2);
+
+                // A bar is shown only when its width is positive; a zero or negative result hides
+                // it instead of drawing it.
+                n.OQ = (n.k() != null) && (n.k().Value > 0f);
+                o.OQ = (o.k() != null) && (o.k().Value > 0f);
+                // A negative GetCurrentJump() hides the second jump bar, and LabelStatJump2 is
+                // then shown in its place.
+                p.OQ = (l.GetCurrentJump() >= 0f) && ((p.k() != null) && (p.k().Value > 0f));
+                s.OQ = !p.OQ;
+                q.OQ = (q.k() != null) && (q.k().Value > 0f);
+                r.OQ = (r.k() != null) && (r.k().Value > 0f);
+            }
+        }
+
+        /// <summary>
+        /// Training, assisted and replay jumps, and tournament rounds below 4, never go to results;
+        /// the assisted ones among them are disqualified when the track is not ready.
+        /// </summary>
+        protected virtual void NavigateNext()
+        {
+            JumpRaceState dh = base.GetState<JumpRaceState>();
+            bool flag = ((RaceModeState) dh).F() != Magic.Game.Common.User.RaceType.TRAINING;
+            if (flag)
+            {
+                flag = !dh.GetActiveJumper().AssistedJump && !dh.GetActiveJumper().IsReplayMode();
+                // While au is below 4 the tournament continues, so the screen does not go to
+                // results.
+                if ((flag && ((RaceModeState) dh).F().Equals(Magic.Game.Common.User.RaceType.TOURNAMENT)) && (dh.GetActiveJumper().GetCurrentRound().au < 4))
+                {
+                    flag = false;
+                }
+            }
+            if (!flag)
+            {
+                // When the track is ready, no state change is made here.
+                if (!dh.IsTrackReady())
+                {
+                    if (dh.GetActiveJumper().AssistedJump)
+                    {
+                        this.ChangeState<DisqualifiedState>();
+                    }
+                    else
+                    {
+                        this.ChangeState<JumpEndState>();
+                    }
+                }
+            }
+            else
+            {
+                this.ChangeState<RaceResultScreen>();
+            }
+        }
+
+        protected virtual void AddHintIfNeeded()
+        {
+            if (!this.race.IsTrackReady())
+            {
+                this.AddChild<JumpHintPanel>();
+            }
+        }
+
+        private void HideJumpInfo()
+        {
+            this.CanvasJumpInfo.OQ = false;
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using B;
+using C;
+using Race.Base;
+using Magic.Game.Common.Profile;
+using Magic.Gui.Unity.Controls;
+
+namespace SkiJumping
+{
+	/// <summary>
+	/// Result dialog that can post a message to the social network after a confirm; choosing OK,
+	/// declining or finishing the bridge call closes it.
+	/// </summary>
+	public class RacePostState : MessageDialog
+	{
+		public Button ButtonOkLeft;
+
+		public Button ButtonPost;
+
+		public Canvas CanvasPost;
+
+		public string ConfirmMessage;
+
+		public string PostMessage;
+
+		public override void OnChildClosed(ControlNode child)
+		{
+			base.OnChildClosed(child);
+			ConfirmDialogNode confirmDialog = child as ConfirmDialogNode;
+			if (confirmDialog != null)
+			{
+				if (confirmDialog.B())
+				{
+					// "[bundleId]" and "[platform]" in the localized link are filled from the
+					// product state and DebugLog.B().
+					string actionLink = Localizer.a("AndroidJavaManager.PostActionLink", string.Empty).Replace("[bundleId]", State.GetState<ProductState>().Dy.ProductIdentifier).Replace("[platform]", DebugLog.B().ToString());
+					string format = "'fbid':'{0}', 'message':'{1}', 'name':'{2}', 'link':'{3}', 'caption':'{4}', 'description':'{5}', 'picture':'{6}', 'actionName':'{7}', 'actionLink':'{8}'";
+					// The values are inserted as they are, inside single quotes, with no escaping.
+					string payload = string.Format(format, State.GetState<ProfileState>().B().Player.SocialId, PostMessage, Localizer.a("AndroidJavaManager.PostName"), Localizer.a("AndroidJavaManager.PostLink"), Localizer.a("AndroidJavaManager.PostCaption"), Localizer.a("AndroidJavaManager.PostDesc"), Localizer.a("AndroidJavaManager.PostPic"), Localizer.a("AndroidJavaManager.PostActionName", string.Empty), actionLink);
+					payload = "{" + payload + "}";
+					AddChild<FacebookBridge>();
+					State.GetState<FacebookBridge>().Invoke("post", new object[1] { payload });
+				}
+				else
+				{
+					J();
+				}
+			}
+			else if (child is FacebookBridge)
+			{
+				J();
+			}
+		}
+
+		public override void OnEnable2()
+		{
+			base.OnEnable2();
+			// The left OK button copies the handler and text of the standard OK button so that
+			// post mode keeps an OK option.
+			ButtonOkLeft.OnClick = ButtonOk.OnClick;
+			ButtonPost.OnClick = OnPostClick;
+			ButtonOkLeft.A(ButtonOk.c());
+			// Post mode is off by default; the result screen turns it on after this point when
+			// posting is allowed.
+			SetPostMode(false);
+		}
+
+		public void SetPostMode(bool postMode)
+		{
+			// Only one of the two states shows: either the plain OK or the post canvas.
+			ButtonOk.OQ = !postMode;
+			CanvasPost.OQ = postMode;
+		}
+
+		private void ShowPostConfirm()
+		{
+			F().OQ = false;
+			AddChild<ConfirmDialogNode>();
+			State.GetState<ConfirmDialogNode>().Text.A(ConfirmMessage);
+		}
+
+		private void OnPostClick(Button button)
+		{
+			ShowPostConfirm();
+		}
+	}
+}

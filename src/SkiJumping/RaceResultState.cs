@@ -1,0 +1,426 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ProtoBuf;
+using UnityEngine;
+using Race.Base;
+using B;
+
+namespace SkiJumping
+{
+    public class RaceResultState : State
+    {
+        protected const int MaxVisibleRanks = 9;
+
+        public Magic.Gui.Unity.Controls.Button ButtonInternational;
+        public Magic.Gui.Unity.Controls.Button ButtonMenu;
+        public Magic.Gui.Unity.Controls.Button ButtonNational;
+        public Magic.Gui.Unity.Controls.Button ButtonReplay;
+        public Magic.Gui.Unity.Controls.Button ButtonRestart;
+        public Magic.Gui.Unity.Controls.Canvas CanvasInternational;
+        public Magic.Gui.Unity.Controls.Canvas CanvasMenu;
+        public Magic.Gui.Unity.Controls.Canvas CanvasNational;
+        public Magic.Gui.Unity.Controls.Canvas CanvasRank;
+        public Magic.Gui.Unity.Controls.Canvas CanvasRanking;
+        public Magic.Gui.Unity.Controls.Canvas CanvasRankingRoot;
+        public Magic.Gui.Unity.Controls.Canvas CanvasRankingSwitch;
+        public Magic.Gui.Unity.Controls.Label LabelRankTitle;
+        public Magic.Gui.Unity.Controls.Label LabelRankTitleSub;
+        public List<C.Ck.FriendEntry> NationalEntries;
+        public List<C.Ck.FriendEntry> InternationalEntries;
+        protected bool IsTournament;
+        protected bool IsTraining;
+        private readonly List<Magic.Gui.Unity.Controls.Canvas> rowCanvases = new List<Magic.Gui.Unity.Controls.Canvas>();
+
+        public RaceResultState() { }
+        public override void OnDisable2()
+        {
+            base.OnDisable2();
+
+            // Emptied so that the next ShowRankings starts without rows from an earlier showing.
+            this.rowCanvases.Clear();
+        }
+
+        public override void OnEnable2()
+        {
+            var state = this; // for closures
+
+            base.OnEnable2();
+            this.a((JumpSettings)Magic.Gui.Unity.Reader.GuiReader.A("StateGameRaceFinished"));
+
+            State.GetState<JumpRaceState>().SetAdVisible("AdTop", false);
+            State.GetState<JumpRaceState>().SetAdVisible("AdBottom", false);
+            State.GetState<JumpRaceState>().SetAdVisible("AdResult", true);
+
+            this.ButtonRestart.OnClick = delegate(Magic.Gui.Unity.Controls.Button p)
+                { state.StartRace(false); };
+            this.ButtonReplay.OnClick = delegate(Magic.Gui.Unity.Controls.Button p)
+                { state.StartRace(true); };
+            this.ButtonMenu.OnClick = delegate(Magic.Gui.Unity.Controls.Button p)
+                { State.GetState<c.MenuState>().B(); };
+            this.ButtonNational.OnClick = delegate(Magic.Gui.Unity.Controls.Button p)
+                { state.ShowNational(); };
+            this.ButtonInternational.OnClick = delegate(Magic.Gui.Unity.Controls.Button p)
+                { state.ShowInternational(); };
+
+            var raceState = State.GetState<JumpRaceState>();
+
+            // Both flags come from the same race type, so at most one of them is true.
+            this.IsTournament = raceState.F() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+            this.IsTraining = raceState.F() == Magic.Game.Common.User.RaceType.TRAINING;
+
+            if (raceState.LoadTestAsset && raceState.TestAssetLoaded)
+            {
+                // save ghost
+                DebugLog.a("serializing ...", null);
+                // FileMode.Create replaces any existing test asset file.
+                using (var f = new FileStream(
+                    "Assets/Resources/TestAsset.bytes", FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+                {
+                    var m = raceState.GetActiveJumper().F();
+                    // If there is no result, the file is still created, but it is left empty.
+                    if (m != null)
+                    {
+                        Serializer.Serialize(f, m.Serialize());
+                    }
+                    f.Close();
+                    DebugLog.a("serialized", null);
+                }
+            }
+
+            if (this.IsTraining)
+            {
+                // training race
+
+                var log = (XmlGameUserConfig)
+                    State.GetState<c.UserConfigState>().B();
+
+                this.LabelRankTitle.A(Localizer.a("LabelTraining"));
+                // Training compares only against the stored best, so the national/international
+                // switch is hidden.
+                this.CanvasRankingSwitch.OQ = false;
+
+                var z = raceState.GetActiveJumper().F(); // result ghosts
+                var rearmost = true;
+
+                // Takes the ghost stored for the current track; when there is none, the result is
+                // null.
+                var data = log.TrainingGhosts
+                    .Where(p => p.Track == raceState.G())
+                    .Select(p => p.Data)
+                        .FirstOrDefault();
+
+                // find previous ghost of training
+                JumpResult ghostDataPrev;
+                // The jump is ranked against a previous ghost only when this load produces a
+                // result.
+                JumpResult.TryLoad(data, out ghostDataPrev);
+
+                // A tie goes to the stored ghost: the new jump counts as best only if it is
+                // strictly farther, so an equal distance never replaces the saved ghost.
+                if (ghostDataPrev != null &&
+                    ghostDataPrev.FinaleDistance >= z.FinaleDistance)
+                {
+                    rearmost = false;
+                }
+
+                var index = 0;
+
+                var result = new List<C.Ck.FriendEntry>
+                {
+                    new C.Ck.FriendEntry // add current data to rank
+                    {
+                        KX = z.MK.Mf,
+                        KV = z.MK.MF,
+                        Kv = z.FinaleDistance,
+                        KY = rearmost ? 1 : 2,
+                        Kx = -1 // NA
+                    }
+                };
+
+                if (ghostDataPrev != null)
+                {
+                    var r = new C.Ck.FriendEntry // add previous data to rank
+                    {
+                        KX = ghostDataPrev.MK.Mf,
+                        KV = ghostDataPrev.MK.MF,
+                        Kv = ghostDataPrev.FinaleDistance,
+                        KY = rearmost ? 2 : 1,
+                        Kx = -1 // NA
+                    };
+
+                    if (rearmost)
+                    {
+                        result.Add(r);
+                    }
+                    else
+                    {
+                        // The previous best goes first, which pushes the current jump to index 1.
+                        ++index;
+                        result.Insert(0, r);
+                    }
+                }
+                
+                // The current jump sits at index 0, or at index 1 when the previous best was
+                // inserted ahead of it, so the highlight follows it.
+                this.ShowRankings(result, index);
+
+                // Only a new best is written back; a shorter jump leaves the stored ghost for this
+                // track untouched.
+                if (rearmost)
+                {
+                    // update ghost data
+                    var item = log.TrainingGhosts.Find(
+                        delegate(XmlGameUserConfig.GhostDataPair p)
+                        {
+                            return p.Track == raceState.G();
+                        });
+
+                    // Each track keeps a single ghost: an existing entry is overwritten, and a new
+                    // one is added only when the track has none yet.
+                    if (item != null)
+                    {
+                        item.Data = z.Serialize();
+                    }
+                    else
+                    {
+                        log.TrainingGhosts.Add(new XmlGameUserConfig.GhostDataPair
+                        {
+                            Data = z.Serialize(),
+                            Track = raceState.G()
+                        });
+                    }
+
+                    // Reached only when the ghost list has just changed.
+                    State.GetState<c.UserConfigState>().F();
+                }
+            }
+            else
+            {
+                this.ShowInternational();
+
+                this.LabelRankTitle.A(IsTournament
+                    ? Localizer.a("LabelTournament") // tournament
+                    : Localizer.a("LabelQualification"));
+            }
+
+            this.LabelRankTitleSub.A(raceState.G());
+        }
+
+        public override void HandleInput()
+        {
+            base.HandleInput();
+            
+            if (Input.GetKeyUp(KeyCode.R))
+            {
+                // The flag is set before the state changes so that RestartState already sees it on
+                // entry.
+                State.GetState<RestartState>().DK = true;
+                this.ChangeState<RestartState>();
+            }
+        }
+
+        protected virtual void ShowInternational()
+        {
+            // Marks the international tab as selected and clears the national tab; missing images
+            // are skipped.
+            var imageLocal = this.CanvasInternational.GetControlById<
+                Magic.Gui.Unity.Controls.Image>("ImageSelected");
+
+            if (imageLocal != null)
+            {
+                imageLocal.OQ = true;
+            }
+
+            imageLocal = this.CanvasNational.GetControlById<
+                Magic.Gui.Unity.Controls.Image>("ImageSelected");
+
+            if (imageLocal != null)
+            {
+                imageLocal.OQ = false;
+            }
+
+            this.ShowRanking(true);
+        }
+
+        protected virtual void ShowNational()
+        {
+            // Mirror of ShowInternational: selects the national tab and clears the international
+            // one.
+            var imageLocal = this.CanvasNational.GetControlById<
+                Magic.Gui.Unity.Controls.Image>("ImageSelected");
+
+            if (imageLocal != null)
+            {
+                imageLocal.OQ = true;
+            }
+
+            imageLocal = this.CanvasInternational.GetControlById<
+                Magic.Gui.Unity.Controls.Image>("ImageSelected");
+
+            if (imageLocal != null)
+            {
+                imageLocal.OQ = false;
+            }
+
+            this.ShowRanking(false);
+        }
+
+        protected void ShowRankings(IList<C.Ck.FriendEntry> entries, int highlightIndex)
+        {
+            // Null or empty input returns before the old rows are cleared, so the previous ranking
+            // stays on screen.
+            if (entries == null || entries.Count <= 0) { return; }
+
+            // clear row canvases
+            foreach (var c in this.rowCanvases) { c.M(); }
+            this.rowCanvases.Clear();
+
+            // On mobile at most MaxVisibleRanks rows are drawn, e.g. 20 entries show 9; other
+            // platforms show every entry.
+            var count = DebugLog.d() != MagicPlatform.MOBILE
+                ? entries.Count
+                : System.Math.Min(entries.Count, MaxVisibleRanks);
+
+            var y = this.CanvasRank.j(); // position-y of the first row
+
+            // draw row canvases
+            for (var i = 1; i < count; i++)
+            {
+                var c = this.CanvasRank.B(true) as Magic.Gui.Unity.Controls.Canvas;
+                if (c == null) { continue; }
+
+                // Each row is placed one step below the previous one, starting from the root row's
+                // position.
+                y += this.CanvasRank.e();
+                c.c(y);
+
+                var r = i < entries.Count;
+                c.a(r);
+
+                if (c.d())
+                {
+                    this.FillRow(c, entries[i], i == highlightIndex);
+                }
+
+                this.CanvasRank.g().A(c);
+                this.rowCanvases.Add(c);
+            }
+
+            // draw root canvas
+            this.FillRow(this.CanvasRank, entries[0], highlightIndex == 0);
+        }
+
+        private void FillRow(Magic.Gui.Unity.Controls.Control control, C.Ck.FriendEntry entry, bool highlighted)
+        {
+            var imageBg = control.GetControlById<Magic.Gui.Unity.Controls.Image>(
+                "ImageBg");
+            var imeageHl = control.GetControlById<Magic.Gui.Unity.Controls.Image>(
+                "ImageBgHl");
+            // Both background images are needed to switch the highlight; if either is missing,
+            // neither changes.
+            if (imageBg != null && imeageHl != null)
+            {
+                imageBg.OQ = !highlighted;
+                imeageHl.OQ = highlighted;
+            }
+
+            var label = control.GetControlById<Magic.Gui.Unity.Controls.Label>(
+                "LabelRank");
+            if (label != null)
+            {
+                label.A(entry.KY.ToString());
+            }
+
+            var image = control.GetControlById<
+                Magic.Gui.Unity.Controls.Image>("ImageFlag");
+            if (image != null)
+            {
+                var edition = ConfigApp.Get<XmlAppSectionEditions>()
+                    .GetEdition(entry.KV);
+                image.A(this.GetFlagTexture(edition));
+            }
+
+            label = control.GetControlById<Magic.Gui.Unity.Controls.Label>(
+                "LabelName");
+            if (label != null)
+            {
+                label.A(entry.KX);
+            }
+
+            label = control.GetControlById<Magic.Gui.Unity.Controls.Label>(
+                "LabelPercent");
+            // Entries with a negative percent leave the label as it was.
+            if (label != null && entry.Kx >= 0)
+            {
+                label.A(entry.Kx + "%");
+            }
+
+            label = control.GetControlById<Magic.Gui.Unity.Controls.Label>(
+                "LabelResult");
+            if (label != null)
+            {
+                // Distances are stored in thousandths, e.g. 123450 becomes "123.45 m"; tournaments
+                // drop the unit.
+                var s = entry.Kv / 1000f;
+                label.A(s.ToString(!this.IsTournament
+                    ? "0.00 m"
+                    : "0.00"));
+            }
+        }
+
+        private Texture2D GetFlagTexture(XmlAppEdition edition)
+        {
+            // Used when the edition is null or its country is UNKNOWN.
+            string s = "International"; // international
+            if (edition != null && edition.Country != Country.UNKNOWN)
+            {
+                s = edition.Country.ToString();
+            }
+
+            // The texture name is "Flag" followed by the country enum name or "International".
+            return AssetLoader.B("Gui/Textures/Flag" + s + ".png") as Texture2D;
+        }
+
+        private void StartRace(bool replay)
+        {
+            if (replay)
+            {
+                var raceState = State.GetState<JumpRaceState>();
+                var replayState = State.GetState<ReplayState>();
+                // The replay is given the active jumper's result for this jump.
+                replayState.DM = raceState.GetActiveJumper().F();
+                this.ChangeState<ReplayState>();
+            }
+            else
+            {
+                this.ChangeState<RestartState>();
+            }
+        }
+
+        private void ShowRanking(bool international)
+        {
+            var name = State.GetState<JumpRaceState>().GetActiveJumper().F().MK.Mf;
+            // When the jumper's name is not in the list, the index stays -1 and no row is
+            // highlighted.
+            var index = -1;
+            var entries = !international ? this.NationalEntries : this.InternationalEntries;
+
+            for (int i = 0; i < entries.Count; i++)
+            {
+                // Matches by name only; if names repeat, the first one wins.
+                if (entries[i].KX == name)
+                {
+                    index = i;
+                    break;
+                }
+            }
+            this.ShowRankings(entries, index);
+
+            if (!this.F().n())
+            {
+                this.CanvasRanking.m();
+            }
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using Race.Base;
+using Magic.Gui.Unity.Controls;
+
+namespace SkiJumping
+{
+	public class ReplayMenu : ReplayOptionsState
+	{
+		/// <summary>
+		/// Back closes this page and the options panel that holds it.
+		/// </summary>
+		public override void OnBackRequested(ref bool handled)
+		{
+			handled = true;
+			J();
+			State.GetState<RaceOptionsState>().J();
+		}
+
+		protected override void OnCloseRequested()
+		{
+			((State)c().c()).ChangeState(State.GetState<RaceMenuState2>());
+		}
+
+		public override void RefreshReplayButton()
+		{
+			// Replay is allowed only while a nickname has been entered.
+			ButtonReplay.a(!string.IsNullOrEmpty(TextInputNickname.c()));
+		}
+	}
+}

@@ -1,8 +1,6 @@
 using App.Chat;
 using B;
-using Game;
 using UnityEngine;
-using Magic.Core;
 using Magic.Gui.Unity.Controls;
 
 public class ModeGa : State
@@ -11,23 +9,20 @@ public class ModeGa : State
 	{
 	}
 
-	/// <summary>
-	/// The flag is inverted: passing true disables the settings and login controls.
-	/// </summary>
 	public void SetInteractable(bool value)
 	{
-		Control control = State.GetState<SettingsPanel>().findControl() as Control;
+		Control control = State.GetState<SettingsPanel>().F() as Control;
 
 		if (control != null)
 		{
-			control.enabled = !value;
+			control.enabled = value;
 		}
 
-		control = State.GetState<LoginScreen>().findControl() as Control;
+		control = State.GetState<LoginScreen>().F() as Control;
 
 		if (control != null)
 		{
-			control.enabled = !value;
+			control.enabled = value;
 		}
 	}
 
@@ -36,9 +31,9 @@ public class ModeGa : State
 		base.OnEnable2();
 
 		// On mobile the mode leaves at once and none of the chat screens are created.
-		if (DebugLog.GetPlatform() == MagicPlatform.MOBILE)
+		if (DebugLog.d() == MagicPlatform.MOBILE)
 		{
-			this.Leave();
+			this.J();
 
 			return;
 		}

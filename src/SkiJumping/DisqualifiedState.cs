@@ -22,18 +22,18 @@ namespace SkiJumping
             this.ButtonMenu.OnClick = new System.Action<Button>(DisqualifiedState.OnMenuClicked);
         }
 
-        public override void HandleKeys()
+        public override void Update()
         {
             if (Input.GetKeyUp(KeyCode.R))
             {
-                // R restarts with RaceMenuState's DK flag set. The restart button goes through
+                // R restarts with the start menu's SkipToRace flag set. The restart button goes through
                 // LeaveState without setting it.
-                State.GetState<RaceMenuState>().DK = true;
-                this.ChangeState<RaceMenuState>();
+                State.GetState<RaceStartMenuState>().SkipToRace = true;
+                this.ChangeState<RaceStartMenuState>();
                 return;
             }
 
-            base.HandleKeys();
+            base.Update();
         }
 
         private void LeaveState(bool p)
@@ -41,15 +41,15 @@ namespace SkiJumping
             if (p)
             {
                 JumpRaceState state = State.GetState<JumpRaceState>();
-                RaceMenuState2 state2 = State.GetState<RaceMenuState2>();
+                ReplayPlaybackState state2 = State.GetState<ReplayPlaybackState>();
                 // Replay needs an active jumper with a current round, and that round becomes
-                // RaceMenuState2's data.
-                state2.DM = state.GetActiveJumper().GetCurrentRound();
-                this.ChangeState<RaceMenuState2>();
+                // ReplayPlaybackState's data.
+                state2.ReplayData = state.GetActiveJumper().GetCurrentRound();
+                this.ChangeState<ReplayPlaybackState>();
                 return;
             }
 
-            this.ChangeState<RaceMenuState>();
+            this.ChangeState<RaceStartMenuState>();
         }
 
         private void OnRestartClicked(Button p)

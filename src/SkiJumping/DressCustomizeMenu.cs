@@ -69,7 +69,7 @@ namespace SkiJumping
         public override void OnEvent(object lObject, ref bool lHandled)
         {
             C.DressChangedEvent dressChangedEvent = lObject as C.DressChangedEvent;
-            if (dressChangedEvent != null && dressChangedEvent.kb == C.DressChangedEvent.Ka.UPDATE_SUCCESS)
+            if (dressChangedEvent != null && dressChangedEvent.kb == Property.APPEARANCE)
             {
                 State.GetState<ModeGameMenu>().RefreshDressFromSettings();
             }

@@ -59,10 +59,10 @@ namespace SkiJumping
 			GetState<FacebookBridge>().Invoke("logout");
 		}
 
-		public override void a()
+		public override void Update()
 		{
-			base.a();
-			ButtonRegister.a(TextInputNickname.c());
+			base.Update();
+			ButtonRegister.a(!string.IsNullOrEmpty(TextInputNickname.c()));
 		}
 
 		private void Register()

@@ -25,7 +25,7 @@ namespace SkiJumping {
         public override void OnChildClosed(ControlNode child) {
             base.OnChildClosed(child);
             // The corner is shown again only when the hint child closes.
-            if (child is HudChildState && (bool)hudBackground) {
+            if (child is RacePausedState && (bool)hudBackground) {
                 hudBackground.enabled = true;
             }
         }
@@ -46,8 +46,8 @@ namespace SkiJumping {
             }
         }
 
-        public override void UpdateJump() {
-            base.UpdateJump();
+        public override void Update() {
+            base.Update();
             // raceState is filled in lazily here, and AddHintIfNeeded relies on this having run
             // first.
             if (raceState == null) {

@@ -9,7 +9,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using c;
 using C;
-using C.Ck;
+using static C.Ck;
 using d;
 using b;
 using Race.Base;
@@ -106,7 +106,7 @@ namespace SkiJumping
         public override void InitSession()
         {
             Competitor competitor = new Competitor();
-            ProfileState state = State.GetState<ProfileState>();
+            C.ProfileState state = State.GetState<C.ProfileState>();
             competitor.Mf = state.B().Player.Nickname;
             competitor.MF = State.GetState<AccountState>().Kf.Id;
             JumperAppearance appearance = new JumperAppearance(state.B().Settings);
@@ -283,7 +283,7 @@ namespace SkiJumping
                 }
             }
 
-            // With LoadTestAsset set, the state opens RaceMenuState2 on a session deserialised
+            // With LoadTestAsset set, the state opens ReplayPlaybackState on a session deserialised
             // from the "TestAsset" resource instead of the normal race menu.
             if (this.LoadTestAsset && !this.TestAssetLoaded)
             {
@@ -303,13 +303,13 @@ namespace SkiJumping
                 // session was already set.
                 DebugLog.a(this.session.ToString(), null);
                 DebugLog.a("loaded credit: " + this.session.Mg, null);
-                RaceMenuState2 state = State.GetState<RaceMenuState2>();
-                state.DM = this.session;
-                this.AddChild<RaceMenuState2>();
+                ReplayPlaybackState state = State.GetState<ReplayPlaybackState>();
+                state.ReplayData = this.session;
+                this.AddChild<ReplayPlaybackState>();
                 return;
             }
 
-            this.AddChild<RaceMenuState>();
+            this.AddChild<RaceStartMenuState>();
         }
 
         public void SetSession(JumpResult p)
@@ -349,7 +349,7 @@ namespace SkiJumping
                 {
                     // The input is advanced with the current jump data and frame index before the
                     // jumper updates, so this frame's input is used in this frame's step.
-                    this.GetReplayDirector().Update(this.GetActiveJumper().GetCurrentJump().Ba, this.GetActiveJumper().GetFrameIndex());
+                    this.GetReplayDirector().Update(this.GetActiveJumper().GetCurrentJump().Timeline, this.GetActiveJumper().GetFrameIndex());
                 }
 
                 this.GetActiveJumper().Update();

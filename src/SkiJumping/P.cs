@@ -269,6 +269,10 @@ namespace SkiJumping
 				State.GetState<CommandDialog>().A(new CompetitionRanksCommand(null));
 				hasRequests = true;
 			}
+			if (!needsActivation)
+			{
+				trackActivators = State.GetState<UserConfigState>().B().TrackActivation.GetDecoded().Tracks;
+			}
 			if (hasRequests)
 			{
 				State.GetState<CommandDialog>().LZ = true;
@@ -919,9 +923,9 @@ namespace SkiJumping
 				SetupJumper();
 				LiveJumper.Start();
 				SetRaceScore(storedJump.kn);
-				LiveJumper.GetCurrentJump().Ba = storedResult.Jumps[0].Ba;
-				LiveJumper.GetCurrentJump().BA = storedResult.Jumps[0].BA;
-				LiveJumper.BeginnerControls = storedResult.Jumps[0].aX;
+				LiveJumper.GetCurrentJump().Timeline = storedResult.Jumps[0].Timeline;
+				LiveJumper.GetCurrentJump().StartFrame = storedResult.Jumps[0].StartFrame;
+				LiveJumper.BeginnerControls = storedResult.Jumps[0].BeginnerControls;
 				LiveJumper.BeginWind();
 				MZ = cq.mb;
 			}
@@ -1006,9 +1010,9 @@ namespace SkiJumping
 						{
 							SetupJumper();
 							LiveJumper.Start();
-							LiveJumper.GetCurrentJump().Ba = storedResult.Jumps[jumpCount].Ba;
-							LiveJumper.GetCurrentJump().BA = storedResult.Jumps[jumpCount].BA;
-							LiveJumper.BeginnerControls = storedResult.Jumps[jumpCount].aX;
+							LiveJumper.GetCurrentJump().Timeline = storedResult.Jumps[jumpCount].Timeline;
+							LiveJumper.GetCurrentJump().StartFrame = storedResult.Jumps[jumpCount].StartFrame;
+							LiveJumper.BeginnerControls = storedResult.Jumps[jumpCount].BeginnerControls;
 							LiveJumper.BeginWind();
 						}
 						else

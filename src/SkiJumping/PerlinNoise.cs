@@ -92,7 +92,7 @@ namespace SkiJumping
 			v = Dot3(rx1, ry1, rz0, gradients3D[b11 + bz0, 0], gradients3D[b11 + bz0, 1], gradients3D[b11 + bz0, 2]);
 			float high = Lerp(sx, u, v);
 			float front = Lerp(sy, low, high);
-			u = Dot3(rx0, ry0, rz1, gradients3D[b00 + bz1, 0], gradients3D[b00 + bz1, 2], gradients3D[b00 + bz1, 2]);
+			u = Dot3(rx0, ry0, rz1, gradients3D[b00 + bz1, 0], gradients3D[b00 + bz1, 1], gradients3D[b00 + bz1, 2]);
 			v = Dot3(rx1, ry0, rz1, gradients3D[b10 + bz1, 0], gradients3D[b10 + bz1, 1], gradients3D[b10 + bz1, 2]);
 			low = Lerp(sx, u, v);
 			u = Dot3(rx0, ry1, rz1, gradients3D[b01 + bz1, 0], gradients3D[b01 + bz1, 1], gradients3D[b01 + bz1, 2]);
@@ -169,14 +169,14 @@ namespace SkiJumping
 		private void Normalize2(ref float x, ref float y)
 		{
 			float length = MathHelper.f(x * x + y * y);
-			x = y / length;
+			x = x / length;
 			y = y / length;
 		}
 
 		private void Normalize3(ref float x, ref float y, ref float z)
 		{
 			float length = MathHelper.f(x * x + y * y + z * z);
-			x = y / length;
+			x = x / length;
 			y = y / length;
 			z = z / length;
 		}

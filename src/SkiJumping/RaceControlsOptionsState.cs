@@ -50,7 +50,7 @@ namespace SkiJumping
 			a(GuiReader.A("StateGameRaceOptionsControls"));
 			JumpRaceState state = State.GetState<JumpRaceState>();
 			beginnerControls = state.GetActiveJumper().BeginnerControls;
-			sensitivity = (initialSensitivity = state.GetReplayDirector().Sensitivity());
+			sensitivity = (initialSensitivity = state.GetReplayDirector().Sensitivity);
 			ButtonBeginner.OnClick = OnBeginnerClick;
 			ButtonTutorial.OnClick = OnTutorialClick;
 			SliderSensitivity.oN = OnSensitivityChanged;
@@ -84,7 +84,7 @@ namespace SkiJumping
 			// Both pages are closed before the tutorial starts from the start menu.
 			J();
 			State.GetState<RaceOptionsState>().J();
-			State.GetState<RaceStartMenu>().B();
+			State.GetState<RaceStartMenu>().ResetTutorialProgress();
 		}
 
 		private void UpdateBeginnerLabel()

@@ -62,7 +62,7 @@ namespace SkiJumping
 				}
 				else if (button == ButtonCatReplay)
 				{
-					ChangeChildState<ReplayOptionsState>();
+					ChangeChildState<ReplaySearchState>();
 					ImageReplaySelected.OQ = true;
 				}
 			}

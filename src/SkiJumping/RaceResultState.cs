@@ -77,7 +77,7 @@ namespace SkiJumping
                 using (var f = new FileStream(
                     "Assets/Resources/TestAsset.bytes", FileMode.Create, FileAccess.ReadWrite, FileShare.None))
                 {
-                    var m = raceState.GetActiveJumper().F();
+                    var m = raceState.GetActiveJumper().GetCurrentRound();
                     // If there is no result, the file is still created, but it is left empty.
                     if (m != null)
                     {
@@ -100,7 +100,7 @@ namespace SkiJumping
                 // switch is hidden.
                 this.CanvasRankingSwitch.OQ = false;
 
-                var z = raceState.GetActiveJumper().F(); // result ghosts
+                var z = raceState.GetActiveJumper().GetCurrentRound(); // result ghosts
                 var rearmost = true;
 
                 // Takes the ghost stored for the current track; when there is none, the result is
@@ -207,16 +207,16 @@ namespace SkiJumping
             this.LabelRankTitleSub.A(raceState.G());
         }
 
-        public override void HandleInput()
+        public override void Update()
         {
-            base.HandleInput();
+            base.Update();
             
             if (Input.GetKeyUp(KeyCode.R))
             {
-                // The flag is set before the state changes so that RestartState already sees it on
+                // The flag is set before the state changes so that RaceStartMenuState already sees it on
                 // entry.
-                State.GetState<RestartState>().DK = true;
-                this.ChangeState<RestartState>();
+                State.GetState<RaceStartMenuState>().SkipToRace = true;
+                this.ChangeState<RaceStartMenuState>();
             }
         }
 
@@ -387,20 +387,20 @@ namespace SkiJumping
             if (replay)
             {
                 var raceState = State.GetState<JumpRaceState>();
-                var replayState = State.GetState<ReplayState>();
+                var replayState = State.GetState<ReplayPlaybackState>();
                 // The replay is given the active jumper's result for this jump.
-                replayState.DM = raceState.GetActiveJumper().F();
-                this.ChangeState<ReplayState>();
+                replayState.ReplayData = raceState.GetActiveJumper().GetCurrentRound();
+                this.ChangeState<ReplayPlaybackState>();
             }
             else
             {
-                this.ChangeState<RestartState>();
+                this.ChangeState<RaceStartMenuState>();
             }
         }
 
         private void ShowRanking(bool international)
         {
-            var name = State.GetState<JumpRaceState>().GetActiveJumper().F().MK.Mf;
+            var name = State.GetState<JumpRaceState>().GetActiveJumper().GetCurrentRound().MK.Mf;
             // When the jumper's name is not in the list, the index stays -1 and no row is
             // highlighted.
             var index = -1;

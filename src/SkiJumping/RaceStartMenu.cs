@@ -11,7 +11,7 @@ using Magic.Gui.Unity.Reader;
 
 namespace SkiJumping
 {
-	public class RaceStartMenu : RaceMenuState
+	public class RaceStartMenu : RaceStartMenuState
 	{
 		public Button ButtonSettings;
 
@@ -23,7 +23,7 @@ namespace SkiJumping
 		/// Saves changed controls for non-default profiles before running onSaved; in that case
 		/// onSaved runs later, from OnChildClosed.
 		/// </summary>
-		protected override void SaveControlsThen(Action onSaved)
+		protected override void InvokeAction(Action onSaved)
 		{
 			RaceOptionsState state = State.GetState<RaceOptionsState>();
 			XmlProfile xmlProfile = State.GetState<ProfileState>().B();

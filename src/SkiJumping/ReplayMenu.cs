@@ -3,7 +3,7 @@ using Magic.Gui.Unity.Controls;
 
 namespace SkiJumping
 {
-	public class ReplayMenu : ReplayOptionsState
+	public class ReplayMenu : ReplaySearchState
 	{
 		/// <summary>
 		/// Back closes this page and the options panel that holds it.
@@ -15,9 +15,9 @@ namespace SkiJumping
 			State.GetState<RaceOptionsState>().J();
 		}
 
-		protected override void OnCloseRequested()
+		protected override void GoToReplayPlayback()
 		{
-			((State)c().c()).ChangeState(State.GetState<RaceMenuState2>());
+			((State)c().c()).ChangeState(State.GetState<ReplayPlaybackState>());
 		}
 
 		public override void RefreshReplayButton()

@@ -265,7 +265,7 @@ namespace SkiJumping
 					{
 						this.PowerCharging = false;
 						this.PoseBlend = 0f;
-						base.GetCurrentJump().aZ = 100;
+						base.GetCurrentJump().JumpForce = 100;
 					}
 				}
 		
@@ -274,7 +274,7 @@ namespace SkiJumping
 				{
 					this.PowerCharging = false;
 					this.PoseBlend = 0f;
-					base.GetCurrentJump().aZ = 100;
+					base.GetCurrentJump().JumpForce = 100;
 				}
 				
 				// Cut above the edge when just fallback
@@ -296,7 +296,7 @@ namespace SkiJumping
 				if (this.WindEnabled)
 				{
 					this.PoseBlend = 1f;
-					base.GetCurrentJump().aZ = 100 - (int)global::b.MathHelper.A (this.PoseBlend * 100, 0, 100);
+					base.GetCurrentJump().JumpForce = 100 - (int)global::b.MathHelper.A (this.PoseBlend * 100, 0, 100);
 				}
 				
 				// Landung jump
@@ -310,12 +310,12 @@ namespace SkiJumping
 
 				if (this.CameraLocked)
 				{
-					base.GetCurrentJump().BD = 0;
+					base.GetCurrentJump().WindForce = 0;
 					this.WindDrift = 0;
 				}
 				else
 				{
-					this.WindDrift = base.GetCurrentJump().BD * Constants.WinddriftInitialModulate;
+					this.WindDrift = base.GetCurrentJump().WindForce * Constants.WinddriftInitialModulate;
 					// Keeps the starting drift at least MinWinddrift in size, with its sign kept
 					// (zero counts as positive), so the skier never starts with no drift.
 					if (this.WindDrift < Constants.MinWinddrift && this.WindDrift >=0)
@@ -326,11 +326,11 @@ namespace SkiJumping
 				}
 
 				// Begin of jump
-				float windFactor = 1-global::b.MathHelper.A((float)base.GetCurrentJump().BD)*0.01f* Constants.WindforceBeginnerInfluence;
+				float windFactor = 1-global::b.MathHelper.A((float)base.GetCurrentJump().WindForce)*0.01f* Constants.WindforceBeginnerInfluence;
 				windFactor = this.SetProgress(windFactor);
 				if (!this.BeginnerControls)
 				{
-					windFactor = 1-global::b.MathHelper.A((float)base.GetCurrentJump().BD)*0.01f* Constants.WindforceAdvancedInfluence;
+					windFactor = 1-global::b.MathHelper.A((float)base.GetCurrentJump().WindForce)*0.01f* Constants.WindforceAdvancedInfluence;
 				}
 
 				// Influence of pressed key.
@@ -345,7 +345,7 @@ namespace SkiJumping
 					if (this.Lift < takeoffVelocity * Constants.BeginnerMaxpenalty)
 						this.Lift = takeoffVelocity * Constants.BeginnerMaxpenalty;
 				}
-				base.GetCurrentJump().az = (int)(this.SplinePosition * 1000f);
+				base.GetCurrentJump().JumpPosition = (int)(this.SplinePosition * 1000f);
 				this.SetTakeoffOffset (-this.SplinePosition);
 				
 				// Perfect takeoff from edge
@@ -530,7 +530,7 @@ namespace SkiJumping
 			{
 				float windFactorScale;
 				// Wind results in turbulence effect (wobble)
-				windFactorScale = Constants.WindfactorMin + global::b.MathHelper.A ((float)base.GetCurrentJump().BD) * Constants.WindfactorK;
+				windFactorScale = Constants.WindfactorMin + global::b.MathHelper.A ((float)base.GetCurrentJump().WindForce) * Constants.WindfactorK;
 				this.WindDrift += windNoise * Constants.WindModulate * windFactorScale * this.WindModifierHorizontal;
 
 				// Wind erffects jump angle
@@ -590,8 +590,8 @@ namespace SkiJumping
 				{
 					this.CurrentState = SkiJumperState.LANDING;
 					this.JumpDistance = snowDistance;
-					base.GetCurrentJump().Bb = score;
-					base.GetCurrentJump().BB = Constants.LandingPoints;		// points for landing
+					base.GetCurrentJump().LandingTelemarkPoints = score;
+					base.GetCurrentJump().LandingPoints = Constants.LandingPoints;		// points for landing
 					this.GetJumpOffset();
 				}
 				
@@ -693,7 +693,7 @@ namespace SkiJumping
 				JumpRaceState raceState = State.GetState<JumpRaceState>();
 				if(raceState.GetReplayCamera() != null)
 				{
-					raceState.GetCameraController().A(true);
+					raceState.GetCameraController().SetActive(true);
 					raceState.GetReplayCamera().Enabled = false;
 				}
 			}

@@ -316,7 +316,7 @@ namespace SkiJumping
             this.jumper.SkierObject.animation["fly_panic"].enabled = false;
             this.jumper.SkierObject.animation.Stop("fly_panic");
             // Bb is compared against the two thresholds to pick telemark, kacherl or a fall.
-            landingQuality = this.jumper.GetCurrentJump().Bb;
+            landingQuality = this.jumper.GetCurrentJump().LandingTelemarkPoints;
             if (landingQuality > SkiJumperAnimator.TelemarkThreshold)
             {
               this.jumper.SkierObject.animation.Play("telemark");

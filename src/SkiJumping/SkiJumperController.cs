@@ -1,5 +1,6 @@
 namespace SkiJumping
 {
+    using App.Ads;
     using b;
     using c;
     using global::B;
@@ -298,7 +299,7 @@ namespace SkiJumping
                         _assistedJumps = 1;
                     }
                     int _finalTrackDistance = _jumpDistance / 1000;
-                    this.telemetry.e().a().A(_revisionId, _trackId, _eventTypeId, ((RaceModeState)this.Timing).F(), _trackProbePoints, _finalScore, 1, _normalJumps, 0, 0, _finalTrackDistance, _assistedJumps);
+                    this.telemetry.GetDataStore().a().A(_revisionId, _trackId, _eventTypeId, ((RaceModeState)this.Timing).F(), _trackProbePoints, _finalScore, 1, _normalJumps, 0, 0, _finalTrackDistance, _assistedJumps);
                 }
             }
             else

@@ -38,18 +38,18 @@ namespace App.Ads
 
 		public override void OnEnable2()
 		{
-			base.Start();
+			base.OnEnable2();
 			mDIGAAssetManager = new BannerSelector();
 			mDIGADataStorage = new DigaStore();
 			// The default profile keys the store from DebugLog.C() with a false flag; any other
 			// profile uses the player's nickname with true.
-			if (State.GetState<ProfileState>().B().IsDefaultProfile)
+			if (State.GetState<C.ProfileState>().B().IsDefaultProfile)
 			{
 				mDIGADataStorage.A(DebugLog.C(), false);
 			}
 			else
 			{
-				mDIGADataStorage.A(State.GetState<ProfileState>().B().Player.Nickname, true);
+				mDIGADataStorage.A(State.GetState<C.ProfileState>().B().Player.Nickname, true);
 			}
 			RegisterScriptList(AdSlots, TryAddSlot, RemoveSlot);
 			// The array gets one more entry than there are distinct banner ids among the slots
@@ -64,15 +64,15 @@ namespace App.Ads
 
 		public override void OnEvent(object data, ref bool propagate)
 		{
-			if (data is ProfileState.ProfileChangedEvent)
+			if (data is C.ProfileState.ProfileChangedEvent)
 			{
-				if (State.GetState<ProfileState>().B().IsDefaultProfile)
+				if (State.GetState<C.ProfileState>().B().IsDefaultProfile)
 				{
 					mDIGADataStorage.A(DebugLog.C(), false);
 				}
 				else
 				{
-					mDIGADataStorage.A(State.GetState<ProfileState>().B().Player.Nickname, true);
+					mDIGADataStorage.A(State.GetState<C.ProfileState>().B().Player.Nickname, true);
 				}
 			}
 			// Any terminal DIGA event hands the sender's result to DigaResultState and drops the

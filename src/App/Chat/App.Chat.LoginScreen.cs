@@ -2,10 +2,8 @@ using System;
 using B;
 using C;
 using Magic.Game.Common.Profile;
-using Magic.Game.Common.XMPP;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
-using Magic.Network;
 using UnityEngine;
 
 namespace App.Chat
@@ -113,9 +111,9 @@ namespace App.Chat
 			this.UpdateTransition(true);
 		}
 		
-		public override void RefreshStatus()
+		public override void Update()
 		{
-			base.RefreshStatus();
+			base.Update();
 			if (this.F() == null)
 			{
 				return;
@@ -147,7 +145,7 @@ namespace App.Chat
 			this.UpdateTransition(false);
 			if (this.CurrentStatus == LoginScreen.Status.NOT_ASSOCIATED || this.CurrentStatus == LoginScreen.Status.ASSOCIATION_FAILED || this.CurrentStatus == LoginScreen.Status.WRONG_PWD)
 			{
-				this.ButtonTextInput.a(this.TextInput.c());
+				this.ButtonTextInput.a(!string.IsNullOrEmpty(this.TextInput.c()));
 			}
 		}
 		
@@ -167,7 +165,7 @@ namespace App.Chat
 			case LoginScreen.Status.ASSOCIATION_FAILED:
 			case LoginScreen.Status.WRONG_PWD:
 				text = Localizer.a(this.Text.E() + "." + this.CurrentStatus, string.Empty);
-				text = string.Format(text, State.GetState<ChatManager>().GetSelf().nH);
+				text = string.Format(text, State.GetState<ChatManager>().GetSelf().Username);
 				this.Text.A(text);
 				this.TextCentered.OQ = false;
 				this.CanvasInput.OQ = true;

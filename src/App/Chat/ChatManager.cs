@@ -107,7 +107,7 @@ namespace App.Chat
 		/// nickname changes. A connection drop clears the nickname, so no re-authentication happens
 		/// until OnUserLogin sets it again.
 		/// </summary>
-		public override void a()
+		public override void Update()
 		{
 			if (connection.B() != wasConnected)
 			{
@@ -145,7 +145,7 @@ namespace App.Chat
 					Authenticate();
 				}
 			}
-			base.a();
+			base.Update();
 		}
 
 		public void ClearFriendData()
@@ -210,7 +210,7 @@ namespace App.Chat
 				contact.Avatar.Picture = picture;
 				// A new picture arrives at full alpha. If the contact was marked faded, Ratio is
 				// set to 1 first so the toggle below fades the new pixels and sets Ratio back to
-				// ToggleScale.
+				// DefaultRatio.
 				if (contact.Avatar.Ratio != 1f)
 				{
 					contact.Avatar.Ratio = 1f;
@@ -265,7 +265,7 @@ namespace App.Chat
 				contact.GroupValues = update.GroupValues;
 				// Toggles only when presence and fade state disagree. Repeated updates with the
 				// same presence must not fade the picture twice.
-				if ((contact.Presence == PresenceType.PT_OFFLINE && contact.Avatar.Ratio != Contact.AvatarImage.ToggleScale) || (contact.Presence != PresenceType.PT_OFFLINE && contact.Avatar.Ratio == Contact.AvatarImage.ToggleScale))
+				if ((contact.Presence == PresenceType.PT_OFFLINE && contact.Avatar.Ratio != Contact.AvatarImage.DefaultRatio) || (contact.Presence != PresenceType.PT_OFFLINE && contact.Avatar.Ratio == Contact.AvatarImage.DefaultRatio))
 				{
 					ToggleAvatarFade(ref contact.Avatar);
 				}
@@ -291,7 +291,7 @@ namespace App.Chat
 				// Ratio here is the target for the incoming entry. When it differs from the kept
 				// avatar, the old texture is toggled before being carried over, so pixels and
 				// Ratio agree again.
-				item.Avatar.Ratio = ((item.Subscription != SubscriptionStatus.NO_FRIEND && item.Presence != PresenceType.PT_OFFLINE) ? 1f : Contact.AvatarImage.ToggleScale);
+				item.Avatar.Ratio = ((item.Subscription != SubscriptionStatus.NO_FRIEND && item.Presence != PresenceType.PT_OFFLINE) ? 1f : Contact.AvatarImage.DefaultRatio);
 				Contact old = (from match in previous.Where((Contact friend) => friend.Username == item.Username)
 					select match).FirstOrDefault();
 				if (old != null)
@@ -593,7 +593,7 @@ namespace App.Chat
 
 		/// <summary>
 		/// Fades by scaling each pixel's alpha, so calls must stay paired: an offline toggle
-		/// multiplies alpha by ToggleScale and the next one divides it back. Ratio records which
+		/// multiplies alpha by DefaultRatio and the next one divides it back. Ratio records which
 		/// side the picture is on. A null picture leaves Ratio unchanged as well, so the state
 		/// stays in step with the pixels.
 		/// </summary>
@@ -603,15 +603,15 @@ namespace App.Chat
 			// reference.
 			if (!(avatar.Picture == null))
 			{
-				avatar.Ratio = ((avatar.Ratio != Contact.AvatarImage.ToggleScale) ? Contact.AvatarImage.ToggleScale : 1f);
+				avatar.Ratio = ((avatar.Ratio != Contact.AvatarImage.DefaultRatio) ? Contact.AvatarImage.DefaultRatio : 1f);
 				Color[] pixels = avatar.Picture.GetPixels();
 				for (int i = 0; i < pixels.Length; i++)
 				{
 					ref Color reference = ref pixels[i];
-					// Example: if ToggleScale were 0.5, an alpha of 1 becomes 0.5 going offline
+					// Example: if DefaultRatio were 0.5, an alpha of 1 becomes 0.5 going offline
 					// and returns to 1 coming online. Alpha lost to clamping or rounding is not
 					// restored.
-					reference.a *= ((avatar.Ratio != 1f) ? Contact.AvatarImage.ToggleScale : (1f / Contact.AvatarImage.ToggleScale));
+					reference.a *= ((avatar.Ratio != 1f) ? Contact.AvatarImage.DefaultRatio : (1f / Contact.AvatarImage.DefaultRatio));
 				}
 				avatar.Picture.SetPixels(pixels);
 				avatar.Picture.Apply();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using S;
 
 namespace App.Chat
 {
@@ -47,6 +46,10 @@ namespace App.Chat
 		public static int MaxNameLength = 50;
 
 		public static int MaxTextLength = 500;
+
+		public static int MaxMessages { get { return MaxTextLength; } }
+
+		public static int TrimCount { get { return MaxNameLength; } }
 		
 		public struct ContactTag
 		{

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using S;
 using UnityEngine;
 using B;
-using Magic.Core;
 
 namespace App.Chat
 {
@@ -643,7 +641,7 @@ namespace App.Chat
 				// sent.
 				if (name == "all")
 				{
-					description = Localizer.Get("GA_all");
+					description = Localizer.a("GA_all");
 				}
 				
 				values.Add(value);
@@ -673,7 +671,7 @@ namespace App.Chat
 				relations.Add(contact);
 			}
 			
-			State.GetState<ChatManager>().ReceiveSearchResult(relations);
+			State.GetState<ChatManager>().ShowSearchResults(relations);
 		}
 
 		private static void OnUserData(ref string message)

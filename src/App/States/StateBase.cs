@@ -1,13 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
-using Assets.Scripts.Content;
-using BestHTTP;
-using BestHTTP.SignalRCore;
-using BestHTTP.SignalRCore.Messages;
-using BestHTTP.SignalRCore.Transports;
 using App.Chat;
 using UnityEngine;
-using m;
 
 namespace App.States
 {

@@ -30,7 +30,7 @@ namespace Race.Base
         {
             base.OnEnable2();
             this.a((JumpSettings) GetState<JumpRaceState>().GetHudControl());
-            this.race = base.GetState<JumpRaceState>();
+            this.race = GetState<JumpRaceState>();
             this.jumper = (SkiJumpPhysics) this.race.GetActiveJumper();
             this.previousState = this.jumper.CurrentState;
             this.CanvasJumpInfo.OQ = false;
@@ -44,15 +44,15 @@ namespace Race.Base
             this.CanvasJumpNr.OQ = ((RaceModeState) this.race).F() == Magic.Game.Common.User.RaceType.TOURNAMENT;
             if (this.CanvasJumpNr.OQ)
             {
-                // The round index au counts from zero, so it is shown as 1/4 to 4/4.
-                this.LabelJumpNr.A((this.race.GetActiveJumper().GetCurrentRound().au + 1).ToString() + "/4");
+                // The round index JumpCount counts from zero, so it is shown as 1/4 to 4/4.
+                this.LabelJumpNr.A((this.race.GetActiveJumper().GetCurrentRound().JumpCount + 1).ToString() + "/4");
             }
             this.race.SetAdVisible("AdTop", false);
             this.race.SetAdVisible("AdBottom", true);
             this.race.SetAdVisible("AdResult", false);
         }
 
-        public override void AllowExit(ref bool k)
+        public override void OnBackRequested(ref bool k)
         {
             // Exit is always allowed; the hint is added only when race.h() is false.
             k = true;
@@ -62,13 +62,13 @@ namespace Race.Base
             }
         }
 
-        public override void UpdateJump()
+        public override void Update()
         {
-            base.UpdateJump();
+            base.Update();
             if (global::UnityEngine.Input.GetKeyUp(KeyCode.R))
             {
-                base.GetState<RestartState>().DK = true;
-                this.ChangeState<RestartState>();
+                GetState<RaceStartMenuState>().SkipToRace = true;
+                this.ChangeState<RaceStartMenuState>();
                 return;
             }
             // Each state-entry action below runs once, because it is guarded by comparing against
@@ -81,7 +81,7 @@ namespace Race.Base
                         // Maps BD from -100..100 across the bar width: -100 puts the ball at the
                         // left edge, 0 at the centre and 100 at the right edge; other values fall
                         // outside the bar.
-                        float windX = this.CanvasWindBar.H().x + this.CanvasWindBar.H().width * (((SkiJumperController) this.jumper).GetCurrentJump().BD + 100) / 200f;
+                        float windX = this.CanvasWindBar.H().x + this.CanvasWindBar.H().width * (((SkiJumperController) this.jumper).GetCurrentJump().WindForce + 100) / 200f;
                         // Offsets by half the ball width so the ball is centred on the computed
                         // point rather than starting there.
                         this.ImageWindBall.D(windX - this.ImageWindBall.H().width / 2f);
@@ -93,7 +93,7 @@ namespace Race.Base
                         {
                             if (DebugLog.FE)
                             {
-                                DebugLog.a(LogCat.PHYSICS, "  Wind: " + ((SkiJumperController) this.jumper).GetCurrentJump().BD, null);
+                                DebugLog.a(LogCat.PHYSICS, "  Wind: " + ((SkiJumperController) this.jumper).GetCurrentJump().WindForce, null);
                             }
                             this.CanvasJumpNr.OQ = this.CanvasWindBar.OQ = false;
                         }
@@ -116,8 +116,8 @@ namespace Race.Base
                             Scheduler.A(new Action(this.HideJumpInfo), 1.5);
                             if (DebugLog.FE)
                             {
-                                DebugLog.a(LogCat.PHYSICS, "  Jump Position: " + (((SkiJumperController) this.jumper).GetCurrentJump().az / 1000f), null);
-                                DebugLog.a(LogCat.PHYSICS, "  Jump Force: " + ((SkiJumperController) this.jumper).GetCurrentJump().aZ, null);
+                                DebugLog.a(LogCat.PHYSICS, "  Jump Position: " + (((SkiJumperController) this.jumper).GetCurrentJump().JumpPosition / 1000f), null);
+                                DebugLog.a(LogCat.PHYSICS, "  Jump Force: " + ((SkiJumperController) this.jumper).GetCurrentJump().JumpForce, null);
                             }
                         }
                         break;
@@ -135,8 +135,8 @@ namespace Race.Base
                         this.CanvasStat.m();
                         if (DebugLog.FE)
                         {
-                            DebugLog.a(LogCat.PHYSICS, "  Distance: " + (((SkiJumperController) this.jumper).GetCurrentJump().aY / 1000f), null);
-                            DebugLog.a(LogCat.PHYSICS, "  Landing points: " + ((SkiJumperController) this.jumper).GetCurrentJump().Bb, null);
+                            DebugLog.a(LogCat.PHYSICS, "  Distance: " + (((SkiJumperController) this.jumper).GetCurrentJump().FinaleJumpDistance / 1000f), null);
+                            DebugLog.a(LogCat.PHYSICS, "  Landing points: " + ((SkiJumperController) this.jumper).GetCurrentJump().LandingTelemarkPoints, null);
                         }
                     }
                     break;
@@ -189,11 +189,11 @@ namespace Race.Base
                 // A wind of 0 gives a full bar and a wind of ±100 gives an empty one; for example,
                 // BD = -40 gives 60% of the back width.
                 n.d(m.HasValue ?
-                    new float?(m.Value * (1f - Math.Abs(((SkiJumperController) l).GetCurrentJump().BD) / 100f)) : 
+                    new float?(m.Value * (1f - Math.Abs(((SkiJumperController) l).GetCurrentJump().WindForce) / 100f)) : 
                     new float?());
 
                 o.d(m.HasValue ?
-                    new float?(m.Value * (1f - Math.Abs(((SkiJumperController) l).GetCurrentJump().aZ) / 100f)) : 
+                    new float?(m.Value * (1f - Math.Abs(((SkiJumperController) l).GetCurrentJump().JumpForce) / 100f)) : 
                     new float?());
 
                 // The timing score is clamped at 16, so 4 gives (16-4)/16 = 75% of the width, and
@@ -212,7 +212,7 @@ namespace Race.Base
 
                 // Bb is read as a 0..100 score, so 80 landing points fill 80% of the width.
                 float? nullable4 = m.HasValue ?
-                    new float?(m.Value * ((SkiJumperController) l).GetCurrentJump().Bb) : 
+                    new float?(m.Value * ((SkiJumperController) l).GetCurrentJump().LandingTelemarkPoints) : 
                     new float?();
 
                 float? nullable2 = nullable4 != null ?
@@ -240,14 +240,14 @@ namespace Race.Base
         /// </summary>
         protected virtual void NavigateNext()
         {
-            JumpRaceState dh = base.GetState<JumpRaceState>();
+            JumpRaceState dh = GetState<JumpRaceState>();
             bool flag = ((RaceModeState) dh).F() != Magic.Game.Common.User.RaceType.TRAINING;
             if (flag)
             {
                 flag = !dh.GetActiveJumper().AssistedJump && !dh.GetActiveJumper().IsReplayMode();
-                // While au is below 4 the tournament continues, so the screen does not go to
+                // While JumpCount is below 4 the tournament continues, so the screen does not go to
                 // results.
-                if ((flag && ((RaceModeState) dh).F().Equals(Magic.Game.Common.User.RaceType.TOURNAMENT)) && (dh.GetActiveJumper().GetCurrentRound().au < 4))
+                if ((flag && ((RaceModeState) dh).F().Equals(Magic.Game.Common.User.RaceType.TOURNAMENT)) && (dh.GetActiveJumper().GetCurrentRound().JumpCount < 4))
                 {
                     flag = false;
                 }
@@ -269,7 +269,7 @@ namespace Race.Base
             }
             else
             {
-                this.ChangeState<RaceResultScreen>();
+                this.ChangeState<RaceSetupState>();
             }
         }
 
@@ -277,7 +277,7 @@ namespace Race.Base
         {
             if (!this.race.IsTrackReady())
             {
-                this.AddChild<JumpHintPanel>();
+                this.AddChild<RacePausedState>();
             }
         }
 

@@ -17,7 +17,7 @@ namespace Race.Base
         {
             base.OnChildClosed(child);
             CommandDialog dialog = child as CommandDialog;
-            if (dialog != null && !dialog.HasFailed())
+            if (dialog != null && !dialog.e())
             {
                 JumpRaceState race = State.GetState<JumpRaceState>();
                 RaceStartCommand command = dialog.GetCommand<RaceStartCommand>();
@@ -41,17 +41,17 @@ namespace Race.Base
         {
             base.OnEnable2();
             JumpRaceState race = State.GetState<JumpRaceState>();
-            switch (((RaceModeState)race).GetRaceType())
+            switch (((RaceModeState)race).F())
             {
                 case RaceType.QUALIFYING:
                     // Commands must be queued before the dialog is added. Race types other than
                     // these three add an empty dialog.
-                    State.GetState<CommandDialog>().AddCommand(new RaceStartCommand(null, race.TrackId, (int)race.GetWeather()));
+                    State.GetState<CommandDialog>().A(new RaceStartCommand(null, race.MN, (int)race.g()));
                     break;
                 case RaceType.TOURNAMENT:
                 case RaceType.PRIVATETOURNAMENT:
-                    bool isPrivate = ((RaceModeState)race).GetRaceType() == RaceType.PRIVATETOURNAMENT;
-                    State.GetState<CommandDialog>().AddCommand(new RaceStartCommand(null, race.GetTournamentId(), isPrivate));
+                    bool isPrivate = ((RaceModeState)race).F() == RaceType.PRIVATETOURNAMENT;
+                    State.GetState<CommandDialog>().A(new RaceStartCommand(null, race.f(), isPrivate));
                     break;
             }
             AddChild<CommandDialog>();
@@ -91,7 +91,7 @@ namespace Race.Base
             base.OnDisable2();
             // Pending countdown calls must not fire after the state is gone. The game is unpaused
             // however the state was closed.
-            Scheduler.CancelAll();
+            Scheduler.A();
             State.GetState<JumpRaceState>().SetGamePaused(false);
         }
 
@@ -101,17 +101,17 @@ namespace Race.Base
             Paused = false;
             base.OnEnable2();
             State.GetState<JumpRaceState>().SetGamePaused(true);
-            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRacePaused"));
-            CanvasResume.Visible = false;
+            a((JumpSettings)GuiReader.A("StateGameRacePaused"));
+            CanvasResume.OQ = false;
             ButtonResume.OnClick = OnResumeClicked;
             ButtonRestart.OnClick = OnRestartClicked;
             ButtonMenu.OnClick = delegate(Button button)
             {
-                State.GetState<MenuState>().Open();
+                State.GetState<MenuState>().B();
             };
         }
 
-        public override void HandleBackPressed(ref bool handled)
+        public override void OnBackRequested(ref bool handled)
         {
             handled = true;
             SetPaused(!Paused);
@@ -128,18 +128,18 @@ namespace Race.Base
             {
                 // Resume closes this state after 3 seconds, or at once during a replay. Closing
                 // fires OnDisable2, which unpauses the game.
-                Scheduler.Schedule(Resume, State.GetState<JumpRaceState>().IsReplaying() ? 0 : 3);
+                Scheduler.A(Resume, State.GetState<JumpRaceState>().IsReplaying() ? 0 : 3);
                 // The label shows 3 minus the tick, so ticks 0, 1 and 2 read 3, 2, 1.
                 Scheduler.Schedule(ShowCountdown, 0.0, 1.0, 3);
-                CanvasMenu.Visible = false;
+                CanvasMenu.OQ = false;
             }
             else
             {
                 // Cancelling also stops a pending Resume, so pressing back during the countdown
                 // returns to the menu without unpausing.
-                Scheduler.CancelAll();
-                CanvasResume.Visible = false;
-                CanvasMenu.Visible = true;
+                Scheduler.A();
+                CanvasResume.OQ = false;
+                CanvasMenu.OQ = true;
             }
             Paused = paused;
         }
@@ -147,21 +147,21 @@ namespace Race.Base
         private void Restart()
         {
             // Restart does nothing unless the parent is a State.
-            if (((ControlNode)this).GetParent() is State)
+            if (((ControlNode)this).c() is State)
             {
-                ((State)((ControlNode)this).GetParent()).ChangeState<RaceStartMenuState>();
+                ((State)((ControlNode)this).c()).ChangeState<RaceStartMenuState>();
             }
         }
 
         private void Resume()
         {
-            Close();
+            J();
         }
 
         private void ShowCountdown(int tick)
         {
-            LabelResumeCountdown.SetText((3 - tick).ToString());
-            CanvasResume.Visible = true;
+            LabelResumeCountdown.A((3 - tick).ToString());
+            CanvasResume.OQ = true;
         }
 
         private void OnResumeClicked(Button button)
@@ -189,7 +189,7 @@ namespace Race.Base
         {
             base.OnChildClosed(child);
             CommandDialog dialog = child as CommandDialog;
-            if (dialog != null && !dialog.HasFailed())
+            if (dialog != null && !dialog.e())
             {
                 GhostLoadCommand command = dialog.GetCommand<GhostLoadCommand>();
                 if (command != null)
@@ -205,7 +205,7 @@ namespace Race.Base
                     {
                         // The dialog is added before its text is set.
                         AddChild<MessageDialog>();
-                        State.GetState<MessageDialog>().Text.SetText(Localizer.Get("StateGameRaceSearchReplay.NoReplayFound"));
+                        State.GetState<MessageDialog>().Text.A(Localizer.a("StateGameRaceSearchReplay.NoReplayFound"));
                     }
                 }
             }
@@ -215,10 +215,10 @@ namespace Race.Base
         {
             // The nickname is saved before base disable so it is reopened next time. A config of
             // another type is skipped.
-            XmlGameUserConfig config = State.GetState<UserConfigState>().GetConfig() as XmlGameUserConfig;
+            XmlGameUserConfig config = State.GetState<UserConfigState>().B() as XmlGameUserConfig;
             if (config != null)
             {
-                config.GhostParam = TextInputNickname.GetText();
+                config.GhostParam = TextInputNickname.c();
             }
             base.OnDisable2();
         }
@@ -226,11 +226,11 @@ namespace Race.Base
         public override void OnEnable2()
         {
             base.OnEnable2();
-            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceSearchReplay"));
+            a((JumpSettings)GuiReader.A("StateGameRaceSearchReplay"));
             ButtonReplay.OnClick = OnReplayClicked;
-            ButtonReplay.SetEnabled(false);
-            XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig();
-            TextInputNickname.SetText(config.GhostParam);
+            ButtonReplay.a(false);
+            XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().B();
+            TextInputNickname.A(config.GhostParam);
         }
 
         public override void Update()
@@ -244,43 +244,48 @@ namespace Race.Base
                 position.y = Screen.height - position.y;
                 // A click outside the panel closes it, unless the message dialog is up so that the
                 // click belongs to that dialog.
-                if (!Canvas.GetRect().Contains(position) && !State.GetState<MessageDialog>().IsVisible())
+                if (!Canvas.H().Contains(position) && !State.GetState<MessageDialog>().h())
                 {
-                    Close();
+                    J();
                 }
             }
-            if (Input.GetKeyDown(KeyCode.Escape) && !State.GetState<MessageDialog>().IsVisible())
+            if (Input.GetKeyDown(KeyCode.Escape) && !State.GetState<MessageDialog>().h())
             {
-                Close();
+                J();
             }
             // This is re-evaluated every frame, so the button tracks edits to the nickname.
-            ButtonReplay.SetEnabled(!string.IsNullOrEmpty(TextInputNickname.GetText()));
+            RefreshReplayButton();
+        }
+
+        public virtual void RefreshReplayButton()
+        {
+            ButtonReplay.a(!string.IsNullOrEmpty(TextInputNickname.c()));
         }
 
         protected virtual void GoToReplayPlayback()
         {
-            ((State)((ControlNode)this).GetParent()).ChangeState(State.GetState<ReplayPlaybackState>());
+            ((State)((ControlNode)this).c()).ChangeState(State.GetState<ReplayPlaybackState>());
         }
 
         private void SearchReplay()
         {
-            if (string.IsNullOrEmpty(TextInputNickname.GetText()))
+            if (string.IsNullOrEmpty(TextInputNickname.c()))
             {
                 return;
             }
-            XmlUserConfig config = State.GetState<UserConfigState>().GetConfig();
-            int trackIndex = State.GetState<AccountState>().GetTrackIndex(config.TrackName);
+            XmlUserConfig config = State.GetState<UserConfigState>().B();
+            int trackIndex = State.GetState<AccountState>().B(config.TrackName);
             int weather = config.Weather;
-            int tournamentId = State.GetState<JumpRaceState>().GetTournamentId();
+            int tournamentId = State.GetState<JumpRaceState>().f();
             // A tournament id of -1 means no tournament, so the replay is looked up by track and
             // weather rather than by tournament.
             if (tournamentId == -1)
             {
-                State.GetState<CommandDialog>().AddCommand(new GhostLoadCommand(null, GhostLoadCommand.GhostModes.NAME, TextInputNickname.GetText(), trackIndex, weather));
+                State.GetState<CommandDialog>().A(new GhostLoadCommand(null, GhostLoadCommand.GhostModes.NAME, TextInputNickname.c(), trackIndex, weather));
             }
             else
             {
-                State.GetState<CommandDialog>().AddCommand(new GhostLoadCommand(null, GhostLoadCommand.GhostModes.NAME, TextInputNickname.GetText(), tournamentId, false));
+                State.GetState<CommandDialog>().A(new GhostLoadCommand(null, GhostLoadCommand.GhostModes.NAME, TextInputNickname.c(), tournamentId, false));
             }
             AddChild<CommandDialog>();
         }
@@ -297,7 +302,7 @@ namespace Race.Base
         {
             base.OnChildClosed(child);
             CommandDialog dialog = child as CommandDialog;
-            if (dialog != null && !dialog.HasFailed())
+            if (dialog != null && !dialog.e())
             {
                 JumpRaceState race = State.GetState<JumpRaceState>();
                 RaceResultState results = State.GetState<RaceResultState>();
@@ -337,32 +342,32 @@ namespace Race.Base
             base.OnEnable2();
             JumpRaceState race = State.GetState<JumpRaceState>();
             RaceDataCommand.Request request = default(RaceDataCommand.Request);
-            JumpResult result = race.GetActiveJumper().GetResult();
-            if (result.Credit == 0)
+            JumpResult result = race.GetActiveJumper().GetCurrentRound();
+            if (result.Mg == 0)
             {
                 DebugLog.Log("Credit in race data is 0");
             }
-            bool isTournament = ((RaceModeState)race).GetRaceType() == RaceType.TOURNAMENT || ((RaceModeState)race).GetRaceType() == RaceType.PRIVATETOURNAMENT;
+            bool isTournament = ((RaceModeState)race).F() == RaceType.TOURNAMENT || ((RaceModeState)race).F() == RaceType.PRIVATETOURNAMENT;
             // Credit is copied into the request before it is zeroed below. A successful
             // RaceStartCommand applies the new credit on close.
-            request.Credit = result.Credit;
+            request.Credit = result.Mg;
             request.ReplayData = result.Serialize();
             // Tournaments submit the final score, and other races submit the distance.
             request.Score = (isTournament ? result.FinalScore : result.FinaleDistance);
             // 720000 ms is 12 minutes.
             request.TimeoutMilliseconds = 720000;
-            State.GetState<CommandDialog>().AddCommand(new RaceDataCommand(null, request));
-            switch (((RaceModeState)race).GetRaceType())
+            State.GetState<CommandDialog>().A(new RaceDataCommand(null, request));
+            switch (((RaceModeState)race).F())
             {
                 case RaceType.QUALIFYING:
-                    State.GetState<CommandDialog>().AddCommand(new RaceSetupCommand(null, race.TrackId, (int)race.GetWeather(), 9));
-                    State.GetState<CommandDialog>().AddCommand(new RaceStartCommand(null, race.TrackId, (int)race.GetWeather()));
+                    State.GetState<CommandDialog>().A(new RaceSetupCommand(null, race.MN, (int)race.g(), 9));
+                    State.GetState<CommandDialog>().A(new RaceStartCommand(null, race.MN, (int)race.g()));
                     break;
                 case RaceType.TOURNAMENT:
                 case RaceType.PRIVATETOURNAMENT:
-                    bool isPrivate = ((RaceModeState)race).GetRaceType() == RaceType.PRIVATETOURNAMENT;
-                    State.GetState<CommandDialog>().AddCommand(new RaceSetupCommand(null, race.GetTournamentId(), 9));
-                    State.GetState<CommandDialog>().AddCommand(new RaceStartCommand(null, race.GetTournamentId(), isPrivate));
+                    bool isPrivate = ((RaceModeState)race).F() == RaceType.PRIVATETOURNAMENT;
+                    State.GetState<CommandDialog>().A(new RaceSetupCommand(null, race.f(), 9));
+                    State.GetState<CommandDialog>().A(new RaceStartCommand(null, race.f(), isPrivate));
                     break;
             }
             AddChild<CommandDialog>();
@@ -394,7 +399,7 @@ namespace Race.Base
             IsRetry = (SkipToRace = false);
         }
 
-        public override void HandleBackPressed(ref bool handled)
+        public override void OnBackRequested(ref bool handled)
         {
             handled = true;
             GoToMenu();
@@ -410,7 +415,7 @@ namespace Race.Base
             race.SetAdVisible("AdTop", false);
             race.SetAdVisible("AdBottom", true);
             race.SetAdVisible("AdResult", false);
-            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceStartMenu"));
+            a((JumpSettings)GuiReader.A("StateGameRaceStartMenu"));
             ButtonMenu.OnClick = delegate(Button button)
             {
                 GoToMenu();
@@ -421,18 +426,18 @@ namespace Race.Base
             };
             // The cheat toggles are visible only when cheats are enabled, and they write to
             // whichever jumper is active when toggled.
-            RadioButtonCheatJump.Visible = (RadioButtonCheatWind.Visible = DebugLog.CheatsEnabled);
-            RadioButtonCheatJump.SetText("Cheat Jump");
-            RadioButtonCheatWind.SetText("Cheat Wind");
+            RadioButtonCheatJump.OQ = (RadioButtonCheatWind.OQ = DebugLog.CheatsEnabled);
+            RadioButtonCheatJump.A("Cheat Jump");
+            RadioButtonCheatWind.A("Cheat Wind");
             RadioButtonCheatJump.OnChanged = delegate(RadioButton radio)
             {
-                race.GetActiveJumper().CheatJump = radio.IsChecked();
+                race.GetActiveJumper().WindEnabled = radio.IsChecked();
             };
             RadioButtonCheatWind.OnChanged = delegate(RadioButton radio)
             {
-                race.GetActiveJumper().CheatWind = radio.IsChecked();
+                race.GetActiveJumper().CameraLocked = radio.IsChecked();
             };
-            isTournament = ((RaceModeState)race).GetRaceType() == RaceType.TOURNAMENT;
+            isTournament = ((RaceModeState)race).F() == RaceType.TOURNAMENT;
             // The session is kept only when retrying a plain TOURNAMENT; every other case,
             // including a private tournament retry, starts a new session.
             if (!IsRetry || !isTournament)
@@ -441,7 +446,7 @@ namespace Race.Base
             }
             race.PrepareJumper(false);
             race.GetActiveJumper().Start();
-            config = (XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig();
+            config = (XmlGameUserConfig)State.GetState<UserConfigState>().B();
             State.GetState<JumpRaceState>().GetActiveJumper().BeginnerControls = config.BeginnerControls;
             if (config.FirstTimePlaying)
             {
@@ -475,16 +480,16 @@ namespace Race.Base
         private void GoToMenu()
         {
             ((ControlNode)this).Hide();
-            InvokeAction(State.GetState<MenuState>().Open);
+            InvokeAction(State.GetState<MenuState>().B);
         }
 
         private void StartRace()
         {
             JumpRaceState race = State.GetState<JumpRaceState>();
-            bool isTournament = ((RaceModeState)race).GetRaceType() == RaceType.TOURNAMENT;
+            bool isTournament = ((RaceModeState)race).F() == RaceType.TOURNAMENT;
             // Loading goes through the server only for race types whose value is not 0 and only
             // while online. A tournament retry skips it and keeps the registered race.
-            bool needsLoading = ((RaceModeState)race).GetRaceType() != 0 && !race.IsOffline();
+            bool needsLoading = ((RaceModeState)race).F() != 0 && !race.I();
             if (isTournament && IsRetry)
             {
                 needsLoading = false;
@@ -514,14 +519,14 @@ namespace Race.Base
 
         public override void OnEnable2()
         {
-            Start();
+            base.OnEnable2();
             JumpRaceState race = State.GetState<JumpRaceState>();
-            bool isTournament = ((RaceModeState)race).GetRaceType() == RaceType.TOURNAMENT;
+            bool isTournament = ((RaceModeState)race).F() == RaceType.TOURNAMENT;
             // The replay restarts from its first jump unless this is a tournament and
             // KeepReplayPosition was set. The flag is cleared when the state is left.
             if (!isTournament || !KeepReplayPosition)
             {
-                ReplayData.JumpCount = 0L;
+                ReplayData.JumpCount = 0;
             }
             race.SetSession(ReplayData);
             race.PrepareJumper(true);
@@ -530,7 +535,7 @@ namespace Race.Base
             // enabled.
             if (race.GetReplayCamera())
             {
-                race.GetCameraController().SetEnabled(false);
+                race.GetCameraController().SetActive(false);
                 race.GetReplayCamera().Enabled = true;
             }
             else
@@ -557,7 +562,7 @@ namespace Race.Base
         {
             // Cancelling, unpausing and dropping FlightData stop a later step from inheriting a
             // paused game or stale flight data.
-            Scheduler.CancelAll();
+            Scheduler.A();
             if (RaceSession != null)
             {
                 RaceSession.SetGamePaused(false);
@@ -573,7 +578,7 @@ namespace Race.Base
             // The active jumper must be a SkiJumpPhysics, or this cast throws.
             FlightData = (SkiJumpPhysics)RaceSession.GetActiveJumper();
             // StartTime is the origin for the five-second hint timeout.
-            StartTime = DebugLog.GetTime();
+            StartTime = DebugLog.E();
         }
 
         protected void ExitTutorial()
@@ -600,32 +605,32 @@ namespace Race.Base
         protected override void OnLateEnable()
         {
             base.OnLateEnable();
-            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceTutorialEnd"));
+            a((JumpSettings)GuiReader.A("StateGameRaceTutorialEnd"));
             ButtonOk.OnClick = OnRetryClicked;
             // The first incomplete step, in the order jumping, flying, landing, wind, picks the
             // message. OK restarts the tutorial unless every step passed, for example key +
             // ".Flying".
             if (!State.GetState<TutorialJumpingState>().StepCompleted)
             {
-                Text.SetText(Localizer.Get(Text.GetKey() + ".Jumping"));
+                Text.A(Localizer.a(Text.E() + ".Jumping"));
                 return;
             }
             if (!State.GetState<TutorialFlyingState>().StepCompleted)
             {
-                Text.SetText(Localizer.Get(Text.GetKey() + ".Flying"));
+                Text.A(Localizer.a(Text.E() + ".Flying"));
                 return;
             }
             if (!State.GetState<TutorialLandingState>().StepCompleted)
             {
-                Text.SetText(Localizer.Get(Text.GetKey() + ".Landing"));
+                Text.A(Localizer.a(Text.E() + ".Landing"));
                 return;
             }
             if (!State.GetState<TutorialWindState>().StepCompleted)
             {
-                Text.SetText(Localizer.Get(Text.GetKey() + ".Wind"));
+                Text.A(Localizer.a(Text.E() + ".Wind"));
                 return;
             }
-            Text.SetText(Localizer.Get(Text.GetKey() + ".Success"));
+            Text.A(Localizer.a(Text.E() + ".Success"));
             ButtonOk.OnClick = OnFinishClicked;
         }
 
@@ -663,12 +668,12 @@ namespace Race.Base
         protected override void OnLateEnable()
         {
             base.OnLateEnable();
-            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceTutorial"));
-            CanvasFlying.Visible = true;
-            CanvasWind.Visible = (CanvasJumping.Visible = (CanvasLanding.Visible = false));
-            ImageFlyMarker.Visible = (ImageFlyBack.Visible = true);
-            Canvas.Visible = !StepCompleted;
-            ButtonRestart.Visible = false;
+            a((JumpSettings)GuiReader.A("StateGameRaceTutorial"));
+            CanvasFlying.OQ = true;
+            CanvasWind.OQ = (CanvasJumping.OQ = (CanvasLanding.OQ = false));
+            ImageFlyMarker.OQ = (ImageFlyBack.OQ = true);
+            Canvas.OQ = !StepCompleted;
+            ButtonRestart.OQ = false;
             ButtonRestart.OnClick = OnRestartClicked;
             ButtonCancel.OnClick = OnCancelClicked;
             // The game is paused for the hint only on the first pass. StepCompleted is then set to
@@ -680,13 +685,13 @@ namespace Race.Base
         public override void Update()
         {
             base.Update();
-            float elapsed = DebugLog.GetTime() - StartTime;
+            float elapsed = DebugLog.E() - StartTime;
             // The hint is dismissed by a click while the race is visible, or after TimeoutSeconds
             // (5) have passed since the state was enabled. Once that happens, the unpause is
             // repeated every frame.
-            if ((RaceSession.IsVisible() && Input.GetMouseButtonUp(0)) || elapsed > 5f)
+            if ((RaceSession.h() && Input.GetMouseButtonUp(0)) || elapsed > 5f)
             {
-                Canvas.Visible = false;
+                Canvas.OQ = false;
                 RaceSession.SetGamePaused(false);
             }
             if (FlightData != null)
@@ -694,10 +699,10 @@ namespace Race.Base
                 // The marker sits at the middle of the back image and moves half its height per
                 // unit of balance, so -1 is the top edge and +1 the bottom. With y 20, height 100
                 // and balance 0.5, it lands at 20 + 50 + 25 = 95.
-                ImageFlyMarker.SetY(ImageFlyBack.GetRect().y + ImageFlyBack.GetRect().height / 2f + ImageFlyBack.GetRect().height / 2f * FlightData.GetBalance());
+                ImageFlyMarker.d(ImageFlyBack.H().y + ImageFlyBack.H().height / 2f + ImageFlyBack.H().height / 2f * FlightData.GetRunOffset());
                 // Once the balance magnitude has gone past 0.7, the step stays failed for this
                 // flight, because nothing here sets it back to true.
-                if (Mathf.Abs(FlightData.GetBalance()) > 0.7f)
+                if (Mathf.Abs(FlightData.GetRunOffset()) > 0.7f)
                 {
                     StepCompleted = false;
                 }

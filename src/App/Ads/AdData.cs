@@ -1,0 +1,32 @@
+namespace App.Ads
+{
+// Exposure of one slot summed over its instances per level 0-4: seconds visible and views.
+public class AdData
+{
+	public float[] Seconds = new float[5];
+
+	public float[] Views = new float[5];
+
+	public void A(float value, int level)
+	{
+		Seconds[level] += value;
+	}
+
+	public void a(float value, int level)
+	{
+		Views[level] += value;
+	}
+
+	public bool IsEmpty()
+	{
+		for (int i = 0; i < 5; i++)
+		{
+			if (Seconds[i] > 0f || Views[i] > 0f)
+			{
+				return false;
+			}
+		}
+		return true;
+	}
+}
+}

@@ -1,0 +1,96 @@
+using System.Text;
+using UnityEngine;
+
+namespace App.Ads
+{
+public interface IDigaTransport
+{
+	void A(DigaCommand command);
+
+	DigaCommand d();
+}
+
+// Builds the HTTP request of a DIGA command for the ad-data server.
+public class DigaRequestFactory
+{
+	private readonly Telemetry owner;
+
+	public DigaRequestFactory(Telemetry owner)
+	{
+		this.owner = owner;
+	}
+
+	public WWW A(DigaCommand command, string session)
+	{
+		return new WWW(ConfigApp.Get<XmlAppSectionEditions>().AdServer, Encoding.UTF8.GetBytes(command.Request(session)));
+	}
+}
+
+// Sends one DIGA command and, when it ends, tells its owner and broadcasts the outcome event.
+public class DigaSender : IDigaTransport
+{
+	private const double POLL_SECONDS = 0.1;
+
+	private const int POLL_COUNT = 300;
+
+	private readonly DigaRequestFactory factory;
+
+	private readonly string session;
+
+	private DigaCommand command;
+
+	private WWW request;
+
+	public DigaSender(DigaRequestFactory factory, string session, int unused)
+	{
+		this.factory = factory;
+		this.session = session;
+	}
+
+	public void a()
+	{
+		request = null;
+	}
+
+	// Always called with false; there is nothing to switch.
+	public void A(bool value)
+	{
+	}
+
+	void IDigaTransport.A(DigaCommand command)
+	{
+		this.command = command;
+		WWW sent = request = factory.A(command, session);
+		Scheduler.Schedule(tick => Poll(sent, tick), POLL_SECONDS, POLL_SECONDS, POLL_COUNT);
+	}
+
+	DigaCommand IDigaTransport.d()
+	{
+		return command;
+	}
+
+	private void Poll(WWW sent, int tick)
+	{
+		if (request != sent)
+		{
+			return;
+		}
+		if (sent.isDone)
+		{
+			request = null;
+			command.Reply(sent.error == null ? sent.text : null, sent.error);
+			if (command.Owner != null)
+			{
+				command.Owner.HandleCommandResult(command);
+			}
+			ControlNode.a(command.E() ? (object)new DigaFailedEvent() : new DigaCompletedEvent(), true);
+		}
+		else if (tick == POLL_COUNT - 1)
+		{
+			request = null;
+			command.Reply(null, "timeout");
+			ControlNode.a(new DigaTimeoutEvent(), true);
+		}
+	}
+}
+}

@@ -1,0 +1,23 @@
+using System.Globalization;
+
+// Culture for dates: the edition's culture, else the UI language, else the invariant culture.
+public static class Bm
+{
+	public static CultureInfo A(string cultureName, string language)
+	{
+		foreach (string name in new string[] { cultureName, language })
+		{
+			if (!string.IsNullOrEmpty(name))
+			{
+				try
+				{
+					return CultureInfo.GetCultureInfo(name);
+				}
+				catch (CultureNotFoundException)
+				{
+				}
+			}
+		}
+		return CultureInfo.InvariantCulture;
+	}
+}

@@ -1,0 +1,20 @@
+namespace C
+{
+public class Ck
+{
+	public class FriendEntry
+	{
+		public string KW;
+
+		public string KX;
+
+		public int Kv;
+
+		public string KV;
+
+		public int KY;
+
+		public int Kx = -1;
+	}
+}
+}

@@ -1,0 +1,37 @@
+using Magic.Gui.Unity.Controls;
+
+namespace C
+{
+// Modal yes/no question; B() tells whether it was accepted.
+public class ConfirmDialogNode : State
+{
+	public Text Text;
+
+	public Button ButtonYes;
+
+	public Button ButtonNo;
+
+	private bool accepted;
+
+	public bool B()
+	{
+		return accepted;
+	}
+
+	public override void OnEnable2()
+	{
+		base.OnEnable2();
+		GS = true;
+		accepted = false;
+		a(Magic.Gui.Unity.Reader.GuiReader.A("StateConfirmDialog"));
+		ButtonYes.OnClick = b => Close(true);
+		ButtonNo.OnClick = b => Close(false);
+	}
+
+	private void Close(bool accept)
+	{
+		accepted = accept;
+		J();
+	}
+}
+}

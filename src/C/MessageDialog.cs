@@ -1,0 +1,20 @@
+using Magic.Gui.Unity.Controls;
+
+namespace C
+{
+// Modal message with an OK button that closes it.
+public class MessageDialog : State
+{
+	public Text Text;
+
+	public Button ButtonOk;
+
+	public override void OnEnable2()
+	{
+		base.OnEnable2();
+		GS = true;
+		a(Magic.Gui.Unity.Reader.GuiReader.A("StateMessageDialog"));
+		ButtonOk.OnClick = b => J();
+	}
+}
+}

@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using Magic.Gui.Unity.Controls;
+using UnityEngine;
+
+/// <summary>
+/// Per frame: timers, late enables, Escape/Return for the top-most open state; in OnGUI the
+/// layouts of the open states, parents first, then the deferred click fg.
+/// </summary>
+public class GameLoop : MonoBehaviour
+{
+	private static GameLoop instance;
+	public Action fg;
+	private int width;
+	private int height;
+
+	public static GameLoop Get()
+	{
+		return instance;
+	}
+
+	private void Awake()
+	{
+		instance = this;
+	}
+
+	private void Update()
+	{
+		Scheduler.Tick(Time.deltaTime);
+		List<State> open = State.Open();
+		foreach (State s in open)
+		{
+			s.Late();
+		}
+		bool escape = Input.GetKeyDown(KeyCode.Escape);
+		if (open.Count == 0 || !escape && !Input.GetKeyDown(KeyCode.Return))
+		{
+			return;
+		}
+		bool handled = false;
+		if (escape)
+		{
+			open[open.Count - 1].OnBackRequested(ref handled);
+		}
+		object evt = escape ? (object)new KeyDownEvent() : new MouseDownEvent();
+		for (int i = open.Count - 1; i >= 0 && !handled; i--)
+		{
+			Control root = open[i].F();
+			if (root != null && open[i].h())
+			{
+				if (root.n())
+				{
+					root.A();
+				}
+				root.Key(evt, ref handled);
+			}
+		}
+	}
+
+	private void OnGUI()
+	{
+		List<State> open = State.Open();
+		bool resized = width != Screen.width || height != Screen.height;
+		width = Screen.width;
+		height = Screen.height;
+		int modal = open.FindLastIndex(s => s.GS);
+		for (int i = 0; i < open.Count; i++)
+		{
+			Control root = open[i].F();
+			if (root == null || open[i].hidden || !open[i].h())
+			{
+				continue;
+			}
+			if (resized || root.n())
+			{
+				root.A();
+			}
+			State.blocked = i < modal;
+			root.Draw(true);
+			GUI.enabled = true;
+		}
+		State.blocked = false;
+		Action click = fg;
+		fg = null;
+		if (click != null)
+		{
+			click();
+		}
+	}
+}
+
+/// <summary>Timers run by the game loop. A() cancels every pending call.</summary>
+public static class Scheduler
+{
+	private class Job
+	{
+		public Action<int> Run;
+		public double Due;
+		public double Step;
+		public int Tick;
+		public int Count;
+	}
+
+	private static readonly List<Job> jobs = new List<Job>();
+	private static double now;
+
+	public static void A(Action action, double delay)
+	{
+		Schedule(i => action(), delay, 0.0, 1);
+	}
+
+	/// <summary>Calls action with ticks 0..count-1, the first after first seconds, then every interval.</summary>
+	public static void Schedule(Action<int> action, double first, double interval, int count)
+	{
+		jobs.Add(new Job { Run = action, Due = now + first, Step = interval, Count = count });
+	}
+
+	public static void A()
+	{
+		jobs.Clear();
+	}
+
+	internal static void Tick(double dt)
+	{
+		now += dt;
+		foreach (Job j in jobs.ToArray())
+		{
+			while (jobs.Contains(j) && j.Due <= now)
+			{
+				int tick = j.Tick++;
+				j.Due += j.Step;
+				if (j.Tick >= j.Count)
+				{
+					jobs.Remove(j);
+				}
+				j.Run(tick);
+			}
+		}
+	}
+}

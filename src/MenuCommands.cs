@@ -1,0 +1,60 @@
+// One competition rank of the player.
+public class CO
+{
+	public bool kE;
+
+	public int kf;
+
+	public int kF;
+}
+
+// Qualification request before a qualification race; LM is an optional server message.
+public class CU : CommandBase
+{
+	public string LM;
+
+	public CU(State owner) : base(owner, "startqualification")
+	{
+	}
+}
+
+// Tournament request before a tournament race.
+public class Cu : CommandBase
+{
+	public class CV
+	{
+		public int LO;
+
+		public string LP;
+
+		public int Lr;
+
+		public bool Lo;
+
+		public int Ls;
+
+		public int LS;
+	}
+
+	public CV Lm;
+
+	public Cu(State owner) : base(owner, "starttournament")
+	{
+	}
+}
+
+// Binds the current account to a social-network id.
+public class SocialLoginCommand : CommandBase
+{
+	public string SocialId;
+
+	public SocialLoginCommand(string socialId) : base(null, "sociallogin")
+	{
+		SocialId = socialId;
+	}
+
+	public string a()
+	{
+		return SocialId;
+	}
+}

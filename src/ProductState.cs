@@ -1,0 +1,18 @@
+// The product this build is; Dy.ProductIdentifier is its bundle id.
+public class ProductState : State
+{
+	public class Product
+	{
+		public string ProductIdentifier;
+	}
+
+	public Product Dy
+	{
+		get
+		{
+			Product product = new Product();
+			product.ProductIdentifier = ConfigApp.Get<XmlAppSectionEditions>().BundleId;
+			return product;
+		}
+	}
+}

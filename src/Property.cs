@@ -1,0 +1,6 @@
+// A profile property stored online as XML.
+public enum Property
+{
+	APPEARANCE,
+	CONTROLS
+}

@@ -1,0 +1,68 @@
+using System;
+using App.Ads;
+using App.Chat;
+using B;
+using UnityEngine;
+
+namespace c
+{
+/// <summary>
+/// The root state, created by the host. Awake sets the framework up and opens the modes: the
+/// connection, telemetry, the chat overlay, then the menu (or, with "-validate nickname password",
+/// the validation mode).
+/// </summary>
+public class GameBaseState : State
+{
+	public virtual void Awake()
+	{
+		Register(this);
+		if (GetComponent<GameLoop>() == null)
+		{
+			gameObject.AddComponent<GameLoop>();
+		}
+		E();
+		AddChild<ConnectionState>();
+		AddChild<Telemetry>();
+		AddChild<ModeGa>();
+		string[] args = Environment.GetCommandLineArgs();
+		int i = Array.IndexOf(args, "-validate");
+		if (i >= 0 && i + 2 < args.Length)
+		{
+			cQ validation = GetState<cQ>();
+			validation.Mt = args[i + 1];
+			validation.MT = args[i + 2];
+			AddChild(validation);
+		}
+		else
+		{
+			AddChild<ModeMenu>();
+		}
+	}
+
+	/// <summary>Reloads the strings for the configured language.</summary>
+	public void E()
+	{
+		Localizer.Load(GetState<UserConfigState>().B().Language);
+	}
+
+	public virtual void OnGameHidden()
+	{
+	}
+
+	public virtual void OnGameShown()
+	{
+	}
+
+	private void OnApplicationPause(bool paused)
+	{
+		if (paused)
+		{
+			OnGameHidden();
+		}
+		else
+		{
+			OnGameShown();
+		}
+	}
+}
+}

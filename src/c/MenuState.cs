@@ -1,0 +1,11 @@
+namespace c
+{
+/// <summary>Leaves the race mode for the menu mode.</summary>
+public class MenuState : State
+{
+	public void B()
+	{
+		State.GetState<RaceModeState>().ChangeState<ModeMenu>();
+	}
+}
+}

@@ -1,0 +1,169 @@
+using System;
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+
+namespace c
+{
+// Track selection page; the countdown hook runs every frame.
+public class MainMenuState : State
+{
+	public override void OnEnable2()
+	{
+		base.OnEnable2();
+		a(GuiReader.A("StateMenuTrackSelection"));
+	}
+
+	public override void Update()
+	{
+		base.Update();
+		UpdateCountdown();
+	}
+
+	public virtual void UpdateCountdown()
+	{
+	}
+}
+
+// A page with a Next button (disabled at first) that goes on to the track selection.
+public class SimpleMenuState : State
+{
+	public Button ButtonNext;
+
+	public override void OnEnable2()
+	{
+		base.OnEnable2();
+		a(GuiReader.A("StateGameMenuAccept"));
+		ButtonNext.a(false);
+		ButtonNext.OnClick = b => ChangeState<MainMenuState>();
+	}
+}
+
+// Ranking page; it lets the subclass fill the command dialog it runs on opening.
+public class RankingMenuState : State
+{
+	public override void OnEnable2()
+	{
+		base.OnEnable2();
+		a(GuiReader.A("StateGameMenuRanking"));
+	}
+
+	protected override void OnLateEnable()
+	{
+		base.OnLateEnable();
+		C.CommandDialog dialog = GetState<C.CommandDialog>();
+		PrepareRankingDialog(dialog);
+		if (dialog.Pending)
+		{
+			AddChild(dialog);
+		}
+	}
+
+	protected virtual void PrepareRankingDialog(C.CommandDialog aDialog)
+	{
+	}
+}
+
+public class PagedMenuState : State
+{
+	public override void OnEnable2()
+	{
+		base.OnEnable2();
+		a(GuiReader.A("StateGameMenuHelp"));
+	}
+}
+
+// Customize page: UpdatePanel runs every frame; leaving goes through RunAfterAppearanceSave.
+public class CustomizeMenuState : State
+{
+	public override void OnEnable2()
+	{
+		base.OnEnable2();
+		a(GuiReader.A("StateGameMenuCustomize"));
+	}
+
+	public override void Update()
+	{
+		base.Update();
+		UpdatePanel();
+	}
+
+	public virtual void UpdatePanel()
+	{
+	}
+
+	protected virtual void RunAfterAppearanceSave(Action aOnComplete)
+	{
+		aOnComplete();
+	}
+
+	internal void Continue(Action next)
+	{
+		RunAfterAppearanceSave(next);
+	}
+}
+
+// Options page; the user config is saved when it closes.
+public class OptionsBaseState : State
+{
+	public override void OnEnable2()
+	{
+		base.OnEnable2();
+		a(GuiReader.A("StateGameMenuOptions"));
+	}
+
+	public override void OnDisable2()
+	{
+		GetState<UserConfigState>().F();
+		base.OnDisable2();
+	}
+}
+
+// Login screen: login or registration by nickname and password; the subclass handles the
+// command dialog's result.
+public class ProfileState : State
+{
+	public Button ButtonLogin;
+
+	public Button ButtonRegister;
+
+	public Button ButtonBack;
+
+	public TextInput TextInputNickname;
+
+	public TextInput TextInputPassword;
+
+	public override void OnEnable2()
+	{
+		base.OnEnable2();
+		GS = true;
+		a(GuiReader.A("StateGameMenuLogin"));
+		ButtonBack.OnClick = b => J();
+		ButtonLogin.OnClick = b => Send(false);
+		ButtonRegister.OnClick = b => Send(true);
+	}
+
+	private void Send(bool register)
+	{
+		string nickname = TextInputNickname.c();
+		if (string.IsNullOrEmpty(nickname))
+		{
+			return;
+		}
+		string hash = global::B.DebugLog.B(TextInputPassword.c());
+		C.CommandDialog dialog = GetState<C.CommandDialog>();
+		if (register)
+		{
+			C.ScoreSubmission request = new C.ScoreSubmission();
+			request.kz = nickname;
+			request.kV = hash;
+			request.ku = GetState<C.AccountState>().Kf.Id;
+			request.ky = GetState<UserConfigState>().B().Language;
+			request.kw = global::B.DeviceInfo.b();
+			request.kx = global::B.DebugLog.C();
+			dialog.A(request);
+		}
+		dialog.A(nickname, hash);
+		AddChild(dialog);
+	}
+}
+}

@@ -1,0 +1,173 @@
+using System.Collections.Generic;
+using Magic.Game.Common.User;
+
+namespace c
+{
+/// <summary>
+/// The race mode: race type, track, weather, tournament and credit of the current race, the pause
+/// flag, and the hooks JumpRaceState fills (world callbacks, cameras, jumper, per-frame update).
+/// </summary>
+public class RaceModeState : State
+{
+	public int MN;
+	private RaceType raceType;
+	private string track;
+	private Weather weather;
+	private int tournament = -1;
+	private int credit;
+	private float creditFactor;
+	private bool paused;
+	private bool replaying;
+	private readonly Dictionary<string, InitWorldCallback> worldCallbacks = new Dictionary<string, InitWorldCallback>();
+
+	public new RaceType F()
+	{
+		return raceType;
+	}
+
+	public void A(RaceType type)
+	{
+		raceType = type;
+	}
+
+	public string G()
+	{
+		return track;
+	}
+
+	public void B(string name)
+	{
+		track = name;
+	}
+
+	public Weather g()
+	{
+		return weather;
+	}
+
+	public void A(Weather w)
+	{
+		weather = w;
+	}
+
+	public int f()
+	{
+		return tournament;
+	}
+
+	public void a(int id)
+	{
+		tournament = id;
+	}
+
+	public static JumpRoundBase.DataType a(RaceType type)
+	{
+		return type == RaceType.TRAINING ? JumpRoundBase.DataType.TRAINING : type == RaceType.QUALIFYING ? JumpRoundBase.DataType.QUALIFYING : JumpRoundBase.DataType.TOURNAMENT;
+	}
+
+	public int B()
+	{
+		return credit;
+	}
+
+	public void A(int value)
+	{
+		credit = value;
+	}
+
+	public void A(float factor)
+	{
+		creditFactor = factor;
+	}
+
+	public void A(string name, InitWorldCallback callback)
+	{
+		worldCallbacks[name] = callback;
+	}
+
+	/// <summary>Game paused.</summary>
+	public new bool h()
+	{
+		return paused;
+	}
+
+	public void SetGamePaused(bool value)
+	{
+		paused = value;
+	}
+
+	public bool IsReplaying()
+	{
+		return replaying;
+	}
+
+	/// <summary>Offline: no login, so no server races.</summary>
+	public new bool I()
+	{
+		return State.GetState<C.ProfileState>().B().IsDefaultProfile;
+	}
+
+	protected void B(bool replay)
+	{
+		replaying = replay;
+	}
+
+	public virtual void PrepareJumper(bool replay)
+	{
+		B(replay);
+	}
+
+	public virtual void InitSession()
+	{
+	}
+
+	public virtual void ApplyCredit(int value, float factor)
+	{
+		credit = value;
+		creditFactor = factor;
+	}
+
+	public virtual void UpdateJumpers()
+	{
+	}
+
+	protected virtual void SetupCameras()
+	{
+	}
+
+	protected virtual void OnStateEntered(string id)
+	{
+	}
+
+	public override void OnEnable2()
+	{
+		paused = false;
+		base.OnEnable2();
+	}
+
+	/// <summary>Runs once the race scenes have loaded: world callbacks, scene roots, cameras.</summary>
+	protected override void OnLateEnable()
+	{
+		base.OnLateEnable();
+		foreach (InitWorldCallback callback in new List<InitWorldCallback>(worldCallbacks.Values))
+		{
+			callback();
+		}
+		OnStateEntered(G());
+		SetupCameras();
+	}
+
+	public override void OnDisable2()
+	{
+		worldCallbacks.Clear();
+		paused = false;
+		base.OnDisable2();
+	}
+
+	public override void Update()
+	{
+		base.Update();
+		UpdateJumpers();
+	}
+}
+}

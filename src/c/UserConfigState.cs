@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using System.Xml.Serialization;
+using Magic.Game.Common.User;
+
+namespace c
+{
+// Loads the user config from Application.persistentDataPath on first use; F() saves it.
+public class UserConfigState : State
+{
+	private XmlGameUserConfig config;
+
+	private static string FilePath
+	{
+		get
+		{
+			return Path.Combine(UnityEngine.Application.persistentDataPath, "UserConfig.xml");
+		}
+	}
+
+	public XmlUserConfig B()
+	{
+		if (config == null)
+		{
+			try
+			{
+				using (StreamReader reader = new StreamReader(FilePath))
+				{
+					config = (XmlGameUserConfig)new XmlSerializer(typeof(XmlGameUserConfig)).Deserialize(reader);
+				}
+			}
+			catch (Exception)
+			{
+				config = new XmlGameUserConfig();
+			}
+		}
+		return config;
+	}
+
+	public void F()
+	{
+		XmlGameUserConfig current = (XmlGameUserConfig)B();
+		try
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+			using (StreamWriter writer = new StreamWriter(FilePath))
+			{
+				new XmlSerializer(typeof(XmlGameUserConfig)).Serialize(writer, current);
+			}
+		}
+		catch (IOException e)
+		{
+			global::B.DebugLog.A("user config not saved: " + e.Message);
+		}
+	}
+}
+}

@@ -30,7 +30,7 @@ public class cQ : State
 	public int Mw;
 	public cq MZ;
 	private int trackId;
-	private bool finished;
+	private bool running;
 
 	public int e()
 	{
@@ -72,13 +72,14 @@ public class cQ : State
 		MZ = cq.mB;
 		MX = null;
 		Mw = 0;
-		finished = false;
+		running = false;
 		base.OnEnable2();
 	}
 
 	protected override void OnLateEnable()
 	{
 		base.OnLateEnable();
+		running = true;
 		OnLogin();
 	}
 
@@ -94,14 +95,14 @@ public class cQ : State
 		if (dialog.e())
 		{
 			DebugLog.a("validation stopped, server request failed");
-			finished = true;
+			running = false;
 		}
 		else if (list != null)
 		{
 			MX = list;
 			Mw = 0;
-			finished = list.kN.Count == 0;
-			if (finished)
+			running = list.kN.Count > 0;
+			if (!running)
 			{
 				DebugLog.a("validation finished");
 			}
@@ -111,7 +112,7 @@ public class cQ : State
 	public override void Update()
 	{
 		base.Update();
-		if (State.GetState<CommandDialog>().h() || finished)
+		if (!running || State.GetState<CommandDialog>().h())
 		{
 			return;
 		}

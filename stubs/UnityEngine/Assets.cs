@@ -88,7 +88,11 @@ public class Texture2D : Texture
 	{
 		this.width = width;
 		this.height = height;
-		pixels = new Color[width * height];
+	}
+
+	private Color[] Pixels
+	{
+		get { return pixels ?? (pixels = new Color[width * height]); }
 	}
 
 	internal static Texture2D Placeholder(string name, byte[] file)
@@ -99,35 +103,30 @@ public class Texture2D : Texture
 			w = file[16] << 24 | file[17] << 16 | file[18] << 8 | file[19];
 			h = file[20] << 24 | file[21] << 16 | file[22] << 8 | file[23];
 		}
-		return new Texture2D(Math.Min(w, 4096), Math.Min(h, 4096)) { name = name };
+		return new Texture2D(w, h) { name = name };
 	}
 
 	internal override void Cloned()
 	{
-		pixels = (Color[])pixels.Clone();
-	}
-
-	public Color GetPixel(int x, int y)
-	{
-		return pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
+		pixels = (Color[])pixels?.Clone();
 	}
 
 	public void SetPixel(int x, int y, Color color)
 	{
 		if (x >= 0 && y >= 0 && x < width && y < height)
 		{
-			pixels[y * width + x] = color;
+			Pixels[y * width + x] = color;
 		}
 	}
 
 	public Color[] GetPixels()
 	{
-		return (Color[])pixels.Clone();
+		return (Color[])Pixels.Clone();
 	}
 
 	public void SetPixels(Color[] colors)
 	{
-		Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
+		Array.Copy(colors, Pixels, Math.Min(colors.Length, Pixels.Length));
 	}
 
 	public void Apply()

@@ -77,6 +77,26 @@ public static class Engine
 		typed = "";
 	}
 
+	public static void Reset()
+	{
+		foreach (GameObject g in objects.ToArray())
+		{
+			if (g.transform.parent == null)
+			{
+				Object.DestroyImmediate(g);
+			}
+		}
+		pendingDestroy.Clear();
+		held.Clear();
+		Array.Clear(mouseHeld);
+		Time.time = Time.deltaTime = 0f;
+		Time.frameCount = 0;
+		Time.timeScale = 1f;
+		Drawn.Clear();
+		Errors.Clear();
+		OpenedUrls.Clear();
+	}
+
 	public static void Broadcast(string message, object arg = null)
 	{
 		foreach (MonoBehaviour b in Live())

@@ -210,12 +210,11 @@ public sealed class GameObject : Object
 
 	public static GameObject Find(string name)
 	{
-		int slash = name.IndexOf('/', 1);
-		if (slash > 0)
+		string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
+		if (parts.Length == 2 || name.StartsWith("/"))
 		{
-			string root = name.TrimStart('/').Split('/')[0];
-			GameObject r = Engine.objects.Find(g => g.transform.parent == null && g.name == root && g.activeInHierarchy);
-			Transform t = r?.transform.Find(name.Substring(slash + 1));
+			GameObject r = Engine.objects.Find(g => g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy);
+			Transform t = r == null || parts.Length == 1 ? r?.transform : r.transform.Find(parts[1]);
 			return t != null && t.gameObject.activeInHierarchy ? t.gameObject : null;
 		}
 		return Engine.objects.Find(g => g.name == name && g.activeInHierarchy);

@@ -46,7 +46,7 @@ public static class GUI
 
 	private static string Text(GUIContent c)
 	{
-		return c == null ? "" : string.IsNullOrEmpty(c.text) && c.image != null ? c.image.name : c.text;
+		return c == null ? "" : c.text;
 	}
 
 	public static void Label(Rect position, string text, GUIStyle style = null)
@@ -303,7 +303,6 @@ public sealed class GUISkin
 public class GUIContent
 {
 	public string text { get; set; }
-	public Texture image { get; set; }
 	public string tooltip { get; set; }
 
 	public GUIContent(string text)
@@ -315,12 +314,6 @@ public class GUIContent
 	{
 		this.text = text;
 		this.tooltip = tooltip;
-	}
-
-	public GUIContent(string text, Texture image)
-	{
-		this.text = text;
-		this.image = image;
 	}
 }
 

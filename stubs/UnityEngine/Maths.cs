@@ -434,10 +434,5 @@ public static class Mathf
 	{
 		return a > b ? a : b;
 	}
-
-	public static float Lerp(float a, float b, float t)
-	{
-		return a + (b - a) * Clamp01(t);
-	}
 }
 }

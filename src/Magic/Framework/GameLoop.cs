@@ -5,7 +5,8 @@ using UnityEngine;
 
 /// <summary>
 /// Per frame: timers, late enables, Escape/Return for the top-most open state; in OnGUI the
-/// layouts of the open states, parents first, then the deferred click fg.
+/// layouts of the open states, drawn parents first (input events go to the top-most first), then
+/// the deferred click fg.
 /// </summary>
 public class GameLoop : MonoBehaviour
 {
@@ -64,8 +65,11 @@ public class GameLoop : MonoBehaviour
 		width = Screen.width;
 		height = Screen.height;
 		int modal = open.FindLastIndex(s => s.GS);
-		for (int i = 0; i < open.Count; i++)
+		Event e = Event.current;
+		bool input = e != null && e.type != EventType.Repaint && e.type != EventType.Layout;
+		for (int k = 0; k < open.Count; k++)
 		{
+			int i = input ? open.Count - 1 - k : k;
 			Control root = open[i].F();
 			if (root == null || open[i].hidden || !open[i].h())
 			{

@@ -39,10 +39,7 @@ public class State : ControlNode
 		}
 		if (types == null)
 		{
-			types = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a =>
-			{
-				try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null).ToArray(); }
-			}).Where(x => x.IsSubclassOf(typeof(State)) && !x.IsAbstract).OrderBy(x => x.FullName, StringComparer.Ordinal).ToArray();
+			types = AppDomain.CurrentDomain.GetAssemblies().SelectMany(Types).Where(x => x.IsSubclassOf(typeof(State)) && !x.IsAbstract).OrderBy(x => x.FullName, StringComparer.Ordinal).ToArray();
 		}
 		Type impl = types.Where(t.IsAssignableFrom).OrderByDescending(Depth).FirstOrDefault() ?? t;
 		if (!states.TryGetValue(impl, out s) || !s)
@@ -57,6 +54,18 @@ public class State : ControlNode
 		}
 		states[t] = s;
 		return s;
+	}
+
+	private static Type[] Types(Assembly assembly)
+	{
+		try
+		{
+			return assembly.GetTypes();
+		}
+		catch (ReflectionTypeLoadException e)
+		{
+			return e.Types.Where(x => x != null).ToArray();
+		}
 	}
 
 	private static int Depth(Type t)

@@ -19,7 +19,9 @@ public class TutorialStartState : TutorialStepState
 		base.OnLateEnable();
 		started = false;
 		RaceSession.ConfigureMode(true);
-		((XmlGameUserConfig)State.GetState<UserConfigState>().B()).FirstTimePlaying = false;
+		UserConfigState configs = State.GetState<UserConfigState>();
+		((XmlGameUserConfig)configs.B()).FirstTimePlaying = false;
+		configs.F();
 		StepCompleted = true;
 	}
 

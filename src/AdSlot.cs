@@ -88,6 +88,14 @@ public class AdSlot : SlotBehaviour
 		};
 		mDebugLineMaterial.shader.hideFlags = HideFlags.HideAndDontSave;
 		mTransform = transform;
+		if (AdRects.Count == 0)
+		{
+			CreateInstances();
+		}
+		for (int i = 0; i + 3 < AdRects.Count; i += 4)
+		{
+			mAdInstances.Add(new AdInstance(AdRects.GetRange(i, 4)));
+		}
 	}
 
 	public void SetInstanceLevel(int level)

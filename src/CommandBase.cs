@@ -18,6 +18,8 @@ public abstract class CommandBase
 
 	internal bool Error;
 
+	internal string Message;
+
 	protected CommandBase(State owner, string name)
 	{
 		Owner = owner;
@@ -65,6 +67,7 @@ public abstract class CommandBase
 			string status = (string)root.Attribute("status");
 			Failed = status != "ok";
 			Error = status != "ok" && status != "refused";
+			Message = (string)root.Element("Message");
 			foreach (XElement element in root.Elements())
 			{
 				FieldInfo field = GetType().GetField(element.Name.LocalName, BindingFlags.Public | BindingFlags.Instance);

@@ -24,6 +24,8 @@ public class XmlGameUserConfig : Magic.Game.Common.User.XmlUserConfig
 	public bool BeginnerControls;
 
 	public bool FirstTimePlaying = true;
+
+	public List<App.Ads.DigaLiveData> Diga = new List<App.Ads.DigaLiveData>();
 }
 
 public class SoundGroupPair

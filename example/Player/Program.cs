@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using UnityEngine;
 
 namespace Player
@@ -7,9 +8,12 @@ namespace Player
 /// <summary>
 /// Does Unity's part for the game: creates the root object, runs frames and feeds the input read from
 /// stdin, one command a line:
-///   click X Y | keydown KEY | keyup KEY | key KEY | axis NAME VALUE | mouse X Y | type TEXT | wait N | print | quit
-/// X and Y are GUI pixels from the top left; KEY is a UnityEngine.KeyCode name. Each command but wait runs
-/// one frame; print shows what the GUI drew in the last frame.
+///   click X Y | keydown KEY | keyup KEY | key KEY | axis NAME VALUE | mouse X Y | type TEXT | focus 0|1 | wait N | print | quit
+/// X and Y are GUI pixels from the top left; KEY is a UnityEngine.KeyCode name. wait runs N frames at 60 a
+/// second of real time (server replies arrive meanwhile); every other command runs
+/// one frame; print shows what the GUI drew in the last frame. The user data (settings, accepted licence)
+/// lives in the folder given by SKIJUMPING_DATA, else ./PlayerData; the server stand-ins listen on the
+/// loopback ports of the shipped config.
 /// </summary>
 public static class Program
 {
@@ -18,6 +22,12 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		Engine.PersistentDataPath = Path.GetFullPath(Environment.GetEnvironmentVariable("SKIJUMPING_DATA") ?? "PlayerData");
+		XmlAppSectionEditions config = ConfigApp.Get<XmlAppSectionEditions>();
+		// A second Player (such as one started with -validate) uses the stand-ins of the one already running.
+		using Servers.GameServer gameServer = PortFree(new Uri(config.GameServer).Port) ? new Servers.GameServer(new Uri(config.GameServer).Port) : null;
+		using Servers.ChatServer chatServer = gameServer == null ? null : new Servers.ChatServer(gameServer, int.Parse(config.ChatServer.Substring(config.ChatServer.LastIndexOf(':') + 1)));
+		Scenes.Install();
 		new GameObject("Game", typeof(SkiJumping.FacebookStartup));
 		Engine.Frame(FrameTime);
 		string line;
@@ -42,6 +52,7 @@ public static class Program
 				case "wait":
 					for (int i = int.Parse(arg[0]); i > 0; i--)
 					{
+						System.Threading.Thread.Sleep((int)(FrameTime * 1000));
 						Engine.Frame(FrameTime);
 					}
 					continue;
@@ -65,6 +76,9 @@ public static class Program
 				case "axis":
 					Engine.SetAxis(arg[0], float.Parse(arg[1]));
 					break;
+				case "focus":
+					Engine.Broadcast("OnApplicationFocus", arg[0] == "1");
+					break;
 				case "type":
 					Engine.TypeText(rest);
 					break;
@@ -75,6 +89,21 @@ public static class Program
 			Engine.Frame(FrameTime);
 		}
 		return 0;
+	}
+
+	private static bool PortFree(int port)
+	{
+		try
+		{
+			System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port);
+			probe.Start();
+			probe.Stop();
+			return true;
+		}
+		catch (System.Net.Sockets.SocketException)
+		{
+			return false;
+		}
 	}
 }
 }

@@ -172,7 +172,8 @@ public class CommandDialog : State
 		}
 		if (e() && !LZ && ButtonOk != null && Text != null)
 		{
-			Text.A(global::B.Localizer.a("StateCommandDialog.Error"));
+			CommandBase failed = run.Find(c => c.E() && c.Message != null);
+			Text.A(failed != null ? failed.Message : global::B.Localizer.a("StateCommandDialog.Error"));
 			ButtonOk.OQ = true;
 			return;
 		}

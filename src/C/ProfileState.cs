@@ -35,8 +35,17 @@ public class ProfileState : State
 	{
 		if (profile.Player.Nickname != nickname)
 		{
+			XmlProfile previous = profile;
 			profile = new XmlProfile();
 			profile.Player.Nickname = nickname;
+			// A first login keeps the guest's dress until the server's copy arrives.
+			if (previous.IsDefaultProfile)
+			{
+				foreach (System.Collections.Generic.KeyValuePair<string, string> entry in previous.Settings)
+				{
+					profile.Settings[entry.Key] = entry.Value;
+				}
+			}
 			ControlNode.a(new ProfileChangedEvent(), true);
 		}
 		return profile;

@@ -23,7 +23,7 @@ public class cQ : State
 	public string Mu;
 	public int MU = -1;
 	public Weather MV;
-	public bool Mv;
+	public bool Mv = true;
 	public bool MW;
 	public int MY;
 	public CP MX;

@@ -216,6 +216,7 @@ namespace SkiJumping
             // The ad cache is cleared together with the scene objects, so a later SetAdVisible
             // looks the objects up again instead of using destroyed ones.
             this.ads.Clear();
+            State.GetState<App.Ads.Telemetry>().SendDigaData();
             Object.Destroy(GameObject.Find("Track"));
             Object.Destroy(GameObject.Find("TrackShared"));
             Object.Destroy(GameObject.Find("Hud"));
@@ -265,6 +266,7 @@ namespace SkiJumping
             SetAdVisible("AdTop", false);
             SetAdVisible("AdBottom", false);
             SetAdVisible("AdResult", false);
+            State.GetState<App.Ads.Telemetry>().SetAdTextures();
         }
 
         protected override void SetupCameras()

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace b
 {
-// Volume per sound group (1 = on, 0 = off).
+// Volume per sound group (1 = on, 0 = off); a group not set yet has its stored volume.
 public class SoundCatalog : State
 {
 	public enum SoundGroup
@@ -16,6 +16,17 @@ public class SoundCatalog : State
 	public void A(SoundGroup group, float volume)
 	{
 		volumes[group] = volume;
+	}
+
+	public float a(SoundGroup group)
+	{
+		float volume;
+		if (volumes.TryGetValue(group, out volume))
+		{
+			return volume;
+		}
+		SoundGroupPair stored = ((XmlGameUserConfig)GetState<c.UserConfigState>().B()).SoundVolumes.Find(p => p.Id == group.ToString());
+		return stored != null ? stored.Value : 1f;
 	}
 }
 }

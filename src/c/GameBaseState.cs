@@ -43,6 +43,25 @@ public class GameBaseState : State
 	public void E()
 	{
 		Localizer.Load(GetState<UserConfigState>().B().Language);
+		foreach (State open in Open())
+		{
+			Relabel(open.F());
+		}
+	}
+
+	// Texts that come straight from the string table follow the language; texts set by code stay.
+	private static void Relabel(Magic.Gui.Unity.Controls.Control control)
+	{
+		Magic.Gui.Unity.Controls.TextControl text = control as Magic.Gui.Unity.Controls.TextControl;
+		string value = text != null ? Localizer.a(text.E(), null) : null;
+		if (value != null)
+		{
+			text.A(value);
+		}
+		foreach (Magic.Gui.Unity.Controls.Control child in control != null ? control.D() : new Magic.Gui.Unity.Controls.Control[0])
+		{
+			Relabel(child);
+		}
 	}
 
 	public virtual void OnGameHidden()
@@ -51,6 +70,11 @@ public class GameBaseState : State
 
 	public virtual void OnGameShown()
 	{
+	}
+
+	private void OnApplicationFocus(bool focused)
+	{
+		OnApplicationPause(!focused);
 	}
 
 	private void OnApplicationPause(bool paused)

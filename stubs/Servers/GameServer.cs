@@ -33,6 +33,9 @@ public sealed class Account
 	public string Edition;
 	public string Language;
 	public readonly Dictionary<string, string> Properties = new Dictionary<string, string>();
+	/// <summary>Best score per competition id (distance ×1000 in a qualifier, points ×1000 in a tournament).</summary>
+	public readonly Dictionary<int, int> Results = new Dictionary<int, int>();
+	public readonly HashSet<int> Entries = new HashSet<int>();
 }
 
 /// <summary>One request: its fields, the caller's account (by session) and the reply being built.</summary>
@@ -95,6 +98,7 @@ public partial class GameServer : IDisposable
 				handlers[command.Name] = method;
 			}
 		}
+		DefaultCalendar();
 		listener.Prefixes.Add(Url);
 		listener.Start();
 		new Thread(Serve) { IsBackground = true }.Start();
@@ -146,11 +150,24 @@ public partial class GameServer : IDisposable
 			{
 				return;
 			}
+			ThreadPool.QueueUserWorkItem(_ => Answer(context));
+		}
+	}
+
+	private void Answer(HttpListenerContext context)
+	{
+		try
+		{
 			string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
 			byte[] answer = Encoding.UTF8.GetBytes(Handle(body));
+			context.Response.KeepAlive = false;
 			context.Response.ContentType = "text/xml";
 			context.Response.OutputStream.Write(answer, 0, answer.Length);
 			context.Response.Close();
+		}
+		catch (Exception)
+		{
+			// The client went away.
 		}
 	}
 

@@ -19,6 +19,7 @@ public static class Engine
 	internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 	internal static readonly List<Event> guiEvents = new List<Event>();
 	internal static string typed = "";
+	private static bool tapped;
 
 	public static int ScreenWidth = 1024;
 	public static int ScreenHeight = 768;
@@ -28,6 +29,8 @@ public static class Engine
 	public static Vector3 MousePosition;
 	public static readonly List<Touch> Touches = new List<Touch>();
 	public static readonly List<string> OpenedUrls = new List<string>();
+	/// <summary>Methods called on Android Java objects, in order.</summary>
+	public static readonly List<string> AndroidCalls = new List<string>();
 	public static readonly List<Exception> Errors = new List<Exception>();
 	public static readonly List<GuiEntry> Drawn = new List<GuiEntry>();
 	public static Action<string, bool> SceneLoader;
@@ -69,6 +72,8 @@ public static class Engine
 		Flush();
 		down.Clear();
 		up.Clear();
+		mouseHeld[0] &= !tapped;
+		tapped = false;
 		Array.Clear(mouseDown);
 		Array.Clear(mouseUp);
 		axes.Clear();
@@ -95,6 +100,18 @@ public static class Engine
 		Drawn.Clear();
 		Errors.Clear();
 		OpenedUrls.Clear();
+		AndroidCalls.Clear();
+	}
+
+	/// <summary>Takes an object tree out of the scene: a prefab that Instantiate copies.</summary>
+	public static GameObject Asset(GameObject root)
+	{
+		foreach (Transform t in root.GetComponentsInChildren<Transform>())
+		{
+			objects.Remove(t.gameObject);
+			behaviours.RemoveAll(b => b.gameObject == t.gameObject);
+		}
+		return root;
 	}
 
 	public static void Broadcast(string message, object arg = null)
@@ -252,11 +269,13 @@ public static class Engine
 		guiEvents.Add(new Event { type = pressed ? EventType.MouseDown : EventType.MouseUp, button = button, mousePosition = GuiMouse });
 	}
 
+	/// <summary>Press and release at x, y; the button counts as held through this one frame.</summary>
 	public static void Click(float x, float y)
 	{
 		MoveMouse(x, y);
 		MouseButton(0, true);
 		MouseButton(0, false);
+		mouseHeld[0] = tapped = true;
 	}
 
 	public static void SetAxis(string name, float value)

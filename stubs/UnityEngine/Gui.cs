@@ -84,7 +84,7 @@ public static class GUI
 	public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style = null)
 	{
 		Draw("Button", position, Text(content));
-		return Hit(position, EventType.MouseDown) || Input.GetMouseButton(0) && Hit(position, EventType.Repaint);
+		return Hit(position, EventType.MouseDown) || Input.GetMouseButton(0) && !Input.GetMouseButtonDown(0) && Hit(position, EventType.Repaint);
 	}
 
 	public static bool Toggle(Rect position, bool value, string text, GUIStyle style = null)

@@ -129,6 +129,7 @@ public class AndroidJavaObject : IDisposable
 {
 	public void Call(string methodName, params object[] args)
 	{
+		Engine.AndroidCalls.Add(methodName);
 	}
 
 	public T Call<T>(string methodName, params object[] args)
@@ -147,9 +148,10 @@ public class AndroidJavaClass : AndroidJavaObject
 	{
 	}
 
+	/// <summary>A blank Java object (whose calls do nothing) for object fields, else the default.</summary>
 	public T GetStatic<T>(string fieldName)
 	{
-		return default(T);
+		return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject() : default(T);
 	}
 }
 

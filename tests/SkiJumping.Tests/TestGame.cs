@@ -10,13 +10,14 @@ using Xunit;
 namespace SkiJumping.Tests
 {
 /// <summary>
-/// Starts the game as the Player does (root object with FacebookStartup, game server stand-in on loopback,
-/// a fresh data folder), runs frames and sends input.
+/// Starts the game as the Player does (root object with FacebookStartup, the Player's scene placeholders, game
+/// server stand-in on loopback, a fresh data folder), runs frames and sends input.
 /// </summary>
 public sealed class TestGame : IDisposable
 {
 	public readonly GameServer Server;
 	public readonly string DataPath;
+	public readonly FacebookStartup Root;
 
 	public TestGame(string dataPath = null, GameServer server = null)
 	{
@@ -27,7 +28,8 @@ public sealed class TestGame : IDisposable
 		XmlAppSectionEditions editions = ConfigApp.Get<XmlAppSectionEditions>();
 		editions.GameServer = Server.Url;
 		editions.AdServer = Server.Url;
-		new GameObject("Game", typeof(FacebookStartup));
+		global::Player.Scenes.Install();
+		Root = new GameObject("Game", typeof(FacebookStartup)).GetComponent<FacebookStartup>();
 		Frames(2);
 	}
 

@@ -10,7 +10,8 @@ public interface IDigaTransport
 	DigaCommand d();
 }
 
-// Builds the HTTP request of a DIGA command for the ad-data server.
+// Builds the HTTP request of a DIGA command for the ad-data server (the game server); without a
+// login the command goes without a session.
 public class DigaRequestFactory
 {
 	private readonly Telemetry owner;
@@ -22,7 +23,7 @@ public class DigaRequestFactory
 
 	public WWW A(DigaCommand command, string session)
 	{
-		return new WWW(ConfigApp.Get<XmlAppSectionEditions>().AdServer, Encoding.UTF8.GetBytes(command.Request(session)));
+		return new WWW(ConfigApp.Get<XmlAppSectionEditions>().AdServer, Encoding.UTF8.GetBytes(command.Request(string.IsNullOrEmpty(session) ? null : session)));
 	}
 }
 
@@ -61,7 +62,8 @@ public class DigaSender : IDigaTransport
 	{
 		this.command = command;
 		WWW sent = request = factory.A(command, session);
-		Scheduler.Schedule(tick => Poll(sent, tick), POLL_SECONDS, POLL_SECONDS, POLL_COUNT);
+		bool over = false;
+		Scheduler.Schedule(tick => over = over || Poll(sent, tick), POLL_SECONDS, POLL_SECONDS, POLL_COUNT);
 	}
 
 	DigaCommand IDigaTransport.d()
@@ -69,28 +71,30 @@ public class DigaSender : IDigaTransport
 		return command;
 	}
 
-	private void Poll(WWW sent, int tick)
+	// True once the send has ended: answered, timed out, or stopped by a() (cancelled unless a new
+	// send replaced it).
+	private bool Poll(WWW sent, int tick)
 	{
 		if (request != sent)
 		{
-			return;
-		}
-		if (sent.isDone)
-		{
-			request = null;
-			command.Reply(sent.error == null ? sent.text : null, sent.error);
-			if (command.Owner != null)
+			if (request == null)
 			{
-				command.Owner.HandleCommandResult(command);
+				ControlNode.a(new DigaCancelledEvent(), true);
 			}
-			ControlNode.a(command.E() ? (object)new DigaFailedEvent() : new DigaCompletedEvent(), true);
+			return true;
 		}
-		else if (tick == POLL_COUNT - 1)
+		if (!sent.isDone && tick < POLL_COUNT - 1)
 		{
-			request = null;
-			command.Reply(null, "timeout");
-			ControlNode.a(new DigaTimeoutEvent(), true);
+			return false;
 		}
+		request = null;
+		command.Reply(sent.isDone && sent.error == null ? sent.text : null, sent.isDone ? sent.error : "timeout");
+		if (command.Owner != null)
+		{
+			command.Owner.HandleCommandResult(command);
+		}
+		ControlNode.a(!sent.isDone ? new DigaTimeoutEvent() : command.E() ? (object)new DigaFailedEvent() : new DigaCompletedEvent(), true);
+		return true;
 	}
 }
 }

@@ -1,32 +1,34 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Xml.Serialization;
-using UnityEngine;
+using c;
 using Magic.Game.Common.User;
 
 namespace App.Ads
 {
-// Exposure data kept per profile key until it has been sent; b() writes it to a file per key.
+// The exposure and jump data of the current profile key until it has been sent; it lives in the
+// user config, which b() updates and UserConfigState.F() writes.
 public class DigaStore
 {
-	private static readonly Dictionary<string, DigaLiveData> stores = new Dictionary<string, DigaLiveData>();
-
 	private string key = string.Empty;
 
 	private bool userProfile;
 
 	private DigaLiveData data = new DigaLiveData();
 
+	private static List<DigaLiveData> Stored
+	{
+		get
+		{
+			return ((XmlGameUserConfig)State.GetState<UserConfigState>().B()).Diga;
+		}
+	}
+
 	public void A(string key, bool isUserProfile)
 	{
+		b();
 		this.key = key ?? string.Empty;
 		userProfile = isUserProfile;
-		if (!stores.TryGetValue(this.key, out data))
-		{
-			data = Load(FilePath());
-			stores.Add(this.key, data);
-		}
+		data = Stored.Find(d => d.Key == this.key) ?? new DigaLiveData { Key = this.key };
 	}
 
 	public void A()
@@ -40,52 +42,29 @@ public class DigaStore
 		return data;
 	}
 
+	// Keeps the data in the user config while it holds anything.
 	public void b()
 	{
-		try
+		bool empty = data.Ads.Count == 0 && data.Jumps.Count == 0;
+		if (empty)
 		{
-			using (StreamWriter writer = new StreamWriter(FilePath()))
-			{
-				new XmlSerializer(typeof(DigaLiveData)).Serialize(writer, data);
-			}
+			Stored.Remove(data);
 		}
-		catch (Exception e)
+		else if (!Stored.Contains(data))
 		{
-			B.DebugLog.a(LogCat.DIGA, "saving DIGA data failed: " + e.Message);
+			Stored.Add(data);
 		}
 	}
 
-	private string FilePath()
-	{
-		string name = key;
-		foreach (char c in System.IO.Path.GetInvalidFileNameChars())
-		{
-			name = name.Replace(c, '_');
-		}
-		return System.IO.Path.Combine(Application.persistentDataPath, "Diga_" + name + ".xml");
-	}
-
-	private static DigaLiveData Load(string path)
-	{
-		try
-		{
-			if (File.Exists(path))
-			{
-				using (StreamReader reader = new StreamReader(path))
-				{
-					return (DigaLiveData)new XmlSerializer(typeof(DigaLiveData)).Deserialize(reader);
-				}
-			}
-		}
-		catch (Exception e)
-		{
-			B.DebugLog.a(LogCat.DIGA, "loading DIGA data failed: " + e.Message);
-		}
-		return new DigaLiveData();
-	}
-
+	// Takes in what the owner's slots have seen since the last time, then builds the upload; null
+	// when there is nothing to send.
 	public DigaCommand A(Telemetry owner)
 	{
+		foreach (AdSlot slot in owner.AdSlots)
+		{
+			data.A(slot);
+		}
+		owner.ClearLiveData();
 		if (data.Ads.Count == 0 && data.Jumps.Count == 0)
 		{
 			return null;
@@ -101,14 +80,22 @@ public class DigaStore
 
 public class DigaLiveData
 {
+	[XmlAttribute]
+	public string Key;
+
 	public List<DigaAdRecord> Ads { get; } = new List<DigaAdRecord>();
 
 	public List<DigaJump> Jumps { get; } = new List<DigaJump>();
 
+	// Adds what the slot's instances have seen (AdSlot.BuildAd) to the slot's record.
 	public void A(AdSlot slot)
 	{
+		if (slot.AdGroup == null)
+		{
+			return;
+		}
 		AdData ad = slot.BuildAd();
-		if (slot.AdGroup == null || ad.IsEmpty())
+		if (ad.IsEmpty())
 		{
 			return;
 		}
@@ -125,21 +112,20 @@ public class DigaLiveData
 		}
 	}
 
-	public void A(int revisionId, int trackId, int eventTypeId, RaceType raceType, int trackProbePoints, int finalScore, int jumps, int normalJumps, int value9, int value10, int finalTrackDistance, int assistedJumps)
+	// One live jump; the two unnamed values are always 0.
+	public void A(int trackId, int tournamentId, int weather, RaceType raceType, int timeMs, int score, int jumps, int normalJumps, int unused9, int unused10, int distance, int assistedJumps)
 	{
 		Jumps.Add(new DigaJump
 		{
-			RevisionId = revisionId,
-			TrackId = trackId,
-			EventTypeId = eventTypeId,
+			Track = trackId,
+			Tournament = tournamentId,
+			Weather = weather,
 			RaceType = raceType,
-			TrackProbePoints = trackProbePoints,
-			FinalScore = finalScore,
+			Time = timeMs,
+			Score = score,
 			Jumps = jumps,
 			NormalJumps = normalJumps,
-			Value9 = value9,
-			Value10 = value10,
-			FinalTrackDistance = finalTrackDistance,
+			Distance = distance,
 			AssistedJumps = assistedJumps
 		});
 	}
@@ -158,27 +144,23 @@ public class DigaAdRecord
 
 public class DigaJump
 {
-	public int RevisionId;
+	public int Track;
 
-	public int TrackId;
+	public int Tournament;
 
-	public int EventTypeId;
+	public int Weather;
 
 	public RaceType RaceType;
 
-	public int TrackProbePoints;
+	public int Time;
 
-	public int FinalScore;
+	public int Score;
 
 	public int Jumps;
 
 	public int NormalJumps;
 
-	public int Value9;
-
-	public int Value10;
-
-	public int FinalTrackDistance;
+	public int Distance;
 
 	public int AssistedJumps;
 }

@@ -233,6 +233,7 @@ namespace App.Chat
 			{
 				return;
 			}
+			contact.Avatar.Ratio = ((contact.Subscription != SubscriptionStatus.NO_FRIEND && contact.Presence != PresenceType.PT_OFFLINE) ? 1f : Contact.AvatarImage.DefaultRatio);
 			Friends.Add(contact);
 			UpdateStatusText(contact);
 			SortFriends();
@@ -594,16 +595,16 @@ namespace App.Chat
 		/// <summary>
 		/// Fades by scaling each pixel's alpha, so calls must stay paired: an offline toggle
 		/// multiplies alpha by DefaultRatio and the next one divides it back. Ratio records which
-		/// side the picture is on. A null picture leaves Ratio unchanged as well, so the state
-		/// stays in step with the pixels.
+		/// side the picture is on. Without a picture only Ratio flips, so a picture arriving later
+		/// is faded to match.
 		/// </summary>
 		private void ToggleAvatarFade(ref Contact.AvatarImage avatar)
 		{
+			avatar.Ratio = ((avatar.Ratio != Contact.AvatarImage.DefaultRatio) ? Contact.AvatarImage.DefaultRatio : 1f);
 			// Compared through Unity's == so a destroyed texture counts as null, not just a null
 			// reference.
 			if (!(avatar.Picture == null))
 			{
-				avatar.Ratio = ((avatar.Ratio != Contact.AvatarImage.DefaultRatio) ? Contact.AvatarImage.DefaultRatio : 1f);
 				Color[] pixels = avatar.Picture.GetPixels();
 				for (int i = 0; i < pixels.Length; i++)
 				{

@@ -1,12 +1,126 @@
+using System;
+using System.Text;
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+
 namespace App.Chat
 {
-// Conversation screen of the chat overlay.
+// Conversation with the friend chosen in the roster: the last messages with their times, and an input
+// (at most Contact.MaxTextLength characters) that sends to that friend. Shown only while the chat is
+// authenticated and the friend is in the roster.
 public class ChatPanel : State
 {
+	public Canvas CanvasChat;
+
+	public Label LabelName;
+
+	public Text TextMessages;
+
+	public TextInput TextInput;
+
+	public Button ButtonSend;
+
+	public Button ButtonClose;
+
+	private const int VisibleMessages = 12;
+
+	private string username;
+
+	private ChatManager chatManager;
+
+	public override void OnEnable2()
+	{
+		base.OnEnable2();
+		chatManager = GetState<ChatManager>();
+		username = null;
+		a(GuiReader.A("StateGaChat"));
+		ButtonSend.OnClick = b => Send();
+		ButtonClose.OnClick = b => username = null;
+	}
+
+	/// <summary>Opens the conversation with a friend; its messages count as read.</summary>
+	public void A(string name)
+	{
+		username = name;
+		Show(true);
+	}
+
+	public override void Update()
+	{
+		base.Update();
+		Contact contact = Current();
+		CanvasChat.OQ = contact != null && GetState<ContactsPanel>().h();
+		if (contact == null)
+		{
+			return;
+		}
+		string text = TextInput.c() ?? string.Empty;
+		if (text.Length > Contact.MaxTextLength)
+		{
+			TextInput.A(text.Substring(0, Contact.MaxTextLength));
+		}
+		ButtonSend.a(text.Length > 0);
+		Show(chatManager.ConsumeMessagesChanged());
+	}
+
+	private Contact Current()
+	{
+		return username == null || chatManager.GetSelf() == null ? null : chatManager.Friends.Find(f => f.Username == username);
+	}
+
+	private void Show(bool read)
+	{
+		Contact contact = Current();
+		if (contact == null)
+		{
+			return;
+		}
+		if (read && contact.IsHidden)
+		{
+			contact.IsHidden = false;
+		}
+		LabelName.A(contact.DisplayName);
+		StringBuilder lines = new StringBuilder();
+		for (int i = Math.Max(0, contact.Tags.Count - VisibleMessages); i < contact.Tags.Count; i++)
+		{
+			Contact.ContactTag tag = contact.Tags[i];
+			lines.Append(tag.Category + " " + (tag.IsImportant ? contact.DisplayName : chatManager.GetSelf().DisplayName) + ": " + tag.Text + "\n");
+		}
+		TextMessages.A(lines.ToString());
+	}
+
+	private void Send()
+	{
+		Contact contact = Current();
+		string text = TextInput.c();
+		if (contact == null || string.IsNullOrEmpty(text))
+		{
+			return;
+		}
+		chatManager.RequestAddFriend(contact.Username, text);
+		contact.Tags.Add(new Contact.ContactTag { Text = text, Category = DateTime.Now.ToString("HH:mm") });
+		TextInput.A(string.Empty);
+		Show(false);
+	}
 }
 
-// Chat settings screen; ModeGa only reads its layout root.
+// Chat settings, opened from the roster: whether the contacts show in game (read by Game.OnGameShown).
+// The layout is read once so the toggle keeps its state between openings.
 public class SettingsPanel : State
 {
+	public RadioButton RadioButtonShowIngame;
+
+	public Button ButtonClose;
+
+	public override void OnEnable2()
+	{
+		base.OnEnable2();
+		if (F() == null)
+		{
+			a(GuiReader.A("StateGaSettings"));
+			RadioButtonShowIngame.OnChanged = r => GetState<ContactsPanel>().B().ShowIngame = r.IsChecked();
+			ButtonClose.OnClick = b => J();
+		}
+	}
 }
 }

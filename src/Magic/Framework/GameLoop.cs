@@ -23,6 +23,7 @@ public class GameLoop : MonoBehaviour
 	private void Awake()
 	{
 		instance = this;
+		Scheduler.A();
 	}
 
 	private void Update()

@@ -87,7 +87,7 @@ public class State : ControlNode
 	}
 
 	/// <summary>Open states, parents before children.</summary>
-	internal static List<State> Open()
+	public static List<State> Open()
 	{
 		List<State> list = new List<State>();
 		foreach (State s in all.ToArray())
@@ -272,28 +272,48 @@ public class State : ControlNode
 		return root != null ? new List<T>(root.GetComponentsInChildren<T>()) : new List<T>();
 	}
 
-	/// <summary>Keeps the list filled with the live T scripts, calling add and remove as they come and go.</summary>
+	/// <summary>
+	/// Fills the list with the live T scripts (add is not called for these), then adds later ones
+	/// and calls add, and removes those that go and calls remove, until this state is destroyed.
+	/// </summary>
 	protected void RegisterScriptList<T>(List<T> list, Action<T> add, Action<T> remove) where T : SlotBehaviour
 	{
-		Action<SlotBehaviour> added = s =>
+		Action<SlotBehaviour> added = null, removed = null;
+		added = s =>
 		{
 			T t = s as T;
-			if (t != null && enabled && !list.Contains(t))
+			if (!this)
+			{
+				SlotBehaviour.Added -= added;
+			}
+			else if (t != null && enabled && !list.Contains(t))
 			{
 				list.Add(t);
 				add(t);
 			}
 		};
-		SlotBehaviour.Live.ForEach(added);
-		SlotBehaviour.Added += added;
-		SlotBehaviour.Removed += s =>
+		removed = s =>
 		{
 			T t = s as T;
-			if (t != null && list.Remove(t))
+			if (!this)
+			{
+				SlotBehaviour.Removed -= removed;
+			}
+			else if (t != null && list.Remove(t))
 			{
 				remove(t);
 			}
 		};
+		foreach (SlotBehaviour s in SlotBehaviour.Live)
+		{
+			T t = s as T;
+			if (t && !list.Contains(t))
+			{
+				list.Add(t);
+			}
+		}
+		SlotBehaviour.Added += added;
+		SlotBehaviour.Removed += removed;
 	}
 
 	public virtual void OnEnable2()

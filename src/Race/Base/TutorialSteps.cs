@@ -107,7 +107,7 @@ public class TutorialWindState : TutorialHintState
 	}
 }
 
-/// <summary>Passed when the take-off force is within half of perfect.</summary>
+/// <summary>Passed when the take-off force is within half of perfect; ends once the flight has a height above the snow.</summary>
 public class TutorialJumpingState : TutorialHintState
 {
 	protected override Canvas Hint()
@@ -117,7 +117,7 @@ public class TutorialJumpingState : TutorialHintState
 
 	protected override void Watch(SkiJumperState state)
 	{
-		if (state >= SkiJumperState.FLYING)
+		if (state > SkiJumperState.FLYING || state == SkiJumperState.FLYING && FlightData.GetJumpLanded() > 0f)
 		{
 			StepCompleted = System.Math.Abs(Jump().JumpForce) < 50;
 			ChangeState<TutorialFlyingState>();

@@ -1,0 +1,408 @@
+using System;
+using System.Linq;
+using C;
+using Servers;
+using UnityEngine;
+using Xunit;
+
+namespace SkiJumping.Tests
+{
+public class MenuTests
+{
+	private const int Wait = 5000;
+
+	private static TestGame Start(string dataPath = null)
+	{
+		TestGame game = new TestGame(dataPath);
+		if (game.Shows("OK"))
+		{
+			game.Click("OK");
+		}
+		return game;
+	}
+
+	private static bool Idle()
+	{
+		return !State.GetState<CommandDialog>().enabled && !State.GetState<MessageDialog>().enabled;
+	}
+
+	private static TrackSelectMenu Tracks(TestGame game)
+	{
+		game.Click("Play");
+		game.Click("I accept the competition rules");
+		game.Click("Next");
+		game.Until(Idle, Wait);
+		return State.GetState<TrackSelectMenu>();
+	}
+
+	private static void ShowTrack(TestGame game, string name)
+	{
+		while (State.GetState<TrackSelectMenu>().LabelTrackName.c() != B.Localizer.a(name))
+		{
+			game.Click(">");
+		}
+	}
+
+	private static void Field(TestGame game, Magic.Gui.Unity.Controls.TextInput input, string text)
+	{
+		input.A(string.Empty);
+		Rect r = input.H();
+		game.Click(r.x + 5, r.y + 5);
+		game.Type(text);
+	}
+
+	/// <summary>Fills the open login screen and presses Register or Log in; waits until the dialogs are done.</summary>
+	private static void LogIn(TestGame game, string nickname, string password, string button)
+	{
+		game.Frames(2);
+		global::c.ProfileState screen = State.GetState<global::c.ProfileState>();
+		Field(game, screen.TextInputNickname, nickname);
+		Field(game, screen.TextInputPassword, password);
+		game.Click(button);
+		game.Until(() => !screen.enabled || (State.GetState<CommandDialog>().enabled && State.GetState<CommandDialog>().ButtonOk.OQ), Wait);
+	}
+
+	private static void Register(TestGame game, string nickname)
+	{
+		State.GetState<ModeMenu>().AddChild<global::c.ProfileState>();
+		LogIn(game, nickname, "pw", "Register");
+		game.Until(Idle, Wait);
+	}
+
+	[Fact]
+	public void MenuBarSwitchesPagesAndUploadsTheAppearanceFirst()
+	{
+		using (TestGame game = Start())
+		{
+			Register(game, "anna");
+			Assert.True(State.GetState<C.ProfileState>().B().IsOnline);
+			State.GetState<DressCustomizeMenu>().SliderDressColor.oo = 100f;
+			game.Frames(2);
+			game.Click("Options");
+			game.Until(() => State.GetState<OptionsState>().enabled, Wait);
+			Assert.False(State.GetState<global::c.CustomizeMenuState>().enabled);
+			Assert.Contains("100", game.Server.Accounts.Single().Properties["APPEARANCE"]);
+			Assert.True(State.GetState<C.ProfileState>().B().Settings.OnlineSaved);
+			game.Click("Help");
+			Assert.True(State.GetState<HelpPagesMenu>().enabled);
+			Assert.False(State.GetState<OptionsState>().enabled);
+		}
+	}
+
+	[Fact]
+	public void CustomizeSliderSetsTheDressColourAndTheToggleSlidesThePanel()
+	{
+		using (TestGame game = Start())
+		{
+			DressCustomizeMenu page = State.GetState<DressCustomizeMenu>();
+			page.SliderDressColor.oo = 42f;
+			game.Frames(2);
+			Assert.Equal("42", State.GetState<C.ProfileState>().B().Settings["DressColor"]);
+			float closed = page.CanvasToggleCustomize.H().x;
+			game.Click("Dress");
+			game.Frames(30);
+			Assert.True(page.CanvasToggleCustomize.H().x > closed);
+			Assert.True(page.CanvasToggleCustomizeLeft.OQ);
+		}
+	}
+
+	[Fact]
+	public void AcceptTogglesNextWhichOpensTheTrackSelection()
+	{
+		using (TestGame game = Start())
+		{
+			game.Click("Play");
+			AcceptMenu page = State.GetState<AcceptMenu>();
+			Assert.False(page.ButtonNext.d());
+			game.Click("I accept the competition rules");
+			Assert.True(page.ButtonNext.d() && page.ImageAccepted.OQ);
+			game.Click("I accept the competition rules");
+			Assert.False(page.ButtonNext.d());
+			game.Click("I accept the competition rules");
+			game.Click("Next");
+			Assert.True(State.GetState<global::c.MainMenuState>().enabled);
+		}
+	}
+
+	[Fact]
+	public void TrackSelectionFollowsTheCalendarAndTheEdition()
+	{
+		using (TestGame game = Start())
+		{
+			TrackSelectMenu menu = Tracks(game);
+			Assert.Equal("Normal Hill", menu.LabelTrackName.c());
+			Assert.False(menu.ButtonPrevTrack.d());
+			Assert.True(menu.CanvasTournamentRunning.OQ);
+			Assert.True(menu.ButtonTraining.d() && menu.ButtonQualification.d() && !menu.ButtonTournament.d());
+			game.Click(">");
+			Assert.True(menu.ImageLocked.OQ && menu.LabelTrackNameLocked.OQ);
+			Assert.NotEqual(string.Empty, menu.LabelActivation.c());
+			Assert.False(menu.ButtonTraining.d() || menu.ButtonQualification.d() || menu.ButtonTournament.d());
+			Assert.True(menu.CanvasTournamentNotStarted.OQ);
+			game.Click(">");
+			Assert.True(menu.ButtonCode.OQ && !menu.ButtonTraining.OQ);
+			Assert.False(menu.ButtonNextTrack.d());
+			game.Click("<");
+			game.Click("<");
+			game.Click("Ranking");
+			Assert.Equal("http://localhost/ranking?nick=&id=", Engine.OpenedUrls.Last());
+		}
+	}
+
+	[Fact]
+	public void ANewlyActivatedTrackIsAnnouncedOnce()
+	{
+		using (TestGame game = Start())
+		{
+			Tracks(game);
+			game.Server.Calendar.Find(c => c.Id == 21).Start = DateTime.UtcNow.AddMinutes(-1);
+			((XmlGameUserConfig)State.GetState<global::c.UserConfigState>().B()).TrackActivation.Xml = null;
+			game.Click("Help");
+			game.Click("Play");
+			game.Click("I accept the competition rules");
+			game.Click("Next");
+			game.Until(() => State.GetState<MessageDialog>().enabled, Wait);
+			Assert.Equal("A new track is open: Large Hill!", State.GetState<MessageDialog>().Text.c());
+			game.Click("OK");
+			Assert.Equal("Large Hill", State.GetState<TrackSelectMenu>().LabelTrackName.c());
+			game.Click("Help");
+			game.Click("Play");
+			game.Click("I accept the competition rules");
+			game.Click("Next");
+			game.Frames(5);
+			Assert.False(State.GetState<MessageDialog>().enabled);
+		}
+	}
+
+	[Fact]
+	public void TrainingStartsTheRaceAndQualificationGoesThroughLoginCheckAndEntry()
+	{
+		using (TestGame game = Start())
+		{
+			Tracks(game);
+			game.Click("Training");
+			Assert.Equal(0, State.GetState<global::c.UserConfigState>().B().RaceType);
+			Assert.False(State.GetState<ModeMenu>().enabled);
+		}
+		using (TestGame game = Start())
+		{
+			Tracks(game);
+			game.Click("Qualification");
+			Assert.True(State.GetState<global::c.ProfileState>().enabled);
+			LogIn(game, "carl", "pw", "Register");
+			game.Until(() => State.GetState<MessageDialog>().enabled, Wait);
+			Assert.Equal(11, game.Server.Accounts.Single().Entries.Single());
+			Assert.StartsWith("Welcome to the qualification", State.GetState<MessageDialog>().Text.c());
+			game.Click("OK");
+			Assert.Equal(2, State.GetState<global::c.UserConfigState>().B().RaceType);
+			Assert.False(State.GetState<ModeMenu>().enabled);
+		}
+	}
+
+	[Fact]
+	public void TournamentEntryNeedsTheQualificationAndTakesTheTournamentsTrack()
+	{
+		using (TestGame game = Start())
+		{
+			Register(game, "dora");
+			game.Server.Accounts.Single().Results[11] = 95000;
+			TrackSelectMenu menu = Tracks(game);
+			Assert.True(menu.ButtonTournament.d());
+			Assert.StartsWith("Tournament running, ", menu.TextTournamentInfo.c());
+			game.Click("Tournament");
+			game.Until(() => State.GetState<MessageDialog>().enabled, Wait);
+			game.Click("OK");
+			Assert.Equal(3, State.GetState<global::c.UserConfigState>().B().RaceType);
+			Assert.Equal(12, State.GetState<global::c.UserConfigState>().B().TournamentId);
+			Assert.Equal(1, State.GetState<global::c.UserConfigState>().B().Weather);
+		}
+	}
+
+	[Fact]
+	public void RedeemCodeChecksTheCodeAndUnlocksTheCodeTrack()
+	{
+		using (TestGame game = Start())
+		{
+			TrackSelectMenu menu = Tracks(game);
+			ShowTrack(game, "NightHill");
+			RedeemCodeMenu page = State.GetState<RedeemCodeMenu>();
+			foreach (string code in new[] { "", "abc" })
+			{
+				game.Click("Enter code");
+				Field(game, page.TextInputCode, code);
+				game.Click("Redeem");
+				Assert.Equal("This code is not valid.", State.GetState<MessageDialog>().Text.c());
+				game.Click("OK");
+				game.Click("Back");
+				Assert.True(menu.ButtonCode.OQ);
+			}
+			game.Click("Enter code");
+			Field(game, page.TextInputCode, "DEF");
+			game.Click("Redeem");
+			Assert.Equal("Code accepted, the track is unlocked.", State.GetState<MessageDialog>().Text.c());
+			game.Click("OK");
+			Assert.False(page.enabled);
+			Assert.Equal("DEF", ((XmlGameUserConfig)State.GetState<global::c.UserConfigState>().B()).BrireRoCode);
+			Assert.True(menu.ButtonTraining.OQ && menu.ButtonTraining.d() && !menu.ButtonCode.OQ);
+		}
+	}
+
+	[Theory]
+	[InlineData("LargeHill", 3 * 3600 + 30, "Large Hill is not open yet. It opens in 3 hours.")]
+	[InlineData("LargeHill", 20 * 60 - 30, "Large Hill is not open yet. It opens in 20 minutes.")]
+	[InlineData("LargeHill", 24 * 3600, "Large Hill is not open yet. It opens later.")]
+	[InlineData("LargeHill", -300, "Large Hill is open.")]
+	[InlineData("NightHill", 0, "There is no competition on Night Hill.")]
+	public void TrackActivationTellsTheResult(string track, int seconds, string message)
+	{
+		using (TestGame game = Start())
+		{
+			game.Server.Calendar.Find(c => c.Id == 21).Start = DateTime.UtcNow.AddSeconds(seconds);
+			TrackActivationMenu activation = State.GetState<TrackActivationMenu>();
+			activation.TrackName = track;
+			State.GetState<ModeMenu>().AddChild(activation);
+			game.Until(() => State.GetState<MessageDialog>().enabled, Wait);
+			Assert.Equal(message, State.GetState<MessageDialog>().Text.c());
+		}
+	}
+
+	[Fact]
+	public void OptionsCycleTheLanguageAndPersistTheSound()
+	{
+		string data;
+		using (TestGame game = Start())
+		{
+			data = game.DataPath;
+			game.Click("Options");
+			game.Click("Language");
+			Assert.Equal("de", State.GetState<global::c.UserConfigState>().B().Language);
+			Assert.True(game.Shows("Deutsch") && game.Shows("Musik") && game.Shows("Optionen"));
+			game.Click("Sprache");
+			Assert.True(game.Shows("English") && game.Shows("Music") && game.Shows("Options"));
+			game.Click("Music");
+			Assert.True(game.Shows("Off"));
+			Assert.Equal(0f, State.GetState<b.SoundCatalog>().a(b.SoundCatalog.SoundGroup.MUSIC));
+			game.Click("Help");
+		}
+		using (TestGame game = Start(data))
+		{
+			Assert.Equal(0f, State.GetState<b.SoundCatalog>().a(b.SoundCatalog.SoundGroup.MUSIC));
+			game.Click("Options");
+			Assert.Equal("Off", State.GetState<OptionsState>().LabelSelMusic.c());
+			Assert.Equal("On", State.GetState<OptionsState>().LabelSelSoundFx.c());
+		}
+	}
+
+	[Fact]
+	public void HelpPagesStopAtTheEnds()
+	{
+		using (TestGame game = Start())
+		{
+			game.Click("Help");
+			HelpPagesMenu page = State.GetState<HelpPagesMenu>();
+			Assert.Equal("Jumping", page.LabelTopic.c());
+			Assert.False(page.ButtonPrevPage.d());
+			game.Click("Next");
+			game.Click("Next");
+			Assert.Equal("Competitions", page.LabelTopic.c());
+			Assert.False(page.ButtonNextPage.d());
+			game.Click("Previous");
+			Assert.Equal("Flying", page.LabelTopic.c());
+		}
+	}
+
+	[Fact]
+	public void RanksAreFetchedOnceForALoggedInProfile()
+	{
+		using (TestGame game = Start())
+		{
+			game.Click("Ranks");
+			Assert.Null(State.GetState<ModeMenu>().CompetitionRanks);
+			Register(game, "emil");
+			game.Server.Accounts.Single().Results[12] = 123456;
+			game.Click("Help");
+			game.Click("Ranks");
+			game.Until(Idle, Wait);
+			System.Collections.Generic.Dictionary<int, CO> ranks = State.GetState<ModeMenu>().CompetitionRanks;
+			Assert.Equal(123456, ranks[12].kf);
+			Assert.Equal(1, ranks[12].kF);
+			game.Click("Help");
+			game.Click("Ranks");
+			game.Frames(3);
+			Assert.Same(ranks, State.GetState<ModeMenu>().CompetitionRanks);
+		}
+	}
+
+	[Fact]
+	public void LoginRegistersLogsInAndSyncsTheProfile()
+	{
+		using (TestGame game = Start())
+		{
+			Account account = new Account { Id = 1, Nickname = "fred", Password = B.DebugLog.B("pw") };
+			game.Server.Accounts.Add(account);
+			account.Properties["CONTROLS"] = "<XmlDictionary><Item Key=\"TiltSensitivity\" Value=\"0.7\" /></XmlDictionary>";
+			account.Properties["APPEARANCE"] = "<XmlDictionary><Item Key=\"DressColor\" Value=\"200\" /><Item Key=\"Suit\" Value=\"0\" /></XmlDictionary>";
+			TrackSelectMenu menu = Tracks(game);
+			menu.AddChild<global::c.ProfileState>();
+			LogIn(game, "fred", "wrong", "Log in");
+			Assert.Equal("Wrong password.", State.GetState<CommandDialog>().Text.c());
+			game.Click("OK");
+			Assert.True(State.GetState<global::c.ProfileState>().enabled);
+			LogIn(game, "Fred", "pw", "Log in");
+			game.Until(Idle, Wait);
+			Magic.Game.Common.Profile.XmlProfile profile = State.GetState<C.ProfileState>().B();
+			Assert.True(profile.IsOnline);
+			Assert.Equal("0.7", profile.Controls["TiltSensitivity"]);
+			Assert.Equal("200", profile.Settings["DressColor"]);
+			Assert.Equal("fred", profile.Player.Nickname);
+		}
+	}
+
+	[Fact]
+	public void CommandDialogResultsDescribeOnlyTheLastRun()
+	{
+		using (TestGame game = Start())
+		{
+			CommandDialog dialog = State.GetState<CommandDialog>();
+			dialog.a(new TrackActivationCommand(null, "Facebook"));
+			State.GetState<ModeMenu>().AddChild(dialog);
+			game.Until(() => !dialog.enabled, Wait);
+			Assert.False(dialog.e());
+			Assert.NotNull(dialog.GetCommand<TrackActivationCommand>().KR);
+			dialog.A(new CompetitionRanksCommand(null));
+			dialog.LZ = true;
+			State.GetState<ModeMenu>().AddChild(dialog);
+			game.Until(() => !dialog.enabled, Wait);
+			Assert.Null(dialog.GetCommand<TrackActivationCommand>());
+			Assert.True(dialog.e());
+			Assert.False(dialog.E());
+			game.Server.Dispose();
+			dialog.a(new CU(null));
+			State.GetState<ModeMenu>().AddChild(dialog);
+			game.Until(() => dialog.ButtonOk.OQ, Wait);
+			Assert.True(dialog.e() && dialog.E());
+			Assert.Equal("The server could not be reached.", dialog.Text.c());
+		}
+	}
+
+	[Fact]
+	public void CalendarLockingFollowsTheQualifierStartAndTheRedeemCheck()
+	{
+		using (TestGame game = Start())
+		{
+			game.Server.Calendar.Find(c => c.Id == 21).Start = DateTime.UtcNow.AddSeconds(2);
+			TrackSelectMenu menu = Tracks(game);
+			ShowTrack(game, "LargeHill");
+			Assert.True(menu.ImageLocked.OQ);
+			System.Threading.Thread.Sleep(2500);
+			game.Click("<");
+			game.Click(">");
+			Assert.True(menu.ButtonTraining.d());
+			Assert.False(menu.ImageLocked.OQ);
+			RedeemCodeMenu redeem = State.GetState<RedeemCodeMenu>();
+			Assert.True(redeem.IsValidCode("ABC") && redeem.IsValidCode("GHI"));
+			Assert.False(redeem.IsValidCode("ABCD") || redeem.IsValidCode("ghi") || redeem.IsValidCode(" ABC"));
+		}
+	}
+}
+}

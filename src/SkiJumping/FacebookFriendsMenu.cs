@@ -108,6 +108,7 @@ namespace SkiJumping {
 
         public override void OnEnable2() {
             base.OnEnable2();
+            friends = null;
             ButtonFacebook.OnClick = new Action<Button>(OnFacebookClick);
             // The friends tab appears only outside training, only when the race-mode check returns
             // false, and only for a FACEBOOK profile.

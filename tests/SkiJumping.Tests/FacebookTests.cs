@@ -2,6 +2,7 @@ using System.Linq;
 using C;
 using Magic.Game.Common.Profile;
 using Magic.Gui.Unity.Controls;
+using Race.Base;
 using Servers;
 using UnityEngine;
 using Xunit;
@@ -34,7 +35,7 @@ public class FacebookTests
 		game.Click("Play");
 		game.Click("I accept the competition rules");
 		game.Click("Next");
-		game.Until(Idle);
+		game.Until(Idle, 3000);
 	}
 
 	private static void Field(TestGame game, TextInput input, string text)
@@ -76,6 +77,79 @@ public class FacebookTests
 	{
 		TextControl control = ranking.F().GetControlById<TextControl>(column + row);
 		return control.OQ ? control.c() : null;
+	}
+
+	/// <summary>A qualification on NormalHill as the online FACEBOOK player anna (OwnId), at the start menu.</summary>
+	private static TestGame Race(params Account[] friends)
+	{
+		GameServer server = new GameServer();
+		server.Accounts.Add(Player(1, "anna", OwnId, 0));
+		server.Accounts.AddRange(friends);
+		TestGame game = new TestGame(null, server);
+		XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<global::c.UserConfigState>().B();
+		config.TrackName = "NormalHill";
+		config.Weather = 3;
+		config.RaceType = (int)Magic.Game.Common.User.RaceType.QUALIFYING;
+		config.TournamentId = -1;
+		config.FirstTimePlaying = false;
+		State.GetState<C.ProfileState>().A("anna", OwnId, SocialNetworkType.FACEBOOK).IsOnline = true;
+		State.GetState<ModeMenu>().B();
+		game.Until(() => State.GetState<RaceStartMenuState>().h() && game.Shows("Start"));
+		game.Click("Start");
+		return game;
+	}
+
+	/// <summary>The given names in the order the GUI drew them.</summary>
+	private static string[] Names(params string[] names)
+	{
+		return Engine.Drawn.Select(e => e.Text).Where(names.Contains).ToArray();
+	}
+
+	private static SkiJumpPhysics Jumper
+	{
+		get { return (SkiJumpPhysics)State.GetState<JumpRaceState>().GetActiveJumper(); }
+	}
+
+	private static void Step(TestGame game, System.Func<bool> until)
+	{
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		for (int i = 0; (i < 1500 || clock.ElapsedMilliseconds < 10000) && !until(); i++)
+		{
+			game.Frames();
+			if (State.GetState<JumpRaceState>().h() && !State.GetState<RacePausedState>().h())
+			{
+				game.Click(512f, 300f);
+			}
+			System.Threading.Thread.Sleep(1);
+		}
+		Assert.True(until());
+	}
+
+	/// <summary>A jump as a player makes it (as in RaceTests), then the first result message or the result.</summary>
+	private static void Jump(TestGame game)
+	{
+		Step(game, () => Jumper.CurrentState == SkiJumperController.SkiJumperState.WIND && !State.GetState<JumpRaceState>().h());
+		game.Frames(20);
+		game.Key(KeyCode.Space);
+		Step(game, () => Jumper.CurrentState == SkiJumperController.SkiJumperState.RUNNING && Jumper.IsReplayMode() > 0.75f && !State.GetState<JumpRaceState>().h());
+		Engine.KeyDown(KeyCode.Space);
+		game.Frames(42);
+		Engine.KeyUp(KeyCode.Space);
+		Step(game, () => Jumper.CurrentState >= SkiJumperController.SkiJumperState.FLYING);
+		float[] heights = new float[1500];
+		for (int i = 0; i < 1500 && Jumper.CurrentState == SkiJumperController.SkiJumperState.FLYING; i++)
+		{
+			Engine.SetAxis("Mouse Y", -Jumper.GetRunOffset() * 2f);
+			float height = heights[i] = Jumper.GetJumpLanded();
+			if (i > 60 && height < (heights[i - 10] - height) * 2.7f)
+			{
+				Engine.KeyDown(KeyCode.Space);
+			}
+			game.Frames();
+		}
+		Engine.KeyUp(KeyCode.Space);
+		game.Until(() => State.GetState<MessageDialog>().h() || State.GetState<RaceResultState>().h(), 1500);
+		game.Frames(2);
 	}
 
 	[Fact]
@@ -214,6 +288,95 @@ public class FacebookTests
 			game.Click("Back");
 			Assert.False(ranking.enabled);
 			Assert.True(State.GetState<global::c.MainMenuState>().enabled);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void ResultFriendsTabRanksThePlayerAmongFriends()
+	{
+		using (TestGame game = Race(Player(2, "dora", "100000000000004", 250000), Player(3, "carl", "100000000000003", 1000), Player(4, "zoe", "100000000000999", 240000)))
+		{
+			Jump(game);
+			game.Click("OK");
+			FacebookFriendsMenu result = (FacebookFriendsMenu)State.GetState<RaceResultState>();
+			game.Until(() => result.h());
+			Assert.True(result.CanvasFacebook.OQ);
+			game.Click("Friends");
+			game.Until(() => Idle() && game.Shows("carl"));
+			Assert.Equal(new[] { "dora", "anna", "carl" }, Names("dora", "anna", "carl"));
+			Assert.False(game.Shows("zoe"));
+			Assert.True(result.CanvasFacebook.GetControlById<Image>("ImageSelected").OQ);
+			Assert.False(result.CanvasInternational.GetControlById<Image>("ImageSelected").OQ);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void FriendsTabKeepsNineRowsAroundThePlayerAndIsFetchedAgainAfterARestart()
+	{
+		Account[] friends = Enumerable.Range(0, 12).Select(i => Player(10 + i, "f" + i, "2000" + i, 500000 - i * 1000)).ToArray();
+		using (TestGame game = Race(friends.Concat(new[] { Player(30, "low", "3000", 1000) }).ToArray()))
+		{
+			Jump(game);
+			game.Click("OK");
+			FacebookFriendsMenu result = (FacebookFriendsMenu)State.GetState<RaceResultState>();
+			game.Until(() => result.h());
+			// The plugin's answer with more app friends, as the device raises it.
+			result.AddChild(State.GetState<FacebookBridge>());
+			ControlNode.a(new ControlNode.ResponseEvent { eE = "getAppFriends;3000;" + string.Join(";", friends.Select(f => f.SocialId)) }, true);
+			game.Until(() => Idle() && game.Shows("low"));
+			string[] all = friends.Select(f => f.Nickname).Concat(new[] { "anna", "low" }).ToArray();
+			Assert.Equal(new[] { "f5", "f6", "f7", "f8", "f9", "f10", "f11", "anna", "low" }, Names(all));
+
+			game.Click("Restart");
+			game.Until(() => State.GetState<RaceStartMenuState>().h() && game.Shows("Start"));
+			game.Click("Start");
+			Jump(game);
+			if (State.GetState<MessageDialog>().h())
+			{
+				game.Click("OK");
+			}
+			game.Until(() => result.h());
+			game.Click("Friends");
+			// Now the editor's answer: none of the app friends has an account.
+			game.Until(() => Idle() && game.Shows("anna"));
+			Assert.Equal(new[] { "anna" }, Names(all));
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void FirstQualificationJumpOffersPostAndConfirmingPosts()
+	{
+		using (TestGame game = Race())
+		{
+			Jump(game);
+			RacePostState message = State.GetState<RacePostState>();
+			Assert.True(message.CanvasPost.OQ && !message.ButtonOk.OQ);
+			Assert.True(game.Shows("Post") && game.Shows("OK"));
+			game.Click("Post");
+			Assert.Equal("Tell your friends about your first qualification jump on Normal Hill?", State.GetState<ConfirmDialogNode>().Text.c());
+			Assert.Equal("My first qualification jump on Normal Hill!", message.PostMessage);
+			game.Click("Yes");
+			Assert.Equal("post", State.GetState<FacebookBridge>().ResponseArgs[0]);
+			Assert.False(message.h());
+			game.Until(() => State.GetState<RaceResultState>().h());
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void DecliningThePostClosesTheMessageWithoutPosting()
+	{
+		using (TestGame game = Race())
+		{
+			Jump(game);
+			game.Click("Post");
+			game.Click("No");
+			Assert.False(State.GetState<RacePostState>().h());
+			Assert.Null(State.GetState<FacebookBridge>().ResponseArgs);
+			game.Until(() => State.GetState<RaceResultState>().h());
 			Assert.Empty(Engine.Errors);
 		}
 	}

@@ -72,7 +72,8 @@ public class RaceTests
 
 	private static void Until(TestGame game, Func<bool> condition, int frames = 1200)
 	{
-		for (int i = 0; i < frames && !condition(); i++)
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		for (int i = 0; (i < frames || clock.ElapsedMilliseconds < 10000) && !condition(); i++)
 		{
 			Step(game);
 		}

@@ -41,10 +41,14 @@ public sealed class TestGame : IDisposable
 		}
 	}
 
-	/// <summary>Runs frames until the condition holds; fails after the given number.</summary>
+	/// <summary>
+	/// Runs frames until the condition holds; fails once both the given number of frames and ten seconds
+	/// of real time (server replies arrive between frames) have passed.
+	/// </summary>
 	public void Until(Func<bool> condition, int frames = 600)
 	{
-		for (int i = 0; i < frames && !condition(); i++)
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		for (int i = 0; (i < frames || clock.ElapsedMilliseconds < 10000) && !condition(); i++)
 		{
 			Frames();
 			if (!condition())

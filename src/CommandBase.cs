@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using System.Xml.Linq;
@@ -106,15 +105,6 @@ public abstract class CommandBase
 		{
 			element.Value = Convert.ToString(value, CultureInfo.InvariantCulture);
 		}
-		else if (value is IDictionary)
-		{
-			foreach (DictionaryEntry entry in (IDictionary)value)
-			{
-				XElement item = Write("item", entry.Value) ?? new XElement("item");
-				item.SetAttributeValue("key", Convert.ToString(entry.Key, CultureInfo.InvariantCulture));
-				element.Add(item);
-			}
-		}
 		else if (value is IEnumerable)
 		{
 			foreach (object item in (IEnumerable)value)
@@ -153,17 +143,6 @@ public abstract class CommandBase
 		if (IsSimple(type))
 		{
 			return Convert.ChangeType(element.Value, type, CultureInfo.InvariantCulture);
-		}
-		if (type.IsArray)
-		{
-			Type itemType = type.GetElementType();
-			List<XElement> items = new List<XElement>(element.Elements());
-			Array array = Array.CreateInstance(itemType, items.Count);
-			for (int i = 0; i < items.Count; i++)
-			{
-				array.SetValue(Read(items[i], itemType), i);
-			}
-			return array;
 		}
 		object result = Activator.CreateInstance(type);
 		if (result is IDictionary)

@@ -3,20 +3,7 @@ using System.Xml.Serialization;
 
 public enum Country
 {
-	UNKNOWN,
-	AT,
-	CH,
-	CZ,
-	DE,
-	FI,
-	FR,
-	IT,
-	JP,
-	NO,
-	PL,
-	RU,
-	SI,
-	US
+	UNKNOWN
 }
 
 public class XmlAppTrack

@@ -24,7 +24,7 @@ public static class Scenes
 		Engine.AssetLoader = Asset;
 	}
 
-	public static void Load(string name, bool additive)
+	public static void Load(string name)
 	{
 		if (name == "Games.SkiJumping/Menu")
 		{
@@ -52,7 +52,7 @@ public static class Scenes
 			GameObject root = new GameObject("Track");
 			Curve(root, "RampCurve", Ramp);
 			Curve(root, "SnowCurve", Snow);
-			Curve(root, "FinishCurve", Outrun).Speed = 0.1f;
+			Curve(root, "FinishCurve", Outrun);
 			Child(root, "FinishArea").transform.position = new Vector3(0f, -101f, 200f);
 			GameObject camera = Child(root, "GameCamera");
 			camera.AddComponent<Camera>();
@@ -104,7 +104,7 @@ public static class Scenes
 	}
 
 	/// <summary>A spline whose control points are child transforms at (0, y, z), each facing along the curve.</summary>
-	private static DSplineController Curve(GameObject root, string name, float[,] points)
+	private static void Curve(GameObject root, string name, float[,] points)
 	{
 		GameObject curve = Child(root, name);
 		int n = points.GetLength(0);
@@ -115,7 +115,7 @@ public static class Scenes
 			point.transform.position = new Vector3(0f, points[i, 1], points[i, 0]);
 			point.transform.rotation = Quaternion.LookRotation(new Vector3(0f, points[b, 1] - points[a, 1], points[b, 0] - points[a, 0]));
 		}
-		return curve.AddComponent<DSplineController>();
+		curve.AddComponent<DSplineController>();
 	}
 }
 }

@@ -110,15 +110,12 @@ public class CommandDialog : State
 		request = null;
 		autoLogin = false;
 		a(Magic.Gui.Unity.Reader.GuiReader.A("StateCommandDialog"));
-		if (Text != null && Ly != null)
+		if (Ly != null)
 		{
 			Text.A(Ly);
 		}
-		if (ButtonOk != null)
-		{
-			ButtonOk.OQ = false;
-			ButtonOk.OnClick = b => J();
-		}
+		ButtonOk.OQ = false;
+		ButtonOk.OnClick = b => J();
 		XmlProfile profile = GetState<ProfileState>().B();
 		if (session == null && !f() && !profile.IsDefaultProfile && run.Exists(c => !anonymous.Contains(c)))
 		{
@@ -170,7 +167,7 @@ public class CommandDialog : State
 			Send(run[index++]);
 			return;
 		}
-		if (e() && !LZ && ButtonOk != null && Text != null)
+		if (e() && !LZ)
 		{
 			CommandBase failed = run.Find(c => c.E() && c.Message != null);
 			Text.A(failed != null ? failed.Message : global::B.Localizer.a("StateCommandDialog.Error"));
@@ -185,7 +182,6 @@ public class CommandDialog : State
 		LoginCommand login = command as LoginCommand;
 		if (login != null)
 		{
-			login.Edition = GetState<AccountState>().Kf.Id;
 			login.Language = GetState<c.UserConfigState>().B().Language;
 		}
 		sending = command;

@@ -119,8 +119,6 @@ public class LoginCommand : CommandBase
 
 	public string SocialId;
 
-	public string Edition;
-
 	public string Language;
 
 	public d.FacebookSession Session;

@@ -16,10 +16,7 @@ public class GameBaseState : State
 	public virtual void Awake()
 	{
 		Register(this);
-		if (GetComponent<GameLoop>() == null)
-		{
-			gameObject.AddComponent<GameLoop>();
-		}
+		gameObject.AddComponent<GameLoop>();
 		E();
 		AddChild<ConnectionState>();
 		AddChild<Telemetry>();

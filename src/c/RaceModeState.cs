@@ -15,7 +15,6 @@ public class RaceModeState : State
 	private Weather weather;
 	private int tournament = -1;
 	private int credit;
-	private float creditFactor;
 	private bool paused;
 	private bool replaying;
 	private readonly Dictionary<string, InitWorldCallback> worldCallbacks = new Dictionary<string, InitWorldCallback>();
@@ -75,9 +74,9 @@ public class RaceModeState : State
 		credit = value;
 	}
 
+	// The credit factor is not used.
 	public void A(float factor)
 	{
-		creditFactor = factor;
 	}
 
 	public void A(string name, InitWorldCallback callback)
@@ -124,7 +123,6 @@ public class RaceModeState : State
 	public virtual void ApplyCredit(int value, float factor)
 	{
 		credit = value;
-		creditFactor = factor;
 	}
 
 	public virtual void UpdateJumpers()

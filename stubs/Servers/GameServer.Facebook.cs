@@ -18,8 +18,7 @@ public partial class GameServer
 			call.Refuse();
 			return;
 		}
-		int competition = call.Int("CompetitionId", -1);
-		int key = competition >= 0 ? competition : RaceKey(call.Int("TrackId", -1), call.Int("Weather"), -1);
+		int key = RaceKey(call.Int("TrackId", -1), call.Int("Weather"), call.Int("CompetitionId", -1));
 		HashSet<string> ids = new HashSet<string>(call.Request.Element("Ids")?.Elements("item").Select(i => i.Value) ?? Enumerable.Empty<string>());
 		List<Account> ranked = Accounts.Where(a => !string.IsNullOrEmpty(a.SocialId) && ids.Contains(a.SocialId) && a.Results.ContainsKey(key))
 			.OrderByDescending(a => a.Results[key]).ToList();

@@ -28,7 +28,7 @@ public partial class GameServer
 
 	private void DefaultCalendar()
 	{
-		DateTime now = Now();
+		DateTime now = DateTime.UtcNow;
 		Calendar.Add(new Competition { Id = 11, TrackId = 1, IsQualifier = true, Start = now.AddDays(-2), End = now.AddDays(5), Threshold = 80000 });
 		Calendar.Add(new Competition { Id = 12, TrackId = 1, Start = now.AddHours(-1), End = now.AddDays(1), Threshold = 80000, Weather = 1 });
 		Calendar.Add(new Competition { Id = 21, TrackId = 2, IsQualifier = true, Start = now.AddHours(3), End = now.AddDays(7), Threshold = 110000 });
@@ -129,7 +129,7 @@ public partial class GameServer
 	[Command("getCompetitionCalendar")]
 	private void GetCalendar(Call call)
 	{
-		DateTime now = Now();
+		DateTime now = DateTime.UtcNow;
 		XElement tracks = new XElement("TrackActivators", Calendar.Select(c => new XElement("Track",
 			new XAttribute("Id", c.Id), new XAttribute("TrackId", c.TrackId), new XAttribute("IsQualifier", c.IsQualifier ? "true" : "false"),
 			new XAttribute("IsEnabled", now >= c.Start ? "true" : "false"), new XAttribute("StartDate", Time(c.Start)),
@@ -140,7 +140,7 @@ public partial class GameServer
 
 	private Competition Running(bool qualifier)
 	{
-		DateTime now = Now();
+		DateTime now = DateTime.UtcNow;
 		return Calendar.Find(c => c.IsQualifier == qualifier && c.Start <= now && now < c.End);
 	}
 

@@ -97,7 +97,7 @@ public partial class GameServer
 	private void RaceSetup(Call call)
 	{
 		int key = RaceKey(call);
-		int rows = call.Int("Rows", 9);
+		int rows = call.Int("Rows");
 		List<Account> ranked = Accounts.Where(a => a.Results.ContainsKey(key)).OrderByDescending(a => a.Results[key]).ToList();
 		call.Set("InternationalEntries", Ranking(ranked, call.Account, key, rows));
 		call.Set("NationalEntries", Ranking(ranked.Where(a => call.Account == null || a.Edition == call.Account.Edition).ToList(), call.Account, key, rows));

@@ -77,9 +77,6 @@ public partial class GameServer : IDisposable
 	public readonly object Lock = new object();
 	public readonly string Url;
 
-	/// <summary>The server's clock; tests may move it.</summary>
-	public Func<DateTime> Now = () => DateTime.UtcNow;
-
 	public GameServer(int port = 0)
 	{
 		if (port == 0)

@@ -11,8 +11,7 @@ public enum AnimationBlendMode
 
 public enum QueueMode
 {
-	CompleteOthers = 0,
-	PlayNow = 2
+	CompleteOthers = 0
 }
 
 public enum WrapMode
@@ -20,8 +19,7 @@ public enum WrapMode
 	Default = 0,
 	Once = 1,
 	Loop = 2,
-	PingPong = 4,
-	ClampForever = 8
+	PingPong = 4
 }
 
 public class AnimationClip : Object
@@ -50,11 +48,6 @@ public sealed class AnimationState : TrackedReference
 	public float time { get; set; }
 	public WrapMode wrapMode { get; set; }
 
-	public float length
-	{
-		get { return clip.length; }
-	}
-
 	internal AnimationState Copy()
 	{
 		return (AnimationState)MemberwiseClone();
@@ -62,8 +55,8 @@ public sealed class AnimationState : TrackedReference
 
 	public float normalizedTime
 	{
-		get { return length > 0f ? time / length : 0f; }
-		set { time = value * length; }
+		get { return clip.length > 0f ? time / clip.length : 0f; }
+		set { time = value * clip.length; }
 	}
 }
 
@@ -97,11 +90,6 @@ public sealed class Animation : Behaviour
 	public AnimationClip GetClip(string name)
 	{
 		return this[name]?.clip;
-	}
-
-	public bool isPlaying
-	{
-		get { return states.Exists(s => s.enabled); }
 	}
 
 	public bool IsPlaying(string name)
@@ -164,7 +152,7 @@ public sealed class Animation : Behaviour
 		AnimationState s = this[name];
 		if (s != null)
 		{
-			if (mode == QueueMode.PlayNow || !states.Exists(o => o.enabled && o.layer == s.layer))
+			if (!states.Exists(o => o.enabled && o.layer == s.layer))
 			{
 				Play(name);
 			}
@@ -203,8 +191,7 @@ public sealed class Animation : Behaviour
 			if (s.enabled)
 			{
 				s.time += dt * s.speed;
-				WrapMode w = s.wrapMode == WrapMode.Default ? s.clip.wrapMode : s.wrapMode;
-				if ((w == WrapMode.Once || w == WrapMode.Default) && (s.time >= s.length || s.time < 0f))
+				if ((s.wrapMode == WrapMode.Once || s.wrapMode == WrapMode.Default) && (s.time >= s.clip.length || s.time < 0f))
 				{
 					Stop(s.name);
 				}
@@ -229,16 +216,13 @@ public sealed class AudioSource : Behaviour
 {
 	public AudioClip clip { get; set; }
 	public float volume { get; set; } = 1f;
-	public bool isPlaying { get; private set; }
 
 	public void Play()
 	{
-		isPlaying = clip != null;
 	}
 
 	public void Stop()
 	{
-		isPlaying = false;
 	}
 
 	public void PlayOneShot(AudioClip clip)
@@ -249,8 +233,7 @@ public sealed class AudioSource : Behaviour
 public enum RigidbodyInterpolation
 {
 	None,
-	Interpolate,
-	Extrapolate
+	Interpolate
 }
 
 public sealed class Rigidbody : Component

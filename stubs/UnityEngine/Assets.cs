@@ -7,9 +7,6 @@ namespace UnityEngine
 {
 public static class Resources
 {
-	private static readonly string[] textExtensions = { ".xml", ".txt", ".bytes" };
-	private static readonly string[] imageExtensions = { ".png", ".jpg", ".jpeg" };
-
 	public static Object Load(string path)
 	{
 		return Load(path, typeof(Object));
@@ -17,27 +14,10 @@ public static class Resources
 
 	public static Object Load(string path, Type type)
 	{
-		string baseName = Path.Combine(AppContext.BaseDirectory, "Resources", path);
-		string name = Path.GetFileName(path);
-		if (type.IsAssignableFrom(typeof(TextAsset)))
+		string file = Path.Combine(AppContext.BaseDirectory, "Resources", path) + ".xml";
+		if (type.IsAssignableFrom(typeof(TextAsset)) && File.Exists(file))
 		{
-			foreach (string ext in textExtensions)
-			{
-				if (File.Exists(baseName + ext))
-				{
-					return new TextAsset { name = name, bytes = File.ReadAllBytes(baseName + ext) };
-				}
-			}
-		}
-		if (type.IsAssignableFrom(typeof(Texture2D)))
-		{
-			foreach (string ext in imageExtensions)
-			{
-				if (File.Exists(baseName + ext))
-				{
-					return Texture2D.Placeholder(name, File.ReadAllBytes(baseName + ext));
-				}
-			}
+			return new TextAsset { name = Path.GetFileName(path), bytes = File.ReadAllBytes(file) };
 		}
 		return Engine.AssetLoader?.Invoke(path, type);
 	}
@@ -55,23 +35,18 @@ public class TextAsset : Object
 
 public enum TextureFormat
 {
-	Alpha8 = 1,
-	RGB24 = 3,
-	RGBA32 = 4,
 	ARGB32 = 5
 }
 
 public enum FilterMode
 {
-	Point,
-	Bilinear,
-	Trilinear
+	Trilinear = 2
 }
 
 public class Texture : Object
 {
-	public virtual int width { get; protected set; }
-	public virtual int height { get; protected set; }
+	public int width { get; protected set; }
+	public int height { get; protected set; }
 	public int anisoLevel { get; set; }
 	public FilterMode filterMode { get; set; }
 }
@@ -93,22 +68,6 @@ public class Texture2D : Texture
 	private Color[] Pixels
 	{
 		get { return pixels ?? (pixels = new Color[width * height]); }
-	}
-
-	internal static Texture2D Placeholder(string name, byte[] file)
-	{
-		int w = 2, h = 2;
-		if (file.Length > 24 && file[1] == 'P' && file[2] == 'N' && file[3] == 'G')
-		{
-			w = file[16] << 24 | file[17] << 16 | file[18] << 8 | file[19];
-			h = file[20] << 24 | file[21] << 16 | file[22] << 8 | file[23];
-		}
-		return new Texture2D(w, h) { name = name };
-	}
-
-	internal override void Cloned()
-	{
-		pixels = (Color[])pixels?.Clone();
 	}
 
 	public void SetPixel(int x, int y, Color color)
@@ -190,7 +149,6 @@ public sealed class Camera : Behaviour
 	public float orthographicSize { get; set; } = 5f;
 	public bool orthographic { get; set; }
 	public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-	public float depth { get; set; }
 
 	public static Camera main
 	{

@@ -18,22 +18,19 @@ public static class Engine
 	internal static readonly bool[] mouseHeld = new bool[3], mouseDown = new bool[3], mouseUp = new bool[3];
 	internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 	internal static readonly List<Event> guiEvents = new List<Event>();
-	internal static string typed = "";
 	private static bool tapped;
 
 	public static int ScreenWidth = 1024;
 	public static int ScreenHeight = 768;
 	public static RuntimePlatform Platform = RuntimePlatform.WindowsEditor;
 	public static string PersistentDataPath = Path.Combine(Path.GetTempPath(), "SkiJumpingData");
-	public static Vector3 Acceleration;
 	public static Vector3 MousePosition;
-	public static readonly List<Touch> Touches = new List<Touch>();
 	public static readonly List<string> OpenedUrls = new List<string>();
 	/// <summary>Methods called on Android Java objects, in order.</summary>
 	public static readonly List<string> AndroidCalls = new List<string>();
 	public static readonly List<Exception> Errors = new List<Exception>();
 	public static readonly List<GuiEntry> Drawn = new List<GuiEntry>();
-	public static Action<string, bool> SceneLoader;
+	public static Action<string> SceneLoader;
 	public static Func<string, Type, Object> AssetLoader;
 
 	public static void Frame(float dt)
@@ -77,9 +74,7 @@ public static class Engine
 		Array.Clear(mouseDown);
 		Array.Clear(mouseUp);
 		axes.Clear();
-		Touches.Clear();
 		guiEvents.Clear();
-		typed = "";
 	}
 
 	public static void Reset()
@@ -101,17 +96,6 @@ public static class Engine
 		Errors.Clear();
 		OpenedUrls.Clear();
 		AndroidCalls.Clear();
-	}
-
-	/// <summary>Takes an object tree out of the scene: a prefab that Instantiate copies.</summary>
-	public static GameObject Asset(GameObject root)
-	{
-		foreach (Transform t in root.GetComponentsInChildren<Transform>())
-		{
-			objects.Remove(t.gameObject);
-			behaviours.RemoveAll(b => b.gameObject == t.gameObject);
-		}
-		return root;
 	}
 
 	public static void Broadcast(string message, object arg = null)
@@ -143,7 +127,6 @@ public static class Engine
 				cams.Add(c);
 			}
 		}
-		cams.Sort((a, b) => a.depth.CompareTo(b.depth));
 		foreach (Camera c in cams)
 		{
 			Camera.current = c;
@@ -172,12 +155,7 @@ public static class Engine
 
 	internal static void Sync(MonoBehaviour b, bool dying = false)
 	{
-		bool live = !dying && b.awoken && b.enabled && !b.destroyed && b.gameObject != null && b.gameObject.activeInHierarchy;
-		if (live != b.live)
-		{
-			b.live = live;
-			Send(b, live ? "OnEnable" : "OnDisable");
-		}
+		b.live = !dying && b.awoken && b.enabled && !b.destroyed && b.gameObject != null && b.gameObject.activeInHierarchy;
 	}
 
 	internal static void Flush()
@@ -249,7 +227,6 @@ public static class Engine
 
 	public static void TypeText(string text)
 	{
-		typed += text;
 		foreach (char c in text)
 		{
 			KeyCode k = c == '\b' ? KeyCode.Backspace : c == '\n' ? KeyCode.Return : KeyCode.None;
@@ -266,7 +243,7 @@ public static class Engine
 	{
 		mouseHeld[button] = pressed;
 		(pressed ? mouseDown : mouseUp)[button] = true;
-		guiEvents.Add(new Event { type = pressed ? EventType.MouseDown : EventType.MouseUp, button = button, mousePosition = GuiMouse });
+		guiEvents.Add(new Event { type = pressed ? EventType.MouseDown : EventType.MouseUp, mousePosition = GuiMouse });
 	}
 
 	/// <summary>Press and release at x, y; the button counts as held through this one frame.</summary>
@@ -313,36 +290,25 @@ public static class Time
 public enum TouchPhase
 {
 	Began,
-	Moved,
-	Stationary,
 	Ended,
 	Canceled
 }
 
 public struct Touch
 {
-	public int fingerId { get; set; }
-	public Vector2 position { get; set; }
-	public TouchPhase phase { get; set; }
+	public int fingerId { get; }
+	public Vector2 position { get; }
+	public TouchPhase phase { get; }
 }
 
 public enum KeyCode
 {
 	None = 0,
 	Backspace = 8,
-	Tab = 9,
 	Return = 13,
 	Escape = 27,
 	Space = 32,
-	Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-	A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-	Delete = 127,
-	UpArrow = 273,
-	DownArrow = 274,
-	RightArrow = 275,
-	LeftArrow = 276,
-	LeftShift = 304,
-	Mouse0 = 323
+	R = 114
 }
 
 public static class Input
@@ -360,9 +326,8 @@ public static class Input
 	}
 
 	public static Vector3 mousePosition { get { return Engine.MousePosition; } }
-	public static Vector3 acceleration { get { return Engine.Acceleration; } }
-	public static int touchCount { get { return Engine.Touches.Count; } }
-	public static string inputString { get { return Engine.typed; } }
+	public static Vector3 acceleration { get { return Vector3.zero; } }
+	public static int touchCount { get { return 0; } }
 
 	public static bool anyKey
 	{
@@ -371,7 +336,7 @@ public static class Input
 
 	public static Touch GetTouch(int index)
 	{
-		return Engine.Touches[index];
+		throw new ArgumentOutOfRangeException(nameof(index));
 	}
 }
 
@@ -383,13 +348,9 @@ public static class Screen
 
 public enum RuntimePlatform
 {
-	OSXEditor = 0,
-	OSXPlayer = 1,
-	WindowsPlayer = 2,
 	WindowsEditor = 7,
 	IPhonePlayer = 8,
-	Android = 11,
-	LinuxPlayer = 13
+	Android = 11
 }
 
 public static class Application
@@ -414,15 +375,15 @@ public static class Application
 
 	public static void LoadLevelAdditive(string name)
 	{
-		Engine.SceneLoader?.Invoke(name, true);
+		Engine.SceneLoader?.Invoke(name);
 	}
 }
 
 public static class SystemInfo
 {
-	public static string deviceModel { get; set; } = "PC";
-	public static string processorType { get; set; } = Environment.ProcessorCount + " x " + System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture;
-	public static string deviceUniqueIdentifier { get; set; } = Environment.MachineName;
+	public static string deviceModel { get; } = "PC";
+	public static string processorType { get; } = Environment.ProcessorCount + " x " + System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture;
+	public static string deviceUniqueIdentifier { get; } = Environment.MachineName;
 }
 
 public static class Random

@@ -11,10 +11,6 @@ public sealed class GameObject : Object
 	internal readonly List<Component> components = new List<Component>();
 	private bool activeSelfValue = true;
 
-	public GameObject() : this("New Game Object")
-	{
-	}
-
 	public GameObject(string name, params Type[] components)
 	{
 		this.name = name;
@@ -33,11 +29,6 @@ public sealed class GameObject : Object
 
 	public string tag { get; set; } = "Untagged";
 	public int layer { get; set; }
-
-	public bool activeSelf
-	{
-		get { return activeSelfValue; }
-	}
 
 	public bool activeInHierarchy
 	{
@@ -210,13 +201,6 @@ public sealed class GameObject : Object
 
 	public static GameObject Find(string name)
 	{
-		string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-		if (parts.Length == 2 || name.StartsWith("/"))
-		{
-			GameObject r = Engine.objects.Find(g => g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy);
-			Transform t = r == null || parts.Length == 1 ? r?.transform : r.transform.Find(parts[1]);
-			return t != null && t.gameObject.activeInHierarchy ? t.gameObject : null;
-		}
 		return Engine.objects.Find(g => g.name == name && g.activeInHierarchy);
 	}
 
@@ -288,7 +272,6 @@ public sealed class GameObject : Object
 		t.SetParentRaw(parent);
 		t.localPosition = transform.localPosition;
 		t.localRotation = transform.localRotation;
-		t.localScale = transform.localScale;
 		map[transform] = t;
 		for (int i = 1; i < components.Count; i++)
 		{

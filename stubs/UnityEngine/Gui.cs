@@ -44,17 +44,12 @@ public static class GUI
 		}
 	}
 
-	private static string Text(GUIContent c)
-	{
-		return c == null ? "" : c.text;
-	}
-
-	public static void Label(Rect position, string text, GUIStyle style = null)
+	public static void Label(Rect position, string text, GUIStyle style)
 	{
 		Draw("Label", position, text);
 	}
 
-	public static void Box(Rect position, string text, GUIStyle style = null)
+	public static void Box(Rect position, string text, GUIStyle style)
 	{
 		Draw("Box", position, text);
 	}
@@ -64,14 +59,9 @@ public static class GUI
 		Draw("Texture", position, image == null ? "" : image.name);
 	}
 
-	public static bool Button(Rect position, string text, GUIStyle style = null)
+	public static bool Button(Rect position, GUIContent content, GUIStyle style)
 	{
-		return Button(position, new GUIContent(text), style);
-	}
-
-	public static bool Button(Rect position, GUIContent content, GUIStyle style = null)
-	{
-		Draw("Button", position, Text(content));
+		Draw("Button", position, content.text);
 		if (Hit(position, EventType.MouseDown, EventType.MouseUp))
 		{
 			bool up = Event.current.type == EventType.MouseUp;
@@ -81,13 +71,13 @@ public static class GUI
 		return false;
 	}
 
-	public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style = null)
+	public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style)
 	{
-		Draw("Button", position, Text(content));
+		Draw("Button", position, content.text);
 		return Hit(position, EventType.MouseDown) || Input.GetMouseButton(0) && !Input.GetMouseButtonDown(0) && Hit(position, EventType.Repaint);
 	}
 
-	public static bool Toggle(Rect position, bool value, string text, GUIStyle style = null)
+	public static bool Toggle(Rect position, bool value, string text, GUIStyle style)
 	{
 		Draw("Toggle", position, (value ? "[x] " : "[ ] ") + text);
 		if (Hit(position, EventType.MouseDown, EventType.MouseUp))
@@ -99,22 +89,17 @@ public static class GUI
 		return value;
 	}
 
-	public static string TextField(Rect position, string text, GUIStyle style = null)
+	public static string TextField(Rect position, string text, GUIStyle style)
 	{
-		return TextField(position, text, -1, style);
+		return Edit("TextField", position, text ?? "", text);
 	}
 
-	public static string TextField(Rect position, string text, int maxLength, GUIStyle style = null)
+	public static string PasswordField(Rect position, string password, char maskChar, GUIStyle style)
 	{
-		return Edit("TextField", position, text ?? "", maxLength, text);
+		return Edit("PasswordField", position, password ?? "", new string(maskChar, (password ?? "").Length));
 	}
 
-	public static string PasswordField(Rect position, string password, char maskChar, GUIStyle style = null)
-	{
-		return Edit("PasswordField", position, password ?? "", -1, new string(maskChar, (password ?? "").Length));
-	}
-
-	private static string Edit(string kind, Rect position, string text, int maxLength, string shown)
+	private static string Edit(string kind, Rect position, string text, string shown)
 	{
 		Draw(kind, position, shown);
 		Event e = Event.current;
@@ -138,7 +123,7 @@ public static class GUI
 				text = text.Length > 0 ? text.Substring(0, text.Length - 1) : text;
 				e.Use();
 			}
-			else if (e.character >= ' ' && (maxLength < 0 || text.Length < maxLength))
+			else if (e.character >= ' ')
 			{
 				text += e.character;
 				e.Use();
@@ -147,7 +132,7 @@ public static class GUI
 		return text;
 	}
 
-	public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue, GUIStyle slider = null, GUIStyle thumb = null)
+	public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue)
 	{
 		Draw("Slider", position, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
 		if (Hit(position, EventType.MouseDown))
@@ -184,7 +169,6 @@ public enum EventType
 {
 	MouseDown = 0,
 	MouseUp = 1,
-	MouseDrag = 3,
 	KeyDown = 4,
 	KeyUp = 5,
 	Repaint = 7,
@@ -199,7 +183,6 @@ public sealed class Event
 	public Vector2 mousePosition { get; set; }
 	public KeyCode keyCode { get; set; }
 	public char character { get; set; }
-	public int button { get; set; }
 
 	public void Use()
 	{
@@ -209,15 +192,9 @@ public sealed class Event
 
 public enum TextAnchor
 {
-	UpperLeft,
-	UpperCenter,
-	UpperRight,
-	MiddleLeft,
+	MiddleLeft = 3,
 	MiddleCenter,
-	MiddleRight,
-	LowerLeft,
-	LowerCenter,
-	LowerRight
+	MiddleRight
 }
 
 public enum FontStyle
@@ -302,18 +279,11 @@ public sealed class GUISkin
 
 public class GUIContent
 {
-	public string text { get; set; }
-	public string tooltip { get; set; }
-
-	public GUIContent(string text)
-	{
-		this.text = text;
-	}
+	public string text { get; }
 
 	public GUIContent(string text, string tooltip)
 	{
 		this.text = text;
-		this.tooltip = tooltip;
 	}
 }
 

@@ -20,21 +20,11 @@ public struct Vector2
 		get { return new Vector2(0f, 0f); }
 	}
 
-	public float magnitude
-	{
-		get { return MathF.Sqrt(x * x + y * y); }
-	}
-
 	public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 	public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-	public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
 	public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-	public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
 	public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
-	public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).magnitude < 1E-5f; }
-	public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
 	public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-	public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
 
 	public override bool Equals(object o)
 	{
@@ -66,7 +56,6 @@ public struct Vector3
 	}
 
 	public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
-	public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
 	public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
 	public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
 	public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
@@ -112,16 +101,10 @@ public struct Vector3
 		return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 	}
 
-	public static Vector3 Scale(Vector3 a, Vector3 b)
-	{
-		return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-	}
-
 	public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 	public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
 	public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
 	public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-	public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 	public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
 	public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 1E-10f; }
 	public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
@@ -174,39 +157,6 @@ public struct Quaternion
 		return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
 	}
 
-	public static Quaternion Euler(Vector3 e)
-	{
-		return Euler(e.x, e.y, e.z);
-	}
-
-	public Vector3 eulerAngles
-	{
-		get
-		{
-			float m12 = 2f * (y * z - w * x);
-			float ex, ey, ez;
-			if (MathF.Abs(m12) < 0.99999f)
-			{
-				ex = MathF.Asin(-m12);
-				ey = MathF.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y));
-				ez = MathF.Atan2(2f * (x * y + w * z), 1f - 2f * (x * x + z * z));
-			}
-			else
-			{
-				ex = MathF.CopySign(MathF.PI / 2f, -m12);
-				ey = MathF.Atan2(-2f * (x * z - w * y), 1f - 2f * (y * y + z * z));
-				ez = 0f;
-			}
-			return new Vector3(Wrap(ex), Wrap(ey), Wrap(ez));
-		}
-	}
-
-	private static float Wrap(float radians)
-	{
-		float d = radians * Mathf.Rad2Deg % 360f;
-		return d < 0f ? d + 360f : d + 0f;
-	}
-
 	public static Quaternion Inverse(Quaternion q)
 	{
 		float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
@@ -215,17 +165,12 @@ public struct Quaternion
 
 	public static Quaternion LookRotation(Vector3 forward)
 	{
-		return LookRotation(forward, Vector3.up);
-	}
-
-	public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
-	{
 		Vector3 f = forward.normalized;
 		if (f == Vector3.zero)
 		{
 			return identity;
 		}
-		Vector3 r = Vector3.Cross(upwards, f).normalized;
+		Vector3 r = Vector3.Cross(Vector3.up, f).normalized;
 		if (r == Vector3.zero)
 		{
 			r = Vector3.Cross(Math.Abs(f.x) < 0.9f ? Vector3.right : Vector3.forward, f).normalized;
@@ -324,12 +269,6 @@ public struct Color
 	public static Color white { get { return new Color(1f, 1f, 1f); } }
 	public static Color black { get { return new Color(0f, 0f, 0f); } }
 
-	public static Color Lerp(Color a, Color b, float t)
-	{
-		t = Mathf.Clamp01(t);
-		return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-	}
-
 	public override string ToString()
 	{
 		return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
@@ -393,22 +332,15 @@ public struct Plane
 		distance = -Vector3.Dot(normal, inPoint);
 	}
 
-	public float GetDistanceToPoint(Vector3 p)
-	{
-		return Vector3.Dot(normal, p) + distance;
-	}
-
 	public bool GetSide(Vector3 p)
 	{
-		return GetDistanceToPoint(p) > 0f;
+		return Vector3.Dot(normal, p) + distance > 0f;
 	}
 }
 
 public static class Mathf
 {
-	public const float PI = MathF.PI;
 	public const float Deg2Rad = MathF.PI / 180f;
-	public const float Rad2Deg = 180f / MathF.PI;
 
 	public static float Clamp(float v, float min, float max)
 	{

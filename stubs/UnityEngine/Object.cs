@@ -3,14 +3,8 @@ using System;
 
 namespace UnityEngine
 {
-[Flags]
 public enum HideFlags
 {
-	None = 0,
-	HideInHierarchy = 1,
-	HideInInspector = 2,
-	DontSave = 4,
-	NotEditable = 8,
 	HideAndDontSave = 13
 }
 
@@ -108,19 +102,7 @@ public class Object
 
 	public static Object Instantiate(Object original)
 	{
-		if (original is GameObject g)
-		{
-			return g.Clone();
-		}
-		if (original is Component c)
-		{
-			GameObject copy = c.gameObject.Clone();
-			return copy.components[c.gameObject.components.IndexOf(c)];
-		}
-		Object o = (Object)original.MemberwiseClone();
-		o.Cloned();
-		o.name = original.name + "(Clone)";
-		return o;
+		return ((GameObject)original).Clone();
 	}
 
 	internal virtual void Cloned()
@@ -152,7 +134,6 @@ public class Component : Object
 	public string tag
 	{
 		get { return gameObject.tag; }
-		set { gameObject.tag = value; }
 	}
 
 	public T GetComponent<T>() where T : Component
@@ -160,20 +141,6 @@ public class Component : Object
 		return gameObject.GetComponent<T>();
 	}
 
-	public Component GetComponent(Type type)
-	{
-		return gameObject.GetComponent(type);
-	}
-
-	public Component GetComponent(string type)
-	{
-		return gameObject.GetComponent(type);
-	}
-
-	public T[] GetComponentsInChildren<T>() where T : Component
-	{
-		return gameObject.GetComponentsInChildren<T>();
-	}
 }
 
 public class Behaviour : Component

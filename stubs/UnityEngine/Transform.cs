@@ -10,7 +10,6 @@ public class Transform : Component, IEnumerable
 	private Transform parentValue;
 	public Vector3 localPosition { get; set; }
 	public Quaternion localRotation { get; set; } = Quaternion.identity;
-	public Vector3 localScale { get; set; } = Vector3.one;
 
 	public Transform parent
 	{
@@ -44,12 +43,6 @@ public class Transform : Component, IEnumerable
 		set { localRotation = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value; }
 	}
 
-	public Vector3 eulerAngles
-	{
-		get { return rotation.eulerAngles; }
-		set { rotation = Quaternion.Euler(value); }
-	}
-
 	public Vector3 forward
 	{
 		get { return rotation * Vector3.forward; }
@@ -67,7 +60,7 @@ public class Transform : Component, IEnumerable
 
 	public Vector3 TransformPoint(Vector3 p)
 	{
-		p = localPosition + localRotation * Vector3.Scale(localScale, p);
+		p = localPosition + localRotation * p;
 		return parentValue == null ? p : parentValue.TransformPoint(p);
 	}
 
@@ -77,26 +70,12 @@ public class Transform : Component, IEnumerable
 		{
 			p = parentValue.InverseTransformPoint(p);
 		}
-		p = Quaternion.Inverse(localRotation) * (p - localPosition);
-		return new Vector3(p.x / localScale.x, p.y / localScale.y, p.z / localScale.z);
+		return Quaternion.Inverse(localRotation) * (p - localPosition);
 	}
 
 	public Vector3 TransformDirection(Vector3 d)
 	{
 		return rotation * d;
-	}
-
-	public void LookAt(Vector3 target)
-	{
-		if (target != position)
-		{
-			rotation = Quaternion.LookRotation(target - position);
-		}
-	}
-
-	public void LookAt(Transform target)
-	{
-		LookAt(target.position);
 	}
 
 	public int childCount
@@ -111,16 +90,7 @@ public class Transform : Component, IEnumerable
 
 	public Transform Find(string path)
 	{
-		Transform t = this;
-		foreach (string part in path.Split('/'))
-		{
-			t = t.children.Find(c => c.name == part);
-			if (t == null)
-			{
-				return null;
-			}
-		}
-		return t;
+		return children.Find(c => c.name == path);
 	}
 
 	public IEnumerator GetEnumerator()

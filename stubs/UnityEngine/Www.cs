@@ -1,80 +1,21 @@
 // Stand-in for the Unity 4 engine (not the engine): WWW over real HTTP, and plain Android bridge classes.
 using System;
-using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-public sealed class WWWForm
-{
-	private readonly StringBuilder body = new StringBuilder();
-
-	public void AddField(string fieldName, string value)
-	{
-		body.Append(body.Length > 0 ? "&" : "").Append(Uri.EscapeDataString(fieldName)).Append('=').Append(Uri.EscapeDataString(value ?? ""));
-	}
-
-	public void AddField(string fieldName, int i)
-	{
-		AddField(fieldName, i.ToString());
-	}
-
-	public byte[] data
-	{
-		get { return Encoding.UTF8.GetBytes(body.ToString()); }
-	}
-
-	public Dictionary<string, string> headers
-	{
-		get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
-	}
-}
-
-public sealed class WWW : IDisposable
+public sealed class WWW
 {
 	private static readonly HttpClient client = new HttpClient();
 	private volatile bool done;
 	private byte[] body = new byte[0];
 	private string failure;
 
-	public WWW(string url) : this(url, null, null)
+	public WWW(string url, byte[] postData)
 	{
-	}
-
-	public WWW(string url, WWWForm form) : this(url, form.data, form.headers)
-	{
-	}
-
-	public WWW(string url, byte[] postData) : this(url, postData, null)
-	{
-	}
-
-	public WWW(string url, byte[] postData, Dictionary<string, string> headers)
-	{
-		this.url = url;
-		HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
-		string type = "application/x-www-form-urlencoded";
-		if (postData != null)
-		{
-			request.Content = new ByteArrayContent(postData);
-		}
-		foreach (KeyValuePair<string, string> h in headers ?? new Dictionary<string, string>())
-		{
-			if (h.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
-			{
-				type = h.Value;
-			}
-			else
-			{
-				request.Headers.TryAddWithoutValidation(h.Key, h.Value);
-			}
-		}
-		if (request.Content != null)
-		{
-			request.Content.Headers.TryAddWithoutValidation("Content-Type", type);
-		}
+		HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, url) { Content = new ByteArrayContent(postData) };
 		Task.Run(() => Send(request));
 	}
 
@@ -98,8 +39,6 @@ public sealed class WWW : IDisposable
 		done = true;
 	}
 
-	public string url { get; private set; }
-
 	public bool isDone
 	{
 		get { return done; }
@@ -110,18 +49,9 @@ public sealed class WWW : IDisposable
 		get { return done ? failure : null; }
 	}
 
-	public byte[] bytes
-	{
-		get { return done ? body : new byte[0]; }
-	}
-
 	public string text
 	{
-		get { return Encoding.UTF8.GetString(bytes); }
-	}
-
-	public void Dispose()
-	{
+		get { return done ? Encoding.UTF8.GetString(body) : ""; }
 	}
 }
 

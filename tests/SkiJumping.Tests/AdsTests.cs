@@ -155,22 +155,11 @@ public class AdsTests
 	{
 		using (TestGame game = new TestGame())
 		{
-			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<c.UserConfigState>().B();
-			config.TrackName = "NormalHill";
-			config.Weather = 3;
-			config.RaceType = (int)Magic.Game.Common.User.RaceType.TRAINING;
-			config.FirstTimePlaying = false;
-			State.GetState<ModeMenu>().B();
-			game.Until(() => game.Shows("Start"));
+			game.EnterRace(Magic.Game.Common.User.RaceType.TRAINING);
 			game.Click("Start");
 			JumpRaceState race = State.GetState<JumpRaceState>();
-			game.Until(() => race.GetActiveJumper().CurrentState == SkiJumperController.SkiJumperState.WIND);
-			game.Frames(20);
-			game.Key(KeyCode.Space);
-			game.Until(() => race.GetActiveJumper().CurrentState == SkiJumperController.SkiJumperState.RUNNING);
-			Engine.KeyDown(KeyCode.Space);
+			game.Jump();
 			game.Until(() => game.Shows("Replay"), 3000);
-			Engine.KeyUp(KeyCode.Space);
 
 			SkiJumperController jumper = race.GetActiveJumper();
 			DigaJump jump = Telemetry.GetDataStore().a().Jumps.Single();

@@ -8,7 +8,6 @@ using System.Threading;
 using App.Chat;
 using B;
 using C;
-using Magic.Gui.Unity.Controls;
 using Servers;
 using UnityEngine;
 using Xunit;
@@ -30,8 +29,7 @@ public sealed class ChatTests : IDisposable
 	{
 		chat = new ChatServer(gameServer);
 		ConfigApp.Get<XmlAppSectionEditions>().ChatServer = "127.0.0.1:" + chat.Port;
-		game = new TestGame(server: gameServer);
-		game.Click("OK");
+		game = TestGame.Started(server: gameServer);
 	}
 
 	public void Dispose()
@@ -111,30 +109,30 @@ public sealed class ChatTests : IDisposable
 		State.GetState<ProfileState>().A(nickname, hash).IsOnline = true;
 	}
 
-	private void Click(Control control)
+	/// <summary>The game's user anna, logged in to the game but not yet associated, with the chat panel open.</summary>
+	private Line Unlinked()
 	{
-		Rect rect = control.H();
-		game.Click(rect.x + rect.width / 2, rect.y + rect.height / 2);
+		Line anna = Peer("anna", "Anna Alm");
+		LogIn("anna");
+		game.Until(() => State.GetState<LoginScreen>().CurrentStatus == LoginScreen.Status.NOT_ASSOCIATED);
+		game.Click("Chat");
+		game.Frames(30);
+		return anna;
 	}
 
-	private void Input(TextInput input, string text)
+	/// <summary>Associates with the GA password.</summary>
+	private void Link()
 	{
-		Click(input);
-		game.Type(text);
+		game.Type(State.GetState<LoginScreen>().TextInput, "anna-pw");
+		game.Click("Link");
+		game.Until(() => State.GetState<ContactsPanel>().h());
 	}
 
 	/// <summary>The game's user anna, associated and in the roster screen, with the chat panel open.</summary>
 	private Line Anna()
 	{
-		Line anna = Peer("anna", "Anna Alm");
-		LogIn("anna");
-		LoginScreen login = State.GetState<LoginScreen>();
-		game.Until(() => login.CurrentStatus == LoginScreen.Status.NOT_ASSOCIATED);
-		game.Click("Chat");
-		game.Frames(30);
-		Input(login.TextInput, "anna-pw");
-		game.Click("Link");
-		game.Until(() => State.GetState<ContactsPanel>().h());
+		Line anna = Unlinked();
+		Link();
 		return anna;
 	}
 
@@ -149,19 +147,12 @@ public sealed class ChatTests : IDisposable
 	[Fact]
 	public void Job1_AssociationWantsTheGaPassword()
 	{
-		Peer("anna", "Anna Alm");
-		LogIn("anna");
-		LoginScreen login = State.GetState<LoginScreen>();
-		game.Until(() => login.CurrentStatus == LoginScreen.Status.NOT_ASSOCIATED);
-		game.Click("Chat");
-		game.Frames(30);
+		Unlinked();
 		Assert.True(game.Shows("Your game account is not linked to a GA user yet. Enter the GA password of anna to link it."));
-		Input(login.TextInput, "wrong");
+		game.Type(State.GetState<LoginScreen>().TextInput, "wrong");
 		game.Click("Link");
 		game.Until(() => game.Shows("Wrong password for anna. Please try again."));
-		Input(login.TextInput, "anna-pw");
-		game.Click("Link");
-		game.Until(() => State.GetState<ContactsPanel>().h());
+		Link();
 		Assert.Equal(ChatManager.AuthStatus.AUTH_SUCCESS, Manager.Authentication);
 		Assert.True(game.Shows("Anna Alm"));
 	}
@@ -228,7 +219,7 @@ public sealed class ChatTests : IDisposable
 		Assert.Equal("hi  anna", tag.Text);
 		Assert.Matches("^[0-2][0-9]:[0-5][0-9]$", tag.Category);
 		game.Click("Carl *");
-		Input(State.GetState<ChatPanel>().TextInput, "hello carl");
+		game.Type(State.GetState<ChatPanel>().TextInput, "hello carl");
 		game.Click("Send");
 		game.Until(() => carl.Got("message 4 anna 10 hello carl"));
 		for (int i = 0; i < App.Chat.Contact.MaxMessages; i++)
@@ -249,7 +240,7 @@ public sealed class ChatTests : IDisposable
 		Line clara = Peer("clara", "Clara");
 		Assert.Equal(new[] { "All", "Username", "Name", "E-mail" }, Manager.GetGroupNames());
 		ContactsPanel panel = State.GetState<ContactsPanel>();
-		Input(panel.TextInputSearch, "clar");
+		game.Type(panel.TextInputSearch, "clar");
 		game.Click("All");
 		game.Click("Find");
 		game.Until(() => game.Shows("Clara (clara)"));
@@ -268,7 +259,7 @@ public sealed class ChatTests : IDisposable
 		Line anna = Anna();
 		Line bob = Peer("bob", "Bob");
 		Befriend(anna, bob, "bob");
-		Click(State.GetState<ContactsPanel>().ButtonPresence);
+		game.Click(State.GetState<ContactsPanel>().ButtonPresence);
 		game.Until(() => bob.Got("entryUpdated 4 anna 8 Anna Alm 4 2 "));
 		bob.Send(MessageParser.BuildSetPresence(2, "on the hill"));
 		game.Until(() => game.Shows("on the hill"));

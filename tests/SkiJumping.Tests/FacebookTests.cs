@@ -14,43 +14,6 @@ public class FacebookTests
 {
 	private const string OwnId = "100000000000001";
 
-	private static TestGame Start(GameServer server = null)
-	{
-		TestGame game = new TestGame(null, server);
-		if (game.Shows("OK"))
-		{
-			game.Click("OK");
-		}
-		return game;
-	}
-
-	private static bool Idle()
-	{
-		return !State.GetState<CommandDialog>().enabled && !State.GetState<global::c.cB>().enabled;
-	}
-
-	/// <summary>Play, accept, Next: the track selection (RankingMenu) once its requests are done.</summary>
-	private static void Tracks(TestGame game)
-	{
-		game.Click("Play");
-		game.Click("I accept the competition rules");
-		game.Click("Next");
-		game.Until(Idle, 3000);
-	}
-
-	private static void Field(TestGame game, TextInput input, string text)
-	{
-		Rect r = input.H();
-		game.Click(r.x + 5, r.y + 5);
-		game.Type(text);
-	}
-
-	private static void Click(TestGame game, Control control)
-	{
-		Rect r = control.H();
-		game.Click(r.x + r.width / 2, r.y + r.height / 2);
-	}
-
 	/// <summary>An account bound to a social id, with the same best result in both competitions of the first track.</summary>
 	private static Account Player(int id, string nickname, string socialId, int result)
 	{
@@ -65,10 +28,10 @@ public class FacebookTests
 	/// <summary>Friends, Log in with Facebook: the friends ranking once its requests are done.</summary>
 	private static FacebookRankingState Ranking(TestGame game)
 	{
-		Tracks(game);
+		game.Tracks();
 		game.Click("Friends");
 		game.Click("Log in with Facebook");
-		game.Until(() => State.GetState<FacebookRankingState>().enabled && Idle());
+		game.Until(() => State.GetState<FacebookRankingState>().enabled && TestGame.Idle());
 		game.Frames(2);
 		return State.GetState<FacebookRankingState>();
 	}
@@ -86,15 +49,7 @@ public class FacebookTests
 		server.Accounts.Add(Player(1, "anna", OwnId, 0));
 		server.Accounts.AddRange(friends);
 		TestGame game = new TestGame(null, server);
-		XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<global::c.UserConfigState>().B();
-		config.TrackName = "NormalHill";
-		config.Weather = 3;
-		config.RaceType = (int)Magic.Game.Common.User.RaceType.QUALIFYING;
-		config.TournamentId = -1;
-		config.FirstTimePlaying = false;
-		State.GetState<C.ProfileState>().A("anna", OwnId, SocialNetworkType.FACEBOOK).IsOnline = true;
-		State.GetState<ModeMenu>().B();
-		game.Until(() => State.GetState<RaceStartMenuState>().h() && game.Shows("Start"));
+		game.EnterRace(Magic.Game.Common.User.RaceType.QUALIFYING, config => State.GetState<C.ProfileState>().A("anna", OwnId, SocialNetworkType.FACEBOOK).IsOnline = true);
 		game.Click("Start");
 		return game;
 	}
@@ -105,49 +60,10 @@ public class FacebookTests
 		return Engine.Drawn.Select(e => e.Text).Where(names.Contains).ToArray();
 	}
 
-	private static SkiJumpPhysics Jumper
-	{
-		get { return (SkiJumpPhysics)State.GetState<JumpRaceState>().GetActiveJumper(); }
-	}
-
-	private static void Step(TestGame game, System.Func<bool> until)
-	{
-		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-		for (int i = 0; (i < 1500 || clock.ElapsedMilliseconds < 10000) && !until(); i++)
-		{
-			game.Frames();
-			if (State.GetState<JumpRaceState>().h() && !State.GetState<RacePausedState>().h())
-			{
-				game.Click(512f, 300f);
-			}
-			System.Threading.Thread.Sleep(1);
-		}
-		Assert.True(until());
-	}
-
-	/// <summary>A jump as a player makes it (as in RaceTests), then the first result message or the result.</summary>
+	/// <summary>A jump as a player makes it, then the first result message or the result.</summary>
 	private static void Jump(TestGame game)
 	{
-		Step(game, () => Jumper.CurrentState == SkiJumperController.SkiJumperState.WIND && !State.GetState<JumpRaceState>().h());
-		game.Frames(20);
-		game.Key(KeyCode.Space);
-		Step(game, () => Jumper.CurrentState == SkiJumperController.SkiJumperState.RUNNING && Jumper.IsReplayMode() > 0.75f && !State.GetState<JumpRaceState>().h());
-		Engine.KeyDown(KeyCode.Space);
-		game.Frames(42);
-		Engine.KeyUp(KeyCode.Space);
-		Step(game, () => Jumper.CurrentState >= SkiJumperController.SkiJumperState.FLYING);
-		float[] heights = new float[1500];
-		for (int i = 0; i < 1500 && Jumper.CurrentState == SkiJumperController.SkiJumperState.FLYING; i++)
-		{
-			Engine.SetAxis("Mouse Y", -Jumper.GetRunOffset() * 2f);
-			float height = heights[i] = Jumper.GetJumpLanded();
-			if (i > 60 && height < (heights[i - 10] - height) * 2.7f)
-			{
-				Engine.KeyDown(KeyCode.Space);
-			}
-			game.Frames();
-		}
-		Engine.KeyUp(KeyCode.Space);
+		game.Jump();
 		game.Until(() => State.GetState<MessageDialog>().h() || State.GetState<RaceResultState>().h(), 1500);
 		game.Frames(2);
 	}
@@ -155,7 +71,7 @@ public class FacebookTests
 	[Fact]
 	public void StartInitialisesTheBridgeBeforeAnyOtherPluginCall()
 	{
-		using (TestGame game = Start())
+		using (TestGame game = TestGame.Started())
 		{
 			Assert.Equal(new[] { "init" }, Engine.AndroidCalls);
 			Assert.True(State.GetState<global::c.GameBaseState>() is FacebookStartup);
@@ -167,14 +83,14 @@ public class FacebookTests
 	[Fact]
 	public void FacebookLoginRegistersANewIdAfterBackLoggedOutFirst()
 	{
-		using (TestGame game = Start())
+		using (TestGame game = TestGame.Started())
 		{
-			Tracks(game);
+			game.Tracks();
 			game.Click("Friends");
 			Assert.True(State.GetState<FacebookLoginState>().enabled);
 			game.Click("Log in with Facebook");
 			FacebookRegisterState register = State.GetState<FacebookRegisterState>();
-			game.Until(() => register.enabled && Idle());
+			game.Until(() => register.enabled && TestGame.Idle());
 			Assert.False(State.GetState<FacebookLoginState>().enabled);
 			game.Frames(2);
 			Assert.False(register.ButtonRegister.d());
@@ -186,12 +102,12 @@ public class FacebookTests
 			Assert.Empty(game.Server.Accounts);
 
 			game.Click("Log in with Facebook");
-			game.Until(() => register.enabled && Idle());
-			Field(game, register.TextInputNickname, "anna");
+			game.Until(() => register.enabled && TestGame.Idle());
+			game.Type(register.TextInputNickname, "anna");
 			game.Frames();
 			Assert.True(register.ButtonRegister.d());
 			game.Click("Register");
-			game.Until(() => !register.enabled && Idle());
+			game.Until(() => !register.enabled && TestGame.Idle());
 			Account account = game.Server.Accounts.Single();
 			Assert.Equal(("anna", OwnId, "jane.sample@example.com"), (account.Nickname, account.SocialId, account.Password));
 			XmlProfile profile = State.GetState<C.ProfileState>().B();
@@ -211,7 +127,7 @@ public class FacebookTests
 		anna.Properties["APPEARANCE"] = dress.ToString();
 		anna.Properties["CONTROLS"] = controls.ToString();
 		server.Accounts.Add(anna);
-		using (TestGame game = Start(server))
+		using (TestGame game = TestGame.Started(null, server))
 		{
 			Ranking(game);
 			Assert.False(State.GetState<FacebookRegisterState>().enabled);
@@ -234,13 +150,13 @@ public class FacebookTests
 		server.Accounts.Add(Player(2, "carl", "100000000000003", 0));
 		server.Accounts.Add(Player(3, "emil", "100000000000102", 130000));
 		server.Accounts.Add(Player(4, "zoe", "100000000000999", 140000));
-		using (TestGame game = Start(server))
+		using (TestGame game = TestGame.Started(null, server))
 		{
-			Tracks(game);
+			game.Tracks();
 			game.Click("Friends");
 			global::c.ProfileState login = State.GetState<global::c.ProfileState>();
-			Field(game, login.TextInputNickname, "anna");
-			Field(game, login.TextInputPassword, "pw");
+			game.Type(login.TextInputNickname, "anna");
+			game.Type(login.TextInputPassword, "pw");
 			game.Click("Register");
 			game.Until(() => State.GetState<ConfirmDialogNode>().enabled);
 			Assert.Equal(SocialNetworkType.NONE, State.GetState<C.ProfileState>().B().Player.SocialNetworkType);
@@ -251,7 +167,7 @@ public class FacebookTests
 			}
 			game.Click("Yes");
 			FacebookRankingState ranking = State.GetState<FacebookRankingState>();
-			game.Until(() => ranking.enabled && Idle());
+			game.Until(() => ranking.enabled && TestGame.Idle());
 			game.Frames(2);
 			Assert.Equal(OwnId, anna.SocialId);
 			XmlProfile profile = State.GetState<C.ProfileState>().B();
@@ -279,7 +195,7 @@ public class FacebookTests
 			game.Click("Up");
 			Assert.Equal("dora", Row(ranking, "LabelName", 0));
 
-			Click(game, ranking.F().GetControlById<Button>("ButtonInvite2"));
+			game.Click(ranking.F().GetControlById<Button>("ButtonInvite2"));
 			Assert.Equal("Invite Jane Sample to jump with you?", State.GetState<ConfirmDialogNode>().Text.c());
 			game.Click("Yes");
 			Assert.Equal("recommendApp", State.GetState<FacebookBridge>().ResponseArgs[0]);
@@ -303,7 +219,7 @@ public class FacebookTests
 			game.Until(() => result.h());
 			Assert.True(result.CanvasFacebook.OQ);
 			game.Click("Friends");
-			game.Until(() => Idle() && game.Shows("carl"));
+			game.Until(() => TestGame.Idle() && game.Shows("carl"));
 			Assert.Equal(new[] { "dora", "anna", "carl" }, Names("dora", "anna", "carl"));
 			Assert.False(game.Shows("zoe"));
 			Assert.True(result.CanvasFacebook.GetControlById<Image>("ImageSelected").OQ);
@@ -325,7 +241,7 @@ public class FacebookTests
 			// The plugin's answer with more app friends, as the device raises it.
 			result.AddChild(State.GetState<FacebookBridge>());
 			ControlNode.a(new ControlNode.ResponseEvent { eE = "getAppFriends;3000;" + string.Join(";", friends.Select(f => f.SocialId)) }, true);
-			game.Until(() => Idle() && game.Shows("low"));
+			game.Until(() => TestGame.Idle() && game.Shows("low"));
 			string[] all = friends.Select(f => f.Nickname).Concat(new[] { "anna", "low" }).ToArray();
 			Assert.Equal(new[] { "f5", "f6", "f7", "f8", "f9", "f10", "f11", "anna", "low" }, Names(all));
 
@@ -340,7 +256,7 @@ public class FacebookTests
 			game.Until(() => result.h());
 			game.Click("Friends");
 			// Now the editor's answer: none of the app friends has an account.
-			game.Until(() => Idle() && game.Shows("anna"));
+			game.Until(() => TestGame.Idle() && game.Shows("anna"));
 			Assert.Equal(new[] { "anna" }, Names(all));
 			Assert.Empty(Engine.Errors);
 		}
@@ -386,7 +302,7 @@ public class FacebookTests
 	{
 		GameServer server = new GameServer();
 		server.Accounts.Add(Player(1, "anna", OwnId, 0));
-		using (TestGame game = Start(server))
+		using (TestGame game = TestGame.Started(null, server))
 		{
 			FacebookRankingState ranking = Ranking(game);
 			FacebookBridge bridge = State.GetState<FacebookBridge>();

@@ -171,7 +171,7 @@ public class FrameworkTests
 		string data;
 		using (TestGame game = new TestGame())
 		{
-			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().B();
+			XmlGameUserConfig config = TestGame.Config;
 			Assert.True(config.FirstTimePlaying);
 			Assert.Equal(string.Empty, config.BrireRoCode);
 			Assert.Empty(config.TrainingGhosts);
@@ -185,7 +185,7 @@ public class FrameworkTests
 		}
 		using (TestGame game = new TestGame(data))
 		{
-			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().B();
+			XmlGameUserConfig config = TestGame.Config;
 			Assert.Equal("LargeHill", config.TrackName);
 			Assert.False(config.FirstTimePlaying);
 			Assert.Equal("d", Assert.Single(config.TrainingGhosts).Data);
@@ -194,7 +194,7 @@ public class FrameworkTests
 		File.WriteAllText(Directory.GetFiles(data)[0], "<XmlGameUserConfig><TrackName>");
 		using (TestGame game = new TestGame(data))
 		{
-			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().B();
+			XmlGameUserConfig config = TestGame.Config;
 			Assert.Null(config.TrackName);
 			Assert.True(config.FirstTimePlaying);
 			Assert.True(State.GetState<LicenseState>().h());

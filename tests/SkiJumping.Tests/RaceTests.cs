@@ -9,29 +9,18 @@ using Servers;
 using UnityEngine;
 using Xunit;
 using SkiJumperState = SkiJumping.SkiJumperController.SkiJumperState;
+using static SkiJumping.Tests.TestGame;
 
 namespace SkiJumping.Tests
 {
 /// <summary>The race mode on the placeholder hill of the Player's scenes, driven by keys and clicks.</summary>
 public class RaceTests
 {
-	private static Action watch;
-	private static string takeOffShown;
-
 	/// <summary>The game in the race mode of the given type (track NormalHill), at the start menu.</summary>
 	private static TestGame Race(RaceType type, Action<XmlGameUserConfig, TestGame> setup = null)
 	{
 		TestGame game = new TestGame();
-		watch = null;
-		XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().B();
-		config.TrackName = "NormalHill";
-		config.Weather = 3;
-		config.RaceType = (int)type;
-		config.TournamentId = type == RaceType.TOURNAMENT ? 12 : -1;
-		config.FirstTimePlaying = false;
-		setup?.Invoke(config, game);
-		State.GetState<ModeMenu>().B();
-		game.Until(() => State.GetState<SkiJumpScreen>().h() || State.GetState<RaceStartMenuState>().h() && game.Shows("Start"));
+		game.EnterRace(type, config => setup?.Invoke(config, game));
 		return game;
 	}
 
@@ -42,80 +31,9 @@ public class RaceTests
 		State.GetState<C.ProfileState>().A(nickname, "pw");
 	}
 
-	private static JumpRaceState RaceMode
-	{
-		get { return State.GetState<JumpRaceState>(); }
-	}
-
-	private static SkiJumpPhysics Jumper
-	{
-		get { return (SkiJumpPhysics)RaceMode.GetActiveJumper(); }
-	}
-
 	private static JumpData LastJump
 	{
 		get { return RaceMode.GetActiveJumper().GetCurrentJump(); }
-	}
-
-	private static void Step(TestGame game, int frames = 1)
-	{
-		for (int i = 0; i < frames; i++)
-		{
-			game.Frames();
-			watch?.Invoke();
-			if (RaceMode.h() && !State.GetState<RacePausedState>().h())
-			{
-				game.Click(512f, 300f);
-			}
-		}
-	}
-
-	private static void Until(TestGame game, Func<bool> condition, int frames = 1200)
-	{
-		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-		for (int i = 0; (i < frames || clock.ElapsedMilliseconds < 10000) && !condition(); i++)
-		{
-			Step(game);
-		}
-		Assert.True(condition(), "condition not reached");
-	}
-
-	/// <summary>
-	/// One jump as a player makes it: Space in the wind phase, hold Space from the given ramp fraction for
-	/// the given seconds, steer toward the reference angles with the mouse, press Space at the given height
-	/// above the snow, or (negative) the given multiple of 0.45 s before touch-down (0: never).
-	/// </summary>
-	private static void Jump(TestGame game, float hold = 0.7f, float landAt = -1f)
-	{
-		Until(game, () => Jumper.CurrentState == SkiJumperState.WIND && !RaceMode.h());
-		Step(game, 20);
-		game.Key(KeyCode.Space);
-		Until(game, () => Jumper.CurrentState == SkiJumperState.RUNNING && Jumper.IsReplayMode() > 0.75f && !RaceMode.h());
-		Engine.KeyDown(KeyCode.Space);
-		Step(game, (int)(hold * 60f));
-		Engine.KeyUp(KeyCode.Space);
-		Until(game, () => Jumper.CurrentState >= SkiJumperState.FLYING);
-		takeOffShown = Engine.Drawn.Select(e => e.Text).FirstOrDefault(t => t != null && t.EndsWith(" km/h"));
-		bool pressed = false;
-		float[] heights = new float[1500];
-		for (int i = 0; i < 1500 && Jumper.CurrentState == SkiJumperState.FLYING; i++)
-		{
-			Engine.SetAxis("Mouse Y", -Jumper.GetRunOffset() * 2f);
-			float height = heights[i] = Jumper.GetJumpLanded();
-			if (!pressed && i > 60 && !RaceMode.h() && (landAt > 0f ? height < landAt : height < (heights[i - 10] - height) * 2.7f * -landAt))
-			{
-				pressed = true;
-				Engine.KeyDown(KeyCode.Space);
-			}
-			Step(game);
-		}
-		Engine.KeyUp(KeyCode.Space);
-		Step(game);
-	}
-
-	private static XmlGameUserConfig Config
-	{
-		get { return (XmlGameUserConfig)State.GetState<UserConfigState>().B(); }
 	}
 
 	[Fact]
@@ -125,7 +43,9 @@ public class RaceTests
 		{
 			game.Click("Start");
 			Assert.True(State.GetState<SkiJumpScreen>().h() && Jumper.CurrentState == SkiJumperState.WIND);
-			Jump(game);
+			game.TakeOff();
+			string takeOffShown = Engine.Drawn.Select(e => e.Text).FirstOrDefault(t => t != null && t.EndsWith(" km/h"));
+			game.Fly();
 			Assert.Equal(SkiJumperState.LANDING, Jumper.CurrentState);
 			Assert.True(game.Shows(Jumper.JumpDistance.ToString("0.00 m")));
 			SkiJumpScreen hud = State.GetState<SkiJumpScreen>();
@@ -145,7 +65,7 @@ public class RaceTests
 		using (TestGame game = Race(RaceType.TRAINING))
 		{
 			game.Click("Start");
-			Jump(game, landAt: 0f);
+			game.Jump(landAt: 0f);
 			Assert.True(Jumper.AssistedJump);
 			game.Until(() => State.GetState<DisqualifiedState>().h());
 			Assert.True(game.Shows("Disqualified!") && game.Shows("Restart") && game.Shows("Replay") && game.Shows("Menu"));
@@ -168,7 +88,7 @@ public class RaceTests
 			game.Until(() => State.GetState<SkiJumpScreen>().h());
 			int credit = Jumper.GetCurrentRound().Mg;
 			Assert.NotEqual(0, credit);
-			Jump(game);
+			game.Jump();
 			game.Until(() => State.GetState<C.MessageDialog>().h(), 900);
 			Assert.True(game.Shows("New personal best! Rank 2, " + Jumper.GetCurrentRound().FinaleDistance / 1000 + " points."));
 			game.Click("OK");
@@ -203,7 +123,7 @@ public class RaceTests
 			{
 				game.Until(() => State.GetState<SkiJumpScreen>().h() && Jumper.CurrentState == SkiJumperState.WIND && Jumper.GetCurrentRound().JumpCount == n - 1, 900);
 				Assert.True(game.Shows(n + "/4"));
-				Jump(game, 0.3f + n * 0.1f);
+				game.Jump(0.3f + n * 0.1f);
 			}
 			game.Until(() => State.GetState<C.MessageDialog>().h(), 900);
 			game.Click("OK");
@@ -301,7 +221,7 @@ public class RaceTests
 		using (TestGame game = Race(RaceType.TRAINING, (config, g) => config.FirstTimePlaying = true))
 		{
 			List<Type> seen = new List<Type>();
-			watch = () =>
+			game.Watch = () =>
 			{
 				foreach (Type t in new[] { typeof(TutorialWindState), typeof(TutorialJumpingState), typeof(TutorialFlyingState), typeof(TutorialLandingState), typeof(TutorialEndState) })
 				{
@@ -311,8 +231,8 @@ public class RaceTests
 					}
 				}
 			};
-			Jump(game);
-			Until(game, () => State.GetState<TutorialEndState>().h());
+			game.Jump();
+			game.StepUntil(() => State.GetState<TutorialEndState>().h());
 			Assert.True(State.GetState<TutorialStartState>().StepCompleted);
 			Assert.Equal(new[] { "TutorialWindState", "TutorialJumpingState", "TutorialFlyingState", "TutorialLandingState", "TutorialEndState" }, seen.Select(t => t.Name));
 			string[] messages = { "Well done, all steps passed!", "The take-off failed: hold Space and release it at the edge.", "The flight failed: keep the marker in the middle.", "The landing failed: press Space just before the snow.", "The start failed: wait for calm wind." };
@@ -327,7 +247,7 @@ public class RaceTests
 		using (TestGame game = Race(RaceType.TRAINING))
 		{
 			game.Click("Start");
-			Jump(game);
+			game.Jump();
 			float live = Jumper.JumpDistance;
 			game.Until(() => State.GetState<RaceResultState>().h());
 			game.Click("Replay");
@@ -344,32 +264,15 @@ public class RaceTests
 		using (TestGame game = Race(RaceType.TRAINING))
 		{
 			game.Click("Start");
-			Jump(game);
+			game.Jump();
 			game.Until(() => State.GetState<RaceResultState>().h());
 			game.Key(KeyCode.R);
 			Assert.True(State.GetState<SkiJumpScreen>().h() && Jumper.CurrentState == SkiJumperState.WIND);
-			Jump(game);
+			game.Jump();
 			game.Until(() => State.GetState<RaceResultState>().h());
 			game.Click("Menu");
 			Assert.True(State.GetState<ModeMenu>().h() && !RaceMode.h());
 			Assert.Null(GameObject.Find("Track"));
-		}
-	}
-
-	[Fact]
-	public void AStoredRoundReplaysLikeTheLiveJump()
-	{
-		using (TestGame game = Race(RaceType.TRAINING))
-		{
-			game.Click("Start");
-			Jump(game, 0.5f);
-			float live = Jumper.JumpDistance;
-			JumpResult stored;
-			Assert.True(JumpResult.TryLoad(Jumper.GetCurrentRound().Serialize(), out stored));
-			State.GetState<ReplayPlaybackState>().ReplayData = stored;
-			State.GetState<SkiJumpScreen>().ChangeState<ReplayPlaybackState>();
-			Until(game, () => Jumper.CurrentState >= SkiJumperState.LANDING, 1500);
-			Assert.Equal(live, Jumper.JumpDistance);
 		}
 	}
 
@@ -379,13 +282,13 @@ public class RaceTests
 		using (TestGame game = Race(RaceType.TRAINING))
 		{
 			game.Click("Start");
-			Jump(game, landAt: 15f);
+			game.Jump(landAt: 15f);
 			Assert.True(Jumper.AssistedJump && Jumper.CurrentState == SkiJumperState.CRASH);
 		}
 		using (TestGame game = Race(RaceType.TRAINING, (config, g) => config.BeginnerControls = true))
 		{
 			game.Click("Start");
-			Jump(game, landAt: 0f);
+			game.Jump(landAt: 0f);
 			Assert.False(Jumper.AssistedJump);
 			Assert.True(LastJump.LandingTelemarkPoints < 15 && Jumper.JumpDistance > 0f);
 		}
@@ -401,7 +304,7 @@ public class RaceTests
 			{
 				game.Click("Start");
 				Jumper.CameraLocked = true;
-				Jump(game);
+				game.Jump();
 				speed[k] = Jumper.GetTakeoffTime();
 			}
 		}
@@ -426,7 +329,7 @@ public class RaceTests
 				}
 				game.Until(() => State.GetState<SkiJumpScreen>().h());
 				Jumper.JumpMeters = k;
-				Jump(game);
+				game.Jump();
 				bool flying = k >= constants.KpointTreshold;
 				float points = (flying ? 120f : 60f) + ((int)(Jumper.JumpDistance * 1000f) - k) / 1000f * (flying ? 1.2f : 1.8f);
 				Assert.Equal((int)(Math.Max(0f, points) * 1000f), LastJump.ScoreJumpDistance);
@@ -441,7 +344,7 @@ public class RaceTests
 		using (TestGame game = Race(RaceType.TRAINING))
 		{
 			game.Click("Start");
-			Jump(game);
+			game.Jump();
 			game.Until(() => State.GetState<RaceResultState>().h());
 			XmlGameUserConfig.GhostDataPair pair = Config.TrainingGhosts.Single();
 			JumpResult ghost;

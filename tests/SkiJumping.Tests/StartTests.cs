@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using B;
-using c;
 using UnityEngine;
 using Xunit;
 
@@ -46,7 +45,7 @@ public class StartTests
 			Assert.False(State.GetState<LicenseState>().h());
 			Assert.True(State.GetState<StartupState>().h());
 			Assert.False(game.Shows(LicenceText));
-			Assert.True(((XmlGameUserConfig)State.GetState<UserConfigState>().B()).AcceptedLicense);
+			Assert.True(TestGame.Config.AcceptedLicense);
 			Assert.Contains("<AcceptedLicense>true</AcceptedLicense>", File.ReadAllText(Directory.GetFiles(game.DataPath).Single()));
 			data = game.DataPath;
 		}
@@ -66,7 +65,7 @@ public class StartTests
 		using TestGame game = new TestGame();
 		game.Key(KeyCode.Return);
 		Assert.False(State.GetState<LicenseState>().h());
-		Assert.True(((XmlGameUserConfig)State.GetState<UserConfigState>().B()).AcceptedLicense);
+		Assert.True(TestGame.Config.AcceptedLicense);
 	}
 
 	[Fact]

@@ -2,7 +2,6 @@ using System.Linq;
 using B;
 using c;
 using Magic.Game.Common.User;
-using Race.Base;
 using Servers;
 using UnityEngine;
 using Xunit;
@@ -21,55 +20,16 @@ public class ValidationTests
 		racer.Results[11] = 90000;
 		game.Server.Accounts.Add(racer);
 		State.GetState<C.ProfileState>().A("racer", DebugLog.B("pw"));
-		XmlUserConfig config = State.GetState<UserConfigState>().B();
-		config.TrackName = "NormalHill";
-		config.Weather = 3;
-		config.RaceType = (int)type;
-		config.TournamentId = type == RaceType.TOURNAMENT ? 12 : -1;
-		((XmlGameUserConfig)config).FirstTimePlaying = false;
-		State.GetState<ModeMenu>().B();
-		game.Until(() => State.GetState<RaceStartMenuState>().h() && game.Shows("Start"), 10000);
+		game.EnterRace(type);
 		game.Click("Start");
 		for (int i = 0; i < jumps; i++)
 		{
-			Jump(game, i);
+			game.Until(() => TestGame.Jumper.CurrentState == SkiJumperState.WIND && TestGame.Jumper.GetCurrentRound().JumpCount == i, 10000);
+			game.Jump();
 		}
 		game.Until(() => game.Server.StoredJumps.Count > stored, 10000);
 		State.GetState<c.MenuState>().B();
 		game.Frames(2);
-	}
-
-	/// <summary>Space in the wind phase, hold and release on the ramp, steer toward the reference angles, land.</summary>
-	private static void Jump(TestGame game, int done)
-	{
-		JumpRaceState race = State.GetState<JumpRaceState>();
-		game.Until(() => race.GetActiveJumper() != null && race.GetActiveJumper().CurrentState == SkiJumperState.WIND && race.GetActiveJumper().GetCurrentRound().JumpCount == done && !race.h(), 10000);
-		SkiJumpPhysics jumper = (SkiJumpPhysics)race.GetActiveJumper();
-		game.Frames(20);
-		game.Key(KeyCode.Space);
-		game.Until(() => jumper.CurrentState == SkiJumperState.RUNNING && jumper.IsReplayMode() > 0.75f);
-		Engine.KeyDown(KeyCode.Space);
-		game.Frames(42);
-		Engine.KeyUp(KeyCode.Space);
-		game.Until(() => jumper.CurrentState >= SkiJumperState.FLYING);
-		float last = 0f, sinking = 0f;
-		for (int i = 0; i < 1200 && jumper.CurrentState == SkiJumperState.FLYING; i++)
-		{
-			Engine.SetAxis("Mouse Y", -jumper.GetRunOffset() * 2f);
-			if (i % 6 == 0)
-			{
-				sinking = (last - jumper.GetJumpLanded()) * 10f;
-				last = jumper.GetJumpLanded();
-			}
-			// Land half a second before touching the snow, when the landing scores best.
-			if (i > 60 && jumper.GetJumpLanded() < sinking * 0.5f)
-			{
-				Engine.KeyDown(KeyCode.Space);
-			}
-			game.Frames();
-		}
-		Engine.KeyUp(KeyCode.Space);
-		game.Until(() => jumper.CurrentState == SkiJumperState.LANDING_DONE || jumper.CurrentState >= SkiJumperState.FINISH);
 	}
 
 	/// <summary>Opens the validation mode as the root does with "-validate validator secret".</summary>

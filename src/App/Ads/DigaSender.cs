@@ -14,11 +14,8 @@ public interface IDigaTransport
 // login the command goes without a session.
 public class DigaRequestFactory
 {
-	private readonly Telemetry owner;
-
 	public DigaRequestFactory(Telemetry owner)
 	{
-		this.owner = owner;
 	}
 
 	public WWW A(DigaCommand command, string session)

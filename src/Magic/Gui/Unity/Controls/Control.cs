@@ -42,7 +42,6 @@ public class Control : JumpSettings
 		GuiReader.A(node, "id", out id, string.Empty);
 		GuiReader.A(node, "visible", out visible, true);
 		GuiReader.A(node, "enabled", out on, true);
-		GuiReader.A(node, "toolTip", out Op, null);
 		x = Num(node, "x");
 		y = Num(node, "y");
 		width = Num(node, "width");

@@ -76,9 +76,6 @@ public class Image : Control
 
 	private Image(XmlNode node) : base(node)
 	{
-		string source;
-		GuiReader.A(node, "source", out source, string.Empty);
-		texture = GuiHelper.B(source);
 	}
 
 	public Image(Image source) : base(source)
@@ -114,7 +111,7 @@ public class Slider : Control
 	{
 		GuiReader.A(node, "minimum", out minimum, 0f);
 		GuiReader.A(node, "maximum", out maximum, 1f);
-		GuiReader.A(node, "value", out oo, minimum);
+		oo = minimum;
 	}
 
 	public Slider(Slider source) : base(source)
@@ -152,7 +149,6 @@ public class RadioButton : TextControl
 
 	private RadioButton(XmlNode node) : base(node, "toggle")
 	{
-		GuiReader.A(node, "selected", out selected, false);
 	}
 
 	public RadioButton(RadioButton source) : base(source)

@@ -24,20 +24,12 @@ public class TextControl : Control
 			return;
 		}
 		string fallback;
-		if (!GuiReader.A(node, "label", out fallback, null))
-		{
-			GuiReader.A(node, "text", out fallback, string.Empty);
-		}
+		GuiReader.A(node, "label", out fallback, string.Empty);
 		text = Localizer.a(E(), fallback);
 		GuiReader.A(node, "fontSize", out ow, 12);
 		GuiReader.A(node, "fontWeight", out ox, "normal");
 		GuiReader.A(node, "fontStyle", out oX, "normal");
 		GuiReader.A(node, "fontFamily", out oW, "Ubuntu");
-		string color;
-		if (GuiReader.A(node, "color", out color, string.Empty))
-		{
-			oy.normal.textColor = GuiHelper.b(color);
-		}
 		oy.fontStyle = GuiHelper.A(ox, oX);
 	}
 

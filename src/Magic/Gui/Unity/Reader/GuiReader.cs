@@ -11,12 +11,11 @@ namespace Magic.Gui.Unity.Reader
 {
 /// <summary>
 /// Reads layouts from Resources/Gui/&lt;name&gt;.xml (MXML-like: mx:Application, mx:Canvas, mx:Button...)
-/// by asking every control class's static Create(XmlNode); styles from Resources/Gui/Styles.xml.
+/// by asking every control class's static Create(XmlNode).
 /// </summary>
 public static class GuiReader
 {
 	private static List<Func<XmlNode, Control>> makers;
-	private static XmlDocument styles;
 
 	public static Control A(string name)
 	{
@@ -87,30 +86,10 @@ public static class GuiReader
 		return true;
 	}
 
-	/// <summary>A property of a named style.</summary>
+	/// <summary>A property of a named style; no styles are shipped, so it is always empty.</summary>
 	public static void A(string style, string property, out string value)
 	{
-		if (styles == null)
-		{
-			styles = new XmlDocument();
-			TextAsset asset = Resources.Load("Gui/Styles") as TextAsset;
-			if (asset != null)
-			{
-				styles.LoadXml(asset.text);
-			}
-		}
 		value = string.Empty;
-		if (styles.DocumentElement != null)
-		{
-			foreach (XmlNode n in styles.DocumentElement.ChildNodes)
-			{
-				XmlElement e = n as XmlElement;
-				if (e != null && e.GetAttribute("name") == style)
-				{
-					value = e.GetAttribute(property);
-				}
-			}
-		}
 	}
 }
 }

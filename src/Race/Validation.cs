@@ -64,7 +64,7 @@ public class cQ : State
 	public override void OnEnable2()
 	{
 		XmlUserConfig config = State.GetState<UserConfigState>().B();
-		Mu = config.TrackName;
+		Mu = string.IsNullOrEmpty(config.TrackName) ? State.GetState<AccountState>().Kf.GetTracks()[0].Name : config.TrackName;
 		MV = (Weather)config.Weather;
 		RaceType type = (RaceType)config.RaceType;
 		MU = type == RaceType.TOURNAMENT || type == RaceType.PRIVATETOURNAMENT ? config.TournamentId : -1;

@@ -1,6 +1,8 @@
 using System.Globalization;
 
-// Culture for dates: the edition's culture, else the UI language, else the invariant culture.
+/// <summary>
+/// Culture for dates: the edition's culture, else the UI language, else the invariant culture.
+/// </summary>
 public static class Bm
 {
 	public static CultureInfo A(string cultureName, string language)

@@ -4,9 +4,11 @@ using System.Globalization;
 using System.Reflection;
 using System.Xml.Linq;
 
-// A server request: its public fields are the request, the reply fills the fields it names.
-// Request: <request command="name" session="key"><Field>..</Field></request>
-// Reply: <reply status="ok|refused|error"><Field>..</Field></reply>
+/// <summary>
+/// A server request: its public fields are the request, the reply fills the fields it names.
+/// Request: <request command="name" session="key"><Field>..</Field></request>
+/// Reply: <reply status="ok|refused|error"><Field>..</Field></reply>
+/// </summary>
 public abstract class CommandBase
 {
 	internal readonly State Owner;

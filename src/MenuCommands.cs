@@ -1,4 +1,6 @@
-// One competition rank of the player.
+/// <summary>
+/// One competition rank of the player.
+/// </summary>
 public class CO
 {
 	public bool kE;
@@ -8,7 +10,9 @@ public class CO
 	public int kF;
 }
 
-// Qualification request before a qualification race; LM is an optional server message.
+/// <summary>
+/// Qualification request before a qualification race; LM is an optional server message.
+/// </summary>
 public class CU : CommandBase
 {
 	public string LM;
@@ -18,7 +22,9 @@ public class CU : CommandBase
 	}
 }
 
-// Tournament request before a tournament race.
+/// <summary>
+/// Tournament request before a tournament race.
+/// </summary>
 public class Cu : CommandBase
 {
 	public class CV
@@ -43,7 +49,9 @@ public class Cu : CommandBase
 	}
 }
 
-// Binds the current account to a social-network id.
+/// <summary>
+/// Binds the current account to a social-network id.
+/// </summary>
 public class SocialLoginCommand : CommandBase
 {
 	public string SocialId;

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using Magic.Gui.Unity.Controls;
 
-// The menu mode: a menu bar over one page (customize first); B() changes to the race mode.
+/// <summary>
+/// The menu mode: a menu bar over one page (customize first); B() changes to the race mode.
+/// </summary>
 public class ModeMenu : State
 {
 	public Button ButtonCustomize;

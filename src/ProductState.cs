@@ -1,4 +1,6 @@
-// The product this build is; Dy.ProductIdentifier is its bundle id.
+/// <summary>
+/// The product this build is; Dy.ProductIdentifier is its bundle id.
+/// </summary>
 public class ProductState : State
 {
 	public class Product

@@ -1,4 +1,6 @@
-// A profile property stored online as XML.
+/// <summary>
+/// A profile property stored online as XML.
+/// </summary>
 public enum Property
 {
 	APPEARANCE,

@@ -64,8 +64,10 @@ public class XmlGameEdition : XmlAppEdition
 	public bool NormalLogin;
 }
 
-// The editions, the one this build runs (Current), and the addresses of the game server, the
-// chat server (host:port) and the ad-data server.
+/// <summary>
+/// The editions, the one this build runs (Current), and the addresses of the game server, the
+/// chat server (host:port) and the ad-data server.
+/// </summary>
 public class XmlAppSectionEditions : XmlSection
 {
 	[XmlAttribute]

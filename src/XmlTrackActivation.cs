@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 
-// One competition of the activation calendar; dates are stored in UTC.
+/// <summary>
+/// One competition of the activation calendar; dates are stored in UTC.
+/// </summary>
 public class XmlTrackActivatorEntry
 {
 	[XmlAttribute]
@@ -50,7 +52,9 @@ public class XmlTrackActivators
 	public XmlTrackActivatorEntry[] Tracks = new XmlTrackActivatorEntry[0];
 }
 
-// The activation calendar as the server sent it (Encoded) and as last stored (Xml).
+/// <summary>
+/// The activation calendar as the server sent it (Encoded) and as last stored (Xml).
+/// </summary>
 public class XmlTrackActivation
 {
 	[XmlIgnore]

@@ -47,7 +47,7 @@ public static class DebugLog
 
 	public static void a(string message, Object context = null)
 	{
-		Debug.Log(message, context);
+		Log(message, context);
 	}
 
 	public static void a(LogCat cat, string message, Object context = null)
@@ -60,7 +60,7 @@ public static class DebugLog
 
 	public static void e(string message)
 	{
-		Debug.Log(message);
+		Log(message);
 	}
 
 	public static void B(string message, Object context)

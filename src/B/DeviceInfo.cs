@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace B
 {
-// Device model, CPU type and CPU frequency ("" when unknown), and the description sent on registration.
+/// <summary>
+/// Device model, CPU type and CPU frequency ("" when unknown), and the description sent on registration.
+/// </summary>
 public static class DeviceInfo
 {
 	public static string B()

@@ -1,6 +1,8 @@
 namespace C
 {
-// The edition this build runs and the account key of the current session.
+/// <summary>
+/// The edition this build runs and the account key of the current session.
+/// </summary>
 public class AccountState : State
 {
 	public XmlAppEdition Kf

@@ -6,8 +6,10 @@ using UnityEngine;
 
 namespace C
 {
-// Modal state that sends its queued commands in order to the game server and closes when all
-// have answered. Results (GetCommand, e, E, f, G) describe only the last run.
+/// <summary>
+/// Modal state that sends its queued commands in order to the game server and closes when all
+/// have answered. Results (GetCommand, e, E, f, G) describe only the last run.
+/// </summary>
 public class CommandDialog : State
 {
 	public Text Text;

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 
 namespace C
 {
-// The player's rank per competition (key: XmlTrackActivatorEntry.Id).
+/// <summary>
+/// The player's rank per competition (key: XmlTrackActivatorEntry.Id).
+/// </summary>
 public class CompetitionRanksCommand : CommandBase
 {
 	public Dictionary<int, CO> kc;
@@ -13,7 +15,9 @@ public class CompetitionRanksCommand : CommandBase
 	}
 }
 
-// The track-activation calendar of an edition.
+/// <summary>
+/// The track-activation calendar of an edition.
+/// </summary>
 public class TrackActivationCommand : CommandBase
 {
 	public string EditionId;
@@ -35,7 +39,9 @@ public class TrackActivationCommand : CommandBase
 	}
 }
 
-// Friend ranking of a competition or of a track and weather; Ids[0] is the own social id.
+/// <summary>
+/// Friend ranking of a competition or of a track and weather; Ids[0] is the own social id.
+/// </summary>
 public class FriendsCommand : CommandBase
 {
 	public int CompetitionId = -1;
@@ -62,7 +68,9 @@ public class FriendsCommand : CommandBase
 	}
 }
 
-// Registration of a social-network account (nickname, social id, secret, edition, language, device).
+/// <summary>
+/// Registration of a social-network account (nickname, social id, secret, edition, language, device).
+/// </summary>
 public class ScoreSubmission : CommandBase
 {
 	public string kz;
@@ -86,7 +94,9 @@ public class ScoreSubmission : CommandBase
 	}
 }
 
-// Uploads one profile property as XML.
+/// <summary>
+/// Uploads one profile property as XML.
+/// </summary>
 public class AppearanceSaveCommand : CommandBase
 {
 	public Property Key;
@@ -100,7 +110,9 @@ public class AppearanceSaveCommand : CommandBase
 	}
 }
 
-// Downloads the online copies of the profile properties.
+/// <summary>
+/// Downloads the online copies of the profile properties.
+/// </summary>
 public class ProfileSyncCommand : CommandBase
 {
 	public Dictionary<Property, string> kC;
@@ -110,7 +122,9 @@ public class ProfileSyncCommand : CommandBase
 	}
 }
 
-// Login by nickname and password hash, or by social id; the reply is the session.
+/// <summary>
+/// Login by nickname and password hash, or by social id; the reply is the session.
+/// </summary>
 public class LoginCommand : CommandBase
 {
 	public string Nickname;

@@ -2,7 +2,9 @@ using Magic.Gui.Unity.Controls;
 
 namespace C
 {
-// Modal yes/no question; B() tells whether it was accepted.
+/// <summary>
+/// Modal yes/no question; B() tells whether it was accepted.
+/// </summary>
 public class ConfirmDialogNode : State
 {
 	public Text Text;

@@ -1,6 +1,8 @@
 namespace C
 {
-// Raised after a sync loaded a profile property; kb names which one.
+/// <summary>
+/// Raised after a sync loaded a profile property; kb names which one.
+/// </summary>
 public class DressChangedEvent
 {
 	public Property kb;

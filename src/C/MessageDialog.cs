@@ -2,7 +2,9 @@ using Magic.Gui.Unity.Controls;
 
 namespace C
 {
-// Modal message with an OK button that closes it.
+/// <summary>
+/// Modal message with an OK button that closes it.
+/// </summary>
 public class MessageDialog : State
 {
 	public Text Text;

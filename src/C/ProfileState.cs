@@ -2,7 +2,9 @@ using Magic.Game.Common.Profile;
 
 namespace C
 {
-// Holds the current profile and raises ProfileChangedEvent when another one becomes current.
+/// <summary>
+/// Holds the current profile and raises ProfileChangedEvent when another one becomes current.
+/// </summary>
 public class ProfileState : State
 {
 	public class ProfileChangedEvent

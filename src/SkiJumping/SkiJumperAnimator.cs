@@ -315,7 +315,7 @@ namespace SkiJumping
             this.jumper.SkierObject.animation["fly_forward"].weight = 0f;
             this.jumper.SkierObject.animation["fly_panic"].enabled = false;
             this.jumper.SkierObject.animation.Stop("fly_panic");
-            // Bb is compared against the two thresholds to pick telemark, kacherl or a fall.
+            // LandingTelemarkPoints is compared against the two thresholds to pick telemark, kacherl or a fall.
             landingQuality = this.jumper.GetCurrentJump().LandingTelemarkPoints;
             if (landingQuality > SkiJumperAnimator.TelemarkThreshold)
             {

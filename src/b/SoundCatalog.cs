@@ -2,7 +2,9 @@ using System.Collections.Generic;
 
 namespace b
 {
-// Volume per sound group (1 = on, 0 = off); a group not set yet has its stored volume.
+/// <summary>
+/// Volume per sound group (1 = on, 0 = off); a group not set yet has its stored volume.
+/// </summary>
 public class SoundCatalog : State
 {
 	public enum SoundGroup

@@ -4,7 +4,9 @@ using Magic.Gui.Unity.Reader;
 
 namespace c
 {
-// Track selection page; the countdown hook runs every frame.
+/// <summary>
+/// Track selection page; the countdown hook runs every frame.
+/// </summary>
 public class MainMenuState : State
 {
 	public override void OnEnable2()
@@ -24,7 +26,9 @@ public class MainMenuState : State
 	}
 }
 
-// A page with a Next button (disabled at first) that goes on to the track selection.
+/// <summary>
+/// A page with a Next button (disabled at first) that goes on to the track selection.
+/// </summary>
 public class SimpleMenuState : State
 {
 	public Button ButtonNext;
@@ -38,7 +42,9 @@ public class SimpleMenuState : State
 	}
 }
 
-// Ranking page; it lets the subclass fill the command dialog it runs on opening.
+/// <summary>
+/// Ranking page; it lets the subclass fill the command dialog it runs on opening.
+/// </summary>
 public class RankingMenuState : State
 {
 	public override void OnEnable2()
@@ -72,7 +78,9 @@ public class PagedMenuState : State
 	}
 }
 
-// Customize page: UpdatePanel runs every frame; leaving goes through RunAfterAppearanceSave.
+/// <summary>
+/// Customize page: UpdatePanel runs every frame; leaving goes through RunAfterAppearanceSave.
+/// </summary>
 public class CustomizeMenuState : State
 {
 	public override void OnEnable2()
@@ -102,7 +110,9 @@ public class CustomizeMenuState : State
 	}
 }
 
-// Options page; the user config is saved when it closes.
+/// <summary>
+/// Options page; the user config is saved when it closes.
+/// </summary>
 public class OptionsBaseState : State
 {
 	public override void OnEnable2()
@@ -118,8 +128,10 @@ public class OptionsBaseState : State
 	}
 }
 
-// Login screen: login or registration by nickname and password; the subclass handles the
-// command dialog's result.
+/// <summary>
+/// Login screen: login or registration by nickname and password; the subclass handles the
+/// command dialog's result.
+/// </summary>
 public class ProfileState : State
 {
 	public Button ButtonLogin;

@@ -5,7 +5,9 @@ using Magic.Game.Common.User;
 
 namespace c
 {
-// Loads the user config from Application.persistentDataPath on first use; F() saves it.
+/// <summary>
+/// Loads the user config from Application.persistentDataPath on first use; F() saves it.
+/// </summary>
 public class UserConfigState : State
 {
 	private XmlGameUserConfig config;

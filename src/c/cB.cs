@@ -1,6 +1,8 @@
 namespace c
 {
-// Connection check: asks the game server once; lM tells whether it answered.
+/// <summary>
+/// Connection check: asks the game server once; lM tells whether it answered.
+/// </summary>
 public class cB : State
 {
 	private class Ping : CommandBase

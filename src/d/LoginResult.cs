@@ -1,6 +1,8 @@
 namespace d
 {
-// The session of the last login; FacebookSession is the same class under its other name.
+/// <summary>
+/// The session of the last login; FacebookSession is the same class under its other name.
+/// </summary>
 public class LoginResult
 {
 	public string QJ;

@@ -294,6 +294,5 @@ public class GUIElement : Behaviour
 public sealed class GUITexture : GUIElement
 {
 	public Rect pixelInset { get; set; }
-	public Texture texture { get; set; }
 }
 }

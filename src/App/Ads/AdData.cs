@@ -1,6 +1,8 @@
 namespace App.Ads
 {
-// Exposure of one slot summed over its instances per level 0-4: seconds visible and views.
+/// <summary>
+/// Exposure of one slot summed over its instances per level 0-4: seconds visible and views.
+/// </summary>
 public class AdData
 {
 	public float[] Seconds = new float[5];

@@ -3,7 +3,9 @@ using UnityEngine;
 
 namespace App.Ads
 {
-// An ad placement shared by slots: its UV rectangle, and the banner texture per edition.
+/// <summary>
+/// An ad placement shared by slots: its UV rectangle, and the banner texture per edition.
+/// </summary>
 public class AdGroup : ScriptableObject
 {
 	public int Id;

@@ -3,7 +3,9 @@ using UnityEngine;
 
 namespace App.Ads
 {
-// One ad rectangle of a slot (four corners, local to the slot until A(Transform)).
+/// <summary>
+/// One ad rectangle of a slot (four corners, local to the slot until A(Transform)).
+/// </summary>
 public class AdInstance
 {
 	// Beyond this many times its size an ad is too small on screen to count.
@@ -83,7 +85,9 @@ public class AdInstance
 	}
 }
 
-// Seconds visible and number of views of one instance, per level 0-4.
+/// <summary>
+/// Seconds visible and number of views of one instance, per level 0-4.
+/// </summary>
 public class AdExposure
 {
 	private readonly float[] seconds = new float[5];

@@ -4,7 +4,9 @@ using UnityEngine;
 
 namespace App.Ads
 {
-// Connected mesh triangles of one UV tile: positions KF and UVs Ke, three per triangle.
+/// <summary>
+/// Connected mesh triangles of one UV tile: positions KF and UVs Ke, three per triangle.
+/// </summary>
 public class AdTriangleGroup
 {
 	public List<Vector3> KF = new List<Vector3>();

@@ -1,6 +1,8 @@
 namespace App.Ads
 {
-// Chooses the banner an ad group shows; a group shows its own banner, 0 means none.
+/// <summary>
+/// Chooses the banner an ad group shows; a group shows its own banner, 0 means none.
+/// </summary>
 public class BannerSelector
 {
 	public int A(int groupId, bool removeable)
@@ -9,7 +11,9 @@ public class BannerSelector
 	}
 }
 
-// Loads ad assets by project path ("Assets/...") through the asset loader.
+/// <summary>
+/// Loads ad assets by project path ("Assets/...") through the asset loader.
+/// </summary>
 public static class AssetResolver
 {
 	public static bool A()

@@ -3,7 +3,9 @@ using B;
 
 namespace App.Ads
 {
-// Upload of the stored ad exposure and jump data.
+/// <summary>
+/// Upload of the stored ad exposure and jump data.
+/// </summary>
 public class DigaCommand : CommandBase
 {
 	public string Player;
@@ -19,7 +21,9 @@ public class DigaCommand : CommandBase
 	}
 }
 
-// Receives the command of each finished send.
+/// <summary>
+/// Receives the command of each finished send.
+/// </summary>
 public class DigaResultState : State
 {
 	public void A(DigaCommand command)

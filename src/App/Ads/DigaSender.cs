@@ -10,8 +10,10 @@ public interface IDigaTransport
 	DigaCommand d();
 }
 
-// Builds the HTTP request of a DIGA command for the ad-data server (the game server); without a
-// login the command goes without a session.
+/// <summary>
+/// Builds the HTTP request of a DIGA command for the ad-data server (the game server); without a
+/// login the command goes without a session.
+/// </summary>
 public class DigaRequestFactory
 {
 	public DigaRequestFactory(Telemetry owner)
@@ -24,7 +26,9 @@ public class DigaRequestFactory
 	}
 }
 
-// Sends one DIGA command and, when it ends, tells its owner and broadcasts the outcome event.
+/// <summary>
+/// Sends one DIGA command and, when it ends, tells its owner and broadcasts the outcome event.
+/// </summary>
 public class DigaSender : IDigaTransport
 {
 	private const double POLL_SECONDS = 0.1;

@@ -5,8 +5,10 @@ using Magic.Game.Common.User;
 
 namespace App.Ads
 {
-// The exposure and jump data of the current profile key until it has been sent; it lives in the
-// user config, which b() updates and UserConfigState.F() writes.
+/// <summary>
+/// The exposure and jump data of the current profile key until it has been sent; it lives in the
+/// user config, which b() updates and UserConfigState.F() writes.
+/// </summary>
 public class DigaStore
 {
 	private string key = string.Empty;

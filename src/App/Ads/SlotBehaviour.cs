@@ -4,8 +4,10 @@ using UnityEngine;
 
 namespace App.Ads
 {
-// Base of scripts that register themselves while alive; State.RegisterScriptList follows Live
-// through Added/Removed.
+/// <summary>
+/// Base of scripts that register themselves while alive; State.RegisterScriptList follows Live
+/// through Added/Removed.
+/// </summary>
 public class SlotBehaviour : MonoBehaviour
 {
 	public static readonly List<SlotBehaviour> Live = new List<SlotBehaviour>();

@@ -5,9 +5,11 @@ using Magic.Gui.Unity.Reader;
 
 namespace App.Chat
 {
-// Conversation with the friend chosen in the roster: the last messages with their times, and an input
-// (at most Contact.MaxTextLength characters) that sends to that friend. Shown only while the chat is
-// authenticated and the friend is in the roster.
+/// <summary>
+/// Conversation with the friend chosen in the roster: the last messages with their times, and an input
+/// (at most Contact.MaxTextLength characters) that sends to that friend. Shown only while the chat is
+/// authenticated and the friend is in the roster.
+/// </summary>
 public class ChatPanel : State
 {
 	public Canvas CanvasChat;
@@ -104,8 +106,10 @@ public class ChatPanel : State
 	}
 }
 
-// Chat settings, opened from the roster: whether the contacts show in game (read by Game.OnGameShown).
-// The layout is read once so the toggle keeps its state between openings.
+/// <summary>
+/// Chat settings, opened from the roster: whether the contacts show in game (read by Game.OnGameShown).
+/// The layout is read once so the toggle keeps its state between openings.
+/// </summary>
 public class SettingsPanel : State
 {
 	public RadioButton RadioButtonShowIngame;

@@ -8,8 +8,10 @@ using B;
 
 namespace App.Chat
 {
-// Line connection to the chat server ("host:port" from the edition settings). A reader thread
-// queues received lines; Update hands them to MessageParser.Dispatch on the game thread.
+/// <summary>
+/// Line connection to the chat server ("host:port" from the edition settings). A reader thread
+/// queues received lines; Update hands them to MessageParser.Dispatch on the game thread.
+/// </summary>
 public class ConnectionState : State
 {
 	private readonly Queue<string> received = new Queue<string>();

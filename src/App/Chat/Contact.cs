@@ -47,9 +47,9 @@ namespace App.Chat
 
 		public static int MaxTextLength = 500;
 
-		public static int MaxMessages { get { return MaxTextLength; } }
+		public static int MaxMessages = 500;
 
-		public static int TrimCount { get { return MaxNameLength; } }
+		public static int TrimCount = 50;
 		
 		public struct ContactTag
 		{

@@ -5,10 +5,12 @@ using Magic.Gui.Unity.Reader;
 
 namespace App.Chat
 {
-// Roster screen of the chat overlay: own picture, presence and status, the friends (with their
-// requests), search by a field and the search results. It takes LoginScreen's place while the chat is
-// authenticated and gives it back otherwise. ChatManager's Request* methods are called by what they
-// send (add, approve, decline, cancel, remove, getRoster, search, setPresence).
+/// <summary>
+/// Roster screen of the chat overlay: own picture, presence and status, the friends (with their
+/// requests), search by a field and the search results. It takes LoginScreen's place while the chat is
+/// authenticated and gives it back otherwise. ChatManager's Request* methods are called by what they
+/// send (add, approve, decline, cancel, remove, getRoster, search, setPresence).
+/// </summary>
 public class ContactsPanel : State
 {
 	public Image ImageOwn;

@@ -78,7 +78,7 @@ namespace Race.Base
             {
                 case SkiJumperState.WIND:
                     {
-                        // Maps BD from -100..100 across the bar width: -100 puts the ball at the
+                        // Maps WindForce from -100..100 across the bar width: -100 puts the ball at the
                         // left edge, 0 at the centre and 100 at the right edge; other values fall
                         // outside the bar.
                         float windX = this.CanvasWindBar.H().x + this.CanvasWindBar.H().width * (((SkiJumperController) this.jumper).GetCurrentJump().WindForce + 100) / 200f;
@@ -187,7 +187,7 @@ namespace Race.Base
                 Image r = k.GetControlById<Image>("ImageStatFrontLand");
                 Label s = k.GetControlById<Label>("LabelStatJump2");
                 // A wind of 0 gives a full bar and a wind of ±100 gives an empty one; for example,
-                // BD = -40 gives 60% of the back width.
+                // WindForce = -40 gives 60% of the back width.
                 n.d(m.HasValue ?
                     new float?(m.Value * (1f - Math.Abs(((SkiJumperController) l).GetCurrentJump().WindForce) / 100f)) : 
                     new float?());
@@ -210,7 +210,7 @@ namespace Race.Base
                     new float?(m.Value * (1f - l.GetSpeedScale())) : 
                     new float?());
 
-                // Bb is read as a 0..100 score, so 80 landing points fill 80% of the width.
+                // LandingTelemarkPoints is read as a 0..100 score, so 80 landing points fill 80% of the width.
                 float? nullable4 = m.HasValue ?
                     new float?(m.Value * ((SkiJumperController) l).GetCurrentJump().LandingTelemarkPoints) : 
                     new float?();

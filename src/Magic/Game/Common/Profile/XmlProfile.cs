@@ -17,7 +17,9 @@ public class XmlPlayer
 	public string Password;
 }
 
-// A player's profile; the default profile (no nickname) stands until a login.
+/// <summary>
+/// A player's profile; the default profile (no nickname) stands until a login.
+/// </summary>
 public class XmlProfile
 {
 	public XmlPlayer Player = new XmlPlayer();

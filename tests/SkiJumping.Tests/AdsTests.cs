@@ -94,6 +94,13 @@ public class AdsTests
 		Telemetry.GetDataStore().a().A(track, -1, 3, Magic.Game.Common.User.RaceType.TRAINING, 5000, 95, 1, 1, 0, 0, 95, 0);
 	}
 
+	/// <summary>Enters a training race and goes back to the menu from its start menu; leaving sends the stored data.</summary>
+	private static void EnterAndLeaveARace(TestGame game)
+	{
+		game.EnterRace(Magic.Game.Common.User.RaceType.TRAINING);
+		game.Click("Menu");
+	}
+
 	[Fact]
 	public void SlotFindsTheFourWorldCornersOfEachAdRectangle()
 	{
@@ -190,7 +197,7 @@ public class AdsTests
 		using (TestGame game = new TestGame(data))
 		{
 			Assert.Single(Telemetry.GetDataStore().a().Jumps);
-			Telemetry.SendDigaData();
+			EnterAndLeaveARace(game);
 			game.Until(() => Telemetry.GetDataStore().a().Jumps.Count == 0, 3000);
 			XElement upload = game.Server.DigaUploads[device].Single();
 			Assert.Equal("7", (string)upload.Element("Jumps").Element("item").Element("Track"));
@@ -203,7 +210,7 @@ public class AdsTests
 			try
 			{
 				AddJump(8);
-				Telemetry.SendDigaData();
+				EnterAndLeaveARace(game);
 				game.Frames(60);
 				Assert.Single(game.Server.DigaUploads[device]);
 				Assert.Empty(Telemetry.GetDataStore().a().Jumps);
@@ -220,7 +227,8 @@ public class AdsTests
 	{
 		using (TestGame game = new TestGame())
 		{
-			Engine.AssetLoader = (path, type) => new Texture2D(2, 2) { name = path };
+			System.Func<string, System.Type, Object> scenes = Engine.AssetLoader;
+			Engine.AssetLoader = (path, type) => path.StartsWith("Ads/") ? new Texture2D(2, 2) { name = path } : scenes(path, type);
 			try
 			{
 				AdGroup shown = Group(1);
@@ -231,13 +239,13 @@ public class AdsTests
 				other.Textures.Add("Ads/mobile.png");
 				AdSlot slot = Slot(shown, Vector3.zero), untouched = Slot(other, Vector3.zero);
 
-				Assert.True(Telemetry.SetAdTextures());
+				game.EnterRace(Magic.Game.Common.User.RaceType.TRAINING);
 				Assert.Equal("Ads/facebook", slot.gameObject.renderer.sharedMaterial.mainTexture.name);
 				Assert.Null(untouched.gameObject.renderer.sharedMaterial.mainTexture);
 			}
 			finally
 			{
-				Engine.AssetLoader = null;
+				Engine.AssetLoader = scenes;
 			}
 		}
 	}
@@ -319,7 +327,7 @@ public class AdsTests
 			State.GetState<C.ProfileState>().A("anna", "secret");
 			Assert.Empty(Telemetry.GetDataStore().a().Jumps);
 			AddJump(2);
-			Telemetry.SendDigaData();
+			EnterAndLeaveARace(game);
 			game.Until(() => Telemetry.GetDataStore().a().Jumps.Count == 0, 3000);
 			Assert.Equal("anna", (string)game.Server.DigaUploads["anna"].Single().Element("Player"));
 

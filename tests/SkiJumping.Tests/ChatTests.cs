@@ -238,7 +238,7 @@ public sealed class ChatTests : IDisposable
 		Anna();
 		Peer("carl", "Carl Clark");
 		Line clara = Peer("clara", "Clara");
-		Assert.Equal(new[] { "All", "Username", "Name", "E-mail" }, Manager.GetGroupNames());
+		game.Until(() => Manager.GetGroupNames()?.SequenceEqual(new[] { "All", "Username", "Name", "E-mail" }) == true);
 		ContactsPanel panel = State.GetState<ContactsPanel>();
 		game.Type(panel.TextInputSearch, "clar");
 		game.Click("All");

@@ -118,6 +118,23 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void ASecondStartTakesTheTracksFromTheStoredCalendar()
+	{
+		string data;
+		using (TestGame game = TestGame.Started())
+		{
+			data = game.DataPath;
+			game.Tracks();
+		}
+		using (TestGame game = TestGame.Started(data))
+		{
+			TrackSelectMenu menu = game.Tracks();
+			Assert.Equal("Normal Hill", menu.LabelTrackName.c());
+			Assert.True(menu.ButtonTraining.d() && menu.ButtonQualification.d());
+		}
+	}
+
+	[Fact]
 	public void ANewlyActivatedTrackIsAnnouncedOnce()
 	{
 		using (TestGame game = TestGame.Started())

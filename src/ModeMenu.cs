@@ -21,6 +21,8 @@ public class ModeMenu : State
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
+		// Opened again after a race: the next page that needs the ranks fetches the current ones.
+		CompetitionRanks = null;
 		a(Magic.Gui.Unity.Reader.GuiReader.A("ModeMenu"));
 		ButtonCustomize.OnClick = b => Show<c.CustomizeMenuState>();
 		ButtonPlay.OnClick = b => Show<c.SimpleMenuState>();

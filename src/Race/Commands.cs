@@ -47,7 +47,7 @@ public class RaceSetupCommand : CommandBase
 	}
 }
 
-/// <summary>Submits a finished round; answers rank, credit, points, bonus and record markers.</summary>
+/// <summary>Submits a finished round; answers rank, credit, points, bonus, record markers and whether it newly qualified.</summary>
 public class RaceDataCommand : CommandBase
 {
 	public struct Request
@@ -64,6 +64,7 @@ public class RaceDataCommand : CommandBase
 	public int Points;
 	public int Bonus;
 	public List<int> Record;
+	public bool Qualified;
 
 	public RaceDataCommand(State owner, Request data) : base(owner, "racedata")
 	{

@@ -21,12 +21,17 @@ public class JumpEndState : State
 	public int Points;
 	public int Bonus;
 	public List<int> Record;
+	public bool Qualified;
 	private bool showing;
 
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
 		DB = Record ?? new List<int>();
+		if (Qualified)
+		{
+			cz.Add(Localizer.a("StateGameRaceJumpResult.Qualified"));
+		}
 		if (DB.Count > 0)
 		{
 			cy = Localizer.a("StateGameRaceJumpResult.NewRecord").Replace("[rank]", Rank.ToString()).Replace("[points]", Points.ToString());
@@ -38,6 +43,7 @@ public class JumpEndState : State
 	{
 		Rank = TotalCredit = Points = Bonus = 0;
 		Record = null;
+		Qualified = false;
 		Rankings = null;
 		cZ = cy = string.Empty;
 		cz.Clear();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
 
@@ -43,10 +44,13 @@ public class SimpleMenuState : State
 }
 
 /// <summary>
-/// Ranking page; it lets the subclass fill the command dialog it runs on opening.
+/// Ranking page; it lets the subclass fill the command dialog it runs on opening, then lists
+/// ModeMenu.CompetitionRanks, one copy of the CanvasRank row per competition.
 /// </summary>
 public class RankingMenuState : State
 {
+	public Canvas CanvasRank;
+
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
@@ -62,10 +66,45 @@ public class RankingMenuState : State
 		{
 			AddChild(dialog);
 		}
+		else
+		{
+			ShowRanks();
+		}
+	}
+
+	public override void OnChildClosed(ControlNode child)
+	{
+		base.OnChildClosed(child);
+		ShowRanks();
 	}
 
 	protected virtual void PrepareRankingDialog(C.CommandDialog aDialog)
 	{
+	}
+
+	/// <summary>Track name (from the stored calendar), qualified or not, points and rank as the track selection shows them.</summary>
+	private void ShowRanks()
+	{
+		Dictionary<int, CO> ranks = GetState<ModeMenu>().CompetitionRanks;
+		if (ranks == null)
+		{
+			return;
+		}
+		XmlTrackActivatorEntry[] tracks = GetState<UserConfigState>().B().TrackActivation.GetDecoded().Tracks;
+		float? y = CanvasRank.j();
+		foreach (KeyValuePair<int, CO> rank in ranks)
+		{
+			XmlTrackActivatorEntry track = Array.Find(tracks, t => t.Id == rank.Key);
+			Control row = CanvasRank.B(true);
+			row.OQ = true;
+			row.c(y);
+			y += CanvasRank.e();
+			row.GetControlById<Label>("LabelTrack").A(track == null ? string.Empty : global::B.Localizer.a(GetState<C.AccountState>().A(track.TrackId)));
+			row.GetControlById<Label>("LabelQualified").A(global::B.Localizer.a("StateMenuTrackSelection.TextTournamentInfo." + (rank.Value.kE ? "Qualified" : "NotQualified")));
+			row.GetControlById<Label>("LabelTimeValue").A(rank.Value.kf > 0 && rank.Value.kF > 0 ? global::B.Localizer.a("StateMenuTrackSelection.LabelTimeValue").Replace("[points]", string.Format("{0:0.00}", rank.Value.kf / 1000f)).Replace("[rank]", rank.Value.kF.ToString()) : "--");
+			CanvasRank.g().A(row);
+		}
+		CanvasRank.g().m();
 	}
 }
 

@@ -23,7 +23,7 @@ public partial class GameServer
 		List<Account> ranked = Accounts.Where(a => !string.IsNullOrEmpty(a.SocialId) && ids.Contains(a.SocialId) && a.Results.ContainsKey(key))
 			.OrderByDescending(a => a.Results[key]).ToList();
 		call.Set("Lt", ranked.Select((a, i) => new XElement("item", new XElement("KW", a.SocialId), new XElement("KX", a.Nickname),
-			new XElement("Kv", a.Results[key]), new XElement("KV", a.Edition), new XElement("KY", i + 1), new XElement("Kx", -1))));
+			new XElement("Kv", a.Results[key]), new XElement("KV", a.Edition), new XElement("KY", i + 1), new XElement("Kx", (i + 1) * 100 / ranked.Count))));
 	}
 }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the game server's race side: a credit (the physics seed) per race start, result submission
-// with rank, points and record markers, national and international rankings from the submitted results,
-// and ghosts (the best submitted round) by nickname. Every submitted round is also kept unchecked.
+// with rank, points, record markers and whether the jump newly reached the track's tournament threshold,
+// national and international rankings from the submitted results, and ghosts (the best submitted round) by
+// nickname. Every submitted round is also kept unchecked.
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
@@ -67,6 +68,8 @@ public partial class GameServer
 			return;
 		}
 		start.Used = true;
+		Competition tournament = Calendar.Find(c => !c.IsQualifier && c.TrackId == start.TrackId);
+		bool wasQualified = tournament != null && Qualified(call.Account, tournament);
 		string round = (string)data.Element("ReplayData");
 		StoredJumps.Add(new StoredJump { TrackId = start.TrackId, Weather = start.Weather, TournamentId = start.TournamentId, Score = score, Credit = credit, Round = round });
 		int best;
@@ -90,6 +93,7 @@ public partial class GameServer
 		call.Set("Bonus", first || score <= best ? 0 : (score - best) / 1000);
 		call.Set("TotalCredit", call.Account.Results.Values.Sum() / 1000);
 		call.Set("Record", record.Select(r => new XElement("item", r)));
+		call.Set("Qualified", tournament != null && !wasQualified && Qualified(call.Account, tournament));
 	}
 
 	/// <summary>The best result of every player (international) or of the caller's edition (national): the top rows, the caller in the last row when lower.</summary>

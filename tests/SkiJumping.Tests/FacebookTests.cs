@@ -60,12 +60,16 @@ public class FacebookTests
 		return Engine.Drawn.Select(e => e.Text).Where(names.Contains).ToArray();
 	}
 
-	/// <summary>A jump as a player makes it, then the first result message or the result.</summary>
+	/// <summary>A jump as a player makes it, then the first result message after the "Qualified" one, or the result.</summary>
 	private static void Jump(TestGame game)
 	{
 		game.Jump();
 		game.Until(() => State.GetState<MessageDialog>().h() || State.GetState<RaceResultState>().h(), 1500);
 		game.Frames(2);
+		if (game.Shows("Qualified! You can now jump in the tournament."))
+		{
+			game.Click("OK");
+		}
 	}
 
 	[Fact]

@@ -90,6 +90,7 @@ public class RaceTests
 			Assert.NotEqual(0, credit);
 			game.Jump();
 			game.Until(() => State.GetState<C.MessageDialog>().h(), 900);
+			game.Click("OK");
 			Assert.True(game.Shows("New personal best! Rank 2, " + Jumper.GetCurrentRound().FinaleDistance / 1000 + " points."));
 			game.Click("OK");
 			game.Until(() => State.GetState<RaceResultState>().h());

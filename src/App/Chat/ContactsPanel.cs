@@ -204,7 +204,7 @@ public class ContactsPanel : State
 	{
 		Control row = template.B(true);
 		row.OQ = true;
-		row.c(template.g().L().yMax - template.L().yMax - index * template.L().height);
+		row.c(template.L().yMax - template.g().L().y + index * template.L().height);
 		template.g().A(row);
 		rows.Add(row);
 		return row;

@@ -328,6 +328,7 @@ namespace Race.Base
                     end.Points = dataCommand.Points;
                     end.Bonus = dataCommand.Bonus;
                     end.Record = dataCommand.Record;
+                    end.Qualified = dataCommand.Qualified;
                     ChangeState(State.GetState<JumpEndState>());
                     return;
                 }

@@ -10,8 +10,8 @@ namespace Magic.Gui.Unity.Controls
 {
 /// <summary>
 /// A control of a layout tree. Positions are design units from the XML (x, y, width, height and
-/// the left/right/top/bottom/horizontalCenter/verticalCenter anchors); OW is the screen rect of
-/// the last layout pass.
+/// the left/right/top/bottom/horizontalCenter/verticalCenter anchors; bottom is where the bottom
+/// edge lies, measured from the parent's top); OW is the screen rect of the last layout pass.
 /// </summary>
 public class Control : JumpSettings
 {
@@ -137,9 +137,9 @@ public class Control : JumpSettings
 	private Rect Place(Rect p, float sx, float sy)
 	{
 		float w = left.HasValue && right.HasValue ? p.width - (left.Value + right.Value) * sx : (width ?? defaultWidth) * sx;
-		float h = top.HasValue && bottom.HasValue ? p.height - (top.Value + bottom.Value) * sy : (height ?? defaultHeight) * sy;
+		float h = top.HasValue && bottom.HasValue ? (bottom.Value - top.Value) * sy : (height ?? defaultHeight) * sy;
 		float px = left.HasValue ? p.x + left.Value * sx : right.HasValue ? p.xMax - right.Value * sx - w : centerX.HasValue ? p.x + (p.width - w) / 2f + centerX.Value * sx : p.x + (x ?? 0f) * sx;
-		float py = top.HasValue ? p.y + top.Value * sy : bottom.HasValue ? p.yMax - bottom.Value * sy - h : centerY.HasValue ? p.y + (p.height - h) / 2f + centerY.Value * sy : p.y + (y ?? 0f) * sy;
+		float py = top.HasValue ? p.y + top.Value * sy : bottom.HasValue ? p.y + bottom.Value * sy - h : centerY.HasValue ? p.y + (p.height - h) / 2f + centerY.Value * sy : p.y + (y ?? 0f) * sy;
 		return new Rect(px, py, w, h);
 	}
 

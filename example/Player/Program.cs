@@ -8,12 +8,14 @@ namespace Player
 /// <summary>
 /// Does Unity's part for the game: creates the root object, runs frames and feeds the input read from
 /// stdin, one command a line:
-///   click X Y | keydown KEY | keyup KEY | key KEY | axis NAME VALUE | mouse X Y | type TEXT | focus 0|1 | wait N | print | quit
-/// X and Y are GUI pixels from the top left; KEY is a UnityEngine.KeyCode name. wait runs N frames at 60 a
+///   click X Y | keydown KEY | keyup KEY | key KEY | axis NAME VALUE | mouse X Y | type TEXT | focus 0|1 | send OBJECT METHOD TEXT | wait N | print | quit
+/// X and Y are GUI pixels from the top left; KEY is a UnityEngine.KeyCode name; the axis NAME is all words
+/// before the value; send delivers a plug-in's message to the named object as UnitySendMessage does. wait runs N frames at 60 a
 /// second of real time (server replies arrive meanwhile); every other command runs
 /// one frame; print shows what the GUI drew in the last frame. The user data (settings, accepted licence)
 /// lives in the folder given by SKIJUMPING_DATA, else ./PlayerData; the server stand-ins listen on the
-/// loopback ports of the shipped config.
+/// loopback ports of the shipped config. Started with -device, the game runs as on a device rather than in
+/// the editor: the Facebook plug-in's calls return at once and its replies are given with send.
 /// </summary>
 public static class Program
 {
@@ -22,6 +24,7 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		Engine.IsEditor = Array.IndexOf(args, "-device") < 0;
 		Engine.PersistentDataPath = Path.GetFullPath(Environment.GetEnvironmentVariable("SKIJUMPING_DATA") ?? "PlayerData");
 		XmlAppSectionEditions config = ConfigApp.Get<XmlAppSectionEditions>();
 		// A second Player (such as one started with -validate) uses the stand-ins of the one already running.
@@ -74,10 +77,23 @@ public static class Program
 					Engine.KeyUp(Enum.Parse<KeyCode>(arg[0]));
 					break;
 				case "axis":
-					Engine.SetAxis(arg[0], float.Parse(arg[1]));
+					Engine.SetAxis(rest.Substring(0, rest.LastIndexOf(' ')), float.Parse(arg[arg.Length - 1]));
 					break;
 				case "focus":
+					// As Unity on a device: focus lost, then paused; on return, resumed, then focus gained.
+					if (arg[0] == "1")
+					{
+						Engine.Broadcast("OnApplicationPause", false);
+					}
 					Engine.Broadcast("OnApplicationFocus", arg[0] == "1");
+					if (arg[0] == "0")
+					{
+						Engine.Broadcast("OnApplicationPause", true);
+					}
+					break;
+				case "send":
+					string[] message = rest.Split(' ', 3);
+					GameObject.Find(message[0])?.SendMessage(message[1], message.Length > 2 ? message[2] : "");
 					break;
 				case "type":
 					Engine.TypeText(rest);

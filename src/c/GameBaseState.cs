@@ -16,7 +16,8 @@ public class GameBaseState : State
 	public virtual void Awake()
 	{
 		Register(this);
-		gameObject.AddComponent<GameLoop>();
+		// The game loop's object bears the name that the Facebook plug-in sends its replies to.
+		new GameObject("AndroidJavaManager", typeof(GameLoop));
 		E();
 		AddChild<ConnectionState>();
 		AddChild<Telemetry>();

@@ -23,6 +23,8 @@ public static class Engine
 	public static int ScreenWidth = 1024;
 	public static int ScreenHeight = 768;
 	public static RuntimePlatform Platform = RuntimePlatform.WindowsEditor;
+	/// <summary>False: plug-ins answer as on a device, later, through a message to a named object.</summary>
+	public static bool IsEditor = true;
 	public static string PersistentDataPath = Path.Combine(Path.GetTempPath(), "SkiJumpingData");
 	public static Vector3 MousePosition;
 	public static readonly List<string> OpenedUrls = new List<string>();
@@ -178,7 +180,7 @@ public static class Engine
 				foreach (MethodInfo mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					ParameterInfo[] ps = mi.GetParameters();
-					if (mi.Name == message && (ps.Length == 0 || ps.Length == 1 && ps[0].ParameterType == typeof(bool) && m == null))
+					if (mi.Name == message && (ps.Length == 0 || ps.Length == 1 && (ps[0].ParameterType == typeof(bool) || ps[0].ParameterType == typeof(string)) && m == null))
 					{
 						m = mi;
 					}
@@ -355,7 +357,7 @@ public enum RuntimePlatform
 
 public static class Application
 {
-	public static bool isEditor { get { return true; } }
+	public static bool isEditor { get { return Engine.IsEditor; } }
 	public static bool isLoadingLevel { get { return false; } }
 	public static RuntimePlatform platform { get { return Engine.Platform; } }
 

@@ -199,6 +199,18 @@ public sealed class GameObject : Object
 		get { return GetComponent<Camera>(); }
 	}
 
+	/// <summary>Calls the method on every script of this object (as a plug-in's UnitySendMessage does).</summary>
+	public void SendMessage(string methodName, object value)
+	{
+		foreach (Component c in components.ToArray())
+		{
+			if (c is MonoBehaviour b)
+			{
+				Engine.Send(b, methodName, value);
+			}
+		}
+	}
+
 	public static GameObject Find(string name)
 	{
 		return Engine.objects.Find(g => g.name == name && g.activeInHierarchy);

@@ -307,8 +307,8 @@ public class FacebookTests
 			FacebookRankingState ranking = Ranking(game);
 			FacebookBridge bridge = State.GetState<FacebookBridge>();
 			ranking.AddChild(bridge);
-			// The plugin's answer, as the device raises it.
-			ControlNode.a(new ControlNode.ResponseEvent { eE = "general;error" }, true);
+			// The plugin's answer, delivered by the engine to the object it names.
+			GameObject.Find("AndroidJavaManager").SendMessage("OnResponse", "general;error");
 			game.Frames(2);
 			Assert.True(game.Shows(B.Localizer.a("AndroidJavaManager.FbError")));
 			Assert.True(bridge.enabled);

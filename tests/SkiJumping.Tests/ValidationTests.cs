@@ -1,6 +1,5 @@
 using System.Linq;
 using B;
-using c;
 using Magic.Game.Common.User;
 using Servers;
 using UnityEngine;
@@ -32,15 +31,11 @@ public class ValidationTests
 		game.Frames(2);
 	}
 
-	/// <summary>Opens the validation mode as the root does with "-validate validator secret".</summary>
-	private static void Validate(TestGame game, RaceType type, int tournamentId = -1)
+	/// <summary>Opens the validation mode as a second Player started with "-validate validator secret" on a fresh data folder does.</summary>
+	private static void Validate(TestGame game)
 	{
 		game.Server.Accounts.Add(new Account { Id = 900, Nickname = "validator", Password = DebugLog.B("secret") });
-		XmlUserConfig config = State.GetState<UserConfigState>().B();
-		config.TrackName = "NormalHill";
-		config.Weather = 3;
-		config.RaceType = (int)type;
-		config.TournamentId = tournamentId;
+		new TestGame(null, game.Server);
 		State.GetState<ModeMenu>().J();
 		JumpSimulationState validation = State.GetState<JumpSimulationState>();
 		validation.Mt = "validator";
@@ -49,12 +44,12 @@ public class ValidationTests
 	}
 
 	[Fact]
-	public void SubmittedQualificationJumpReplaysAsValid()
+	public void FreshValidatorReplaysTheSubmittedQualificationJumpAsValid()
 	{
 		using (TestGame game = new TestGame())
 		{
 			Race(game, RaceType.QUALIFYING);
-			Validate(game, RaceType.QUALIFYING);
+			Validate(game);
 			Assert.Equal(10f, Time.timeScale);
 			game.Until(() => game.Server.StoredJumps[0].Status != 0, 10000);
 			Assert.Equal(2, game.Server.StoredJumps[0].Status);
@@ -68,7 +63,7 @@ public class ValidationTests
 		{
 			Race(game, RaceType.QUALIFYING);
 			game.Server.StoredJumps[0].Score += 10;
-			Validate(game, RaceType.QUALIFYING);
+			Validate(game);
 			game.Until(() => game.Server.StoredJumps[0].Status != 0, 10000);
 			Assert.Equal(-1, game.Server.StoredJumps[0].Status);
 		}
@@ -85,7 +80,7 @@ public class ValidationTests
 			Assert.True(JumpResult.TryLoad(round.Round, out stored));
 			Assert.Equal(4, stored.Jumps.Count);
 			Assert.Equal(stored.FinalScore, round.Score);
-			Validate(game, RaceType.TOURNAMENT, 12);
+			Validate(game);
 			game.Until(() => round.Status != 0, 10000);
 			Assert.Equal(2, round.Status);
 		}
@@ -98,7 +93,7 @@ public class ValidationTests
 		{
 			game.Server.StoredJumps.Add(new StoredJump { TrackId = 1, Weather = 3, Score = 90000, Credit = 7, Round = "not a round" });
 			Race(game, RaceType.QUALIFYING);
-			Validate(game, RaceType.QUALIFYING);
+			Validate(game);
 			game.Until(() => game.Server.StoredJumps[1].Status != 0, 10000);
 			Assert.Equal(-1, game.Server.StoredJumps[0].Status);
 			Assert.Equal(2, game.Server.StoredJumps[1].Status);

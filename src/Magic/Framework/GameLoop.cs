@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// Per frame: timers, late enables, Escape/Return for the top-most open state; in OnGUI the
 /// layouts of the open states, drawn parents first (input events go to the top-most first), then
-/// the deferred click fg.
+/// the deferred click fg. Its object receives the Facebook plug-in's replies (OnResponse).
 /// </summary>
 public class GameLoop : MonoBehaviour
 {
@@ -57,6 +57,12 @@ public class GameLoop : MonoBehaviour
 				root.Key(evt, ref handled);
 			}
 		}
+	}
+
+	/// <summary>A reply of the Facebook plug-in (UnitySendMessage), broadcast for FacebookBridge.</summary>
+	private void OnResponse(string reply)
+	{
+		ControlNode.a(new ControlNode.ResponseEvent { eE = reply }, true);
 	}
 
 	private void OnGUI()

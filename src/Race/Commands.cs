@@ -104,7 +104,7 @@ public class GhostLoadCommand : CommandBase
 	}
 }
 
-/// <summary>Fetches unchecked stored jumps from item index From, for validation; each names its weather and tournament.</summary>
+/// <summary>Fetches unchecked stored jumps from item index From, for validation.</summary>
 public class CP : CommandBase
 {
 	public class Cp
@@ -115,8 +115,6 @@ public class CP : CommandBase
 		public int kp;
 		public int kn;
 		public string kQ;
-		public int Weather;
-		public int TournamentId = -1;
 	}
 
 	public int TrackId;

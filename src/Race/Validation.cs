@@ -13,9 +13,8 @@ public enum cq
 }
 
 /// <summary>
-/// Server-side validation mode: logs in (Mt, MT), fetches the stored jumps (CP) of its track (the
-/// configured one, else the edition's first) from index MY, re-simulates each in its own weather and
-/// race (UpdateSimulation) and reports the verdict (Cs).
+/// Server-side validation mode: logs in (Mt, MT), fetches stored jumps (CP) of the configured
+/// track from index MY, re-simulates each (UpdateSimulation) and reports the verdict (Cs).
 /// </summary>
 public class cQ : State
 {
@@ -66,6 +65,9 @@ public class cQ : State
 	{
 		XmlUserConfig config = State.GetState<UserConfigState>().B();
 		Mu = string.IsNullOrEmpty(config.TrackName) ? State.GetState<AccountState>().Kf.GetTracks()[0].Name : config.TrackName;
+		MV = (Weather)config.Weather;
+		RaceType type = (RaceType)config.RaceType;
+		MU = type == RaceType.TOURNAMENT || type == RaceType.PRIVATETOURNAMENT ? config.TournamentId : -1;
 		trackId = State.GetState<AccountState>().B(Mu);
 		MZ = cq.mB;
 		MX = null;
@@ -129,15 +131,12 @@ public class cQ : State
 		}
 		else if (MX != null && Mw < MX.kN.Count)
 		{
-			// The weather and tournament (none: -1) are those the jump was made in.
-			MV = (Weather)MX.kN[Mw].Weather;
-			MU = MX.kN[Mw].TournamentId;
 			StartValidation(MX.kN[Mw]);
 		}
 		else
 		{
 			MX = null;
-			State.GetState<CommandDialog>().A(new CP(this, trackId, -1, -1, MY));
+			State.GetState<CommandDialog>().A(new CP(this, trackId, (int)MV, MU, MY));
 			AddChild<CommandDialog>();
 		}
 	}

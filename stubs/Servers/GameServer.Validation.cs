@@ -24,10 +24,7 @@ public partial class GameServer
 {
 	public readonly List<StoredJump> StoredJumps = new List<StoredJump>();
 
-	/// <summary>
-	/// The unchecked rounds on a track (a tournament's: the track it is held on), of a weather and a tournament
-	/// where given (not -1), from index From on, each with its weather and tournament.
-	/// </summary>
+	/// <summary>The unchecked rounds of a tournament, or of a track and weather, from index From on.</summary>
 	[Command("getuncheckedgames")]
 	void GetUncheckedGames(Call call)
 	{
@@ -36,16 +33,15 @@ public partial class GameServer
 			call.Refuse();
 			return;
 		}
-		int tournament = call.Int("TournamentId", -1), weather = call.Int("Weather", -1);
+		int tournament = call.Int("TournamentId", -1);
 		XElement list = new XElement("kN");
 		for (int i = call.Int("From"); i < StoredJumps.Count; i++)
 		{
 			StoredJump jump = StoredJumps[i];
-			Competition held = Calendar.Find(c => c.Id == jump.TournamentId);
-			bool match = (held != null ? held.TrackId : jump.TrackId) == call.Int("TrackId") && (weather < 0 || jump.Weather == weather) && (tournament < 0 || jump.TournamentId == tournament);
+			bool match = tournament >= 0 ? jump.TournamentId == tournament : jump.TournamentId < 0 && jump.TrackId == call.Int("TrackId") && jump.Weather == call.Int("Weather");
 			if (match && jump.Status == 0)
 			{
-				list.Add(new XElement("item", new XElement("kO", jump.Score), new XElement("kq", i), new XElement("kp", i + 1), new XElement("kn", jump.Credit), new XElement("kQ", jump.Round ?? ""), new XElement("Weather", jump.Weather), new XElement("TournamentId", jump.TournamentId)));
+				list.Add(new XElement("item", new XElement("kO", jump.Score), new XElement("kq", i), new XElement("kp", i + 1), new XElement("kn", jump.Credit), new XElement("kQ", jump.Round ?? "")));
 			}
 		}
 		call.Reply.Add(list);

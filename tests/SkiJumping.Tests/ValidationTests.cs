@@ -31,11 +31,19 @@ public class ValidationTests
 		game.Frames(2);
 	}
 
-	/// <summary>Opens the validation mode as a second Player started with "-validate validator secret" on a fresh data folder does.</summary>
-	private static void Validate(TestGame game)
+	/// <summary>
+	/// Opens the validation mode as a second Player started with "-validate validator secret" on a fresh data
+	/// folder does; a tournament's validator has its tournament in its user config.
+	/// </summary>
+	private static void Validate(TestGame game, int tournamentId = -1)
 	{
 		game.Server.Accounts.Add(new Account { Id = 900, Nickname = "validator", Password = DebugLog.B("secret") });
 		new TestGame(null, game.Server);
+		if (tournamentId >= 0)
+		{
+			TestGame.Config.RaceType = (int)RaceType.TOURNAMENT;
+			TestGame.Config.TournamentId = tournamentId;
+		}
 		State.GetState<ModeMenu>().J();
 		JumpSimulationState validation = State.GetState<JumpSimulationState>();
 		validation.Mt = "validator";
@@ -80,7 +88,7 @@ public class ValidationTests
 			Assert.True(JumpResult.TryLoad(round.Round, out stored));
 			Assert.Equal(4, stored.Jumps.Count);
 			Assert.Equal(stored.FinalScore, round.Score);
-			Validate(game);
+			Validate(game, 12);
 			game.Until(() => round.Status != 0, 10000);
 			Assert.Equal(2, round.Status);
 		}

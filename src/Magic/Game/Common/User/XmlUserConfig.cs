@@ -8,7 +8,7 @@ public class XmlUserConfig
 
 	public string Language = "en";
 
-	public int Weather;
+	public int Weather = 3;
 
 	public int RaceType;
 

@@ -235,6 +235,7 @@ public sealed class ChatTests : IDisposable
 	[Fact]
 	public void Job5_SearchByAFieldListsMatchesToAdd()
 	{
+		Manager.RequestSendMessage("clar", "All");
 		Anna();
 		Peer("carl", "Carl Clark");
 		Line clara = Peer("clara", "Clara");
@@ -324,8 +325,21 @@ public sealed class ChatTests : IDisposable
 	{
 		MessageParser.Dispatch("fullRoster " + Entry("bob", "Bob  B "));
 		MessageParser.Dispatch("message 3 bob 8 a b  c d");
+		MessageParser.Dispatch("message 3 bob 2 e ");
 		Assert.Equal("Bob  B ", Manager.Friends[0].DisplayName);
 		Assert.Equal("a b  c d", Manager.Friends[0].Tags[0].Text);
+		Assert.Equal("e ", Manager.Friends[0].Tags[1].Text);
+	}
+
+	[Fact]
+	public void Parser_EmptyKeysAndBadImagesKeepTheMessage()
+	{
+		MessageParser.Dispatch("fullRoster 3 bob 3 Bob 4 1 0  7 0 0  1 3 0  4 Busy");
+		Assert.Equal(new[] { "3_" }, Manager.Friends.Single().GroupKeys);
+		MessageParser.Dispatch("avatarUpdated 3 bob 0 ");
+		MessageParser.Dispatch("gameIcons 3 4 Busy 4 Busy 4 !!!! 7 4 Idle 4 Idle 0 ");
+		Assert.Null(Manager.Avatars["3_busy"]);
+		Assert.Null(Manager.Avatars["7_idle"]);
 	}
 
 	[Fact]

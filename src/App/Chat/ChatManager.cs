@@ -418,8 +418,8 @@ namespace App.Chat
 
 		public void CheckVersion(int version)
 		{
-			// Any mismatch, higher or lower, marks the session VERSION_ERROR. Later Authenticate
-			// calls overwrite that status.
+			// Any mismatch, higher or lower, marks the session VERSION_ERROR, and Authenticate
+			// then sends nothing.
 			if (version != protocolVersion)
 			{
 				Authentication = AuthStatus.VERSION_ERROR;
@@ -486,11 +486,11 @@ namespace App.Chat
 
 		/// <summary>
 		/// The group name is matched to its id and type by index, so the three group lists must
-		/// stay the same length and order. An unknown name sends nothing.
+		/// stay the same length and order. An unknown name, or no group list yet, sends nothing.
 		/// </summary>
 		public void RequestSendMessage(string text, string groupName)
 		{
-			for (int i = 0; i < GetGroupNames().Count; i++)
+			for (int i = 0; i < (GetGroupNames()?.Count ?? 0); i++)
 			{
 				if (GetGroupNames()[i] == groupName)
 				{
@@ -569,10 +569,14 @@ namespace App.Chat
 
 		/// <summary>
 		/// Sends the profile nickname with account credentials. When offline, only the status is
-		/// reset and nothing is sent.
+		/// reset and nothing is sent; after a version error nothing changes.
 		/// </summary>
 		private void Authenticate()
 		{
+			if (Authentication == AuthStatus.VERSION_ERROR)
+			{
+				return;
+			}
 			if (GetState<ProfileState>().B().IsOnline)
 			{
 				SetCurrentNickname(GetState<ProfileState>().B().Player.Nickname);

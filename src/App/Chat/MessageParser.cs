@@ -265,9 +265,9 @@ namespace App.Chat
 			// is "hello" and message is left as "3".
 			if (TryParseNextInt(ref message, ref length) && TryTake(ref message, length, ref value))
 			{
-				// Trim drops the space before the next field. It also drops leading spaces of the
-				// next string value, so a following string must not start with a space.
-				message = message.Trim();
+				// TrimStart drops the space before the next field; a final string keeps its
+				// trailing spaces.
+				message = message.TrimStart();
 				
 				return true;
 			}
@@ -506,13 +506,22 @@ namespace App.Chat
 
 		private static Texture2D ParseImage(string data)
 		{
-			// Throws FormatException on invalid base64; nothing here catches it.
-			byte[] bytes = Convert.FromBase64String(data);
+			byte[] bytes;
+
+			// Invalid base64 is rejected like a non-square image below.
+			try
+			{
+				bytes = Convert.FromBase64String(data ?? string.Empty);
+			}
+			catch (FormatException)
+			{
+				bytes = new byte[0];
+			}
 			// Expects square 4-byte-per-pixel data. Example: 1024 bytes gives 256 pixels, so the
-			// image is 16x16. 1000 bytes gives a non-integer side and is rejected.
+			// image is 16x16. 1000 bytes gives a non-integer side and is rejected, as is no data.
 			double size = Math.Sqrt(bytes.Length / 4f);
 
-			if (size - Math.Truncate(size) != 0)
+			if (size == 0 || size - Math.Truncate(size) != 0)
 			{
 				DebugLog.Log("MessageParser.ParseImage: failed", null);
 
@@ -776,7 +785,7 @@ namespace App.Chat
 			for (int index = 0; index < groupCount; index++)
 			{
 				int gameId = 0;
-				string key = null;
+				string key = string.Empty;
 				string value = null;
 				
 				if (!TryParseNextInt(ref message, ref gameId, true) || !TryParseString(ref message, ref key) || !TryParseString(ref message, ref value))

@@ -65,6 +65,7 @@ public class AdSlot : SlotBehaviour
 		{
 			return;
 		}
+		UnityEngine.Object.Destroy(mDebugLineMaterial);
 		base.OnDestroy();
 	}
 
@@ -244,13 +245,14 @@ public class AdSlot : SlotBehaviour
 				num14 += 1f;
 			}
 			// A triangle whose centroid lies outside the rectangle is still kept if the midpoint
-			// of any vertex and the centroid lies inside it.
+			// of any vertex and the centroid, moved by the same wrap, lies inside it.
 			if (num13 < vector.x || num13 > vector.y || num14 < vector2.x || num14 > vector2.y)
 			{
 				bool flag = false;
-				flag = flag || IsCentreInside(uv[num10], vector3, vector, vector2);
-				flag = flag || IsCentreInside(uv[num11], vector3, vector, vector2);
-				flag = flag || IsCentreInside(uv[num12], vector3, vector, vector2);
+				Vector2 wrap = new Vector2(num13, num14) - vector3;
+				flag = flag || IsCentreInside(uv[num10] + wrap, vector3 + wrap, vector, vector2);
+				flag = flag || IsCentreInside(uv[num11] + wrap, vector3 + wrap, vector, vector2);
+				flag = flag || IsCentreInside(uv[num12] + wrap, vector3 + wrap, vector, vector2);
 				if (!flag)
 				{
 					continue;

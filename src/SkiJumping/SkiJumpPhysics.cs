@@ -178,7 +178,8 @@ namespace SkiJumping
 			}
 		}
 		
-		this.SkierModel.SetActiveRecursively(true);
+		if (this.SkierModel)
+			this.SkierModel.SetActiveRecursively(true);
 		// Places the skier at RampsplineStartoffset along the ramp, as a fraction of its length.
 		// With the defaults, 7.5 m on a 100 m spline gives 0.075.
 		this.RampSplineController.SplineInterp.A (Constants.RampsplineStartoffset / this.RampSplineController.SplineInterp.Length, out this.PositionFrom, out this.RotationFrom);
@@ -201,9 +202,12 @@ namespace SkiJumping
 		case SkiJumperState.SITTING:
 			this.RampSplineController.Reset ();
 			this.SnowSpline.Reset ();
-			foreach (Rigidbody body in this.SkierObject.GetComponentsInChildren(typeof( Rigidbody )))
+			if (this.SkierObject)
 			{
-				body.isKinematic = true;
+				foreach (Rigidbody body in this.SkierObject.GetComponentsInChildren(typeof( Rigidbody )))
+				{
+					body.isKinematic = true;
+				}
 			}
 			break;
 		case SkiJumperState.STARTING:

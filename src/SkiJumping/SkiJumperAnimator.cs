@@ -220,7 +220,10 @@ namespace SkiJumping
               this.jumper.SkierObject.animation["fly_rightArm"].weight = 1f;
               this.jumper.SkierObject.animation["fly_forward"].weight = 1f;
               this.jumper.SkierObject.animation["fly_forward"].normalizedTime = 0f;
-              this.jumper.SkierObject.animation["approach_fail"].weight = 1f;
+              if (this.jumper.SkierObject.animation["approach_fail"])
+              {
+                this.jumper.SkierObject.animation["approach_fail"].weight = 1f;
+              }
               this.jumper.SkierObject.animation["fly_panic"].enabled = true;
               this.jumper.SkierObject.animation.Play("fly_panic");
             }
@@ -301,7 +304,7 @@ namespace SkiJumping
         case SkiJumperController.SkiJumperState.LANDING_DONE:
           // The entry work runs on arrival from any earlier state. A LANDING to LANDING_DONE
           // change does not replay the landing clip.
-          if (this.lastState < SkiJumperController.SkiJumperState.LANDING_DONE)
+          if (this.lastState < SkiJumperController.SkiJumperState.LANDING)
           {
             this.jumper.SkierObject.animation.Stop("approach");
             this.jumper.SkierObject.animation["fly_forward"].normalizedTime = 0f;

@@ -51,6 +51,11 @@ public class RaceTests
 			SkiJumpScreen hud = State.GetState<SkiJumpScreen>();
 			Assert.Equal((Jumper.GetTakeoffTime() * 3.6f).ToString("0.0 km/h"), takeOffShown);
 			Assert.True(hud.CanvasStat.OQ && hud.CanvasStat.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageStatFrontJump1").k() > 0f);
+			Animation animation = Jumper.SkierObject.animation;
+			string[] landing = { "telemark", "kacherl", "rodeln" };
+			game.StepUntil(() => !landing.Any(animation.IsPlaying));
+			game.Step(5);
+			Assert.False(landing.Any(animation.IsPlaying));
 			game.Until(() => State.GetState<RaceResultState>().h());
 			Assert.True(game.Shows("Training") && game.Shows((Jumper.GetCurrentRound().FinaleDistance / 1000f).ToString("0.00 m")));
 			JumpResult ghost;

@@ -35,7 +35,7 @@ public class ValidationTests
 	/// Opens the validation mode as a second Player started with "-validate validator secret" on a fresh data
 	/// folder does; a tournament's validator has its tournament in its user config.
 	/// </summary>
-	private static void Validate(TestGame game, int tournamentId = -1)
+	private static void Validate(TestGame game, int tournamentId = -1, bool visible = true)
 	{
 		game.Server.Accounts.Add(new Account { Id = 900, Nickname = "validator", Password = DebugLog.B("secret") });
 		new TestGame(null, game.Server);
@@ -48,6 +48,7 @@ public class ValidationTests
 		JumpSimulationState validation = State.GetState<JumpSimulationState>();
 		validation.Mt = "validator";
 		validation.MT = "secret";
+		validation.Mv = visible;
 		State.GetState<c.GameBaseState>().AddChild(validation);
 	}
 
@@ -59,6 +60,18 @@ public class ValidationTests
 			Race(game, RaceType.QUALIFYING);
 			Validate(game);
 			Assert.Equal(10f, Time.timeScale);
+			game.Until(() => game.Server.StoredJumps[0].Status != 0, 10000);
+			Assert.Equal(2, game.Server.StoredJumps[0].Status);
+		}
+	}
+
+	[Fact]
+	public void ValidatorWithoutAVisibleJumperReplaysToo()
+	{
+		using (TestGame game = new TestGame())
+		{
+			Race(game, RaceType.QUALIFYING);
+			Validate(game, visible: false);
 			game.Until(() => game.Server.StoredJumps[0].Status != 0, 10000);
 			Assert.Equal(2, game.Server.StoredJumps[0].Status);
 		}

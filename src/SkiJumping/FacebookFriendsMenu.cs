@@ -41,7 +41,7 @@ namespace SkiJumping {
             if (bridge != null && bridge.ResponseArgs != null) {
                 switch (bridge.ResponseArgs[0]) {
                     case "getAppFriends":
-                        if (bridge.ResponseArgs.Length > 1) {
+                        if (bridge.ResponseArgs.Length > 0) {
                             // The response begins with the call name, so slot 0 is overwritten
                             // with the player's own social id, giving the own id followed by the
                             // friend ids.

@@ -50,7 +50,7 @@ namespace SkiJumping
 						}
 						break;
 					case "getAppFriends":
-						if (args.Length > 1)
+						if (args.Length > 0)
 						{
 							for (int i = 1; i < args.Length; i++)
 							{
@@ -110,7 +110,7 @@ namespace SkiJumping
 			if (confirm != null && confirm.B() && inviteTarget != null)
 			{
 				string format = "'fbid':'{0}', 'message':'{1}', 'name':'{2}', 'link':'{3}', 'caption':'{4}', 'description':'{5}', 'picture':'{6}'";
-				string post = string.Format(format, new object[]
+				string post = string.Format(format, System.Array.ConvertAll(new object[]
 				{
 					inviteTarget.FriendId,
 					global::B.Localizer.a("AndroidJavaManager.RecommendMsg"),
@@ -119,7 +119,7 @@ namespace SkiJumping
 					global::B.Localizer.a("AndroidJavaManager.PostCaption"),
 					global::B.Localizer.a("AndroidJavaManager.PostDesc"),
 					global::B.Localizer.a("AndroidJavaManager.PostPic")
-				});
+				}, value => (object)System.Convert.ToString(value).Replace("\\", "\\\\").Replace("'", "\\'")));
 				// Format braces would clash with string.Format placeholders, so the outer braces
 				// are added afterwards.
 				post = "{" + post + "}";

@@ -36,9 +36,9 @@ namespace SkiJumping
                 DebugLog.a("frame == 0", null);
                 return true;
             }
-            // Frames at or past the recorded count pass unchecked, so an empty log accepts every
+            // Frames past the recorded count pass unchecked, so an empty log accepts every
             // frame.
-            if (frame >= this.points.Count)
+            if (frame > this.points.Count)
             {
                 return true;
             }

@@ -34,9 +34,8 @@ namespace SkiJumping
 
         public void Reset()
         {
-            // An active camera with no jumper is left alone. If the camera is inactive, the code
-            // below still reads jumper.transform.
-            if (this.IsActive() && this.jumper == null)
+            // A camera with no jumper is left alone.
+            if (this.jumper == null)
             {
                 return;
             }
@@ -45,10 +44,12 @@ namespace SkiJumping
             this.cameraTransform = jumper.transform.Find("SkierModel").Find("CameraTransform");
             this.finishCamera = GameObject.Find("FinishCamera");
             this.startCamera = GameObject.Find("StartCamera");
-            var smoothLookAtRig = gameCamera.GetComponent<SmoothLookAtJumper>();
-            smoothLookAtRig.Target = jumper.transform.Find("SkierModel").Find("SkierOffset").Find("Skier").Find("RootBone").Find("bck_c");
-            // The game camera component is used before these null checks, so a missing GameCamera
-            // fails there first.
+            if (this.gameCamera != null)
+            {
+                var smoothLookAtRig = gameCamera.GetComponent<SmoothLookAtJumper>();
+                smoothLookAtRig.Target = jumper.transform.Find("SkierModel").Find("SkierOffset").Find("Skier").Find("RootBone").Find("bck_c");
+            }
+
             if (this.gameCamera == null || this.cameraTransform == null)
             {
                 DebugLog.A("could not find game camera", null);
@@ -87,7 +88,7 @@ namespace SkiJumping
             }
 
             this.lookAt = this.gameCamera.GetComponent<SmoothLookAtJumper>();
-            this.lookAt.Enabled = true;
+            this.lookAt.Enabled = this.active;
         }
 
         public void Update()

@@ -356,7 +356,7 @@ namespace SkiJumping
 				// A null button means the menu was opened or refreshed rather than clicked. If a
 				// newer track has become active since the last visit, the menu jumps to it and
 				// announces it instead of keeping the stored selection.
-				if (!latestTrack.Equals(config.LastActivatedTrack) && !latestTrack.Equals(config.TrackName))
+				if (!string.IsNullOrEmpty(latestTrack) && !latestTrack.Equals(config.LastActivatedTrack) && !latestTrack.Equals(config.TrackName))
 				{
 					config.LastActivatedTrack = latestTrack;
 					config.TrackName = latestTrack;
@@ -889,7 +889,7 @@ namespace SkiJumping
 			}
 			XmlGameTrack track = (XmlGameTrack)State.GetState<AccountState>().Kf.GetTrack(Mu);
 			string[] curveValues = track.FlightCurve.Split(',');
-			List<float> referenceAngles = curveValues.Select<string, float>(value => float.Parse(value)).ToList();
+			List<float> referenceAngles = curveValues.Select<string, float>(value => float.Parse(value, System.Globalization.CultureInfo.InvariantCulture)).ToList();
 			// Tournaments reuse one JumpResult across their consecutive jumps, so each new jump
 			// adds to the same round. A non-tournament replay rebuilds the result from the stored
 			// data on every setup.

@@ -35,8 +35,8 @@ namespace SkiJumping
 					// product state and DebugLog.B().
 					string actionLink = Localizer.a("AndroidJavaManager.PostActionLink", string.Empty).Replace("[bundleId]", State.GetState<ProductState>().Dy.ProductIdentifier).Replace("[platform]", DebugLog.B().ToString());
 					string format = "'fbid':'{0}', 'message':'{1}', 'name':'{2}', 'link':'{3}', 'caption':'{4}', 'description':'{5}', 'picture':'{6}', 'actionName':'{7}', 'actionLink':'{8}'";
-					// The values are inserted as they are, inside single quotes, with no escaping.
-					string payload = string.Format(format, State.GetState<ProfileState>().B().Player.SocialId, PostMessage, Localizer.a("AndroidJavaManager.PostName"), Localizer.a("AndroidJavaManager.PostLink"), Localizer.a("AndroidJavaManager.PostCaption"), Localizer.a("AndroidJavaManager.PostDesc"), Localizer.a("AndroidJavaManager.PostPic"), Localizer.a("AndroidJavaManager.PostActionName", string.Empty), actionLink);
+					// The values are inserted inside single quotes, with backslashes and quotes escaped.
+					string payload = string.Format(format, Array.ConvertAll(new object[] { State.GetState<ProfileState>().B().Player.SocialId, PostMessage, Localizer.a("AndroidJavaManager.PostName"), Localizer.a("AndroidJavaManager.PostLink"), Localizer.a("AndroidJavaManager.PostCaption"), Localizer.a("AndroidJavaManager.PostDesc"), Localizer.a("AndroidJavaManager.PostPic"), Localizer.a("AndroidJavaManager.PostActionName", string.Empty), actionLink }, value => (object)Convert.ToString(value).Replace("\\", "\\\\").Replace("'", "\\'")));
 					payload = "{" + payload + "}";
 					AddChild<FacebookBridge>();
 					State.GetState<FacebookBridge>().Invoke("post", new object[1] { payload });

@@ -205,6 +205,13 @@ public class FacebookTests
 			Assert.Equal("recommendApp", State.GetState<FacebookBridge>().ResponseArgs[0]);
 			Assert.False(State.GetState<ConfirmDialogNode>().enabled);
 
+			// The plugin's answer when no friend uses the app: the player alone is ranked, the friends stay invitable.
+			ranking.AddChild(State.GetState<FacebookBridge>());
+			GameObject.Find("AndroidJavaManager").SendMessage("OnResponse", "getAppFriends");
+			game.Until(() => TestGame.Idle() && Row(ranking, "LabelName", 0) == "anna");
+			Assert.Equal("1", Row(ranking, "LabelRank", 0));
+			Assert.True(ranking.F().GetControlById<Button>("ButtonInvite1").OQ);
+
 			game.Click("Back");
 			Assert.False(ranking.enabled);
 			Assert.True(State.GetState<global::c.MainMenuState>().enabled);
@@ -228,6 +235,11 @@ public class FacebookTests
 			Assert.False(game.Shows("zoe"));
 			Assert.True(result.CanvasFacebook.GetControlById<Image>("ImageSelected").OQ);
 			Assert.False(result.CanvasInternational.GetControlById<Image>("ImageSelected").OQ);
+			// The plugin's answer when no friend uses the app ranks the player alone.
+			result.AddChild(State.GetState<FacebookBridge>());
+			ControlNode.a(new ControlNode.ResponseEvent { eE = "getAppFriends" }, true);
+			game.Until(() => TestGame.Idle() && !game.Shows("dora"));
+			Assert.Equal(new[] { "anna" }, Names("dora", "anna", "carl"));
 			Assert.Empty(Engine.Errors);
 		}
 	}

@@ -55,7 +55,7 @@ public class RaceTests
 			string[] landing = { "telemark", "kacherl", "rodeln" };
 			game.StepUntil(() => !landing.Any(animation.IsPlaying));
 			game.Step(5);
-			Assert.False(landing.Any(animation.IsPlaying));
+			Assert.DoesNotContain(landing, animation.IsPlaying);
 			game.Until(() => State.GetState<RaceResultState>().h());
 			Assert.True(game.Shows("Training") && game.Shows((Jumper.GetCurrentRound().FinaleDistance / 1000f).ToString("0.00 m")));
 			JumpResult ghost;

@@ -16,7 +16,7 @@ public class RulesTests
 		Assert.True(recorder.VerifyFrame(0, 9f, 9f, 9f, 9f));
 		Assert.True(recorder.VerifyFrame(2, 1f, 2f, 3f, 4f));
 		Assert.False(recorder.VerifyFrame(2, 1f, 2f, 3.001f, 4f));
-		Assert.True(recorder.VerifyFrame(3, 9f, 9f, 9f, 9f));
+		Assert.True(recorder.VerifyFrame(4, 9f, 9f, 9f, 9f));
 	}
 
 	[Fact]

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using B;
 using Magic.Game.Common.User;
@@ -58,9 +59,19 @@ public class ValidationTests
 		using (TestGame game = new TestGame())
 		{
 			Race(game, RaceType.QUALIFYING);
-			Validate(game);
-			Assert.Equal(10f, Time.timeScale);
-			game.Until(() => game.Server.StoredJumps[0].Status != 0, 10000);
+			// On a device whose locale writes decimal commas.
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+			try
+			{
+				Validate(game);
+				Assert.Equal(10f, Time.timeScale);
+				game.Until(() => game.Server.StoredJumps[0].Status != 0, 10000);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 			Assert.Equal(2, game.Server.StoredJumps[0].Status);
 		}
 	}

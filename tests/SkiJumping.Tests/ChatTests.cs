@@ -192,7 +192,7 @@ public sealed class ChatTests : IDisposable
 		bob.Send(MessageParser.BuildAdd("anna"));
 		game.Until(() => game.Shows("Accept"));
 		game.Click("Accept");
-		game.Until(() => bob.Got("entryUpdated 4 anna 8 Anna Alm 4 1 "));
+		game.Until(() => bob.Got("entryUpdated 4 anna 8 Anna Alm 4 1 ") && Manager.Friends.Single().Subscription == ChatManager.SubscriptionStatus.IS_FRIEND);
 		Line carl = Peer("carl", "Carl");
 		carl.Send(MessageParser.BuildAdd("anna"));
 		game.Until(() => game.Shows("Decline"));

@@ -79,7 +79,7 @@ public class AdSlot : SlotBehaviour
 		base.Awake();
 		if (base.gameObject.GetComponentsInChildren<AdSlot>().Length > 1)
 		{
-			DebugLog.A(base.name + " has more than one Ad Slot attached!");
+			DebugLog.LogError(base.name + " has more than one Ad Slot attached!");
 		}
 		// This material is used only for the debug rectangle lines; HideAndDontSave keeps it out
 		// of the scene and out of saving.
@@ -103,10 +103,10 @@ public class AdSlot : SlotBehaviour
 	{
 		foreach (AdInstance mActiveAdInstance in mActiveAdInstances)
 		{
-			// Only instances with JW set receive the level.
-			if (mActiveAdInstance.JW)
+			// Only instances with Visible set receive the level.
+			if (mActiveAdInstance.Visible)
 			{
-				mActiveAdInstance.A(level);
+				mActiveAdInstance.SetLevel(level);
 			}
 		}
 	}
@@ -125,7 +125,7 @@ public class AdSlot : SlotBehaviour
 	{
 		foreach (AdInstance mAdInstance in mAdInstances)
 		{
-			mAdInstance.JT.a();
+			mAdInstance.Exposure.Clear();
 		}
 	}
 
@@ -143,10 +143,10 @@ public class AdSlot : SlotBehaviour
 		Mesh sharedMesh = component.sharedMesh;
 		if (sharedMesh == null)
 		{
-			DebugLog.A("AdSlot on " + base.gameObject.name + " does not have a mesh!", base.gameObject);
+			DebugLog.LogError("AdSlot on " + base.gameObject.name + " does not have a mesh!", base.gameObject);
 			return;
 		}
-		DebugLog.a(LogCat.DIGA, "CreateInstances from: " + component.name + " triangles=" + component.sharedMesh.triangles.Length);
+		DebugLog.Log(LogCat.DIGA, "CreateInstances from: " + component.name + " triangles=" + component.sharedMesh.triangles.Length);
 		int[] triangles = sharedMesh.triangles;
 		Vector2[] uv = sharedMesh.uv;
 		Vector3[] vertices = sharedMesh.vertices;
@@ -258,14 +258,14 @@ public class AdSlot : SlotBehaviour
 					continue;
 				}
 			}
-			ce.KF.Clear();
-			ce.KF.Add(vertices[num10]);
-			ce.KF.Add(vertices[num11]);
-			ce.KF.Add(vertices[num12]);
-			ce.Ke.Clear();
-			ce.Ke.Add(uv[num10]);
-			ce.Ke.Add(uv[num11]);
-			ce.Ke.Add(uv[num12]);
+			ce.Vertices.Clear();
+			ce.Vertices.Add(vertices[num10]);
+			ce.Vertices.Add(vertices[num11]);
+			ce.Vertices.Add(vertices[num12]);
+			ce.Uvs.Clear();
+			ce.Uvs.Add(uv[num10]);
+			ce.Uvs.Add(uv[num11]);
+			ce.Uvs.Add(uv[num12]);
 			int num15 = (int)vector3.x - num;
 			if (0f > vector3.x)
 			{
@@ -287,7 +287,7 @@ public class AdSlot : SlotBehaviour
 			{
 				// The triangle joins the first group in its cell whose A accepts it; otherwise it
 				// starts a new group.
-				if (list2[index][m].A(ref ce))
+				if (list2[index][m].TryMerge(ref ce))
 				{
 					flag2 = true;
 					break;
@@ -306,15 +306,15 @@ public class AdSlot : SlotBehaviour
 			{
 				for (int num17 = n + 1; num17 < item.Count; num17++)
 				{
-					if (item[num17].KF.Count <= 2)
+					if (item[num17].Vertices.Count <= 2)
 					{
 						continue;
 					}
 					AdTriangleGroup ce2 = item[num17];
-					if (item[n].A(ref ce2))
+					if (item[n].TryMerge(ref ce2))
 					{
-						item[num17].KF.Clear();
-						item[num17].Ke.Clear();
+						item[num17].Vertices.Clear();
+						item[num17].Uvs.Clear();
 					}
 				}
 			}
@@ -323,13 +323,13 @@ public class AdSlot : SlotBehaviour
 		{
 			foreach (AdTriangleGroup item3 in item2)
 			{
-				if (item3.KF.Count < 3)
+				if (item3.Vertices.Count < 3)
 				{
 					continue;
 				}
 				// Each surviving group is expected to yield exactly four corners.
-				List<Vector3> list3 = item3.A(array);
-				DebugLog.A(list3.Count == 4);
+				List<Vector3> list3 = item3.GetCorners(array);
+				DebugLog.Assert(list3.Count == 4);
 				foreach (Vector3 current3 in list3)
 				{
 					AdRects.Add(current3);
@@ -362,7 +362,7 @@ public class AdSlot : SlotBehaviour
 		AdData ad = new AdData();
 		if (ad == null)
 		{
-			DebugLog.A(LogCat.DIGA, "Cannot create an instance of Ad");
+			DebugLog.LogWarning(LogCat.DIGA, "Cannot create an instance of Ad");
 			return ad;
 		}
 		float num = 1f / PERCENTAGE_OF_AD_INSTANCES_EVALUATED;
@@ -376,8 +376,8 @@ public class AdSlot : SlotBehaviour
 			// SetInstanceLevel.
 			for (int i = 0; i < 5; i++)
 			{
-				ad.A(mAdInstance.JT.A(i) * num, i);
-				ad.a(mAdInstance.JT.a(i) * num, i);
+				ad.AddSeconds(mAdInstance.Exposure.GetSeconds(i) * num, i);
+				ad.AddViews(mAdInstance.Exposure.GetViews(i) * num, i);
 			}
 		}
 		return ad;
@@ -387,7 +387,7 @@ public class AdSlot : SlotBehaviour
 	{
 		foreach (AdInstance mActiveAdInstance in mActiveAdInstances)
 		{
-			mActiveAdInstance.JW = false;
+			mActiveAdInstance.Visible = false;
 		}
 		VisibleArea = 0f;
 	}
@@ -412,8 +412,8 @@ public class AdSlot : SlotBehaviour
 		}
 		foreach (AdInstance mActiveAdInstance in mActiveAdInstances)
 		{
-			Color color = ((!(mActiveAdInstance.A() > 0f)) ? new Color(0f, 0f, 1f) : new Color(1f, 0f, 0f));
-			DrawRect(mActiveAdInstance.Jw, color);
+			Color color = ((!(mActiveAdInstance.GetVisibleArea() > 0f)) ? new Color(0f, 0f, 1f) : new Color(1f, 0f, 0f));
+			DrawRect(mActiveAdInstance.Corners, color);
 		}
 	}
 
@@ -436,10 +436,10 @@ public class AdSlot : SlotBehaviour
 			mCamTransform = Camera.current.transform;
 			foreach (AdInstance mAdInstance in mAdInstances)
 			{
-				mAdInstance.A(mTransform);
+				mAdInstance.ApplyTransform(mTransform);
 			}
 		}
-		float num = DebugLog.E();
+		float num = DebugLog.GetTime();
 		// On the first call, or if the clock goes back, only the time is recorded and no elapsed
 		// time is credited.
 		if (mLastTime == 0f || mLastTime > num)
@@ -453,13 +453,13 @@ public class AdSlot : SlotBehaviour
 		List<AdInstance> list = new List<AdInstance>();
 		foreach (AdInstance mActiveAdInstance in mActiveAdInstances)
 		{
-			mActiveAdInstance.A(mTransform, planes, num2);
-			VisibleArea += mActiveAdInstance.A();
-			// An instance that is not visible and whose JU exceeds 2·Jv² is parked; it is removed
+			mActiveAdInstance.UpdateVisibility(mTransform, planes, num2);
+			VisibleArea += mActiveAdInstance.GetVisibleArea();
+			// An instance that is not visible and whose SquaredDistance exceeds 2·ViewDistance² is parked; it is removed
 			// after the loop because the list cannot change while it is enumerated.
-			if (!mActiveAdInstance.JW && mActiveAdInstance.JU > mActiveAdInstance.Jv * mActiveAdInstance.Jv * 2f)
+			if (!mActiveAdInstance.Visible && mActiveAdInstance.SquaredDistance > mActiveAdInstance.ViewDistance * mActiveAdInstance.ViewDistance * 2f)
 			{
-				mActiveAdInstance.Ju = true;
+				mActiveAdInstance.Parked = true;
 				list.Add(mActiveAdInstance);
 			}
 		}
@@ -489,16 +489,16 @@ public class AdSlot : SlotBehaviour
 				continue;
 			}
 			AdInstance bxVar = mAdInstances[i * num + mCounter];
-			if (!bxVar.Ju)
+			if (!bxVar.Parked)
 			{
 				continue;
 			}
-			float num4 = bxVar.Jv * bxVar.Jv;
-			float sqrMagnitude = (bxVar.Jt - position).sqrMagnitude;
-			// A parked instance comes back within the same 2·Jv² squared distance used to park it.
+			float num4 = bxVar.ViewDistance * bxVar.ViewDistance;
+			float sqrMagnitude = (bxVar.Centre - position).sqrMagnitude;
+			// A parked instance comes back within the same 2·ViewDistance² squared distance used to park it.
 			if (sqrMagnitude < num4 * 2f)
 			{
-				bxVar.Ju = false;
+				bxVar.Parked = false;
 				mActiveAdInstances.AddLast(bxVar);
 			}
 		}

@@ -3,9 +3,9 @@ using System.Globalization;
 /// <summary>
 /// Culture for dates: the edition's culture, else the UI language, else the invariant culture.
 /// </summary>
-public static class Bm
+public static class CultureHelper
 {
-	public static CultureInfo A(string cultureName, string language)
+	public static CultureInfo GetCulture(string cultureName, string language)
 	{
 		foreach (string name in new string[] { cultureName, language })
 		{

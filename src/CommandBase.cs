@@ -27,7 +27,7 @@ public abstract class CommandBase
 		Name = name;
 	}
 
-	public bool E()
+	public bool HasFailed()
 	{
 		return Failed;
 	}

@@ -10,7 +10,7 @@ public class Game : GameBaseState
 	public override void OnGameHidden()
 	{
 		base.OnGameHidden();
-		if (State.GetState<ModeGa>().h())
+		if (State.GetState<ModeGa>().IsVisible())
 		{
 			State.GetState<ModeGa>().SetInteractable(false);
 		}
@@ -19,11 +19,11 @@ public class Game : GameBaseState
 	public override void OnGameShown()
 	{
 		base.OnGameShown();
-		if (State.GetState<ModeGa>().h())
+		if (State.GetState<ModeGa>().IsVisible())
 		{
 			// Interaction is allowed while the login screen reports h(), or when contacts are not
 			// set to show in game.
-			State.GetState<ModeGa>().SetInteractable(State.GetState<LoginScreen>().h() || !State.GetState<ContactsPanel>().B().ShowIngame);
+			State.GetState<ModeGa>().SetInteractable(State.GetState<LoginScreen>().IsVisible() || !State.GetState<ContactsPanel>().GetSettings().ShowIngame);
 		}
 	}
 }

@@ -1,7 +1,7 @@
 /// <summary>
 /// One competition rank of the player.
 /// </summary>
-public class CO
+public class CompetitionRank
 {
 	public bool kE;
 
@@ -13,11 +13,11 @@ public class CO
 /// <summary>
 /// Qualification request before a qualification race; LM is an optional server message.
 /// </summary>
-public class CU : CommandBase
+public class QualificationStartCommand : CommandBase
 {
 	public string LM;
 
-	public CU(State owner) : base(owner, "startqualification")
+	public QualificationStartCommand(State owner) : base(owner, "startqualification")
 	{
 	}
 }
@@ -25,9 +25,9 @@ public class CU : CommandBase
 /// <summary>
 /// Tournament request before a tournament race.
 /// </summary>
-public class Cu : CommandBase
+public class TournamentStartCommand : CommandBase
 {
-	public class CV
+	public class Tournament
 	{
 		public int LO;
 
@@ -42,9 +42,9 @@ public class Cu : CommandBase
 		public int LS;
 	}
 
-	public CV Lm;
+	public Tournament Lm;
 
-	public Cu(State owner) : base(owner, "starttournament")
+	public TournamentStartCommand(State owner) : base(owner, "starttournament")
 	{
 	}
 }
@@ -61,7 +61,7 @@ public class SocialLoginCommand : CommandBase
 		SocialId = socialId;
 	}
 
-	public string a()
+	public string GetSocialId()
 	{
 		return SocialId;
 	}

@@ -11,14 +11,14 @@ public class ModeGa : State
 
 	public void SetInteractable(bool value)
 	{
-		Control control = State.GetState<SettingsPanel>().F() as Control;
+		Control control = State.GetState<SettingsPanel>().FindControl() as Control;
 
 		if (control != null)
 		{
 			control.enabled = value;
 		}
 
-		control = State.GetState<LoginScreen>().F() as Control;
+		control = State.GetState<LoginScreen>().FindControl() as Control;
 
 		if (control != null)
 		{
@@ -31,9 +31,9 @@ public class ModeGa : State
 		base.OnEnable2();
 
 		// On mobile the mode leaves at once and none of the chat screens are created.
-		if (DebugLog.d() == MagicPlatform.MOBILE)
+		if (DebugLog.GetPlatform() == MagicPlatform.MOBILE)
 		{
-			this.J();
+			this.Close();
 
 			return;
 		}

@@ -29,7 +29,7 @@ public class ModeGameMenu : ModeMenu
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		A("Games.SkiJumping/Menu", true);
+		LoadScene("Games.SkiJumping/Menu", true);
 	}
 
 	public override void OnEvent(object aObject, ref bool aHandled)
@@ -45,7 +45,7 @@ public class ModeGameMenu : ModeMenu
 	{
 		base.OnLateEnable();
 		ActivateMenuObjects();
-		GameObject gameObject = (GameObject)(object)Race.Base.al.B("Avatar/Games.SkiJumping/Avatar.prefab");
+		GameObject gameObject = (GameObject)(object)Race.Base.AssetLoader.Load("Avatar/Games.SkiJumping/Avatar.prefab");
 		if (gameObject != null)
 		{
 			mSkier = (GameObject)(object)Object.Instantiate((Object)gameObject);
@@ -99,7 +99,7 @@ public class ModeGameMenu : ModeMenu
 			{
 				if (num != 0)
 				{
-					DebugLog.B("ModeGameMenu.GetSuitCount: unequal DressCustomizer detail texture count detected", null);
+					DebugLog.LogWarning("ModeGameMenu.GetSuitCount: unequal DressCustomizer detail texture count detected", null);
 				}
 				num = mCustomizerNode.DetailTextures.Count;
 			}
@@ -147,7 +147,7 @@ public class ModeGameMenu : ModeMenu
 	{
 		if (mCustomizerNodes != null)
 		{
-			XmlDictionary settings = GetState<C.ProfileState>().B().Settings;
+			XmlDictionary settings = GetState<C.ProfileState>().GetProfile().Settings;
 			string result;
 			if (!settings.TryGetValue("DressColor", out result) || result != aDressColor.ToString())
 			{
@@ -159,8 +159,8 @@ public class ModeGameMenu : ModeMenu
 				settings["Suit"] = aSuit.ToString();
 				settings.OnlineSaved = false;
 			}
-			Color color = DebugLog.A(aDressColor, 0.8f, 1f);
-			Color color2 = DebugLog.A(aDressColor, 1f, 0.5f);
+			Color color = DebugLog.ColorFromHsv(aDressColor, 0.8f, 1f);
+			Color color2 = DebugLog.ColorFromHsv(aDressColor, 1f, 0.5f);
 			foreach (DressCustomizer mCustomizerNode in mCustomizerNodes)
 			{
 				mCustomizerNode.Color0 = color2;
@@ -168,7 +168,7 @@ public class ModeGameMenu : ModeMenu
 				mCustomizerNode.DetailTexture = aSuit;
 			}
 		}
-		if (GetState<SkiJumping.DressCustomizeMenu>().h())
+		if (GetState<SkiJumping.DressCustomizeMenu>().IsVisible())
 		{
 			GetState<SkiJumping.DressCustomizeMenu>().SetColorAndSuit(aDressColor, aSuit);
 		}
@@ -176,7 +176,7 @@ public class ModeGameMenu : ModeMenu
 
 	public void RefreshDressFromSettings()
 	{
-		XmlDictionary settings = GetState<C.ProfileState>().B().Settings;
+		XmlDictionary settings = GetState<C.ProfileState>().GetProfile().Settings;
 		float result = 0f;
 		string result2;
 		if (settings.TryGetValue("DressColor", out result2))
@@ -216,7 +216,7 @@ public class ModeGameMenu : ModeMenu
 
 	private void ActivateMenuObjects()
 	{
-		DebugLog.A("TrackShared", false);
-		DebugLog.A("Menu", true);
+		DebugLog.SetRootActive("TrackShared", false);
+		DebugLog.SetRootActive("Menu", true);
 	}
 }

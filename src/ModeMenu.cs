@@ -16,14 +16,14 @@ public class ModeMenu : State
 
 	public Button ButtonHelp;
 
-	public Dictionary<int, CO> CompetitionRanks;
+	public Dictionary<int, CompetitionRank> CompetitionRanks;
 
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
 		// Opened again after a race: the next page that needs the ranks fetches the current ones.
 		CompetitionRanks = null;
-		a(Magic.Gui.Unity.Reader.GuiReader.A("ModeMenu"));
+		ApplyLayout(Magic.Gui.Unity.Reader.GuiReader.Read("ModeMenu"));
 		ButtonCustomize.OnClick = b => Show<c.CustomizeMenuState>();
 		ButtonPlay.OnClick = b => Show<c.SimpleMenuState>();
 		ButtonRanks.OnClick = b => Show<c.RankingMenuState>();
@@ -42,14 +42,14 @@ public class ModeMenu : State
 	{
 	}
 
-	public new void B()
+	public void EnterRaceMode()
 	{
 		ChangeState<c.RaceModeState>();
 	}
 
 	private void Show<T>() where T : State
 	{
-		State page = EV.Count > 0 ? EV[0] as State : null;
+		State page = Children.Count > 0 ? Children[0] as State : null;
 		c.CustomizeMenuState customize = page as c.CustomizeMenuState;
 		if (customize != null)
 		{

@@ -1,5 +1,5 @@
 /// <summary>
-/// The product this build is; Dy.ProductIdentifier is its bundle id.
+/// The product this build is; CurrentProduct.ProductIdentifier is its bundle id.
 /// </summary>
 public class ProductState : State
 {
@@ -8,7 +8,7 @@ public class ProductState : State
 		public string ProductIdentifier;
 	}
 
-	public Product Dy
+	public Product CurrentProduct
 	{
 		get
 		{

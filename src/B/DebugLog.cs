@@ -24,7 +24,7 @@ public static class DebugLog
 	}
 
 	/// <summary>Forces the DiGA store in developer mode.</summary>
-	public static bool Fd
+	public static bool ForceDiga
 	{
 		get { return Settings != null && Settings.GsDeveloperForceDiga; }
 	}
@@ -34,7 +34,7 @@ public static class DebugLog
 		get { return FE; }
 	}
 
-	private static bool On(LogCat cat)
+	private static bool IsCategoryEnabled(LogCat cat)
 	{
 		bool[] cats = Settings != null ? Settings.GsLogCategories : null;
 		return cats == null || (int)cat >= cats.Length || cats[(int)cat];
@@ -45,48 +45,38 @@ public static class DebugLog
 		Debug.Log(message, context);
 	}
 
-	public static void a(string message, Object context = null)
+	public static void Log(LogCat cat, string message, Object context = null)
 	{
-		Log(message, context);
-	}
-
-	public static void a(LogCat cat, string message, Object context = null)
-	{
-		if (On(cat))
+		if (IsCategoryEnabled(cat))
 		{
 			Debug.Log(cat + ": " + message, context);
 		}
 	}
 
-	public static void e(string message)
-	{
-		Log(message);
-	}
-
-	public static void B(string message, Object context)
+	public static void LogWarning(string message, Object context)
 	{
 		Debug.LogWarning(message, context);
 	}
 
-	public static void A(string message, Object context = null)
+	public static void LogError(string message, Object context = null)
 	{
 		Debug.LogError(message, context);
 	}
 
-	public static void A(LogCat cat, string message, Object context = null)
+	public static void LogWarning(LogCat cat, string message, Object context = null)
 	{
-		if (On(cat))
+		if (IsCategoryEnabled(cat))
 		{
 			Debug.LogWarning(cat + ": " + message, context);
 		}
 	}
 
-	public static void A(string message, Exception error, Object context)
+	public static void LogError(string message, Exception error, Object context)
 	{
 		Debug.LogError(message + ": " + error, context);
 	}
 
-	public static void A(bool condition, string message = "assertion failed")
+	public static void Assert(bool condition, string message = "assertion failed")
 	{
 		if (!condition)
 		{
@@ -95,7 +85,7 @@ public static class DebugLog
 	}
 
 	/// <summary>Activates or deactivates a scene root by name (also one deactivated here before).</summary>
-	public static void A(string name, bool active)
+	public static void SetRootActive(string name, bool active)
 	{
 		GameObject root = GameObject.Find(name);
 		if (root == null && roots.TryGetValue(name, out root) && root == null)
@@ -110,7 +100,7 @@ public static class DebugLog
 	}
 
 	/// <summary>HSV (hue in degrees) to RGB.</summary>
-	public static Color A(float hue, float saturation, float value)
+	public static Color ColorFromHsv(float hue, float saturation, float value)
 	{
 		float h = (hue % 360f + 360f) % 360f / 60f;
 		int i = (int)h;
@@ -127,13 +117,13 @@ public static class DebugLog
 	}
 
 	/// <summary>Platform name.</summary>
-	public static object B()
+	public static object GetRuntimePlatform()
 	{
 		return Application.platform;
 	}
 
 	/// <summary>Password hash sent to the servers (MD5, lower-case hex).</summary>
-	public static string B(string password)
+	public static string HashPassword(string password)
 	{
 		StringBuilder sb = new StringBuilder();
 		foreach (byte b in MD5.HashData(Encoding.UTF8.GetBytes(password ?? string.Empty)))
@@ -144,25 +134,25 @@ public static class DebugLog
 	}
 
 	/// <summary>Device id.</summary>
-	public static string C()
+	public static string GetDeviceId()
 	{
 		return SystemInfo.deviceUniqueIdentifier;
 	}
 
 	/// <summary>Debug fast-forward switch: off.</summary>
-	public static bool c()
+	public static bool IsFastForwardEnabled()
 	{
 		return false;
 	}
 
-	public static MagicPlatform d()
+	public static MagicPlatform GetPlatform()
 	{
 		RuntimePlatform p = Application.platform;
 		return p == RuntimePlatform.Android || p == RuntimePlatform.IPhonePlayer ? MagicPlatform.MOBILE : MagicPlatform.STANDALONE;
 	}
 
 	/// <summary>Seconds since start-up.</summary>
-	public static float E()
+	public static float GetTime()
 	{
 		return Time.realtimeSinceStartup;
 	}

@@ -7,24 +7,24 @@ namespace B
 /// </summary>
 public static class DeviceInfo
 {
-	public static string B()
+	public static string GetModel()
 	{
 		return SystemInfo.deviceModel;
 	}
 
-	public static string A()
+	public static string GetProcessorType()
 	{
 		return SystemInfo.processorType;
 	}
 
-	public static string a()
+	public static string GetProcessorFrequency()
 	{
 		return string.Empty;
 	}
 
-	public static string b()
+	public static string GetDescription()
 	{
-		return B() + ";" + A() + ";" + Application.platform;
+		return GetModel() + ";" + GetProcessorType() + ";" + Application.platform;
 	}
 }
 }

@@ -13,12 +13,12 @@ public static class Localizer
 	private static Dictionary<string, string> strings;
 
 	/// <summary>The string, or the key itself when it is missing.</summary>
-	public static string a(string key)
+	public static string Get(string key)
 	{
-		return a(key, key);
+		return Get(key, key);
 	}
 
-	public static string a(string key, string fallback)
+	public static string Get(string key, string fallback)
 	{
 		string text;
 		if (strings == null)

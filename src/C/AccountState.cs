@@ -5,7 +5,7 @@ namespace C
 /// </summary>
 public class AccountState : State
 {
-	public XmlAppEdition Kf
+	public XmlAppEdition Edition
 	{
 		get
 		{
@@ -14,29 +14,29 @@ public class AccountState : State
 		}
 	}
 
-	public string Dx
+	public string AccountKey
 	{
 		get
 		{
-			d.LoginResult session = GetState<CommandDialog>().F();
+			d.LoginResult session = GetState<CommandDialog>().GetSession();
 			return session == null ? string.Empty : session.Key;
 		}
 	}
 
-	public string D()
+	public string GetAccountKey()
 	{
-		return Dx;
+		return AccountKey;
 	}
 
-	public int B(string trackName)
+	public int GetTrackIndex(string trackName)
 	{
-		XmlAppTrack track = Kf.GetTrack(trackName);
+		XmlAppTrack track = Edition.GetTrack(trackName);
 		return track == null ? -1 : track.Id;
 	}
 
-	public string A(int trackId)
+	public string GetTrackName(int trackId)
 	{
-		XmlAppTrack track = Kf.GetTracks().Find(t => t.Id == trackId);
+		XmlAppTrack track = Edition.GetTracks().Find(t => t.Id == trackId);
 		return track == null ? null : track.Name;
 	}
 }

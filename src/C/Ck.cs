@@ -1,6 +1,6 @@
 namespace C
 {
-public class Ck
+public class Ranking
 {
 	public class FriendEntry
 	{

@@ -16,13 +16,13 @@ public class CommandDialog : State
 
 	public Button ButtonOk;
 
-	public bool LZ;
+	public bool Silent;
 
-	public string Ly;
+	public string ProgressText;
 
 	private List<CommandBase> queue = new List<CommandBase>();
 
-	private List<CommandBase> run = new List<CommandBase>();
+	private List<CommandBase> lastRun = new List<CommandBase>();
 
 	private HashSet<CommandBase> anonymous = new HashSet<CommandBase>();
 
@@ -36,25 +36,25 @@ public class CommandDialog : State
 
 	private CommandBase sending;
 
-	public void A(CommandBase command)
+	public void AddCommand(CommandBase command)
 	{
 		queue.Add(command);
 	}
 
-	public void a(CommandBase command)
+	public void AddAnonymousCommand(CommandBase command)
 	{
 		anonymous.Add(command);
 		queue.Add(command);
 	}
 
-	public void A(string nickname, string passwordHash)
+	public void AddLogin(string nickname, string passwordHash)
 	{
-		A(new LoginCommand(nickname, passwordHash, null));
+		AddCommand(new LoginCommand(nickname, passwordHash, null));
 	}
 
-	public void B(string socialId)
+	public void AddSocialLogin(string socialId)
 	{
-		A(new LoginCommand(null, null, socialId));
+		AddCommand(new LoginCommand(null, null, socialId));
 	}
 
 	internal bool Pending
@@ -65,14 +65,14 @@ public class CommandDialog : State
 		}
 	}
 
-	public new d.FacebookSession F()
+	public d.FacebookSession GetSession()
 	{
 		return session;
 	}
 
 	public T GetCommand<T>() where T : CommandBase
 	{
-		foreach (CommandBase command in run)
+		foreach (CommandBase command in lastRun)
 		{
 			if (command is T)
 			{
@@ -82,22 +82,22 @@ public class CommandDialog : State
 		return null;
 	}
 
-	public bool e()
+	public bool HasFailed()
 	{
-		return run.Exists(c => c.E()) || (autoLogin && session == null);
+		return lastRun.Exists(c => c.HasFailed()) || (autoLogin && session == null);
 	}
 
-	public bool E()
+	public bool HasError()
 	{
-		return run.Exists(c => c.Error);
+		return lastRun.Exists(c => c.Error);
 	}
 
-	public bool f()
+	public bool HasLogin()
 	{
 		return GetCommand<LoginCommand>() != null;
 	}
 
-	public bool G()
+	public bool HasRegistration()
 	{
 		return GetCommand<ScoreSubmission>() != null;
 	}
@@ -105,21 +105,21 @@ public class CommandDialog : State
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		GS = true;
-		run = queue;
+		IsModal = true;
+		lastRun = queue;
 		queue = new List<CommandBase>();
 		index = 0;
 		request = null;
 		autoLogin = false;
-		a(Magic.Gui.Unity.Reader.GuiReader.A("StateCommandDialog"));
-		if (Ly != null)
+		ApplyLayout(Magic.Gui.Unity.Reader.GuiReader.Read("StateCommandDialog"));
+		if (ProgressText != null)
 		{
-			Text.A(Ly);
+			Text.SetText(ProgressText);
 		}
-		ButtonOk.OQ = false;
-		ButtonOk.OnClick = b => J();
-		XmlProfile profile = GetState<ProfileState>().B();
-		if (session == null && !f() && !profile.IsDefaultProfile && run.Exists(c => !anonymous.Contains(c)))
+		ButtonOk.Visible = false;
+		ButtonOk.OnClick = b => Close();
+		XmlProfile profile = GetState<ProfileState>().GetProfile();
+		if (session == null && !HasLogin() && !profile.IsDefaultProfile && lastRun.Exists(c => !anonymous.Contains(c)))
 		{
 			autoLogin = true;
 			Send(new LoginCommand(profile.Player.Nickname, profile.Player.Password, profile.Player.SocialId));
@@ -133,8 +133,8 @@ public class CommandDialog : State
 	public override void OnDisable2()
 	{
 		request = null;
-		LZ = false;
-		Ly = null;
+		Silent = false;
+		ProgressText = null;
 		anonymous.RemoveWhere(c => !queue.Contains(c));
 		base.OnDisable2();
 	}
@@ -153,7 +153,7 @@ public class CommandDialog : State
 		LoginCommand login = command as LoginCommand;
 		if (login != null)
 		{
-			session = login.E() ? null : login.Session;
+			session = login.HasFailed() ? null : login.Session;
 		}
 		if (command.Owner != null)
 		{
@@ -164,19 +164,19 @@ public class CommandDialog : State
 
 	private void Next()
 	{
-		if (index < run.Count)
+		if (index < lastRun.Count)
 		{
-			Send(run[index++]);
+			Send(lastRun[index++]);
 			return;
 		}
-		if (e() && !LZ)
+		if (HasFailed() && !Silent)
 		{
-			CommandBase failed = run.Find(c => c.E() && c.Message != null);
-			Text.A(failed != null ? failed.Message : global::B.Localizer.a("StateCommandDialog.Error"));
-			ButtonOk.OQ = true;
+			CommandBase failed = lastRun.Find(c => c.HasFailed() && c.Message != null);
+			Text.SetText(failed != null ? failed.Message : global::B.Localizer.Get("StateCommandDialog.Error"));
+			ButtonOk.Visible = true;
 			return;
 		}
-		J();
+		Close();
 	}
 
 	private void Send(CommandBase command)
@@ -184,7 +184,7 @@ public class CommandDialog : State
 		LoginCommand login = command as LoginCommand;
 		if (login != null)
 		{
-			login.Language = GetState<c.UserConfigState>().B().Language;
+			login.Language = GetState<c.UserConfigState>().GetConfig().Language;
 		}
 		sending = command;
 		string key = anonymous.Contains(command) || session == null ? null : session.Key;

@@ -8,7 +8,7 @@ namespace C
 /// </summary>
 public class CompetitionRanksCommand : CommandBase
 {
-	public Dictionary<int, CO> kc;
+	public Dictionary<int, CompetitionRank> kc;
 
 	public CompetitionRanksCommand(State owner) : base(owner, "getcompetitionranks")
 	{
@@ -35,7 +35,7 @@ public class TrackActivationCommand : CommandBase
 
 	protected override void OnReply()
 	{
-		Kr = global::B.DebugLog.E();
+		Kr = global::B.DebugLog.GetTime();
 	}
 }
 
@@ -52,7 +52,7 @@ public class FriendsCommand : CommandBase
 
 	public List<string> Ids;
 
-	public List<Ck.FriendEntry> Lt;
+	public List<Ranking.FriendEntry> Lt;
 
 	public FriendsCommand(int competitionId, List<string> ids) : base(null, "getfriendsranking")
 	{

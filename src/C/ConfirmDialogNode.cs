@@ -15,7 +15,7 @@ public class ConfirmDialogNode : State
 
 	private bool accepted;
 
-	public bool B()
+	public bool IsAccepted()
 	{
 		return accepted;
 	}
@@ -23,9 +23,9 @@ public class ConfirmDialogNode : State
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		GS = true;
+		IsModal = true;
 		accepted = false;
-		a(Magic.Gui.Unity.Reader.GuiReader.A("StateConfirmDialog"));
+		ApplyLayout(Magic.Gui.Unity.Reader.GuiReader.Read("StateConfirmDialog"));
 		ButtonYes.OnClick = b => Close(true);
 		ButtonNo.OnClick = b => Close(false);
 	}
@@ -33,7 +33,7 @@ public class ConfirmDialogNode : State
 	private void Close(bool accept)
 	{
 		accepted = accept;
-		J();
+		Close();
 	}
 }
 }

@@ -1,10 +1,10 @@
 namespace C
 {
 /// <summary>
-/// Raised after a sync loaded a profile property; kb names which one.
+/// Raised after a sync loaded a profile property; ChangedProperty names which one.
 /// </summary>
 public class DressChangedEvent
 {
-	public Property kb;
+	public Property ChangedProperty;
 }
 }

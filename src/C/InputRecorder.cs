@@ -17,13 +17,13 @@ public class InputRecorder
 	private int eventCursor;
 	private int checkpointCursor;
 
-	public void A(int frame, int control, float value)
+	public void RecordEvent(int frame, int control, float value)
 	{
 		events.Add(new InputEvent { Frame = frame, Control = control, Value = value });
 	}
 
 	/// <summary>Next event recorded for exactly this frame; false when there is none left.</summary>
-	public bool A(int frame, out int control, out float value)
+	public bool ReadEvent(int frame, out int control, out float value)
 	{
 		while (eventCursor < events.Count && events[eventCursor].Frame < frame)
 		{
@@ -41,12 +41,12 @@ public class InputRecorder
 		return false;
 	}
 
-	public void A(int frame, PositionTrack pos)
+	public void RecordCheckpoint(int frame, PositionTrack pos)
 	{
-		checkpoints.Add(new Checkpoint { Frame = frame, X = pos.Jh, Y = pos.JI, Z = pos.Ji });
+		checkpoints.Add(new Checkpoint { Frame = frame, X = pos.X, Y = pos.Y, Z = pos.Z });
 	}
 
-	public bool A(int frame, out PositionTrack pos)
+	public bool ReadCheckpoint(int frame, out PositionTrack pos)
 	{
 		while (checkpointCursor < checkpoints.Count && checkpoints[checkpointCursor].Frame < frame)
 		{
@@ -55,24 +55,24 @@ public class InputRecorder
 		if (checkpointCursor < checkpoints.Count && checkpoints[checkpointCursor].Frame == frame)
 		{
 			Checkpoint c = checkpoints[checkpointCursor++];
-			pos = new PositionTrack { Jh = c.X, JI = c.Y, Ji = c.Z };
+			pos = new PositionTrack { X = c.X, Y = c.Y, Z = c.Z };
 			return true;
 		}
 		pos = default(PositionTrack);
 		return false;
 	}
 
-	public void c(int index)
+	public void SetEventCursor(int index)
 	{
 		eventCursor = index;
 	}
 
-	public void C(int index)
+	public void SetCheckpointCursor(int index)
 	{
 		checkpointCursor = index;
 	}
 
-	public void B()
+	public void Clear()
 	{
 		events.Clear();
 		checkpoints.Clear();

@@ -14,9 +14,9 @@ public class MessageDialog : State
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		GS = true;
-		a(Magic.Gui.Unity.Reader.GuiReader.A("StateMessageDialog"));
-		ButtonOk.OnClick = b => J();
+		IsModal = true;
+		ApplyLayout(Magic.Gui.Unity.Reader.GuiReader.Read("StateMessageDialog"));
+		ButtonOk.OnClick = b => Close();
 	}
 }
 }

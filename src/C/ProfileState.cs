@@ -13,12 +13,12 @@ public class ProfileState : State
 
 	private XmlProfile profile = new XmlProfile();
 
-	public XmlProfile B()
+	public XmlProfile GetProfile()
 	{
 		return profile;
 	}
 
-	public XmlProfile A(string nickname, string socialId, SocialNetworkType type)
+	public XmlProfile SelectProfile(string nickname, string socialId, SocialNetworkType type)
 	{
 		XmlProfile result = Select(nickname);
 		result.Player.SocialId = socialId;
@@ -26,7 +26,7 @@ public class ProfileState : State
 		return result;
 	}
 
-	public XmlProfile A(string nickname, string password)
+	public XmlProfile SelectProfile(string nickname, string password)
 	{
 		XmlProfile result = Select(nickname);
 		result.Player.Password = password;
@@ -48,7 +48,7 @@ public class ProfileState : State
 					profile.Settings[entry.Key] = entry.Value;
 				}
 			}
-			ControlNode.a(new ProfileChangedEvent(), true);
+			ControlNode.Broadcast(new ProfileChangedEvent(), true);
 		}
 		return profile;
 	}

@@ -30,8 +30,8 @@ public class RaceSetupCommand : CommandBase
 	public int Weather;
 	public int TournamentId = -1;
 	public int Rows;
-	public List<C.Ck.FriendEntry> NationalEntries;
-	public List<C.Ck.FriendEntry> InternationalEntries;
+	public List<C.Ranking.FriendEntry> NationalEntries;
+	public List<C.Ranking.FriendEntry> InternationalEntries;
 
 	public RaceSetupCommand(State owner, int trackId, int weather, int rows) : base(owner, "racesetup")
 	{
@@ -106,9 +106,9 @@ public class GhostLoadCommand : CommandBase
 }
 
 /// <summary>Fetches unchecked stored jumps from item index From, for validation.</summary>
-public class CP : CommandBase
+public class UncheckedGamesCommand : CommandBase
 {
-	public class Cp
+	public class UncheckedGame
 	{
 		public int kO;
 		public int kq;
@@ -122,9 +122,9 @@ public class CP : CommandBase
 	public int Weather;
 	public int TournamentId;
 	public int From;
-	public List<Cp> kN = new List<Cp>();
+	public List<UncheckedGame> kN = new List<UncheckedGame>();
 
-	public CP(State owner, int trackId, int weather, int tournamentId, int from) : base(owner, "getuncheckedgames")
+	public UncheckedGamesCommand(State owner, int trackId, int weather, int tournamentId, int from) : base(owner, "getuncheckedgames")
 	{
 		TrackId = trackId;
 		Weather = weather;
@@ -134,7 +134,7 @@ public class CP : CommandBase
 }
 
 /// <summary>"setcheckedgame": the verdict on a stored jump (2 valid, -1 invalid).</summary>
-public class Cs : CommandBase
+public class CheckedGameCommand : CommandBase
 {
 	public int TrackId = -1;
 	public int Weather;
@@ -144,7 +144,7 @@ public class Cs : CommandBase
 	public string Message;
 	public int Credit;
 
-	public Cs(State owner, int tournamentId, int game, int status, string message, int credit) : base(owner, "setcheckedgame")
+	public CheckedGameCommand(State owner, int tournamentId, int game, int status, string message, int credit) : base(owner, "setcheckedgame")
 	{
 		TournamentId = tournamentId;
 		Game = game;
@@ -153,7 +153,7 @@ public class Cs : CommandBase
 		Credit = credit;
 	}
 
-	public Cs(State owner, int trackId, int weather, int game, int status, string message, int credit) : base(owner, "setcheckedgame")
+	public CheckedGameCommand(State owner, int trackId, int weather, int game, int status, string message, int credit) : base(owner, "setcheckedgame")
 	{
 		TrackId = trackId;
 		Weather = weather;

@@ -11,11 +11,11 @@ using SkiJumping;
 /// </summary>
 public class JumpEndState : State
 {
-	public string cZ = string.Empty;
-	public List<string> cz = new List<string>();
-	public string cy = string.Empty;
-	public List<int> DB = new List<int>();
-	public List<C.Ck.FriendEntry> Rankings;
+	public string ResultMessage = string.Empty;
+	public List<string> QualificationMessages = new List<string>();
+	public string BestTimeMessage = string.Empty;
+	public List<int> RecordKinds = new List<int>();
+	public List<C.Ranking.FriendEntry> Rankings;
 	public int Rank;
 	public int TotalCredit;
 	public int Points;
@@ -27,14 +27,14 @@ public class JumpEndState : State
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		DB = Record ?? new List<int>();
+		RecordKinds = Record ?? new List<int>();
 		if (Qualified)
 		{
-			cz.Add(Localizer.a("StateGameRaceJumpResult.Qualified"));
+			QualificationMessages.Add(Localizer.Get("StateGameRaceJumpResult.Qualified"));
 		}
-		if (DB.Count > 0)
+		if (RecordKinds.Count > 0)
 		{
-			cy = Localizer.a("StateGameRaceJumpResult.NewRecord").Replace("[rank]", Rank.ToString()).Replace("[points]", Points.ToString());
+			BestTimeMessage = Localizer.Get("StateGameRaceJumpResult.NewRecord").Replace("[rank]", Rank.ToString()).Replace("[points]", Points.ToString());
 		}
 		showing = ShowRaceJumpResult();
 	}
@@ -45,8 +45,8 @@ public class JumpEndState : State
 		Record = null;
 		Qualified = false;
 		Rankings = null;
-		cZ = cy = string.Empty;
-		cz.Clear();
+		ResultMessage = BestTimeMessage = string.Empty;
+		QualificationMessages.Clear();
 		base.OnDisable2();
 	}
 
@@ -69,12 +69,12 @@ public class JumpEndState : State
 		JumpRaceState race = State.GetState<JumpRaceState>();
 		SkiJumperController jumper = race.GetActiveJumper();
 		JumpResult round = jumper.GetCurrentRound();
-		if (race.F() == RaceType.TOURNAMENT && jumper.IsReplayMode() && round.JumpCount < round.Jumps.Count)
+		if (race.GetRaceType() == RaceType.TOURNAMENT && jumper.IsReplayMode() && round.JumpCount < round.Jumps.Count)
 		{
 			State.GetState<ReplayPlaybackState>().KeepReplayPosition = true;
 			ChangeState<ReplayPlaybackState>();
 		}
-		else if (race.F() == RaceType.TOURNAMENT && !jumper.IsReplayMode() && round.JumpCount < 4)
+		else if (race.GetRaceType() == RaceType.TOURNAMENT && !jumper.IsReplayMode() && round.JumpCount < 4)
 		{
 			State.GetState<RaceStartMenuState>().IsRetry = true;
 			ChangeState<RaceStartMenuState>();
@@ -85,21 +85,21 @@ public class JumpEndState : State
 		}
 	}
 
-	/// <summary>Opens the next message; false when nothing is left. The base shows cZ.</summary>
+	/// <summary>Opens the next message; false when nothing is left. The base shows ResultMessage.</summary>
 	protected virtual bool ShowRaceJumpResult()
 	{
-		if (string.IsNullOrEmpty(cZ))
+		if (string.IsNullOrEmpty(ResultMessage))
 		{
 			return false;
 		}
-		a(cZ);
-		cZ = string.Empty;
+		ShowMessage(ResultMessage);
+		ResultMessage = string.Empty;
 		return true;
 	}
 
-	public void a(string text)
+	public void ShowMessage(string text)
 	{
 		AddChild<MessageDialog>();
-		State.GetState<MessageDialog>().Text.A(text);
+		State.GetState<MessageDialog>().Text.SetText(text);
 	}
 }

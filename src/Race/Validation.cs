@@ -5,34 +5,34 @@ using c;
 using Magic.Game.Common.User;
 
 /// <summary>State of the validation of one stored jump.</summary>
-public enum cq
+public enum ValidationStep
 {
-	mB,
-	mb,
-	mC
+	IDLE,
+	SIMULATING,
+	FINISHED
 }
 
 /// <summary>
-/// Server-side validation mode: logs in (Mt, MT), fetches stored jumps (CP) of the configured
-/// track from index MY, re-simulates each (UpdateSimulation) and reports the verdict (Cs).
+/// Server-side validation mode: logs in (Nickname, Password), fetches stored jumps (UncheckedGamesCommand) of the configured
+/// track from index NextIndex, re-simulates each (UpdateSimulation) and reports the verdict (CheckedGameCommand).
 /// </summary>
-public class cQ : State
+public class ValidationModeState : State
 {
-	public string Mt;
-	public string MT;
-	public string Mu;
-	public int MU = -1;
-	public Weather MV;
-	public bool Mv = true;
-	public bool MW;
-	public int MY;
-	public CP MX;
-	public int Mw;
-	public cq MZ;
+	public string Nickname;
+	public string Password;
+	public string TrackName;
+	public int TournamentId = -1;
+	public Weather Weather;
+	public bool ShowJumper = true;
+	public bool DryRun;
+	public int NextIndex;
+	public UncheckedGamesCommand UncheckedGames;
+	public int CurrentIndex;
+	public ValidationStep Step;
 	private int trackId;
 	private bool running;
 
-	public int e()
+	public int GetTrackId()
 	{
 		return trackId;
 	}
@@ -45,7 +45,7 @@ public class cQ : State
 	{
 	}
 
-	public virtual void StartValidation(CP.Cp storedJump)
+	public virtual void StartValidation(UncheckedGamesCommand.UncheckedGame storedJump)
 	{
 	}
 
@@ -63,15 +63,15 @@ public class cQ : State
 
 	public override void OnEnable2()
 	{
-		XmlUserConfig config = State.GetState<UserConfigState>().B();
-		Mu = string.IsNullOrEmpty(config.TrackName) ? State.GetState<AccountState>().Kf.GetTracks()[0].Name : config.TrackName;
-		MV = (Weather)config.Weather;
+		XmlUserConfig config = State.GetState<UserConfigState>().GetConfig();
+		TrackName = string.IsNullOrEmpty(config.TrackName) ? State.GetState<AccountState>().Edition.GetTracks()[0].Name : config.TrackName;
+		Weather = (Weather)config.Weather;
 		RaceType type = (RaceType)config.RaceType;
-		MU = type == RaceType.TOURNAMENT || type == RaceType.PRIVATETOURNAMENT ? config.TournamentId : -1;
-		trackId = State.GetState<AccountState>().B(Mu);
-		MZ = cq.mB;
-		MX = null;
-		Mw = 0;
+		TournamentId = type == RaceType.TOURNAMENT || type == RaceType.PRIVATETOURNAMENT ? config.TournamentId : -1;
+		trackId = State.GetState<AccountState>().GetTrackIndex(TrackName);
+		Step = ValidationStep.IDLE;
+		UncheckedGames = null;
+		CurrentIndex = 0;
 		running = false;
 		base.OnEnable2();
 	}
@@ -91,20 +91,20 @@ public class cQ : State
 		{
 			return;
 		}
-		CP list = dialog.GetCommand<CP>();
-		if (dialog.e())
+		UncheckedGamesCommand list = dialog.GetCommand<UncheckedGamesCommand>();
+		if (dialog.HasFailed())
 		{
-			DebugLog.a("validation stopped, server request failed");
+			DebugLog.Log("validation stopped, server request failed");
 			running = false;
 		}
 		else if (list != null)
 		{
-			MX = list;
-			Mw = 0;
+			UncheckedGames = list;
+			CurrentIndex = 0;
 			running = list.kN.Count > 0;
 			if (!running)
 			{
-				DebugLog.a("validation finished");
+				DebugLog.Log("validation finished");
 			}
 		}
 	}
@@ -112,31 +112,31 @@ public class cQ : State
 	public override void Update()
 	{
 		base.Update();
-		if (!running || State.GetState<CommandDialog>().h())
+		if (!running || State.GetState<CommandDialog>().IsVisible())
 		{
 			return;
 		}
-		if (MZ == cq.mb)
+		if (Step == ValidationStep.SIMULATING)
 		{
 			UpdateSimulation();
 		}
-		else if (MZ == cq.mC)
+		else if (Step == ValidationStep.FINISHED)
 		{
 			ValidateJump();
-			if (MW)
+			if (DryRun)
 			{
-				MX = null;
+				UncheckedGames = null;
 			}
-			MZ = cq.mB;
+			Step = ValidationStep.IDLE;
 		}
-		else if (MX != null && Mw < MX.kN.Count)
+		else if (UncheckedGames != null && CurrentIndex < UncheckedGames.kN.Count)
 		{
-			StartValidation(MX.kN[Mw]);
+			StartValidation(UncheckedGames.kN[CurrentIndex]);
 		}
 		else
 		{
-			MX = null;
-			State.GetState<CommandDialog>().A(new CP(this, trackId, (int)MV, MU, MY));
+			UncheckedGames = null;
+			State.GetState<CommandDialog>().AddCommand(new UncheckedGamesCommand(this, trackId, (int)Weather, TournamentId, NextIndex));
 			AddChild<CommandDialog>();
 		}
 	}

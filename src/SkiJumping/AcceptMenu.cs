@@ -14,16 +14,16 @@ namespace SkiJumping
         public override void OnEnable2()
         {
             base.OnEnable2();
-            ImageAccepted.OQ = false;
+            ImageAccepted.Visible = false;
             ButtonAccept.OnClick = ToggleAccepted;
         }
 
         private void ToggleAccepted(Button button)
         {
             Image imageAccepted = ImageAccepted;
-            bool flag = !ButtonNext.d();
-            ButtonNext.a(flag);
-            imageAccepted.OQ = flag;
+            bool flag = !ButtonNext.IsEnabled();
+            ButtonNext.SetEnabled(flag);
+            imageAccepted.Visible = flag;
         }
     }
 }

@@ -10,10 +10,10 @@ namespace SkiJumping
     {
         protected override void PrepareRankingDialog(C.CommandDialog aDialog)
         {
-            XmlProfile profile = State.GetState<C.ProfileState>().B();
+            XmlProfile profile = State.GetState<C.ProfileState>().GetProfile();
             if (!profile.IsDefaultProfile && State.GetState<ModeMenu>().CompetitionRanks == null)
             {
-                aDialog.A(new C.CompetitionRanksCommand(null));
+                aDialog.AddCommand(new C.CompetitionRanksCommand(null));
             }
         }
 
@@ -25,7 +25,7 @@ namespace SkiJumping
                 return;
             }
             C.CompetitionRanksCommand command = commandDialog.GetCommand<C.CompetitionRanksCommand>();
-            if (!commandDialog.e() && command != null && !command.E())
+            if (!commandDialog.HasFailed() && command != null && !command.HasFailed())
             {
                 State.GetState<ModeMenu>().CompetitionRanks = command.kc;
             }

@@ -16,7 +16,7 @@ namespace SkiJumping
         public override void OnEnable2()
         {
             base.OnEnable2();
-            base.a((JumpSettings)GuiReader.A("StateGameRaceDisqualified"));
+            base.ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceDisqualified"));
             this.ButtonRestart.OnClick = new System.Action<Button>(this.OnRestartClicked);
             this.ButtonReplay.OnClick = new System.Action<Button>(this.OnReplayClicked);
             this.ButtonMenu.OnClick = new System.Action<Button>(DisqualifiedState.OnMenuClicked);
@@ -64,7 +64,7 @@ namespace SkiJumping
 
         private static void OnMenuClicked(Button p)
         {
-            State.GetState<MenuState>().B();
+            State.GetState<MenuState>().Open();
         }
 
         public Button ButtonMenu;

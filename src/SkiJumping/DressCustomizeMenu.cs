@@ -32,15 +32,15 @@ namespace SkiJumping
 
         protected override void RunAfterAppearanceSave(Action aOnComplete)
         {
-            XmlProfile profile = State.GetState<C.ProfileState>().B();
+            XmlProfile profile = State.GetState<C.ProfileState>().GetProfile();
             if (!profile.IsDefaultProfile)
             {
                 bool? onlineSaved = profile.Settings.OnlineSaved;
                 if (!(onlineSaved.GetValueOrDefault()) && onlineSaved.HasValue)
                 {
                     onSaveComplete = aOnComplete;
-                    State.GetState<C.CommandDialog>().A(new C.AppearanceSaveCommand(Property.APPEARANCE, profile.Settings.ToString()));
-                    State.GetState<C.CommandDialog>().LZ = true;
+                    State.GetState<C.CommandDialog>().AddCommand(new C.AppearanceSaveCommand(Property.APPEARANCE, profile.Settings.ToString()));
+                    State.GetState<C.CommandDialog>().Silent = true;
                     AddChild<C.CommandDialog>();
                     return;
                 }
@@ -53,9 +53,9 @@ namespace SkiJumping
             C.CommandDialog commandDialog = aChild as C.CommandDialog;
             if (commandDialog != null)
             {
-                if (!commandDialog.e() && commandDialog.GetCommand<C.AppearanceSaveCommand>() != null)
+                if (!commandDialog.HasFailed() && commandDialog.GetCommand<C.AppearanceSaveCommand>() != null)
                 {
-                    State.GetState<C.ProfileState>().B().Settings.OnlineSaved = true;
+                    State.GetState<C.ProfileState>().GetProfile().Settings.OnlineSaved = true;
                 }
                 if (onSaveComplete != null)
                 {
@@ -69,7 +69,7 @@ namespace SkiJumping
         public override void OnEvent(object lObject, ref bool lHandled)
         {
             C.DressChangedEvent dressChangedEvent = lObject as C.DressChangedEvent;
-            if (dressChangedEvent != null && dressChangedEvent.kb == Property.APPEARANCE)
+            if (dressChangedEvent != null && dressChangedEvent.ChangedProperty == Property.APPEARANCE)
             {
                 State.GetState<ModeGameMenu>().RefreshDressFromSettings();
             }
@@ -80,8 +80,8 @@ namespace SkiJumping
         {
             base.OnLateEnable();
             ButtonToggleCustomize.OnClick = OnToggleClicked;
-            F().A();
-            ((Control)(object)F()).OP = OnPanelChanged;
+            FindControl().PerformLayout();
+            ((Control)(object)FindControl()).OnLayout = OnPanelChanged;
             State.GetState<ModeGameMenu>().RefreshDressFromSettings();
             slidePosition = 0f;
             UpdateSlide(true);
@@ -89,17 +89,17 @@ namespace SkiJumping
 
         public override void UpdatePanel()
         {
-            if (F() != null)
+            if (FindControl() != null)
             {
-                if (dressColor != SliderDressColor.oo)
+                if (dressColor != SliderDressColor.Value)
                 {
-                    dressColor = SliderDressColor.oo;
+                    dressColor = SliderDressColor.Value;
                     State.GetState<ModeGameMenu>().ApplyDressStyle(dressColor, suit);
                 }
                 bool? flag = slideOpening;
                 if (!(!flag.GetValueOrDefault()) && flag.HasValue || slidePosition == 1f)
                 {
-                    if (Input.anyKey && !CanvasToggleCustomize.N())
+                    if (Input.anyKey && !CanvasToggleCustomize.IsMouseOver())
                     {
                         ToggleCustomize();
                     }
@@ -114,7 +114,7 @@ namespace SkiJumping
             dressColor = aDressColor;
             if (SliderDressColor != null)
             {
-                SliderDressColor.oo = aDressColor;
+                SliderDressColor.Value = aDressColor;
             }
             suit = aSuit;
         }
@@ -122,7 +122,7 @@ namespace SkiJumping
         private void ToggleCustomize()
         {
             slideOpening = ((!slideOpening.HasValue) ? new bool?(slidePosition == 0f) : (slideOpening.HasValue ? new bool?(!slideOpening.Value) : default(bool?)));
-            CanvasToggleCustomizeLeft.OQ = true;
+            CanvasToggleCustomizeLeft.Visible = true;
         }
 
         private void UpdateSlide(bool aImmediate)
@@ -139,13 +139,13 @@ namespace SkiJumping
             {
                 slideOpening = null;
             }
-            float num = (0f - CanvasToggleCustomize.H().width) + ButtonToggleCustomize.H().width;
+            float num = (0f - CanvasToggleCustomize.GetRect().width) + ButtonToggleCustomize.GetRect().width;
             float num2 = 0f;
-            if (CanvasToggleCustomize.k().HasValue)
+            if (CanvasToggleCustomize.GetWidth().HasValue)
             {
-                CanvasToggleCustomize.D(num * (1f - slidePosition) + num2 * slidePosition);
+                CanvasToggleCustomize.SetX(num * (1f - slidePosition) + num2 * slidePosition);
             }
-            CanvasToggleCustomizeLeft.OQ = !(slidePosition == 0f);
+            CanvasToggleCustomizeLeft.Visible = !(slidePosition == 0f);
         }
 
         private void OnToggleClicked(Button button)

@@ -13,7 +13,7 @@ namespace SkiJumping
 		{
 			if (p is global::C.MessageDialog)
 			{
-				J();
+				Close();
 			}
 			base.OnChildClosed(p);
 		}
@@ -24,7 +24,7 @@ namespace SkiJumping
 			{
 				// Replies are semicolon-separated; the first field names the method that answered,
 				// so parents switch on ResponseArgs[0].
-				ResponseArgs = ((ControlNode.ResponseEvent)p).eE.Split(new char[] { ';' });
+				ResponseArgs = ((ControlNode.ResponseEvent)p).Reply.Split(new char[] { ';' });
 				// A "general" reply never closes this state; an error shows a dialog, and the
 				// state closes when that dialog closes.
 				if (ResponseArgs[0] == "general")
@@ -34,14 +34,14 @@ namespace SkiJumping
 						case "error":
 						case "facebook-error":
 							AddChild<global::C.MessageDialog>();
-							GetState<global::C.MessageDialog>().Text.A(global::B.Localizer.a("AndroidJavaManager.FbError"));
+							GetState<global::C.MessageDialog>().Text.SetText(global::B.Localizer.Get("AndroidJavaManager.FbError"));
 							break;
 					}
 					return;
 				}
-				if (h())
+				if (IsVisible())
 				{
-					J();
+					Close();
 				}
 			}
 		}
@@ -83,12 +83,12 @@ namespace SkiJumping
 			if (response != null)
 			{
 				ControlNode.ResponseEvent responseEvent = new ControlNode.ResponseEvent();
-				responseEvent.eE = response;
-				ControlNode.a(responseEvent, true);
+				responseEvent.Reply = response;
+				ControlNode.Broadcast(responseEvent, true);
 			}
-			if (h())
+			if (IsVisible())
 			{
-				J();
+				Close();
 			}
 		}
 

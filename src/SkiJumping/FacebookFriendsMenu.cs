@@ -14,22 +14,22 @@ namespace SkiJumping {
 
         public Canvas CanvasFacebook;
 
-        private List<Ck.FriendEntry> friends;
+        private List<Ranking.FriendEntry> friends;
 
         private int ownIndex;
 
         protected override void ShowInternational() {
             // The friends tab marker is cleared only when that canvas is visible.
-            if (CanvasFacebook.OQ) {
-                CanvasFacebook.GetControlById<Image>("ImageSelected").OQ = false;
+            if (CanvasFacebook.Visible) {
+                CanvasFacebook.GetControlById<Image>("ImageSelected").Visible = false;
             }
 
             base.ShowInternational();
         }
 
         protected override void ShowNational() {
-            if (CanvasFacebook.OQ) {
-                CanvasFacebook.GetControlById<Image>("ImageSelected").OQ = false;
+            if (CanvasFacebook.Visible) {
+                CanvasFacebook.GetControlById<Image>("ImageSelected").Visible = false;
             }
 
             base.ShowNational();
@@ -46,11 +46,11 @@ namespace SkiJumping {
                             // with the player's own social id, giving the own id followed by the
                             // friend ids.
                             List<string> friendIds = new List<string>(bridge.ResponseArgs);
-                            friendIds[0] = State.GetState<ProfileState>().B().Player.SocialId;
+                            friendIds[0] = State.GetState<ProfileState>().GetProfile().Player.SocialId;
                             c.RaceModeState raceMode = State.GetState<c.RaceModeState>();
                             // A tournament builds the command from the race mode's tournament
                             // value; other races use the track together with a numeric mode value.
-                            State.GetState<CommandDialog>().A(!IsTournament ? new FriendsCommand(raceMode.MN, (int)raceMode.g(), friendIds) : new FriendsCommand(raceMode.f(), friendIds));
+                            State.GetState<CommandDialog>().AddCommand(!IsTournament ? new FriendsCommand(raceMode.TrackId, (int)raceMode.GetWeather(), friendIds) : new FriendsCommand(raceMode.GetTournamentId(), friendIds));
                             AddChild(State.GetState<CommandDialog>());
                         }
                         break;
@@ -61,15 +61,15 @@ namespace SkiJumping {
 
             CommandDialog commandDialog = child as CommandDialog;
             if (commandDialog != null) {
-                if (!commandDialog.e()) {
+                if (!commandDialog.HasFailed()) {
                     FriendsCommand friendsCommand;
-                    if ((friendsCommand = commandDialog.GetCommand<FriendsCommand>()) != null && !friendsCommand.E()) {
+                    if ((friendsCommand = commandDialog.GetCommand<FriendsCommand>()) != null && !friendsCommand.HasFailed()) {
                         friends = friendsCommand.Lt;
                         // -1 stays when the player is not in the returned list.
                         ownIndex = -1;
-                        string ownId = State.GetState<JumpRaceState>().GetActiveJumper().GetCurrentRound().MK.Mf;
+                        string ownId = State.GetState<JumpRaceState>().GetActiveJumper().GetCurrentRound().Player.Nickname;
                         for (int i = 0; i < friends.Count; i++) {
-                            Ck.FriendEntry friend = friends[i];
+                            Ranking.FriendEntry friend = friends[i];
                             if (friend.KX == ownId) {
                                 ownIndex = i;
                                 break;
@@ -112,18 +112,18 @@ namespace SkiJumping {
             ButtonFacebook.OnClick = new Action<Button>(OnFacebookClick);
             // The friends tab appears only outside training, only when the race-mode check returns
             // false, and only for a FACEBOOK profile.
-            CanvasFacebook.OQ = !IsTraining && !State.GetState<c.RaceModeState>().I() && State.GetState<ProfileState>().B().Player.SocialNetworkType == SocialNetworkType.FACEBOOK;
+            CanvasFacebook.Visible = !IsTraining && !State.GetState<c.RaceModeState>().IsOffline() && State.GetState<ProfileState>().GetProfile().Player.SocialNetworkType == SocialNetworkType.FACEBOOK;
         }
 
         private void ShowFacebookRanking() {
-            XmlProfile profile = State.GetState<ProfileState>().B();
+            XmlProfile profile = State.GetState<ProfileState>().GetProfile();
             if (profile.IsDefaultProfile || !profile.IsOnline) {
                 return;
             }
 
-            CanvasFacebook.GetControlById<Image>("ImageSelected").OQ = true;
-            CanvasInternational.GetControlById<Image>("ImageSelected").OQ = false;
-            CanvasNational.GetControlById<Image>("ImageSelected").OQ = false;
+            CanvasFacebook.GetControlById<Image>("ImageSelected").Visible = true;
+            CanvasInternational.GetControlById<Image>("ImageSelected").Visible = false;
+            CanvasNational.GetControlById<Image>("ImageSelected").Visible = false;
             // An empty or missing list triggers a friends request; the reply comes back through
             // OnChildClosed and calls this method again once it is filled.
             if (friends == null || friends.Count == 0) {
@@ -133,8 +133,8 @@ namespace SkiJumping {
             }
 
             ShowRankings(friends, ownIndex);
-            if (!((Control)(object)F()).n()) {
-                CanvasRanking.m();
+            if (!((Control)(object)FindControl()).IsLayoutPending()) {
+                CanvasRanking.RefreshLayout();
             }
         }
 

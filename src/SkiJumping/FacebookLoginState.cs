@@ -26,8 +26,8 @@ namespace SkiJumping
 				// The reply is method;id;name;email, so the secret sent along is the email field.
 				accountSecret = bridge.ResponseArgs[3];
 				global::C.CommandDialog dialog = GetState<global::C.CommandDialog>();
-				dialog.B(accountId);
-				dialog.LZ = true;
+				dialog.AddSocialLogin(accountId);
+				dialog.Silent = true;
 				AddChild(dialog);
 			}
 		}
@@ -36,10 +36,10 @@ namespace SkiJumping
 		{
 			base.OnEnable2();
 			ButtonLoginFb.OnClick = OnLoginFb;
-			if (!((XmlGameEdition)GetState<global::C.AccountState>().Kf).NormalLogin)
+			if (!((XmlGameEdition)GetState<global::C.AccountState>().Edition).NormalLogin)
 			{
-				ButtonLogin.OQ = false;
-				ButtonRegister.OQ = false;
+				ButtonLogin.Visible = false;
+				ButtonRegister.Visible = false;
 			}
 		}
 
@@ -53,35 +53,35 @@ namespace SkiJumping
 		{
 			// Logged in: local controls and appearance not yet saved online are uploaded;
 			// otherwise the online copy is fetched.
-			if ((p.f() || p.G()) && !p.e())
+			if ((p.HasLogin() || p.HasRegistration()) && !p.HasFailed())
 			{
-				global::d.LoginResult login = GetState<global::C.CommandDialog>().F();
+				global::d.LoginResult login = GetState<global::C.CommandDialog>().GetSession();
 				Magic.Game.Common.Profile.XmlProfile profile = !string.IsNullOrEmpty(login.Qn)
-					? GetState<global::C.ProfileState>().A(login.QJ, login.Qn, Magic.Game.Common.Profile.SocialNetworkType.FACEBOOK)
-					: GetState<global::C.ProfileState>().A(login.QJ, login.Qj);
+					? GetState<global::C.ProfileState>().SelectProfile(login.QJ, login.Qn, Magic.Game.Common.Profile.SocialNetworkType.FACEBOOK)
+					: GetState<global::C.ProfileState>().SelectProfile(login.QJ, login.Qj);
 				if (!profile.IsDefaultProfile)
 				{
 					if (profile.Controls.OnlineSaved == false)
 					{
-						p.A(new global::C.AppearanceSaveCommand(Property.CONTROLS, profile.Controls.ToString()));
+						p.AddCommand(new global::C.AppearanceSaveCommand(Property.CONTROLS, profile.Controls.ToString()));
 					}
 					if (profile.Settings.OnlineSaved == false)
 					{
-						p.A(new global::C.AppearanceSaveCommand(Property.APPEARANCE, profile.Settings.ToString()));
+						p.AddCommand(new global::C.AppearanceSaveCommand(Property.APPEARANCE, profile.Settings.ToString()));
 					}
 				}
 				// A sync runs only when no upload was queued; with both uploads queued, nothing is
 				// fetched.
 				if (profile.IsDefaultProfile || profile.Controls.OnlineSaved != false || profile.Settings.OnlineSaved != false)
 				{
-					p.A(new global::C.ProfileSyncCommand());
+					p.AddCommand(new global::C.ProfileSyncCommand());
 				}
 				AddChild(p);
 				return;
 			}
 			// The login failed with no error flagged by E(); this is taken to mean the id has no
 			// account, so registration opens.
-			if (p.f() && p.e() && !p.E())
+			if (p.HasLogin() && p.HasFailed() && !p.HasError())
 			{
 				FacebookRegisterState register = GetState<FacebookRegisterState>();
 				register.accountId = accountId;
@@ -92,8 +92,8 @@ namespace SkiJumping
 			global::C.ProfileSyncCommand sync = p.GetCommand<global::C.ProfileSyncCommand>();
 			if (sync != null)
 			{
-				Magic.Game.Common.Profile.XmlProfile profile = GetState<global::C.ProfileState>().B();
-				if (!p.e())
+				Magic.Game.Common.Profile.XmlProfile profile = GetState<global::C.ProfileState>().GetProfile();
+				if (!p.HasFailed())
 				{
 					string appearance;
 					if (sync.kC.TryGetValue(Property.APPEARANCE, out appearance))
@@ -103,7 +103,7 @@ namespace SkiJumping
 						{
 							profile.Settings = settings;
 							profile.Settings.OnlineSaved = true;
-							ControlNode.a(new global::C.DressChangedEvent(), true);
+							ControlNode.Broadcast(new global::C.DressChangedEvent(), true);
 						}
 					}
 					string controls;
@@ -115,14 +115,14 @@ namespace SkiJumping
 							profile.Controls = loadedControls;
 							profile.Controls.OnlineSaved = true;
 							global::C.DressChangedEvent changed = new global::C.DressChangedEvent();
-							changed.kb = Property.CONTROLS;
-							ControlNode.a(changed, true);
+							changed.ChangedProperty = Property.CONTROLS;
+							ControlNode.Broadcast(changed, true);
 						}
 					}
 				}
 				// Online only when the sync succeeded; either way the screen then leaves as if
 				// Back was pressed.
-				profile.IsOnline = !p.e();
+				profile.IsOnline = !p.HasFailed();
 				ButtonBack.OnClick(ButtonBack);
 			}
 		}

@@ -18,7 +18,7 @@ namespace SkiJumping
 		private List<FriendEntry> friends;
 		private FriendEntry inviteTarget;
 		private int page;
-		private List<global::C.Ck.FriendEntry> rankings;
+		private List<global::C.Ranking.FriendEntry> rankings;
 		private List<RankRow> rows;
 
 		public override void OnChildClosed(ControlNode p)
@@ -65,24 +65,24 @@ namespace SkiJumping
 								}
 								else
 								{
-									global::B.DebugLog.a("Facebook.getAppFriends return non-friend id: " + args[i], null);
+									global::B.DebugLog.Log("Facebook.getAppFriends return non-friend id: " + args[i], null);
 								}
 							}
 							List<string> ids = args.ToList();
 							// Slot 0 held the method name; it is replaced with the player's own id
 							// so the player is ranked alongside friends.
-							ids[0] = GetState<global::C.ProfileState>().B().Player.SocialId;
+							ids[0] = GetState<global::C.ProfileState>().GetProfile().Player.SocialId;
 							// -1 means no fixed track: the track and weather come from the user
 							// config.
 							if (trackId != -1)
 							{
-								dialog.A(new global::C.FriendsCommand(trackId, ids));
+								dialog.AddCommand(new global::C.FriendsCommand(trackId, ids));
 							}
 							else
 							{
-								Magic.Game.Common.User.XmlUserConfig config = GetState<global::c.UserConfigState>().B();
-								int track = GetState<global::C.AccountState>().B(config.TrackName);
-								dialog.A(new global::C.FriendsCommand(track, config.Weather, ids));
+								Magic.Game.Common.User.XmlUserConfig config = GetState<global::c.UserConfigState>().GetConfig();
+								int track = GetState<global::C.AccountState>().GetTrackIndex(config.TrackName);
+								dialog.AddCommand(new global::C.FriendsCommand(track, config.Weather, ids));
 							}
 							AddChild(dialog);
 						}
@@ -92,10 +92,10 @@ namespace SkiJumping
 			}
 
 			global::C.CommandDialog commandDialog = p as global::C.CommandDialog;
-			if (commandDialog != null && !commandDialog.e())
+			if (commandDialog != null && !commandDialog.HasFailed())
 			{
 				global::C.FriendsCommand command = commandDialog.GetCommand<global::C.FriendsCommand>();
-				if (command != null && !command.E())
+				if (command != null && !command.HasFailed())
 				{
 					rankings = command.Lt;
 					// Friends who already have a score are dropped from the app-friend list, so
@@ -107,18 +107,18 @@ namespace SkiJumping
 			}
 
 			global::C.ConfirmDialogNode confirm = p as global::C.ConfirmDialogNode;
-			if (confirm != null && confirm.B() && inviteTarget != null)
+			if (confirm != null && confirm.IsAccepted() && inviteTarget != null)
 			{
 				string format = "'fbid':'{0}', 'message':'{1}', 'name':'{2}', 'link':'{3}', 'caption':'{4}', 'description':'{5}', 'picture':'{6}'";
 				string post = string.Format(format, System.Array.ConvertAll(new object[]
 				{
 					inviteTarget.FriendId,
-					global::B.Localizer.a("AndroidJavaManager.RecommendMsg"),
-					global::B.Localizer.a("AndroidJavaManager.PostName"),
-					global::B.Localizer.a("AndroidJavaManager.PostLink"),
-					global::B.Localizer.a("AndroidJavaManager.PostCaption"),
-					global::B.Localizer.a("AndroidJavaManager.PostDesc"),
-					global::B.Localizer.a("AndroidJavaManager.PostPic")
+					global::B.Localizer.Get("AndroidJavaManager.RecommendMsg"),
+					global::B.Localizer.Get("AndroidJavaManager.PostName"),
+					global::B.Localizer.Get("AndroidJavaManager.PostLink"),
+					global::B.Localizer.Get("AndroidJavaManager.PostCaption"),
+					global::B.Localizer.Get("AndroidJavaManager.PostDesc"),
+					global::B.Localizer.Get("AndroidJavaManager.PostPic")
 				}, value => (object)System.Convert.ToString(value).Replace("\\", "\\\\").Replace("'", "\\'")));
 				// Format braces would clash with string.Format placeholders, so the outer braces
 				// are added afterwards.
@@ -131,32 +131,32 @@ namespace SkiJumping
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			base.a((global::B.JumpSettings)Magic.Gui.Unity.Reader.GuiReader.A("StateGameMenuFbRanking"));
+			base.ApplyLayout((global::B.JumpSettings)Magic.Gui.Unity.Reader.GuiReader.Read("StateGameMenuFbRanking"));
 			ButtonBack.OnClick = OnBack;
 			ButtonPageUp.OnClick = OnPageUp;
 			ButtonPageDown.OnClick = OnPageDown;
-			string inviteText = global::B.Localizer.a("StateGameMenuFbRanking.ButtonInvite");
+			string inviteText = global::B.Localizer.Get("StateGameMenuFbRanking.ButtonInvite");
 			rows = new List<RankRow>();
 			// Rows are discovered from the layout: ids with suffix 0, 1, 2 … until any of the four
 			// controls is missing.
 			for (int i = 0; ; i++)
 			{
 				RankRow row = new RankRow();
-				row.LabelRank = ((Control)(object)F()).GetControlById<Label>("LabelRank" + i);
-				row.LabelName = ((Control)(object)F()).GetControlById<Label>("LabelName" + i);
-				row.LabelResult = ((Control)(object)F()).GetControlById<Label>("LabelResult" + i);
-				row.ButtonInvite = ((Control)(object)F()).GetControlById<Button>("ButtonInvite" + i);
+				row.LabelRank = ((Control)(object)FindControl()).GetControlById<Label>("LabelRank" + i);
+				row.LabelName = ((Control)(object)FindControl()).GetControlById<Label>("LabelName" + i);
+				row.LabelResult = ((Control)(object)FindControl()).GetControlById<Label>("LabelResult" + i);
+				row.ButtonInvite = ((Control)(object)FindControl()).GetControlById<Button>("ButtonInvite" + i);
 				if (row.LabelRank == null || row.LabelName == null || row.LabelResult == null || row.ButtonInvite == null)
 				{
 					break;
 				}
 				row.ButtonInvite.OnClick = OnInvite;
-				((TextControl)row.ButtonInvite).A(inviteText);
+				((TextControl)row.ButtonInvite).SetText(inviteText);
 				rows.Add(row);
 			}
 			friends = new List<FriendEntry>();
 			appFriends = new List<FriendEntry>();
-			rankings = new List<global::C.Ck.FriendEntry>();
+			rankings = new List<global::C.Ranking.FriendEntry>();
 			ShowPage(0);
 			AddChild<FacebookBridge>();
 			GetState<FacebookBridge>().Invoke("getFriends");
@@ -164,61 +164,61 @@ namespace SkiJumping
 
 		private void OnInvite(Button button)
 		{
-			inviteTarget = button.OO as FriendEntry;
+			inviteTarget = button.Tag as FriendEntry;
 			if (inviteTarget != null)
 			{
 				AddChild<global::C.ConfirmDialogNode>();
-				GetState<global::C.ConfirmDialogNode>().Text.A(string.Format(global::B.Localizer.a("StateGameMenuFbRanking.Confirm"), inviteTarget.FriendName));
+				GetState<global::C.ConfirmDialogNode>().Text.SetText(string.Format(global::B.Localizer.Get("StateGameMenuFbRanking.Confirm"), inviteTarget.FriendName));
 			}
 		}
 
 		private void ShowPage(int newPage)
 		{
 			page = newPage;
-			string nickname = GetState<global::C.ProfileState>().B().Player.Nickname;
+			string nickname = GetState<global::C.ProfileState>().GetProfile().Player.Nickname;
 			int total = rankings.Count + appFriends.Count + friends.Count;
-			ButtonPageUp.a(page > 0);
+			ButtonPageUp.SetEnabled(page > 0);
 			// Page down is enabled only while entries remain past this page.
-			ButtonPageDown.a((page + 1) * rows.Count < total);
+			ButtonPageDown.SetEnabled((page + 1) * rows.Count < total);
 			for (int index = page * rows.Count; index < (page + 1) * rows.Count; index++)
 			{
 				RankRow row = rows[index - page * rows.Count];
-				row.LabelRank.OQ = index < rankings.Count;
-				row.LabelName.OQ = index < total;
-				row.LabelResult.OQ = index < rankings.Count;
+				row.LabelRank.Visible = index < rankings.Count;
+				row.LabelName.Visible = index < total;
+				row.LabelResult.Visible = index < rankings.Count;
 				if (index < rankings.Count)
 				{
-					global::C.Ck.FriendEntry ranking = rankings[index];
+					global::C.Ranking.FriendEntry ranking = rankings[index];
 					// Scores are stored in thousandths, so 123450 displays as 123.45.
 					float distance = ranking.Kv / 1000f;
-					row.LabelRank.A((index + 1).ToString());
-					row.LabelName.A(ranking.KX);
-					row.LabelResult.A(distance.ToString(trackId == -1 ? "0.00 m" : "0.00"));
-					row.ButtonInvite.OQ = false;
+					row.LabelRank.SetText((index + 1).ToString());
+					row.LabelName.SetText(ranking.KX);
+					row.LabelResult.SetText(distance.ToString(trackId == -1 ? "0.00 m" : "0.00"));
+					row.ButtonInvite.Visible = false;
 					UnityEngine.FontStyle style = ranking.KX == nickname ? UnityEngine.FontStyle.Bold : UnityEngine.FontStyle.Normal;
-					row.LabelRank.A(style);
-					row.LabelName.A(style);
-					row.LabelResult.A(style);
+					row.LabelRank.SetFontStyle(style);
+					row.LabelName.SetFontStyle(style);
+					row.LabelResult.SetFontStyle(style);
 				}
 				else if (index < rankings.Count + appFriends.Count)
 				{
 					FriendEntry friend = appFriends[index - rankings.Count];
-					row.LabelName.A(friend.FriendName);
-					row.LabelName.A(UnityEngine.FontStyle.Normal);
-					row.ButtonInvite.OQ = true;
-					row.ButtonInvite.OO = friend;
+					row.LabelName.SetText(friend.FriendName);
+					row.LabelName.SetFontStyle(UnityEngine.FontStyle.Normal);
+					row.ButtonInvite.Visible = true;
+					row.ButtonInvite.Tag = friend;
 				}
 				else if (index < total)
 				{
 					FriendEntry friend = friends[index - rankings.Count - appFriends.Count];
-					row.LabelName.A(friend.FriendName);
-					row.LabelName.A(UnityEngine.FontStyle.Normal);
-					row.ButtonInvite.OQ = true;
-					row.ButtonInvite.OO = friend;
+					row.LabelName.SetText(friend.FriendName);
+					row.LabelName.SetFontStyle(UnityEngine.FontStyle.Normal);
+					row.ButtonInvite.Visible = true;
+					row.ButtonInvite.Tag = friend;
 				}
 				else
 				{
-					row.ButtonInvite.OQ = false;
+					row.ButtonInvite.Visible = false;
 				}
 			}
 		}

@@ -18,39 +18,39 @@ namespace SkiJumping
 		{
 			base.OnChildClosed(p);
 			global::C.CommandDialog dialog = p as global::C.CommandDialog;
-			if (dialog != null && !dialog.e())
+			if (dialog != null && !dialog.HasFailed())
 			{
 				// After a successful registration, the same id is logged in through a second
 				// command dialog.
-				if (dialog.G())
+				if (dialog.HasRegistration())
 				{
-					GetState<global::C.CommandDialog>().B(accountId);
+					GetState<global::C.CommandDialog>().AddSocialLogin(accountId);
 					AddChild<global::C.CommandDialog>();
 				}
-				else if (dialog.f())
+				else if (dialog.HasLogin())
 				{
-					global::d.FacebookSession session = GetState<global::C.CommandDialog>().F();
-					Magic.Game.Common.Profile.XmlProfile profile = GetState<global::C.ProfileState>().A(session.QJ, accountId, Magic.Game.Common.Profile.SocialNetworkType.FACEBOOK);
+					global::d.FacebookSession session = GetState<global::C.CommandDialog>().GetSession();
+					Magic.Game.Common.Profile.XmlProfile profile = GetState<global::C.ProfileState>().SelectProfile(session.QJ, accountId, Magic.Game.Common.Profile.SocialNetworkType.FACEBOOK);
 					profile.IsOnline = true;
-					J();
+					Close();
 				}
 			}
 			else if (p is FacebookBridge)
 			{
 				// Backing out logs out of Facebook first; the screen changes only once the logout
 				// reply closes the bridge.
-				ChangeState(Gs);
+				ChangeState(PreviousState);
 			}
 		}
 
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			base.a((global::B.JumpSettings)Magic.Gui.Unity.Reader.GuiReader.A("StateGameMenuRegisterFb"));
+			base.ApplyLayout((global::B.JumpSettings)Magic.Gui.Unity.Reader.GuiReader.Read("StateGameMenuRegisterFb"));
 			ButtonBack.OnClick = OnBack;
 			ButtonRegister.OnClick = OnRegister;
 			// Stays disabled until the nickname input is valid; the per-frame update turns it on.
-			ButtonRegister.a(false);
+			ButtonRegister.SetEnabled(false);
 		}
 
 		private void Logout()
@@ -62,23 +62,23 @@ namespace SkiJumping
 		public override void Update()
 		{
 			base.Update();
-			ButtonRegister.a(!string.IsNullOrEmpty(TextInputNickname.c()));
+			ButtonRegister.SetEnabled(!string.IsNullOrEmpty(TextInputNickname.GetText()));
 		}
 
 		private void Register()
 		{
-			Magic.Game.Common.User.XmlUserConfig config = GetState<global::c.UserConfigState>().B();
+			Magic.Game.Common.User.XmlUserConfig config = GetState<global::c.UserConfigState>().GetConfig();
 			global::C.CommandDialog dialog = GetState<global::C.CommandDialog>();
 			global::C.ScoreSubmission request = new global::C.ScoreSubmission();
-			request.kz = ((TextControl)TextInputNickname).c();
+			request.kz = ((TextControl)TextInputNickname).GetText();
 			request.kW = accountId;
 			request.kV = accountSecret;
 			request.LB = 1;
-			request.ku = GetState<global::C.AccountState>().Kf.Id;
+			request.ku = GetState<global::C.AccountState>().Edition.Id;
 			request.ky = config.Language;
-			request.kw = global::B.DeviceInfo.b();
-			request.kx = global::B.DebugLog.C();
-			dialog.A(request);
+			request.kw = global::B.DeviceInfo.GetDescription();
+			request.kx = global::B.DebugLog.GetDeviceId();
+			dialog.AddCommand(request);
 			AddChild<global::C.CommandDialog>();
 		}
 

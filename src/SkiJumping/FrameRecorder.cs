@@ -33,7 +33,7 @@ namespace SkiJumping
         {
             if (frame == 0)
             {
-                DebugLog.a("frame == 0", null);
+                DebugLog.Log("frame == 0", null);
                 return true;
             }
             // Frames past the recorded count pass unchecked, so an empty log accepts every
@@ -47,25 +47,25 @@ namespace SkiJumping
             FrameState point = this.points[frame - 1];
             if (frame != point.FrameNumber)
             {
-                DebugLog.A("frame numbers do not match " + frame + " - " + point.FrameNumber, null);
+                DebugLog.LogError("frame numbers do not match " + frame + " - " + point.FrameNumber, null);
             }
             // Floats are compared exactly; replay must repeat the same arithmetic in the same
             // order to match.
             if (point.PositionX != positionX)
             {
-                DebugLog.A("X " + positionX + " is not " + point.PositionX, null);
+                DebugLog.LogError("X " + positionX + " is not " + point.PositionX, null);
             }
             if (point.PositionY != positionY)
             {
-                DebugLog.A("Y " + positionY + " is not " + point.PositionY, null);
+                DebugLog.LogError("Y " + positionY + " is not " + point.PositionY, null);
             }
             if (point.Velocity != velocity)
             {
-                DebugLog.A("V " + velocity + " is not " + point.Velocity, null);
+                DebugLog.LogError("V " + velocity + " is not " + point.Velocity, null);
             }
             if (point.Phi != phi)
             {
-                DebugLog.A("Phi " + phi + " is not " + point.Phi, null);
+                DebugLog.LogError("Phi " + phi + " is not " + point.Phi, null);
             }
             // Each mismatching field is logged above, but the result is a single pass or fail over
             // all four values.
@@ -79,7 +79,7 @@ namespace SkiJumping
             // where VerifyFrame expects.
             while (num < 10 && num < this.points.Count)
             {
-                DebugLog.a("frame " + this.points[num].FrameNumber, null);
+                DebugLog.Log("frame " + this.points[num].FrameNumber, null);
                 num++;
             }
         }

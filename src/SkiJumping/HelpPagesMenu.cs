@@ -29,7 +29,7 @@ namespace SkiJumping
                 int num = 0;
                 while (!flag)
                 {
-                    string text = Localizer.a(LabelTopic.E() + ".Page" + num++, string.Empty);
+                    string text = Localizer.Get(LabelTopic.GetKey() + ".Page" + num++, string.Empty);
                     if (string.IsNullOrEmpty(text))
                     {
                         break;
@@ -54,10 +54,10 @@ namespace SkiJumping
 
         private void ShowPage()
         {
-            LabelTopic.A(Localizer.a(LabelTopic.E() + ".Page" + currentPage));
-            TextHelp.A(Localizer.a(TextHelp.E() + ".Page" + currentPage));
-            ButtonPrevPage.a((currentPage - 1 >= 0));
-            ButtonNextPage.a((currentPage + 1 < pageCount));
+            LabelTopic.SetText(Localizer.Get(LabelTopic.GetKey() + ".Page" + currentPage));
+            TextHelp.SetText(Localizer.Get(TextHelp.GetKey() + ".Page" + currentPage));
+            ButtonPrevPage.SetEnabled((currentPage - 1 >= 0));
+            ButtonNextPage.SetEnabled((currentPage + 1 < pageCount));
         }
     }
 }

@@ -63,7 +63,7 @@ namespace SkiJumping {
             // 156x128.
             float buttonWidth = 78f * (float)Screen.width / 960f;
             float buttonHeight = 64f * (float)Screen.height / 640f;
-            if (Input.GetMouseButtonDown(0) && !raceState.h()) {
+            if (Input.GetMouseButtonDown(0) && !raceState.IsGamePaused()) {
                 Vector3 mousePosition = Input.mousePosition;
                 // The test is against the top-right corner, since Unity's mouse y starts at the
                 // bottom.

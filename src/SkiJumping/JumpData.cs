@@ -64,7 +64,7 @@ namespace SkiJumping
         /// </summary>
         public void ResetValues()
         {
-            this.Timeline.B();
+            this.Timeline.Clear();
             this.FinaleJumpDistance = 0;
             this.FinalScore = 0;
             this.ScoreJumpDistance = 0;

@@ -9,7 +9,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using c;
 using C;
-using static C.Ck;
+using static C.Ranking;
 using d;
 using b;
 using Race.Base;
@@ -107,13 +107,13 @@ namespace SkiJumping
         {
             Competitor competitor = new Competitor();
             C.ProfileState state = State.GetState<C.ProfileState>();
-            competitor.Mf = state.B().Player.Nickname;
-            competitor.MF = State.GetState<AccountState>().Kf.Id;
-            JumperAppearance appearance = new JumperAppearance(state.B().Settings);
+            competitor.Nickname = state.GetProfile().Player.Nickname;
+            competitor.EditionId = State.GetState<AccountState>().Edition.Id;
+            JumperAppearance appearance = new JumperAppearance(state.GetProfile().Settings);
             // The session takes its competitor name and id from the profile and account, and the
             // physics id from jumperPhysics. OnEnable2 must have set jumperPhysics before this
             // runs.
-            this.session = new JumpResult(RaceModeState.a(base.F()), base.B(), competitor, appearance, this.jumperPhysics.Id);
+            this.session = new JumpResult(RaceModeState.GetDataType(base.GetRaceType()), base.GetCredit(), competitor, appearance, this.jumperPhysics.Id);
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace SkiJumping
         /// </summary>
         public override void PrepareJumper(bool p)
         {
-            base.B(p);
+            base.SetReplaying(p);
             // References to the old jumper are cleared before it is destroyed, so no camera, sound
             // or replay target points at a destroyed object.
             this.soundController = null;
@@ -139,19 +139,19 @@ namespace SkiJumping
                 this.jumperObject = null;
             }
 
-            this.avatarPrefab = (GameObject)AssetLoader.B("Avatar/Games.SkiJumping/Avatar.prefab");
+            this.avatarPrefab = (GameObject)AssetLoader.Load("Avatar/Games.SkiJumping/Avatar.prefab");
             if (this.avatarPrefab == null)
             {
-                DebugLog.A("could not find avatar", null);
+                DebugLog.LogError("could not find avatar", null);
             }
 
             // If the avatar prefab failed to load, the error is only logged and Instantiate still
             // receives null.
             this.jumperObject = (GameObject)Object.Instantiate(this.avatarPrefab);
             this.jumperObject.name = p ? "JumperReplay" : "Jumper";
-            string trackName = State.GetState<UserConfigState>().B().TrackName;
-            XmlGameTrack track = (XmlGameTrack)State.GetState<AccountState>().Kf.GetTrack(trackName);
-            DebugLog.A(LogCat.PHYSICS, "K-Point: " + track.Kpoint);
+            string trackName = State.GetState<UserConfigState>().GetConfig().TrackName;
+            XmlGameTrack track = (XmlGameTrack)State.GetState<AccountState>().Edition.GetTrack(trackName);
+            DebugLog.LogWarning(LogCat.PHYSICS, "K-Point: " + track.Kpoint);
             // The flight curve is stored as comma-separated numbers, for example "10.5,11,12.25"
             // gives [10.5, 11, 12.25]. Each value is parsed with the invariant culture.
             string[] curveValues = track.FlightCurve.Split(new char[] { ',' });
@@ -176,7 +176,7 @@ namespace SkiJumping
             // Reset needs jumper and jumperState to be set first, because it looks up bones under
             // the jumper's transform.
             this.GetCameraController().Reset();
-            XmlGameUserConfig gameUserConfig = (XmlGameUserConfig)State.GetState<UserConfigState>().B();
+            XmlGameUserConfig gameUserConfig = (XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig();
             SoundGroupPair ambience = gameUserConfig.SoundVolumes.Find(IsAmbience);
             // Sound is on when there is no ambience entry, or when its volume is exactly 1. Any
             // other value, including 0.5, turns it off.
@@ -226,42 +226,42 @@ namespace SkiJumping
         public override void OnEnable2()
         {
             base.OnEnable2();
-            SetMenuControl(GuiReader.A("StateGameRaceJumpResult"));
-            SetHudControl(GuiReader.A("StateGameRaceJumping"));
+            SetMenuControl(GuiReader.Read("StateGameRaceJumpResult"));
+            SetHudControl(GuiReader.Read("StateGameRaceJumping"));
             CanvasJumpInfoSubs.Clear();
-            XmlUserConfig userConfig = State.GetState<UserConfigState>().B();
-            B(userConfig.TrackName);
-            MN = State.GetState<AccountState>().B(G());
-            A((Weather)userConfig.Weather);
-            A((RaceType)userConfig.RaceType);
+            XmlUserConfig userConfig = State.GetState<UserConfigState>().GetConfig();
+            SetTrackName(userConfig.TrackName);
+            TrackId = State.GetState<AccountState>().GetTrackIndex(GetTrackName());
+            SetWeather((Weather)userConfig.Weather);
+            SetRaceType((RaceType)userConfig.RaceType);
             // The tournament id defaults to -1, and only tournament and private-tournament races
             // overwrite it from the config.
-            a(-1);
-            if (F() == RaceType.TOURNAMENT || F() == RaceType.PRIVATETOURNAMENT)
+            SetTournamentId(-1);
+            if (GetRaceType() == RaceType.TOURNAMENT || GetRaceType() == RaceType.PRIVATETOURNAMENT)
             {
-                a(userConfig.TournamentId);
+                SetTournamentId(userConfig.TournamentId);
             }
 
             SetTrackReady(false);
-            A(0);
-            A(0f);
-            A(G() + "Shared", false);
-            A(G(), true);
-            A("Hud", true);
-            A("InitWorld", new InitWorldCallback(InitWorld));
+            SetCredit(0);
+            SetCreditFactor(0f);
+            LoadScene(GetTrackName() + "Shared", false);
+            LoadScene(GetTrackName(), true);
+            LoadScene("Hud", true);
+            RegisterWorldCallback("InitWorld", new InitWorldCallback(InitWorld));
             // The physics constants depend on the track and tournament set just above. Moving this
             // line earlier would read stale values.
-            jumperPhysics = ConfigApp.Get<XmlAppSectionJumperPhysics>().GetJumperPhysics(MN, f());
+            jumperPhysics = ConfigApp.Get<XmlAppSectionJumperPhysics>().GetJumperPhysics(TrackId, GetTournamentId());
             if (jumperPhysics == null)
             {
-                DebugLog.A("could not obtain JumperConstants, trackid " + MN + ", tournamentid " + f(), null);
+                DebugLog.LogError("could not obtain JumperConstants, trackid " + TrackId + ", tournamentid " + GetTournamentId(), null);
             }
         }
 
         protected override void OnLateEnable()
         {
             base.OnLateEnable();
-            base.a((JumpSettings)GuiReader.A("ModeRace"));
+            base.ApplyLayout((JumpSettings)GuiReader.Read("ModeRace"));
             // All three ad slots start hidden. This also fills the ads cache for later toggles.
             SetAdVisible("AdTop", false);
             SetAdVisible("AdBottom", false);
@@ -297,14 +297,14 @@ namespace SkiJumping
                         string text = Serializer.Deserialize<string>(memoryStream);
                         memoryStream.Close();
                         JumpResult.TryLoad(text, out this.session);
-                        DebugLog.e("jumps loading done: " + this.session.Jumps.Count);
+                        DebugLog.Log("jumps loading done: " + this.session.Jumps.Count);
                     }
                 }
 
                 // These lines run even when the resource is missing. They then log whatever
                 // session was already set.
-                DebugLog.a(this.session.ToString(), null);
-                DebugLog.a("loaded credit: " + this.session.Mg, null);
+                DebugLog.Log(this.session.ToString(), null);
+                DebugLog.Log("loaded credit: " + this.session.Credit, null);
                 ReplayPlaybackState state = State.GetState<ReplayPlaybackState>();
                 state.ReplayData = this.session;
                 this.AddChild<ReplayPlaybackState>();
@@ -322,8 +322,8 @@ namespace SkiJumping
         protected override void OnStateEntered(string p)
         {
             base.OnStateEntered(p);
-            DebugLog.A("Menu", false);
-            DebugLog.A("TrackShared", true);
+            DebugLog.SetRootActive("Menu", false);
+            DebugLog.SetRootActive("TrackShared", true);
         }
 
         public override void ApplyCredit(int p, float y)
@@ -333,14 +333,14 @@ namespace SkiJumping
             // lower, meaning before the run has advanced.
             if (this.GetActiveJumper() != null && this.GetActiveJumper().GetCurrentRound() != null && this.GetActiveJumper().CurrentState <= 0)
             {
-                this.GetActiveJumper().GetCurrentRound().Mg = p;
+                this.GetActiveJumper().GetCurrentRound().Credit = p;
             }
         }
 
         public override void UpdateJumpers()
         {
             base.UpdateJumpers();
-            if (h())
+            if (IsGamePaused())
             {
                 return;
             }
@@ -377,14 +377,14 @@ namespace SkiJumping
             this.SetTrackReady(p);
             if (p)
             {
-                this.A(RaceType.TRAINING);
-                this.a(-1);
+                this.SetRaceType(RaceType.TRAINING);
+                this.SetTournamentId(-1);
             }
             else
             {
-                XmlUserConfig userConfig = State.GetState<UserConfigState>().B();
-                this.A((RaceType)userConfig.RaceType);
-                this.a((F() == RaceType.TOURNAMENT || F() == RaceType.PRIVATETOURNAMENT) ? userConfig.TournamentId : -1);
+                XmlUserConfig userConfig = State.GetState<UserConfigState>().GetConfig();
+                this.SetRaceType((RaceType)userConfig.RaceType);
+                this.SetTournamentId((GetRaceType() == RaceType.TOURNAMENT || GetRaceType() == RaceType.PRIVATETOURNAMENT) ? userConfig.TournamentId : -1);
             }
 
             GameObject gameObject = GameObject.Find("MarkerTutorial");
@@ -404,7 +404,7 @@ namespace SkiJumping
             if (!this.ads.TryGetValue(p, out gameObject))
             {
                 gameObject = GameObject.Find(p);
-                DebugLog.A(gameObject != null, "Failed to get ad with id " + p);
+                DebugLog.Assert(gameObject != null, "Failed to get ad with id " + p);
                 this.ads.Add(p, gameObject);
             }
 
@@ -420,7 +420,7 @@ namespace SkiJumping
             GameObject gameObject = GameObject.Find("Track");
             if (gameObject == null)
             {
-                DebugLog.A("track root is missing", null);
+                DebugLog.LogError("track root is missing", null);
                 return false;
             }
 
@@ -437,15 +437,15 @@ namespace SkiJumping
             this.Quality = GameQuality.NORMAL;
             if (DebugLog.FE)
             {
-                DebugLog.a(LogCat.PHYSICS, "HW: Model=" + global::B.DeviceInfo.B(), null);
-                DebugLog.a(LogCat.PHYSICS, "HW: Cpu=" + global::B.DeviceInfo.A(), null);
-                string p2 = global::B.DeviceInfo.a();
+                DebugLog.Log(LogCat.PHYSICS, "HW: Model=" + global::B.DeviceInfo.GetModel(), null);
+                DebugLog.Log(LogCat.PHYSICS, "HW: Cpu=" + global::B.DeviceInfo.GetProcessorType(), null);
+                string p2 = global::B.DeviceInfo.GetProcessorFrequency();
                 // An empty frequency string is treated as 0. Any other non-numeric text throws
                 // from Convert.ToInt32.
                 int num = (p2 == string.Empty) ? 0 : System.Convert.ToInt32(p2);
-                DebugLog.a(LogCat.PHYSICS, "HW: CpuFreq=" + num, null);
-                DebugLog.a(LogCat.PHYSICS, "HW: Width=" + Screen.width, null);
-                DebugLog.a(LogCat.PHYSICS, "HW: Height=" + Screen.height, null);
+                DebugLog.Log(LogCat.PHYSICS, "HW: CpuFreq=" + num, null);
+                DebugLog.Log(LogCat.PHYSICS, "HW: Width=" + Screen.width, null);
+                DebugLog.Log(LogCat.PHYSICS, "HW: Height=" + Screen.height, null);
             }
 
             XmlAppSectionDeviceQuality xmlAppSectionDeviceQuality = ConfigApp.Get<XmlAppSectionDeviceQuality>();
@@ -453,17 +453,17 @@ namespace SkiJumping
             if (qualityByDevice != null)
             {
                 this.Quality = (GameQuality)qualityByDevice.Quality;
-                DebugLog.a(LogCat.PHYSICS, "found quality by device: " + this.Quality, null);
+                DebugLog.Log(LogCat.PHYSICS, "found quality by device: " + this.Quality, null);
             }
             else
             {
-                string p2 = global::B.DeviceInfo.a();
+                string p2 = global::B.DeviceInfo.GetProcessorFrequency();
                 int num = (p2 == string.Empty) ? 0 : System.Convert.ToInt32(p2);
                 XmlAppQualityBySpecs qualityBySpecs = xmlAppSectionDeviceQuality.GetQualityBySpecs(SystemInfo.processorType, num, Screen.width, Screen.height);
                 if (qualityBySpecs != null)
                 {
                     this.Quality = (GameQuality)qualityBySpecs.Quality;
-                    DebugLog.a(LogCat.PHYSICS, "found quality by specs: " + this.Quality, null);
+                    DebugLog.Log(LogCat.PHYSICS, "found quality by specs: " + this.Quality, null);
                 }
             }
 

@@ -38,7 +38,7 @@ public class JumpResult : JumpRoundBase
 
 	public JumpResult(JumpRoundBase.DataType type, int i, Competitor competitor, JumperAppearance appearance, int revision) : base(type, i, competitor, appearance)
 	{
-		MJ = revision;
+		PhysicsRevision = revision;
 	}
 
 	public override void Reset() {
@@ -49,7 +49,7 @@ public class JumpResult : JumpRoundBase
 	}
 
 	public override string Serialize() {
-		return this.A(this, CreateModel());
+		return this.SerializeWithModel(this, CreateModel());
 	}
 
 	public override String ToString() {
@@ -65,8 +65,8 @@ public class JumpResult : JumpRoundBase
 		FinalScore = 0;
 		FinaleDistance = 0;
 
-		// When Mk is 0 or 1, the round result is simply the latest jump.
-		if(Mk == 0 || Mk == 1)
+		// When RoundType is 0 or 1, the round result is simply the latest jump.
+		if(RoundType == 0 || RoundType == 1)
 		{
 			FinalScore = oneJump.FinalScore;
 			FinaleDistance = oneJump.FinaleJumpDistance;
@@ -109,7 +109,7 @@ public class JumpResult : JumpRoundBase
                         FinaleDistance = jump.FinaleJumpDistance;
 					}
 					FinalScore += jump.FinalScore;
-					DebugLog.A(LogCat.PHYSICS, "adding to final score: " + jump.FinalScore +" new score = " + FinalScore);
+					DebugLog.LogWarning(LogCat.PHYSICS, "adding to final score: " + jump.FinalScore +" new score = " + FinalScore);
 				}
 			}
 		}

@@ -52,7 +52,7 @@ namespace SkiJumping
 
             if (this.gameCamera == null || this.cameraTransform == null)
             {
-                DebugLog.A("could not find game camera", null);
+                DebugLog.LogError("could not find game camera", null);
             }
 
             if (this.gameCamera == null || this.cameraTransform == null || this.finishCamera == null || this.startCamera == null)

@@ -101,7 +101,7 @@ namespace SkiJumping
     /// </summary>
     public void LoadSensitivity()
     {
-      XmlDictionary settings = State.GetState<C.ProfileState>().B().Controls;
+      XmlDictionary settings = State.GetState<C.ProfileState>().GetProfile().Controls;
       string value;
       if (settings.TryGetValue("TiltSensitivity", out value))
       {
@@ -134,7 +134,7 @@ namespace SkiJumping
         this.initialized = true;
         for (int i = 0; i < 3; i++)
         {
-          keyEvents.A(frame, i, this.controls[i]);
+          keyEvents.RecordEvent(frame, i, this.controls[i]);
         }
       }
       else
@@ -143,7 +143,7 @@ namespace SkiJumping
         {
           if (this.controls[k] != this.lastControls[k])
           {
-            keyEvents.A(frame, k, this.controls[k]);
+            keyEvents.RecordEvent(frame, k, this.controls[k]);
           }
         }
       }
@@ -302,7 +302,7 @@ namespace SkiJumping
           float scale = 0.5f;
           vertical = delta.x * scale;
           // Vertical gain scales with run offset and sensitivity. Both axes are clamped to -1..1.
-          float speedScale = global::b.MathHelper.A(this.jumper.GetRunOffset());
+          float speedScale = global::b.MathHelper.Abs(this.jumper.GetRunOffset());
           speedScale *= this.sensitivity;
           vertical *= speedScale;
           vertical = Math.Min(vertical, 1f);
@@ -321,7 +321,7 @@ namespace SkiJumping
       // speed scaling.
       float tiltFactor = -4f;
       vertical = (Input.acceleration.z - this.tiltReferenceZ) * tiltFactor;
-      float speedScale = global::b.MathHelper.A(this.jumper.GetRunOffset());
+      float speedScale = global::b.MathHelper.Abs(this.jumper.GetRunOffset());
       speedScale *= this.sensitivity;
       vertical *= speedScale;
       if (this.invertVertical)

@@ -10,14 +10,14 @@ namespace SkiJumping
 		{
 			base.OnEnable2();
 			// An empty licence text means there is nothing to accept, so the state closes at once.
-			string text = global::B.Localizer.a("StateGameMenuLicense.TextLicense", string.Empty);
+			string text = global::B.Localizer.Get("StateGameMenuLicense.TextLicense", string.Empty);
 			if (string.IsNullOrEmpty(text))
 			{
-				J();
+				Close();
 				return;
 			}
-			GS = true;
-			a((global::B.JumpSettings)Magic.Gui.Unity.Reader.GuiReader.A("StateGameMenuLicense"));
+			IsModal = true;
+			ApplyLayout((global::B.JumpSettings)Magic.Gui.Unity.Reader.GuiReader.Read("StateGameMenuLicense"));
 			ButtonOk.OnClick = OnOk;
 		}
 
@@ -25,10 +25,10 @@ namespace SkiJumping
 		{
 			// The acceptance is saved right away so the licence is not shown again on the next
 			// start.
-			XmlGameUserConfig config = (XmlGameUserConfig)GetState<global::c.UserConfigState>().B();
+			XmlGameUserConfig config = (XmlGameUserConfig)GetState<global::c.UserConfigState>().GetConfig();
 			config.AcceptedLicense = true;
-			GetState<global::c.UserConfigState>().F();
-			J();
+			GetState<global::c.UserConfigState>().Save();
+			Close();
 		}
 
 		private void OnOk(Button button)

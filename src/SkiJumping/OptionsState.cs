@@ -16,7 +16,7 @@ namespace SkiJumping
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			userConfig = (XmlGameUserConfig)GetState<global::c.UserConfigState>().B();
+			userConfig = (XmlGameUserConfig)GetState<global::c.UserConfigState>().GetConfig();
 			// One handler serves all three buttons and tells them apart by reference.
 			ButtonLanguage.OnClick = ButtonMusic.OnClick = ButtonSoundFx.OnClick = OnButton;
 			UpdateLabels();
@@ -26,7 +26,7 @@ namespace SkiJumping
 		{
 			if (button == ButtonLanguage)
 			{
-				string[] languages = GetState<global::C.AccountState>().Kf.Languages;
+				string[] languages = GetState<global::C.AccountState>().Edition.Languages;
 				// Language cycles to the next one in the edition's list, wrapping at the end; an
 				// unlisted current language is left unchanged.
 				for (int i = 0; i < languages.Length; i++)
@@ -34,12 +34,12 @@ namespace SkiJumping
 					if (languages[i] == userConfig.Language)
 					{
 						userConfig.Language = languages[(i + 1) % languages.Length];
-						GetState<global::c.GameBaseState>().E();
+						GetState<global::c.GameBaseState>().ApplyLanguage();
 						UpdateLabels();
 						// An existing session also gets the new language.
-						if (GetState<global::C.CommandDialog>().F() != null)
+						if (GetState<global::C.CommandDialog>().GetSession() != null)
 						{
-							GetState<global::C.CommandDialog>().F().QP = userConfig.Language;
+							GetState<global::C.CommandDialog>().GetSession().QP = userConfig.Language;
 						}
 						break;
 					}
@@ -49,13 +49,13 @@ namespace SkiJumping
 			{
 				bool on = !IsSoundOn(global::b.SoundCatalog.SoundGroup.MUSIC);
 				SetSound(global::b.SoundCatalog.SoundGroup.MUSIC, on);
-				LabelSelMusic.A(global::B.Localizer.a(on ? "On" : "Off"));
+				LabelSelMusic.SetText(global::B.Localizer.Get(on ? "On" : "Off"));
 			}
 			else if (button == ButtonSoundFx)
 			{
 				bool on = !IsSoundOn(global::b.SoundCatalog.SoundGroup.AMBIENCE);
 				SetSound(global::b.SoundCatalog.SoundGroup.AMBIENCE, on);
-				LabelSelSoundFx.A(global::B.Localizer.a(on ? "On" : "Off"));
+				LabelSelSoundFx.SetText(global::B.Localizer.Get(on ? "On" : "Off"));
 			}
 		}
 
@@ -84,16 +84,16 @@ namespace SkiJumping
 				// A missing entry is created so the choice persists in the config.
 				userConfig.SoundVolumes.Add(added);
 			}
-			GetState<global::b.SoundCatalog>().A(group, volume);
+			GetState<global::b.SoundCatalog>().SetVolume(group, volume);
 		}
 
 		private void UpdateLabels()
 		{
-			LabelSelLanguage.A(global::B.Localizer.a(userConfig.Language));
+			LabelSelLanguage.SetText(global::B.Localizer.Get(userConfig.Language));
 			bool on = IsSoundOn(global::b.SoundCatalog.SoundGroup.MUSIC);
-			LabelSelMusic.A(global::B.Localizer.a(on ? "On" : "Off"));
+			LabelSelMusic.SetText(global::B.Localizer.Get(on ? "On" : "Off"));
 			on = IsSoundOn(global::b.SoundCatalog.SoundGroup.AMBIENCE);
-			LabelSelSoundFx.A(global::B.Localizer.a(on ? "On" : "Off"));
+			LabelSelSoundFx.SetText(global::B.Localizer.Get(on ? "On" : "Off"));
 		}
 	}
 }

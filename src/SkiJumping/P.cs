@@ -60,13 +60,13 @@ namespace SkiJumping
 
 		private XmlTrackActivatorEntry qualifierEntry;
 
-		private Cu.CV tournament;
+		private TournamentStartCommand.Tournament tournament;
 
 		private bool isCountdownRunning;
 
 		protected XmlTrackActivatorEntry trackEntry;
 
-		private CO competitionRank;
+		private CompetitionRank competitionRank;
 
 		public TrackSelectMenu()
 			: base()
@@ -81,7 +81,7 @@ namespace SkiJumping
 			// otherwise the pending choice is dropped.
 			if (selectedButton != null && IsQualifyingChild(child))
 			{
-				if (State.GetState<C.ProfileState>().B().IsOnline)
+				if (State.GetState<C.ProfileState>().GetProfile().IsOnline)
 				{
 					ShowConnectionCheck();
 				}
@@ -104,25 +104,25 @@ namespace SkiJumping
 					// The activation data is stored only when the command succeeded, the dialog
 					// was not cancelled, and a payload was returned. The activator list is re-read
 					// in every case, so it reflects whatever is currently stored.
-					if (!activationCommand.E() && !dialog.e() && activationCommand.KR != null)
+					if (!activationCommand.HasFailed() && !dialog.HasFailed() && activationCommand.KR != null)
 					{
-						State.GetState<UserConfigState>().B().TrackActivation.Encoded = activationCommand.KR;
-						State.GetState<UserConfigState>().B().TrackActivation.UpdateXml();
-						State.GetState<UserConfigState>().F();
+						State.GetState<UserConfigState>().GetConfig().TrackActivation.Encoded = activationCommand.KR;
+						State.GetState<UserConfigState>().GetConfig().TrackActivation.UpdateXml();
+						State.GetState<UserConfigState>().Save();
 						State.GetState<TrackActivationMenu>().LastServerTime = activationCommand.Kr;
 						State.GetState<TrackActivationMenu>().ActivationDate = activationCommand.Kq;
 					}
-					trackActivators = State.GetState<UserConfigState>().B().TrackActivation.GetDecoded().Tracks;
+					trackActivators = State.GetState<UserConfigState>().GetConfig().TrackActivation.GetDecoded().Tracks;
 					ChangeTrack(null);
 				}
 				CompetitionRanksCommand ranksCommand = dialog.GetCommand<CompetitionRanksCommand>();
-				if (ranksCommand != null && !ranksCommand.E() && !dialog.e())
+				if (ranksCommand != null && !ranksCommand.HasFailed() && !dialog.HasFailed())
 				{
 					State.GetState<ModeGameMenu>().CompetitionRanks = ranksCommand.kc;
 					RefreshLayout(currentTrackName);
 				}
-				CU qualificationCommand = dialog.GetCommand<CU>();
-				if (!dialog.e() && qualificationCommand != null && !qualificationCommand.E())
+				QualificationStartCommand qualificationCommand = dialog.GetCommand<QualificationStartCommand>();
+				if (!dialog.HasFailed() && qualificationCommand != null && !qualificationCommand.HasFailed())
 				{
 					// A given server message is shown only once. Its MessageDialog close path then
 					// calls StartRace, so a repeated message starts the race directly.
@@ -130,24 +130,24 @@ namespace SkiJumping
 					{
 						lastQualificationMessage = qualificationCommand.LM;
 						base.AddChild<MessageDialog>();
-						State.GetState<MessageDialog>().Text.A(qualificationCommand.LM);
+						State.GetState<MessageDialog>().Text.SetText(qualificationCommand.LM);
 					}
 					else
 					{
 						StartRace();
 					}
 				}
-				Cu tournamentCommand = dialog.GetCommand<Cu>();
-				if (!dialog.e() && tournamentCommand != null)
+				TournamentStartCommand tournamentCommand = dialog.GetCommand<TournamentStartCommand>();
+				if (!dialog.HasFailed() && tournamentCommand != null)
 				{
-					if (!tournamentCommand.E() && tournamentCommand.Lm != null)
+					if (!tournamentCommand.HasFailed() && tournamentCommand.Lm != null)
 					{
 						tournament = tournamentCommand.Lm;
-						State.GetState<UserConfigState>().B().TournamentId = tournamentCommand.Lm.LO;
+						State.GetState<UserConfigState>().GetConfig().TournamentId = tournamentCommand.Lm.LO;
 						if (!string.IsNullOrEmpty(tournamentCommand.Lm.LP))
 						{
 							base.AddChild<MessageDialog>();
-							State.GetState<MessageDialog>().Text.A(tournamentCommand.Lm.LP);
+							State.GetState<MessageDialog>().Text.SetText(tournamentCommand.Lm.LP);
 						}
 						else
 						{
@@ -156,12 +156,12 @@ namespace SkiJumping
 					}
 					else
 					{
-						ButtonTournament.a(false);
+						ButtonTournament.SetEnabled(false);
 					}
 				}
 				// When the dialog was cancelled, the track view is re-applied so the buttons match
 				// the unchanged state.
-				if (dialog.e())
+				if (dialog.HasFailed())
 				{
 					ChangeTrack(null);
 				}
@@ -174,7 +174,7 @@ namespace SkiJumping
 				// an inactive result only refreshes the layout.
 				if (activationMenu.Result == 0 || activationMenu.Result == TrackActivationMenu.ActivationResult.RESULT_TRACK_INACTIVE)
 				{
-					trackActivators = State.GetState<UserConfigState>().B().TrackActivation.GetDecoded().Tracks;
+					trackActivators = State.GetState<UserConfigState>().GetConfig().TrackActivation.GetDecoded().Tracks;
 					RefreshLayout(currentTrackName);
 					if (activationMenu.Result == 0)
 					{
@@ -195,7 +195,7 @@ namespace SkiJumping
 				}
 				return;
 			}
-			if (child is cB && ((cB)child).lM)
+			if (child is ConnectionCheckState && ((ConnectionCheckState)child).Connected)
 			{
 				if (isTrackLocked)
 				{
@@ -212,7 +212,7 @@ namespace SkiJumping
 		public override void OnDisable2()
 		{
 			State.GetState<ModeGameMenu>().SetSkierVisible(true);
-			State.GetState<UserConfigState>().F();
+			State.GetState<UserConfigState>().Save();
 			base.OnDisable2();
 		}
 
@@ -223,11 +223,11 @@ namespace SkiJumping
 			// being null avoids interfering with a mode start already in progress.
 			if (eventData is C.ProfileState.ProfileChangedEvent && selectedButton == null)
 			{
-				ButtonTournament.a(false);
-				if (!State.GetState<C.ProfileState>().B().IsDefaultProfile)
+				ButtonTournament.SetEnabled(false);
+				if (!State.GetState<C.ProfileState>().GetProfile().IsDefaultProfile)
 				{
-					State.GetState<CommandDialog>().A(new CompetitionRanksCommand(null));
-					State.GetState<CommandDialog>().LZ = true;
+					State.GetState<CommandDialog>().AddCommand(new CompetitionRanksCommand(null));
+					State.GetState<CommandDialog>().Silent = true;
 					base.AddChild<CommandDialog>();
 				}
 			}
@@ -242,41 +242,41 @@ namespace SkiJumping
 			ButtonTraining.OnClick = OnModeButton;
 			ButtonCode.OnClick = OnCodeButton;
 			selectedButton = null;
-			CanvasTournamentClosed.OQ = CanvasTournamentNotStarted.OQ = CanvasTournamentRunning.OQ = false;
+			CanvasTournamentClosed.Visible = CanvasTournamentNotStarted.Visible = CanvasTournamentRunning.Visible = false;
 			// Missing activation data or ranks are first fetched through one CommandDialog. Track
 			// selection then happens when that dialog closes, in OnChildClosed; otherwise it
 			// happens immediately.
-			bool needsActivation = !State.GetState<UserConfigState>().B().TrackActivation.HasXml;
+			bool needsActivation = !State.GetState<UserConfigState>().GetConfig().TrackActivation.HasXml;
 			bool needsRanks = State.GetState<ModeMenu>().CompetitionRanks == null;
-			string editionId = State.GetState<AccountState>().Kf.Id;
+			string editionId = State.GetState<AccountState>().Edition.Id;
 			bool hasRequests = false;
 			TrackActivationCommand activationCommand;
 			if (needsActivation)
 			{
 				activationCommand = new TrackActivationCommand(null, editionId);
-				if (State.GetState<C.ProfileState>().B().IsDefaultProfile)
+				if (State.GetState<C.ProfileState>().GetProfile().IsDefaultProfile)
 				{
-					State.GetState<CommandDialog>().a(activationCommand);
+					State.GetState<CommandDialog>().AddAnonymousCommand(activationCommand);
 				}
 				else
 				{
-					State.GetState<CommandDialog>().A(activationCommand);
+					State.GetState<CommandDialog>().AddCommand(activationCommand);
 				}
 				hasRequests = true;
 			}
-			if (needsRanks && !State.GetState<C.ProfileState>().B().IsDefaultProfile)
+			if (needsRanks && !State.GetState<C.ProfileState>().GetProfile().IsDefaultProfile)
 			{
-				State.GetState<CommandDialog>().A(new CompetitionRanksCommand(null));
+				State.GetState<CommandDialog>().AddCommand(new CompetitionRanksCommand(null));
 				hasRequests = true;
 			}
 			if (!needsActivation)
 			{
-				trackActivators = State.GetState<UserConfigState>().B().TrackActivation.GetDecoded().Tracks;
+				trackActivators = State.GetState<UserConfigState>().GetConfig().TrackActivation.GetDecoded().Tracks;
 			}
 			if (hasRequests)
 			{
-				State.GetState<CommandDialog>().LZ = true;
-				State.GetState<CommandDialog>().Ly = Localizer.a("StateMenuTrackSelection.MessageRaceCalendar");
+				State.GetState<CommandDialog>().Silent = true;
+				State.GetState<CommandDialog>().ProgressText = Localizer.Get("StateMenuTrackSelection.MessageRaceCalendar");
 				base.AddChild<CommandDialog>();
 			}
 			else
@@ -297,13 +297,13 @@ namespace SkiJumping
 				TimeSpan remaining = trackEntry.LocalEndDate - DateTime.Now;
 				if (remaining.TotalSeconds < 0)
 				{
-					RefreshLayout(State.GetState<AccountState>().A(trackEntry.TrackId));
+					RefreshLayout(State.GetState<AccountState>().GetTrackName(trackEntry.TrackId));
 				}
 				else
 				{
-					string text = Localizer.a(TextTournamentInfo.E() + ".Running");
+					string text = Localizer.Get(TextTournamentInfo.GetKey() + ".Running");
 					text = text.Replace("[time]", FormatCountdown(remaining));
-					TextTournamentInfo.A(text);
+					TextTournamentInfo.SetText(text);
 				}
 			}
 		}
@@ -315,15 +315,15 @@ namespace SkiJumping
 
 		protected virtual void RefreshButtons()
 		{
-			ImageLocked.OQ = false;
-			LabelTrackNameLocked.OQ = false;
-			LabelTrackName.OQ = true;
-			ButtonQualification.a(!(qualifierEntry == null));
-			ButtonTraining.a(true);
-			ButtonTournament.a(false);
+			ImageLocked.Visible = false;
+			LabelTrackNameLocked.Visible = false;
+			LabelTrackName.Visible = true;
+			ButtonQualification.SetEnabled(!(qualifierEntry == null));
+			ButtonTraining.SetEnabled(true);
+			ButtonTournament.SetEnabled(false);
 			if (trackEntry != null)
 			{
-				int trackId = State.GetState<AccountState>().B(currentTrackName);
+				int trackId = State.GetState<AccountState>().GetTrackIndex(currentTrackName);
 				// Both bounds are exclusive here, whereas RefreshLayout treats the start as
 				// inclusive (>=). At the exact start instant the canvas can therefore show the
 				// tournament as running while the button stays disabled.
@@ -332,24 +332,24 @@ namespace SkiJumping
 				bool isSameTrack = trackId == trackEntry.TrackId;
 				if ((isRunning && isQualified && isSameTrack))
 				{
-					ButtonTournament.a(true);
+					ButtonTournament.SetEnabled(true);
 				}
 			}
 			// Outside online mode, the qualification and tournament buttons are always disabled,
 			// overriding the settings above.
-			if (((XmlGameEdition)State.GetState<AccountState>().Kf).OnlineMode != true)
+			if (((XmlGameEdition)State.GetState<AccountState>().Edition).OnlineMode != true)
 			{
 				Button qualificationButton = ButtonQualification;
 				bool enabled = false;
-				ButtonTournament.a(enabled);
-				qualificationButton.a(enabled);
+				ButtonTournament.SetEnabled(enabled);
+				qualificationButton.SetEnabled(enabled);
 			}
 		}
 
 		private void ChangeTrack(Button button)
 		{
-			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().B();
-			List<XmlAppTrack> tracks = State.GetState<AccountState>().Kf.GetTracks();
+			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig();
+			List<XmlAppTrack> tracks = State.GetState<AccountState>().Edition.GetTracks();
 			if (button == null && !string.IsNullOrEmpty(config.LastActivatedTrack))
 			{
 				string latestTrack = FindLatestActiveTrack();
@@ -363,9 +363,9 @@ namespace SkiJumping
 					RefreshLayout(latestTrack);
 					selectedButton = null;
 					AddChild<MessageDialog>();
-					string message = Localizer.a("StateMenuTrackSelection.MessageNewTrack");
-					message = message.Replace("[track]", Localizer.a(latestTrack));
-					State.GetState<MessageDialog>().Text.A(message);
+					string message = Localizer.Get("StateMenuTrackSelection.MessageNewTrack");
+					message = message.Replace("[track]", Localizer.Get(latestTrack));
+					State.GetState<MessageDialog>().Text.SetText(message);
 					return;
 				}
 			}
@@ -408,7 +408,7 @@ namespace SkiJumping
 				StartRace();
 				return;
 			}
-			XmlProfile profile = State.GetState<C.ProfileState>().B();
+			XmlProfile profile = State.GetState<C.ProfileState>().GetProfile();
 			if (profile.IsDefaultProfile)
 			{
 				AddChild<c.ProfileState>();
@@ -421,32 +421,32 @@ namespace SkiJumping
 
 		private void CheckRedeemCode()
 		{
-			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().B();
+			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig();
 			if (State.GetState<RedeemCodeMenu>().IsValidCode(config.BrireRoCode))
 			{
-				ButtonTraining.OQ = ButtonQualification.OQ = ButtonTournament.OQ = true;
-				ButtonCode.OQ = false;
+				ButtonTraining.Visible = ButtonQualification.Visible = ButtonTournament.Visible = true;
+				ButtonCode.Visible = false;
 				RefreshButtons();
 			}
 			else
 			{
 				LockTrack();
-				LabelActivation.A(string.Empty);
-				ButtonTraining.OQ = (ButtonQualification.OQ = (ButtonTournament.OQ = false));
-				ButtonCode.OQ = true;
+				LabelActivation.SetText(string.Empty);
+				ButtonTraining.Visible = (ButtonQualification.Visible = (ButtonTournament.Visible = false));
+				ButtonCode.Visible = true;
 			}
 		}
 
 		private void ShowConnectionCheck()
 		{
-			base.AddChild<cB>();
+			base.AddChild<ConnectionCheckState>();
 		}
 
 		private string FormatDate(DateTime date)
 		{
-			string language = State.GetState<UserConfigState>().B().Language;
-			string cultureName = State.GetState<AccountState>().Kf.Culture;
-			System.Globalization.CultureInfo culture = Bm.A(cultureName, language);
+			string language = State.GetState<UserConfigState>().GetConfig().Language;
+			string cultureName = State.GetState<AccountState>().Edition.Culture;
+			System.Globalization.CultureInfo culture = CultureHelper.GetCulture(cultureName, language);
 			return date.ToString("g", culture);
 		}
 
@@ -454,12 +454,12 @@ namespace SkiJumping
 		{
 			if (ReferenceEquals(selectedButton, ButtonQualification))
 			{
-				State.GetState<CommandDialog>().A(new CU(null));
+				State.GetState<CommandDialog>().AddCommand(new QualificationStartCommand(null));
 				AddChild<CommandDialog>();
 			}
 			else if (ReferenceEquals(selectedButton, ButtonTournament))
 			{
-				State.GetState<CommandDialog>().A(new Cu(null));
+				State.GetState<CommandDialog>().AddCommand(new TournamentStartCommand(null));
 				AddChild<CommandDialog>();
 			}
 		}
@@ -491,7 +491,7 @@ namespace SkiJumping
 			}
 			if (latestIndex >= 0)
 			{
-				return State.GetState<AccountState>().A(trackActivators[latestIndex].TrackId);
+				return State.GetState<AccountState>().GetTrackName(trackActivators[latestIndex].TrackId);
 			}
 			// Callers test this result with IsNullOrEmpty, so an empty string means no track is
 			// active.
@@ -514,7 +514,7 @@ namespace SkiJumping
 			{
 				return;
 			}
-			XmlUserConfig config = State.GetState<UserConfigState>().B();
+			XmlUserConfig config = State.GetState<UserConfigState>().GetConfig();
 			config.Weather = 3;
 			if (ReferenceEquals(selectedButton, ButtonTraining))
 			{
@@ -530,15 +530,15 @@ namespace SkiJumping
 				// The tournament's weather and track override the defaults. The field is then
 				// cleared so that a later dialog close cannot start the same tournament twice.
 				config.Weather = tournament.Ls;
-				config.TrackName = State.GetState<AccountState>().A(tournament.LS);
+				config.TrackName = State.GetState<AccountState>().GetTrackName(tournament.LS);
 				tournament = null;
 			}
-			State.GetState<ModeMenu>().B();
+			State.GetState<ModeMenu>().EnterRaceMode();
 		}
 
 		private bool IsTrackAvailable(int trackId)
 		{
-			List<XmlAppTrack> tracks = State.GetState<AccountState>().Kf.GetTracks();
+			List<XmlAppTrack> tracks = State.GetState<AccountState>().Edition.GetTracks();
 			return tracks.Any(delegate(XmlAppTrack track)
 			{
 				return track.Id == trackId;
@@ -558,14 +558,14 @@ namespace SkiJumping
 					RefreshButtons();
 					return;
 				}
-				LabelActivation.A(FormatDate(startDate));
+				LabelActivation.SetText(FormatDate(startDate));
 			}
-			ImageLocked.OQ = true;
-			ButtonTournament.a(false);
-			ButtonQualification.a(false);
-			ButtonTraining.a(false);
-			LabelTrackNameLocked.OQ = true;
-			LabelTrackName.OQ = false;
+			ImageLocked.Visible = true;
+			ButtonTournament.SetEnabled(false);
+			ButtonQualification.SetEnabled(false);
+			ButtonTraining.SetEnabled(false);
+			LabelTrackNameLocked.Visible = true;
+			LabelTrackName.Visible = false;
 		}
 
 		private string FormatCountdown(TimeSpan remaining)
@@ -583,22 +583,22 @@ namespace SkiJumping
 
 		private void RefreshLayout(string trackName)
 		{
-			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().B();
+			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig();
 			config.TrackName = trackName;
 			currentTrackName = trackName;
 			isTrackLocked = false;
 			isCountdownRunning = false;
-			List<XmlAppTrack> tracks = State.GetState<AccountState>().Kf.GetTracks();
-			ButtonNextTrack.a(false);
-			ButtonPrevTrack.a(false);
+			List<XmlAppTrack> tracks = State.GetState<AccountState>().Edition.GetTracks();
+			ButtonNextTrack.SetEnabled(false);
+			ButtonPrevTrack.SetEnabled(false);
 			int trackId = -1;
 			for (int index = 0; index < tracks.Count; index++)
 			{
 				if (trackName == tracks[index].Name)
 				{
 					trackId = tracks[index].Id;
-					ButtonPrevTrack.a(index - 1 >= 0);
-					ButtonNextTrack.a(index + 1 < tracks.Count);
+					ButtonPrevTrack.SetEnabled(index - 1 >= 0);
+					ButtonNextTrack.SetEnabled(index + 1 < tracks.Count);
 					break;
 				}
 			}
@@ -614,13 +614,13 @@ namespace SkiJumping
 					isQualified = competitionRank.kE;
 				}
 			}
-			string displayName = Localizer.a(trackName);
-			LabelTrackName.A(displayName);
-			LabelTrackNameLocked.A(displayName);
-			LabelActivation.A(string.Empty);
-			LabelQualificationTimeValue.A("-- m");
-			ImageTrack.A(Race.Base.al.B("Gui/Textures/Map" + trackName + ".jpg") as UnityEngine.Texture2D);
-			XmlGameEdition edition = (XmlGameEdition)State.GetState<AccountState>().Kf;
+			string displayName = Localizer.Get(trackName);
+			LabelTrackName.SetText(displayName);
+			LabelTrackNameLocked.SetText(displayName);
+			LabelActivation.SetText(string.Empty);
+			LabelQualificationTimeValue.SetText("-- m");
+			ImageTrack.SetTexture(Race.Base.AssetLoader.Load("Gui/Textures/Map" + trackName + ".jpg") as UnityEngine.Texture2D);
+			XmlGameEdition edition = (XmlGameEdition)State.GetState<AccountState>().Edition;
 			// The code track is gated by a redeemed code rather than by activation dates.
 			if (!string.IsNullOrEmpty(edition.CodeTrack) && currentTrackName.Equals(edition.CodeTrack))
 			{
@@ -628,8 +628,8 @@ namespace SkiJumping
 			}
 			else
 			{
-				ButtonCode.OQ = false;
-				ButtonTraining.OQ = (ButtonQualification.OQ = (ButtonTournament.OQ = true));
+				ButtonCode.Visible = false;
+				ButtonTraining.Visible = (ButtonQualification.Visible = (ButtonTournament.Visible = true));
 				// The DebugLog.FE flag unlocks every track regardless of activation.
 				if ((DebugLog.FE || (qualifierEntry != null && qualifierEntry.IsEnabled) || (trackEntry != null && trackEntry.IsEnabled)))
 				{
@@ -646,56 +646,56 @@ namespace SkiJumping
 				// The threshold is stored in thousandths of a metre, and integer division drops
 				// the remainder. For example, 120500 is shown as "120 m".
 				threshold /= 1000;
-				LabelQualificationTimeValue.A(string.Empty + threshold + " m");
+				LabelQualificationTimeValue.SetText(string.Empty + threshold + " m");
 				DateTime startDate = trackEntry.LocalStartDate;
 				DateTime endDate = trackEntry.LocalEndDate;
-				CanvasTournamentNotStarted.OQ = DateTime.Now < startDate;
-				CanvasTournamentRunning.OQ = DateTime.Now >= startDate && DateTime.Now < endDate;
-				CanvasTournamentClosed.OQ = DateTime.Now >= endDate;
+				CanvasTournamentNotStarted.Visible = DateTime.Now < startDate;
+				CanvasTournamentRunning.Visible = DateTime.Now >= startDate && DateTime.Now < endDate;
+				CanvasTournamentClosed.Visible = DateTime.Now >= endDate;
 				Canvas activeCanvas = CanvasTournamentNotStarted;
-				if (CanvasTournamentNotStarted.OQ)
+				if (CanvasTournamentNotStarted.Visible)
 				{
-					if (ImageLocked.OQ)
+					if (ImageLocked.Visible)
 					{
-						TextTournamentInfo.A(string.Empty);
+						TextTournamentInfo.SetText(string.Empty);
 					}
 					else if (isQualified)
 					{
-						TextTournamentInfo.A(Localizer.a(TextTournamentInfo.E() + ".Qualified"));
+						TextTournamentInfo.SetText(Localizer.Get(TextTournamentInfo.GetKey() + ".Qualified"));
 					}
 					else
 					{
-						TextTournamentInfo.A(Localizer.a(TextTournamentInfo.E() + ".NotQualified"));
+						TextTournamentInfo.SetText(Localizer.Get(TextTournamentInfo.GetKey() + ".NotQualified"));
 					}
 				}
-				else if (CanvasTournamentRunning.OQ)
+				else if (CanvasTournamentRunning.Visible)
 				{
 					activeCanvas = CanvasTournamentRunning;
 					string info = string.Empty;
 					if (!isQualified)
 					{
-						info = Localizer.a(TextTournamentInfo.E() + ".NotQualified");
+						info = Localizer.Get(TextTournamentInfo.GetKey() + ".NotQualified");
 					}
 					else
 					{
 						isCountdownRunning = true;
 					}
-					TextTournamentInfo.A(info);
+					TextTournamentInfo.SetText(info);
 				}
-				else if (CanvasTournamentClosed.OQ)
+				else if (CanvasTournamentClosed.Visible)
 				{
 					activeCanvas = CanvasTournamentClosed;
-					TextTournamentInfo.A(Localizer.a(TextTournamentInfo.E() + ".Over"));
+					TextTournamentInfo.SetText(Localizer.Get(TextTournamentInfo.GetKey() + ".Over"));
 				}
 				Label startLabel = activeCanvas.GetControlById<Label>("LabelTournamentStartValue");
 				if ((!ReferenceEquals(startLabel, null)))
 				{
-					startLabel.A(FormatDate(startDate));
+					startLabel.SetText(FormatDate(startDate));
 				}
 				Label endLabel = activeCanvas.GetControlById<Label>("LabelTournamentEndValue");
 				if ((!ReferenceEquals(endLabel, null)))
 				{
-					endLabel.A(FormatDate(endDate));
+					endLabel.SetText(FormatDate(endDate));
 				}
 				Label timeLabel = activeCanvas.GetControlById<Label>("LabelTimeValue");
 				if (!ReferenceEquals(timeLabel, null))
@@ -707,34 +707,34 @@ namespace SkiJumping
 						// shown.
 						float points = competitionRank.kf / 1000f;
 						string pointsText = string.Format("{0:0.00}", points);
-						string timeText = Localizer.a("StateMenuTrackSelection.LabelTimeValue");
+						string timeText = Localizer.Get("StateMenuTrackSelection.LabelTimeValue");
 						timeText = timeText.Replace("[points]", pointsText);
 						timeText = timeText.Replace("[rank]", string.Empty + competitionRank.kF);
-						timeLabel.A(timeText);
+						timeLabel.SetText(timeText);
 					}
 					else
 					{
-						timeLabel.A("--");
+						timeLabel.SetText("--");
 					}
 				}
 			}
 			else
 			{
-				CanvasTournamentClosed.OQ = CanvasTournamentRunning.OQ = CanvasTournamentNotStarted.OQ = false;
+				CanvasTournamentClosed.Visible = CanvasTournamentRunning.Visible = CanvasTournamentNotStarted.Visible = false;
 			}
-			string rankingUrl = Localizer.a("EditionRankingUrl", string.Empty);
+			string rankingUrl = Localizer.Get("EditionRankingUrl", string.Empty);
 			if (string.IsNullOrEmpty(rankingUrl))
 			{
-				ButtonRanking.a(false);
+				ButtonRanking.SetEnabled(false);
 			}
 			else
 			{
 				string nickname = string.Empty;
 				string rankingId = string.Empty;
-				if (!State.GetState<C.ProfileState>().B().IsDefaultProfile)
+				if (!State.GetState<C.ProfileState>().GetProfile().IsDefaultProfile)
 				{
-					nickname = State.GetState<C.ProfileState>().B().Player.Nickname;
-					if ((CanvasTournamentRunning.OQ && trackEntry != null))
+					nickname = State.GetState<C.ProfileState>().GetProfile().Player.Nickname;
+					if ((CanvasTournamentRunning.Visible && trackEntry != null))
 					{
 						rankingId = trackEntry.Id.ToString();
 					}
@@ -745,7 +745,7 @@ namespace SkiJumping
 				}
 				rankingUrl = rankingUrl.Replace("[nick]", nickname);
 				rankingUrl = rankingUrl.Replace("[id]", rankingId);
-				ButtonRanking.a(true);
+				ButtonRanking.SetEnabled(true);
 				// The lambda captures the URL with its placeholders already filled, so each
 				// refresh replaces the handler with a current one.
 				ButtonRanking.OnClick = (Button button) => { UnityEngine.Application.OpenURL(rankingUrl); };
@@ -758,7 +758,7 @@ namespace SkiJumping
 		}
 	}
 
-	public class JumpSimulationState : cQ
+	public class JumpSimulationState : ValidationModeState
 	{
 		private JumpResult currentResult;
 
@@ -798,10 +798,10 @@ namespace SkiJumping
 
 		public override void ValidateJump()
 		{
-			CP.Cp storedJump = MX.kN[Mw];
+			UncheckedGamesCommand.UncheckedGame storedJump = UncheckedGames.kN[CurrentIndex];
 			if (LiveJumper == null)
 			{
-				DebugLog.a("validation failed, LiveJumper is null");
+				DebugLog.Log("validation failed, LiveJumper is null");
 			}
 			var isValid = LiveJumper != null;
 			if (LiveJumper != null)
@@ -809,16 +809,16 @@ namespace SkiJumping
 				isValid = isValid && LiveJumper.CurrentState == SkiJumperController.SkiJumperState.LANDING_DONE;
 				if (!isValid)
 				{
-					DebugLog.a("validation failed, jump resulted in crash");
+					DebugLog.Log("validation failed, jump resulted in crash");
 				}
-				else if (MU > -1)
+				else if (TournamentId > -1)
 				{
-					// A tournament (MU > -1) is validated by its final score, and any other jump
+					// A tournament (TournamentId > -1) is validated by its final score, and any other jump
 					// by its distance. Both must exactly equal the stored value kO.
 					isValid = isValid && LiveJumper.GetCurrentRound().FinalScore == storedJump.kO;
 					if (!isValid)
 					{
-						DebugLog.A("validation failed, stored score = " + storedJump.kO + " simulated score = " + LiveJumper.GetCurrentRound().FinalScore);
+						DebugLog.LogError("validation failed, stored score = " + storedJump.kO + " simulated score = " + LiveJumper.GetCurrentRound().FinalScore);
 					}
 				}
 				else
@@ -826,7 +826,7 @@ namespace SkiJumping
 					isValid = isValid && LiveJumper.GetCurrentRound().FinaleDistance == storedJump.kO;
 					if (!isValid)
 					{
-						DebugLog.A("validation failed, stored distance = " + storedJump.kO + " simulated distance = " + LiveJumper.GetCurrentRound().FinaleDistance);
+						DebugLog.LogError("validation failed, stored distance = " + storedJump.kO + " simulated distance = " + LiveJumper.GetCurrentRound().FinaleDistance);
 					}
 				}
 			}
@@ -837,31 +837,31 @@ namespace SkiJumping
 			}
 			else
 			{
-				DebugLog.a("validation succeeded");
+				DebugLog.Log("validation succeeded");
 			}
 			LiveJumper = null;
 			// In this branch the next item index is recorded and no result is sent to the server.
-			if (MW)
+			if (DryRun)
 			{
-				MY = storedJump.kq + 1;
-				MZ = cq.mB;
+				NextIndex = storedJump.kq + 1;
+				Step = ValidationStep.IDLE;
 				return;
 			}
 			storedJump.kR = isValid;
-			Cs command = null;
-			if (MU > -1)
+			CheckedGameCommand command = null;
+			if (TournamentId > -1)
 			{
-				command = new Cs(this, MU, storedJump.kp, status, string.Empty, storedJump.kn);
+				command = new CheckedGameCommand(this, TournamentId, storedJump.kp, status, string.Empty, storedJump.kn);
 			}
 			else
 			{
-				command = new Cs(this, e(), (int)MV, storedJump.kp, status, string.Empty, storedJump.kn);
+				command = new CheckedGameCommand(this, GetTrackId(), (int)Weather, storedJump.kp, status, string.Empty, storedJump.kn);
 			}
 			// The cursor advances only after the command has been built from the current stored
 			// jump.
-			Mw++;
-			DebugLog.a("sending setcheckedgame " + isValid);
-			State.GetState<CommandDialog>().A(command);
+			CurrentIndex++;
+			DebugLog.Log("sending setcheckedgame " + isValid);
+			State.GetState<CommandDialog>().AddCommand(command);
 			AddChild<CommandDialog>();
 		}
 
@@ -873,12 +873,12 @@ namespace SkiJumping
 				UnityEngine.Object.Destroy(replayObject);
 				replayObject = null;
 			}
-			avatarPrefab = (UnityEngine.GameObject)Race.Base.al.B("Avatar/Games.SkiJumping/Avatar.prefab");
+			avatarPrefab = (UnityEngine.GameObject)Race.Base.AssetLoader.Load("Avatar/Games.SkiJumping/Avatar.prefab");
 			if (avatarPrefab == null)
 			{
-				DebugLog.A("could not find avatar");
+				DebugLog.LogError("could not find avatar");
 			}
-			if (Mv)
+			if (ShowJumper)
 			{
 				replayObject = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(avatarPrefab);
 				replayObject.name = "JumperReplay";
@@ -887,15 +887,15 @@ namespace SkiJumping
 			{
 				replayObject = null;
 			}
-			XmlGameTrack track = (XmlGameTrack)State.GetState<AccountState>().Kf.GetTrack(Mu);
+			XmlGameTrack track = (XmlGameTrack)State.GetState<AccountState>().Edition.GetTrack(TrackName);
 			string[] curveValues = track.FlightCurve.Split(',');
 			List<float> referenceAngles = curveValues.Select<string, float>(value => float.Parse(value, System.Globalization.CultureInfo.InvariantCulture)).ToList();
 			// Tournaments reuse one JumpResult across their consecutive jumps, so each new jump
 			// adds to the same round. A non-tournament replay rebuilds the result from the stored
 			// data on every setup.
-			if ((MU < 0 || ReferenceEquals(currentResult, null)))
+			if ((TournamentId < 0 || ReferenceEquals(currentResult, null)))
 			{
-				currentResult = new JumpResult((JumpRoundBase.DataType)storedResult.Mk, storedResult.Mg, storedResult.MK, (JumperAppearance)storedResult.Mj, storedResult.MJ);
+				currentResult = new JumpResult((JumpRoundBase.DataType)storedResult.RoundType, storedResult.Credit, storedResult.Player, (JumperAppearance)storedResult.Appearance, storedResult.PhysicsRevision);
 			}
 			SkiJumpPhysics physics = new SkiJumpPhysics(GetJumperConstants(), replayObject, currentResult, false);
 			physics.JumpMeters = track.Kpoint;
@@ -903,7 +903,7 @@ namespace SkiJumping
 			physics.ReferenceAngles = referenceAngles;
 			LiveJumper = physics;
 			ReplayJumper.jumperState = LiveJumper;
-			if (Mv)
+			if (ShowJumper)
 			{
 				ReplayJumper.jumper = replayObject;
 			}
@@ -914,11 +914,11 @@ namespace SkiJumping
 			ReplayJumper.Reset();
 		}
 
-		public override void StartValidation(CP.Cp storedJump)
+		public override void StartValidation(UncheckedGamesCommand.UncheckedGame storedJump)
 		{
 			if (JumpResult.TryLoad(storedJump.kQ, out storedResult))
 			{
-				DebugLog.a("starting validation simulation " + storedResult.MK.Mf);
+				DebugLog.Log("starting validation simulation " + storedResult.Player.Nickname);
 				currentResult = null;
 				SetupJumper();
 				LiveJumper.Start();
@@ -927,12 +927,12 @@ namespace SkiJumping
 				LiveJumper.GetCurrentJump().StartFrame = storedResult.Jumps[0].StartFrame;
 				LiveJumper.BeginnerControls = storedResult.Jumps[0].BeginnerControls;
 				LiveJumper.BeginWind();
-				MZ = cq.mb;
+				Step = ValidationStep.SIMULATING;
 			}
 			else
 			{
-				DebugLog.A("could not parse racedata '" + storedJump.kQ + "', disqualifying");
-				MZ = cq.mC;
+				DebugLog.LogError("could not parse racedata '" + storedJump.kQ + "', disqualifying");
+				Step = ValidationStep.FINISHED;
 			}
 		}
 
@@ -953,8 +953,8 @@ namespace SkiJumping
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			A(Mu + "Shared", true);
-			A(Mu, true);
+			LoadScene(TrackName + "Shared", true);
+			LoadScene(TrackName, true);
 			// Simulation runs ten times faster than real time, since replays are only validated
 			// and not watched.
 			UnityEngine.Time.timeScale = 10f;
@@ -964,9 +964,9 @@ namespace SkiJumping
 		{
 			base.OnLogin();
 			ReplayJumper = new JumperCamera();
-			DebugLog.A("TrackShared", true);
-			DebugLog.a("sending login");
-			State.GetState<CommandDialog>().A(Mt, DebugLog.B(MT));
+			DebugLog.SetRootActive("TrackShared", true);
+			DebugLog.Log("sending login");
+			State.GetState<CommandDialog>().AddLogin(Nickname, DebugLog.HashPassword(Password));
 			AddChild<CommandDialog>();
 		}
 
@@ -978,7 +978,7 @@ namespace SkiJumping
 				// running jump is never rescored.
 				if (LiveJumper.CurrentState <= 0)
 				{
-					LiveJumper.GetCurrentRound().Mg = score;
+					LiveJumper.GetCurrentRound().Credit = score;
 				}
 			}
 		}
@@ -992,11 +992,11 @@ namespace SkiJumping
 				{
 					ReplayJumper.Update();
 				}
-				if (MU < 0)
+				if (TournamentId < 0)
 				{
 					if ((LiveJumper.CurrentState == SkiJumperController.SkiJumperState.LANDING_DONE || LiveJumper.CurrentState == SkiJumperController.SkiJumperState.CRASH))
 					{
-						MZ = cq.mC;
+						Step = ValidationStep.FINISHED;
 					}
 				}
 				else
@@ -1017,12 +1017,12 @@ namespace SkiJumping
 						}
 						else
 						{
-							MZ = cq.mC;
+							Step = ValidationStep.FINISHED;
 						}
 					}
 					if (LiveJumper.CurrentState == SkiJumperController.SkiJumperState.CRASH)
 					{
-						MZ = cq.mC;
+						Step = ValidationStep.FINISHED;
 					}
 				}
 			}
@@ -1030,10 +1030,10 @@ namespace SkiJumping
 
 		private XmlAppJumperConstants GetJumperConstants()
 		{
-			XmlAppJumperPhysics physics = ConfigApp.Get<XmlAppSectionJumperPhysics>().GetJumperPhysics(e(), MU);
+			XmlAppJumperPhysics physics = ConfigApp.Get<XmlAppSectionJumperPhysics>().GetJumperPhysics(GetTrackId(), TournamentId);
 			if (ReferenceEquals(physics, null))
 			{
-				DebugLog.A("could not obtain JumperConstants, trackid " + e() + ", tournamentid " + MU);
+				DebugLog.LogError("could not obtain JumperConstants, trackid " + GetTrackId() + ", tournamentid " + TournamentId);
 				return null;
 			}
 			return physics.JumperConstants;

@@ -122,15 +122,15 @@ namespace SkiJumping
 			{
 				permutation[index] = index;
 				// A.(512) - 256 over 256 gives values in [-1, 1).
-				gradients1D[index] = (float)(random.A(512) - TableSize) / 256f;
+				gradients1D[index] = (float)(random.NextInt(512) - TableSize) / 256f;
 				for (int k = 0; k < 2; k++)
 				{
-					gradients2D[index, k] = (float)(random.A(512) - TableSize) / 256f;
+					gradients2D[index, k] = (float)(random.NextInt(512) - TableSize) / 256f;
 				}
 				Normalize2(ref gradients2D[index, 0], ref gradients2D[index, 1]);
 				for (int k = 0; k < 3; k++)
 				{
-					gradients3D[index, k] = (float)(random.A(512) - TableSize) / 256f;
+					gradients3D[index, k] = (float)(random.NextInt(512) - TableSize) / 256f;
 				}
 				Normalize3(ref gradients3D[index, 0], ref gradients3D[index, 1], ref gradients3D[index, 2]);
 				index++;
@@ -140,7 +140,7 @@ namespace SkiJumping
 			{
 				int swap = permutation[index];
 				int other;
-				permutation[index] = permutation[other = random.A(TableSize)];
+				permutation[index] = permutation[other = random.NextInt(TableSize)];
 				permutation[other] = swap;
 			}
 			// 256 + 257 = 513 is the last index and fits the 514 slots, copying the first 258
@@ -168,14 +168,14 @@ namespace SkiJumping
 
 		private void Normalize2(ref float x, ref float y)
 		{
-			float length = MathHelper.f(x * x + y * y);
+			float length = MathHelper.Sqrt(x * x + y * y);
 			x = x / length;
 			y = y / length;
 		}
 
 		private void Normalize3(ref float x, ref float y, ref float z)
 		{
-			float length = MathHelper.f(x * x + y * y + z * z);
+			float length = MathHelper.Sqrt(x * x + y * y + z * z);
 			x = x / length;
 			y = y / length;
 			z = z / length;

@@ -24,7 +24,7 @@ namespace SkiJumping
 		/// This field is read when the object is built, so it keeps the profile controls that
 		/// existed then.
 		/// </summary>
-		private XmlDictionary controls = State.GetState<ProfileState>().B().Controls;
+		private XmlDictionary controls = State.GetState<ProfileState>().GetProfile().Controls;
 
 		private float initialSensitivity;
 
@@ -47,22 +47,22 @@ namespace SkiJumping
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			a(GuiReader.A("StateGameRaceOptionsControls"));
+			ApplyLayout(GuiReader.Read("StateGameRaceOptionsControls"));
 			JumpRaceState state = State.GetState<JumpRaceState>();
 			beginnerControls = state.GetActiveJumper().BeginnerControls;
 			sensitivity = (initialSensitivity = state.GetReplayDirector().Sensitivity);
 			ButtonBeginner.OnClick = OnBeginnerClick;
 			ButtonTutorial.OnClick = OnTutorialClick;
-			SliderSensitivity.oN = OnSensitivityChanged;
-			SliderSensitivity.oo = sensitivity;
+			SliderSensitivity.OnChanged = OnSensitivityChanged;
+			SliderSensitivity.Value = sensitivity;
 			UpdateBeginnerLabel();
 		}
 
 		public override void OnBackRequested(ref bool handled)
 		{
 			handled = true;
-			J();
-			State.GetState<RaceOptionsState>().J();
+			Close();
+			State.GetState<RaceOptionsState>().Close();
 		}
 
 		private void ToggleBeginnerControls()
@@ -70,26 +70,26 @@ namespace SkiJumping
 			beginnerControls = !beginnerControls;
 			// Beginner mode goes to the active jumper and to the user config together.
 			State.GetState<JumpRaceState>().GetActiveJumper().BeginnerControls = beginnerControls;
-			((XmlGameUserConfig)(object)State.GetState<c.UserConfigState>().B()).BeginnerControls = (beginnerControls);
+			((XmlGameUserConfig)(object)State.GetState<c.UserConfigState>().GetConfig()).BeginnerControls = (beginnerControls);
 			UpdateBeginnerLabel();
 		}
 
 		private void ReadSensitivity()
 		{
-			sensitivity = SliderSensitivity.oo;
+			sensitivity = SliderSensitivity.Value;
 		}
 
 		private void OpenTutorial()
 		{
 			// Both pages are closed before the tutorial starts from the start menu.
-			J();
-			State.GetState<RaceOptionsState>().J();
+			Close();
+			State.GetState<RaceOptionsState>().Close();
 			State.GetState<RaceStartMenu>().ResetTutorialProgress();
 		}
 
 		private void UpdateBeginnerLabel()
 		{
-			LabelBeginnerValue.A(Localizer.a((!beginnerControls) ? "Off" : "On"));
+			LabelBeginnerValue.SetText(Localizer.Get((!beginnerControls) ? "Off" : "On"));
 		}
 
 		private void OnBeginnerClick(Button button)

@@ -29,7 +29,7 @@ namespace SkiJumping
 
 		public override void OnDisable2()
 		{
-			I();
+			CloseChildren();
 			base.OnDisable2();
 		}
 
@@ -38,13 +38,13 @@ namespace SkiJumping
 			base.OnEnable2();
 			// Reset each time the panel opens, so only edits made in this session count.
 			ControlsChanged = false;
-			a(GuiReader.A("StateGameRaceOptions"));
+			ApplyLayout(GuiReader.Read("StateGameRaceOptions"));
 			// The replay tab is hidden in training.
-			CanvasReplay.OQ = ((RaceModeState)State.GetState<JumpRaceState>()).F() != Magic.Game.Common.User.RaceType.TRAINING;
+			CanvasReplay.Visible = ((RaceModeState)State.GetState<JumpRaceState>()).GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING;
 			ButtonCatControls.OnClick = OnCategoryClick;
 			ButtonCatReplay.OnClick = OnCategoryClick;
 			AddChild<RaceControlsOptionsState>();
-			ImageControlsSelected.OQ = true;
+			ImageControlsSelected.Visible = true;
 			selectedCategory = ButtonCatControls;
 		}
 
@@ -54,16 +54,16 @@ namespace SkiJumping
 			if (selectedCategory != button)
 			{
 				selectedCategory = button;
-				ImageReplaySelected.OQ = (ImageControlsSelected.OQ = false);
+				ImageReplaySelected.Visible = (ImageControlsSelected.Visible = false);
 				if (button == ButtonCatControls)
 				{
 					ChangeChildState<RaceControlsOptionsState>();
-					ImageControlsSelected.OQ = true;
+					ImageControlsSelected.Visible = true;
 				}
 				else if (button == ButtonCatReplay)
 				{
 					ChangeChildState<ReplaySearchState>();
-					ImageReplaySelected.OQ = true;
+					ImageReplaySelected.Visible = true;
 				}
 			}
 		}
@@ -72,7 +72,7 @@ namespace SkiJumping
 		{
 			// Child 0 is switched in place to the requested page, and nothing happens when it is
 			// already that page.
-			State state = B(0) as State;
+			State state = GetChild(0) as State;
 			if (state != null && !(state is TType))
 			{
 				state.ChangeState(State.GetState<TType>());

@@ -29,26 +29,26 @@ namespace SkiJumping
 			ConfirmDialogNode confirmDialog = child as ConfirmDialogNode;
 			if (confirmDialog != null)
 			{
-				if (confirmDialog.B())
+				if (confirmDialog.IsAccepted())
 				{
 					// "[bundleId]" and "[platform]" in the localized link are filled from the
 					// product state and DebugLog.B().
-					string actionLink = Localizer.a("AndroidJavaManager.PostActionLink", string.Empty).Replace("[bundleId]", State.GetState<ProductState>().Dy.ProductIdentifier).Replace("[platform]", DebugLog.B().ToString());
+					string actionLink = Localizer.Get("AndroidJavaManager.PostActionLink", string.Empty).Replace("[bundleId]", State.GetState<ProductState>().CurrentProduct.ProductIdentifier).Replace("[platform]", DebugLog.GetRuntimePlatform().ToString());
 					string format = "'fbid':'{0}', 'message':'{1}', 'name':'{2}', 'link':'{3}', 'caption':'{4}', 'description':'{5}', 'picture':'{6}', 'actionName':'{7}', 'actionLink':'{8}'";
 					// The values are inserted inside single quotes, with backslashes and quotes escaped.
-					string payload = string.Format(format, Array.ConvertAll(new object[] { State.GetState<ProfileState>().B().Player.SocialId, PostMessage, Localizer.a("AndroidJavaManager.PostName"), Localizer.a("AndroidJavaManager.PostLink"), Localizer.a("AndroidJavaManager.PostCaption"), Localizer.a("AndroidJavaManager.PostDesc"), Localizer.a("AndroidJavaManager.PostPic"), Localizer.a("AndroidJavaManager.PostActionName", string.Empty), actionLink }, value => (object)Convert.ToString(value).Replace("\\", "\\\\").Replace("'", "\\'")));
+					string payload = string.Format(format, Array.ConvertAll(new object[] { State.GetState<ProfileState>().GetProfile().Player.SocialId, PostMessage, Localizer.Get("AndroidJavaManager.PostName"), Localizer.Get("AndroidJavaManager.PostLink"), Localizer.Get("AndroidJavaManager.PostCaption"), Localizer.Get("AndroidJavaManager.PostDesc"), Localizer.Get("AndroidJavaManager.PostPic"), Localizer.Get("AndroidJavaManager.PostActionName", string.Empty), actionLink }, value => (object)Convert.ToString(value).Replace("\\", "\\\\").Replace("'", "\\'")));
 					payload = "{" + payload + "}";
 					AddChild<FacebookBridge>();
 					State.GetState<FacebookBridge>().Invoke("post", new object[1] { payload });
 				}
 				else
 				{
-					J();
+					Close();
 				}
 			}
 			else if (child is FacebookBridge)
 			{
-				J();
+				Close();
 			}
 		}
 
@@ -59,7 +59,7 @@ namespace SkiJumping
 			// post mode keeps an OK option.
 			ButtonOkLeft.OnClick = ButtonOk.OnClick;
 			ButtonPost.OnClick = OnPostClick;
-			ButtonOkLeft.A(ButtonOk.c());
+			ButtonOkLeft.SetText(ButtonOk.GetText());
 			// Post mode is off by default; the result screen turns it on after this point when
 			// posting is allowed.
 			SetPostMode(false);
@@ -68,15 +68,15 @@ namespace SkiJumping
 		public void SetPostMode(bool postMode)
 		{
 			// Only one of the two states shows: either the plain OK or the post canvas.
-			ButtonOk.OQ = !postMode;
-			CanvasPost.OQ = postMode;
+			ButtonOk.Visible = !postMode;
+			CanvasPost.Visible = postMode;
 		}
 
 		private void ShowPostConfirm()
 		{
-			F().OQ = false;
+			FindControl().Visible = false;
 			AddChild<ConfirmDialogNode>();
-			State.GetState<ConfirmDialogNode>().Text.A(ConfirmMessage);
+			State.GetState<ConfirmDialogNode>().Text.SetText(ConfirmMessage);
 		}
 
 		private void OnPostClick(Button button)

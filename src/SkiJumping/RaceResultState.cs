@@ -26,8 +26,8 @@ namespace SkiJumping
         public Magic.Gui.Unity.Controls.Canvas CanvasRankingSwitch;
         public Magic.Gui.Unity.Controls.Label LabelRankTitle;
         public Magic.Gui.Unity.Controls.Label LabelRankTitleSub;
-        public List<C.Ck.FriendEntry> NationalEntries;
-        public List<C.Ck.FriendEntry> InternationalEntries;
+        public List<C.Ranking.FriendEntry> NationalEntries;
+        public List<C.Ranking.FriendEntry> InternationalEntries;
         protected bool IsTournament;
         protected bool IsTraining;
         private readonly List<Magic.Gui.Unity.Controls.Canvas> rowCanvases = new List<Magic.Gui.Unity.Controls.Canvas>();
@@ -46,7 +46,7 @@ namespace SkiJumping
             var state = this; // for closures
 
             base.OnEnable2();
-            this.a((JumpSettings)Magic.Gui.Unity.Reader.GuiReader.A("StateGameRaceFinished"));
+            this.ApplyLayout((JumpSettings)Magic.Gui.Unity.Reader.GuiReader.Read("StateGameRaceFinished"));
 
             State.GetState<JumpRaceState>().SetAdVisible("AdTop", false);
             State.GetState<JumpRaceState>().SetAdVisible("AdBottom", false);
@@ -57,7 +57,7 @@ namespace SkiJumping
             this.ButtonReplay.OnClick = delegate(Magic.Gui.Unity.Controls.Button p)
                 { state.StartRace(true); };
             this.ButtonMenu.OnClick = delegate(Magic.Gui.Unity.Controls.Button p)
-                { State.GetState<c.MenuState>().B(); };
+                { State.GetState<c.MenuState>().Open(); };
             this.ButtonNational.OnClick = delegate(Magic.Gui.Unity.Controls.Button p)
                 { state.ShowNational(); };
             this.ButtonInternational.OnClick = delegate(Magic.Gui.Unity.Controls.Button p)
@@ -66,13 +66,13 @@ namespace SkiJumping
             var raceState = State.GetState<JumpRaceState>();
 
             // Both flags come from the same race type, so at most one of them is true.
-            this.IsTournament = raceState.F() == Magic.Game.Common.User.RaceType.TOURNAMENT;
-            this.IsTraining = raceState.F() == Magic.Game.Common.User.RaceType.TRAINING;
+            this.IsTournament = raceState.GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+            this.IsTraining = raceState.GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING;
 
             if (raceState.LoadTestAsset && raceState.TestAssetLoaded)
             {
                 // save ghost
-                DebugLog.a("serializing ...", null);
+                DebugLog.Log("serializing ...", null);
                 // FileMode.Create replaces any existing test asset file.
                 using (var f = new FileStream(
                     "Assets/Resources/TestAsset.bytes", FileMode.Create, FileAccess.ReadWrite, FileShare.None))
@@ -84,7 +84,7 @@ namespace SkiJumping
                         Serializer.Serialize(f, m.Serialize());
                     }
                     f.Close();
-                    DebugLog.a("serialized", null);
+                    DebugLog.Log("serialized", null);
                 }
             }
 
@@ -93,12 +93,12 @@ namespace SkiJumping
                 // training race
 
                 var log = (XmlGameUserConfig)
-                    State.GetState<c.UserConfigState>().B();
+                    State.GetState<c.UserConfigState>().GetConfig();
 
-                this.LabelRankTitle.A(Localizer.a("LabelTraining"));
+                this.LabelRankTitle.SetText(Localizer.Get("LabelTraining"));
                 // Training compares only against the stored best, so the national/international
                 // switch is hidden.
-                this.CanvasRankingSwitch.OQ = false;
+                this.CanvasRankingSwitch.Visible = false;
 
                 var z = raceState.GetActiveJumper().GetCurrentRound(); // result ghosts
                 var rearmost = true;
@@ -106,7 +106,7 @@ namespace SkiJumping
                 // Takes the ghost stored for the current track; when there is none, the result is
                 // null.
                 var data = log.TrainingGhosts
-                    .Where(p => p.Track == raceState.G())
+                    .Where(p => p.Track == raceState.GetTrackName())
                     .Select(p => p.Data)
                         .FirstOrDefault();
 
@@ -126,12 +126,12 @@ namespace SkiJumping
 
                 var index = 0;
 
-                var result = new List<C.Ck.FriendEntry>
+                var result = new List<C.Ranking.FriendEntry>
                 {
-                    new C.Ck.FriendEntry // add current data to rank
+                    new C.Ranking.FriendEntry // add current data to rank
                     {
-                        KX = z.MK.Mf,
-                        KV = z.MK.MF,
+                        KX = z.Player.Nickname,
+                        KV = z.Player.EditionId,
                         Kv = z.FinaleDistance,
                         KY = rearmost ? 1 : 2,
                         Kx = -1 // NA
@@ -140,10 +140,10 @@ namespace SkiJumping
 
                 if (ghostDataPrev != null)
                 {
-                    var r = new C.Ck.FriendEntry // add previous data to rank
+                    var r = new C.Ranking.FriendEntry // add previous data to rank
                     {
-                        KX = ghostDataPrev.MK.Mf,
-                        KV = ghostDataPrev.MK.MF,
+                        KX = ghostDataPrev.Player.Nickname,
+                        KV = ghostDataPrev.Player.EditionId,
                         Kv = ghostDataPrev.FinaleDistance,
                         KY = rearmost ? 2 : 1,
                         Kx = -1 // NA
@@ -173,7 +173,7 @@ namespace SkiJumping
                     var item = log.TrainingGhosts.Find(
                         delegate(XmlGameUserConfig.GhostDataPair p)
                         {
-                            return p.Track == raceState.G();
+                            return p.Track == raceState.GetTrackName();
                         });
 
                     // Each track keeps a single ghost: an existing entry is overwritten, and a new
@@ -187,24 +187,24 @@ namespace SkiJumping
                         log.TrainingGhosts.Add(new XmlGameUserConfig.GhostDataPair
                         {
                             Data = z.Serialize(),
-                            Track = raceState.G()
+                            Track = raceState.GetTrackName()
                         });
                     }
 
                     // Reached only when the ghost list has just changed.
-                    State.GetState<c.UserConfigState>().F();
+                    State.GetState<c.UserConfigState>().Save();
                 }
             }
             else
             {
                 this.ShowInternational();
 
-                this.LabelRankTitle.A(IsTournament
-                    ? Localizer.a("LabelTournament") // tournament
-                    : Localizer.a("LabelQualification"));
+                this.LabelRankTitle.SetText(IsTournament
+                    ? Localizer.Get("LabelTournament") // tournament
+                    : Localizer.Get("LabelQualification"));
             }
 
-            this.LabelRankTitleSub.A(raceState.G());
+            this.LabelRankTitleSub.SetText(raceState.GetTrackName());
         }
 
         public override void Update()
@@ -229,7 +229,7 @@ namespace SkiJumping
 
             if (imageLocal != null)
             {
-                imageLocal.OQ = true;
+                imageLocal.Visible = true;
             }
 
             imageLocal = this.CanvasNational.GetControlById<
@@ -237,7 +237,7 @@ namespace SkiJumping
 
             if (imageLocal != null)
             {
-                imageLocal.OQ = false;
+                imageLocal.Visible = false;
             }
 
             this.ShowRanking(true);
@@ -252,7 +252,7 @@ namespace SkiJumping
 
             if (imageLocal != null)
             {
-                imageLocal.OQ = true;
+                imageLocal.Visible = true;
             }
 
             imageLocal = this.CanvasInternational.GetControlById<
@@ -260,50 +260,50 @@ namespace SkiJumping
 
             if (imageLocal != null)
             {
-                imageLocal.OQ = false;
+                imageLocal.Visible = false;
             }
 
             this.ShowRanking(false);
         }
 
-        protected void ShowRankings(IList<C.Ck.FriendEntry> entries, int highlightIndex)
+        protected void ShowRankings(IList<C.Ranking.FriendEntry> entries, int highlightIndex)
         {
             // Null or empty input returns before the old rows are cleared, so the previous ranking
             // stays on screen.
             if (entries == null || entries.Count <= 0) { return; }
 
             // clear row canvases
-            foreach (var c in this.rowCanvases) { c.M(); }
+            foreach (var c in this.rowCanvases) { c.RemoveFromParent(); }
             this.rowCanvases.Clear();
 
             // On mobile at most MaxVisibleRanks rows are drawn, e.g. 20 entries show 9; other
             // platforms show every entry.
-            var count = DebugLog.d() != MagicPlatform.MOBILE
+            var count = DebugLog.GetPlatform() != MagicPlatform.MOBILE
                 ? entries.Count
                 : System.Math.Min(entries.Count, MaxVisibleRanks);
 
-            var y = this.CanvasRank.j(); // position-y of the first row
+            var y = this.CanvasRank.GetBottom(); // position-y of the first row
 
             // draw row canvases
             for (var i = 1; i < count; i++)
             {
-                var c = this.CanvasRank.B(true) as Magic.Gui.Unity.Controls.Canvas;
+                var c = this.CanvasRank.Clone(true) as Magic.Gui.Unity.Controls.Canvas;
                 if (c == null) { continue; }
 
                 // Each row is placed one step below the previous one, starting from the root row's
                 // position.
-                y += this.CanvasRank.e();
-                c.c(y);
+                y += this.CanvasRank.GetHeight();
+                c.SetBottom(y);
 
                 var r = i < entries.Count;
-                c.a(r);
+                c.SetEnabled(r);
 
-                if (c.d())
+                if (c.IsEnabled())
                 {
                     this.FillRow(c, entries[i], i == highlightIndex);
                 }
 
-                this.CanvasRank.g().A(c);
+                this.CanvasRank.GetParent().AddChild(c);
                 this.rowCanvases.Add(c);
             }
 
@@ -311,7 +311,7 @@ namespace SkiJumping
             this.FillRow(this.CanvasRank, entries[0], highlightIndex == 0);
         }
 
-        private void FillRow(Magic.Gui.Unity.Controls.Control control, C.Ck.FriendEntry entry, bool highlighted)
+        private void FillRow(Magic.Gui.Unity.Controls.Control control, C.Ranking.FriendEntry entry, bool highlighted)
         {
             var imageBg = control.GetControlById<Magic.Gui.Unity.Controls.Image>(
                 "ImageBg");
@@ -321,15 +321,15 @@ namespace SkiJumping
             // neither changes.
             if (imageBg != null && imeageHl != null)
             {
-                imageBg.OQ = !highlighted;
-                imeageHl.OQ = highlighted;
+                imageBg.Visible = !highlighted;
+                imeageHl.Visible = highlighted;
             }
 
             var label = control.GetControlById<Magic.Gui.Unity.Controls.Label>(
                 "LabelRank");
             if (label != null)
             {
-                label.A(entry.KY.ToString());
+                label.SetText(entry.KY.ToString());
             }
 
             var image = control.GetControlById<
@@ -338,14 +338,14 @@ namespace SkiJumping
             {
                 var edition = ConfigApp.Get<XmlAppSectionEditions>()
                     .GetEdition(entry.KV);
-                image.A(this.GetFlagTexture(edition));
+                image.SetTexture(this.GetFlagTexture(edition));
             }
 
             label = control.GetControlById<Magic.Gui.Unity.Controls.Label>(
                 "LabelName");
             if (label != null)
             {
-                label.A(entry.KX);
+                label.SetText(entry.KX);
             }
 
             label = control.GetControlById<Magic.Gui.Unity.Controls.Label>(
@@ -353,7 +353,7 @@ namespace SkiJumping
             // Entries with a negative percent leave the label as it was.
             if (label != null && entry.Kx >= 0)
             {
-                label.A(entry.Kx + "%");
+                label.SetText(entry.Kx + "%");
             }
 
             label = control.GetControlById<Magic.Gui.Unity.Controls.Label>(
@@ -363,7 +363,7 @@ namespace SkiJumping
                 // Distances are stored in thousandths, e.g. 123450 becomes "123.45 m"; tournaments
                 // drop the unit.
                 var s = entry.Kv / 1000f;
-                label.A(s.ToString(!this.IsTournament
+                label.SetText(s.ToString(!this.IsTournament
                     ? "0.00 m"
                     : "0.00"));
             }
@@ -379,7 +379,7 @@ namespace SkiJumping
             }
 
             // The texture name is "Flag" followed by the country enum name or "International".
-            return AssetLoader.B("Gui/Textures/Flag" + s + ".png") as Texture2D;
+            return AssetLoader.Load("Gui/Textures/Flag" + s + ".png") as Texture2D;
         }
 
         private void StartRace(bool replay)
@@ -400,7 +400,7 @@ namespace SkiJumping
 
         private void ShowRanking(bool international)
         {
-            var name = State.GetState<JumpRaceState>().GetActiveJumper().GetCurrentRound().MK.Mf;
+            var name = State.GetState<JumpRaceState>().GetActiveJumper().GetCurrentRound().Player.Nickname;
             // When the jumper's name is not in the list, the index stays -1 and no row is
             // highlighted.
             var index = -1;
@@ -417,9 +417,9 @@ namespace SkiJumping
             }
             this.ShowRankings(entries, index);
 
-            if (!this.F().n())
+            if (!this.FindControl().IsLayoutPending())
             {
-                this.CanvasRanking.m();
+                this.CanvasRanking.RefreshLayout();
             }
         }
     }

@@ -26,7 +26,7 @@ namespace SkiJumping
 		protected override void InvokeAction(Action onSaved)
 		{
 			RaceOptionsState state = State.GetState<RaceOptionsState>();
-			XmlProfile xmlProfile = State.GetState<ProfileState>().B();
+			XmlProfile xmlProfile = State.GetState<ProfileState>().GetProfile();
 			if (!xmlProfile.IsDefaultProfile && state.ControlsChanged)
 			{
 				pendingAction = onSaved;
@@ -40,12 +40,12 @@ namespace SkiJumping
 						using (StringWriter stringWriter = new StringWriter(stringBuilder))
 						{
 							XmlSerializer xmlSerializer = new XmlSerializer(typeof(XmlDictionary));
-							xmlSerializer.Serialize((TextWriter)stringWriter, (object)State.GetState<ProfileState>().B().Controls);
+							xmlSerializer.Serialize((TextWriter)stringWriter, (object)State.GetState<ProfileState>().GetProfile().Controls);
 						}
 						controlsXml = stringBuilder.ToString();
 						if (!string.IsNullOrEmpty(controlsXml))
 						{
-							State.GetState<CommandDialog>().A(new AppearanceSaveCommand(Property.CONTROLS, controlsXml));
+							State.GetState<CommandDialog>().AddCommand(new AppearanceSaveCommand(Property.CONTROLS, controlsXml));
 						}
 					}
 					// Cleared before the dialog opens, so a failed save is not tried again on the
@@ -55,14 +55,14 @@ namespace SkiJumping
 					// includes the case where serializing fails.
 					if (!string.IsNullOrEmpty(controlsXml) || !string.IsNullOrEmpty(otherSettings))
 					{
-						State.GetState<CommandDialog>().LZ = true;
+						State.GetState<CommandDialog>().Silent = true;
 						AddChild<CommandDialog>();
 					}
 					return;
 				}
 				catch (Exception ex)
 				{
-					DebugLog.A("StateGameMobileRaceStartMenu: failed to serialize player settings", ex.InnerException ?? ex, null);
+					DebugLog.LogError("StateGameMobileRaceStartMenu: failed to serialize player settings", ex.InnerException ?? ex, null);
 					return;
 				}
 			}
@@ -83,8 +83,8 @@ namespace SkiJumping
 			{
 				// The settings button shows "ButtonClose" while the options are open, so its
 				// original text is put back here.
-				ButtonSettings.A(Localizer.a(ButtonSettings.E()));
-				LabelBeginnerControls.OQ = State.GetState<JumpRaceState>().GetActiveJumper().BeginnerControls;
+				ButtonSettings.SetText(Localizer.Get(ButtonSettings.GetKey()));
+				LabelBeginnerControls.Visible = State.GetState<JumpRaceState>().GetActiveJumper().BeginnerControls;
 			}
 			base.OnChildClosed(child);
 		}
@@ -93,7 +93,7 @@ namespace SkiJumping
 		{
 			base.OnLateEnable();
 			ButtonSettings.OnClick = OnSettingsClick;
-			LabelBeginnerControls.OQ = State.GetState<JumpRaceState>().GetActiveJumper().BeginnerControls;
+			LabelBeginnerControls.Visible = State.GetState<JumpRaceState>().GetActiveJumper().BeginnerControls;
 		}
 
 		/// <summary>
@@ -102,12 +102,12 @@ namespace SkiJumping
 		private void ToggleSettings()
 		{
 			RaceOptionsState optionsState = State.GetState<RaceOptionsState>();
-			if (optionsState.h())
+			if (optionsState.IsVisible())
 			{
-				D(optionsState);
+				CloseChild(optionsState);
 				return;
 			}
-			ButtonSettings.A(Localizer.a("ButtonClose"));
+			ButtonSettings.SetText(Localizer.Get("ButtonClose"));
 			AddChild(optionsState);
 		}
 

@@ -21,7 +21,7 @@ namespace SkiJumping {
             base.OnChildClosed(child);
             // Closing this child after the friend-ranking button was pressed resumes the ranking
             // flow, now that a non-default profile may exist.
-            if (child is c.cB && selectedButton == ButtonFbRanking) {
+            if (child is c.ConnectionCheckState && selectedButton == ButtonFbRanking) {
                 ShowFacebookRanking();
                 return;
             }
@@ -29,7 +29,7 @@ namespace SkiJumping {
             ConfirmDialogNode confirmDialog = child as ConfirmDialogNode;
             // An accepted confirm starts with a logout so that the following getUserInfo call
             // begins a fresh login.
-            if (confirmDialog != null && confirmDialog.B()) {
+            if (confirmDialog != null && confirmDialog.IsAccepted()) {
                 AddChild<FacebookBridge>();
                 State.GetState<FacebookBridge>().Invoke("logout", new object[0]);
                 return;
@@ -49,7 +49,7 @@ namespace SkiJumping {
                     case "getUserInfo": {
                             // Element 1 holds the user info value that the login command consumes.
                             string value = bridge.ResponseArgs[1];
-                            State.GetState<CommandDialog>().A(new SocialLoginCommand(value));
+                            State.GetState<CommandDialog>().AddCommand(new SocialLoginCommand(value));
                             AddChild<CommandDialog>();
                             return;
                         }
@@ -57,13 +57,13 @@ namespace SkiJumping {
                 return;
             }
 
-            if ((commandDialog = child as CommandDialog) != null && !commandDialog.e()) {
+            if ((commandDialog = child as CommandDialog) != null && !commandDialog.HasFailed()) {
                 SocialLoginCommand loginCommand;
-                if ((loginCommand = commandDialog.GetCommand<SocialLoginCommand>()) != null && !loginCommand.E()) {
-                    XmlProfile profile = State.GetState<ProfileState>().B();
+                if ((loginCommand = commandDialog.GetCommand<SocialLoginCommand>()) != null && !loginCommand.HasFailed()) {
+                    XmlProfile profile = State.GetState<ProfileState>().GetProfile();
                     // The nickname is kept and the profile is bound to the result of the login
                     // command as a FACEBOOK account.
-                    State.GetState<ProfileState>().A(profile.Player.Nickname, loginCommand.a(), SocialNetworkType.FACEBOOK);
+                    State.GetState<ProfileState>().SelectProfile(profile.Player.Nickname, loginCommand.GetSocialId(), SocialNetworkType.FACEBOOK);
                     ShowFacebookRanking();
                     return;
                 }
@@ -72,11 +72,11 @@ namespace SkiJumping {
 
         protected override void OnLateEnable() {
             base.OnLateEnable();
-            List<XmlAppTrack> tracks = State.GetState<AccountState>().Kf.GetTracks();
+            List<XmlAppTrack> tracks = State.GetState<AccountState>().Edition.GetTracks();
             // With fewer than two tracks there is nothing to page through, so both arrows are
             // hidden.
             if (tracks.Count < 2) {
-                CanvasNext.OQ = (CanvasPrev.OQ = false);
+                CanvasNext.Visible = (CanvasPrev.Visible = false);
             }
 
             ButtonFbRanking.OnClick = new Action<Button>(OnFbRankingClick);
@@ -88,7 +88,7 @@ namespace SkiJumping {
         }
 
         private void ShowFacebookRanking() {
-            XmlProfile profile = State.GetState<ProfileState>().B();
+            XmlProfile profile = State.GetState<ProfileState>().GetProfile();
             // A default profile has to be replaced first; selectedButton records the request so
             // that closing that child brings the flow back here.
             if (profile.IsDefaultProfile) {
@@ -101,13 +101,13 @@ namespace SkiJumping {
             // login chain in OnChildClosed.
             if (profile.Player.SocialNetworkType == SocialNetworkType.NONE) {
                 AddChild<ConfirmDialogNode>();
-                State.GetState<ConfirmDialogNode>().Text.A(Localizer.a("StateGameMobileMenuTrackSelection.Confirm"));
+                State.GetState<ConfirmDialogNode>().Text.SetText(Localizer.Get("StateGameMobileMenuTrackSelection.Confirm"));
                 return;
             }
 
             // -1 is sent when no track entry is active, meaning no event ranking applies.
             int rankingId = -1;
-            int trackId = State.GetState<AccountState>().B(currentTrackName);
+            int trackId = State.GetState<AccountState>().GetTrackIndex(currentTrackName);
             // The event ranking is used only while the current time lies strictly inside the
             // entry's local window and the entry matches the selected track.
             if (trackEntry != null

@@ -37,8 +37,8 @@ namespace SkiJumping
         {
             base.OnEnable2();
             onMessageClosed = null;
-            a((JumpSettings)GuiReader.A("StateGameMenuCode"));
-            GS = true;
+            ApplyLayout((JumpSettings)GuiReader.Read("StateGameMenuCode"));
+            IsModal = true;
             ButtonRedeem.OnClick = OnRedeemClicked;
             ButtonBack.OnClick = OnBackClicked;
         }
@@ -50,18 +50,18 @@ namespace SkiJumping
 
         private void RedeemCode()
         {
-            string text = TextInputCode.c();
+            string text = TextInputCode.GetText();
             if (string.IsNullOrEmpty(text) || !IsValidCode(text))
             {
                 AddChild<C.MessageDialog>();
-                GetState<C.MessageDialog>().Text.A(Localizer.a("StateGameMenuCode.Message.Failed"));
+                GetState<C.MessageDialog>().Text.SetText(Localizer.Get("StateGameMenuCode.Message.Failed"));
                 return;
             }
-            XmlGameUserConfig xmlGameUserConfig = GetState<c.UserConfigState>().B() as XmlGameUserConfig;
+            XmlGameUserConfig xmlGameUserConfig = GetState<c.UserConfigState>().GetConfig() as XmlGameUserConfig;
             xmlGameUserConfig.BrireRoCode = text;
             AddChild<C.MessageDialog>();
-            GetState<C.MessageDialog>().Text.A(Localizer.a("StateGameMenuCode.Message.Success"));
-            onMessageClosed = J;
+            GetState<C.MessageDialog>().Text.SetText(Localizer.Get("StateGameMenuCode.Message.Success"));
+            onMessageClosed = Close;
         }
 
         private void OnRedeemClicked(Button button)
@@ -71,7 +71,7 @@ namespace SkiJumping
 
         private void OnBackClicked(Button button)
         {
-            J();
+            Close();
         }
     }
 }

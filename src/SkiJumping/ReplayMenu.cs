@@ -11,19 +11,19 @@ namespace SkiJumping
 		public override void OnBackRequested(ref bool handled)
 		{
 			handled = true;
-			J();
-			State.GetState<RaceOptionsState>().J();
+			Close();
+			State.GetState<RaceOptionsState>().Close();
 		}
 
 		protected override void GoToReplayPlayback()
 		{
-			((State)c().c()).ChangeState(State.GetState<ReplayPlaybackState>());
+			((State)GetParent().GetParent()).ChangeState(State.GetState<ReplayPlaybackState>());
 		}
 
 		public override void RefreshReplayButton()
 		{
 			// Replay is allowed only while a nickname has been entered.
-			ButtonReplay.a(!string.IsNullOrEmpty(TextInputNickname.c()));
+			ButtonReplay.SetEnabled(!string.IsNullOrEmpty(TextInputNickname.GetText()));
 		}
 	}
 }

@@ -105,10 +105,10 @@ namespace SkiJumping
 	{
 		// Modes 11 and 8 of the round, and the mobile platform, scale wind drift and wind-driven
 		// angle changes down (defaults 0.7 horizontal, 0.2 vertical).
-		bool useMobilePhysics = round.Mi == 11 || round.Mi == 8 || global::B.DebugLog.d() == MagicPlatform.MOBILE;
+		bool useMobilePhysics = round.Platform == 11 || round.Platform == 8 || global::B.DebugLog.GetPlatform() == MagicPlatform.MOBILE;
 		if (useMobilePhysics)
 		{
-			global::B.DebugLog.A(LogCat.PHYSICS, "Using mobile physics");
+			global::B.DebugLog.LogWarning(LogCat.PHYSICS, "Using mobile physics");
 			this.WindModifierVertical = Constants.WindModifierVMobile;
 			this.WindModifierHorizontal = Constants.WindModifierHMobile;
 		}
@@ -119,9 +119,9 @@ namespace SkiJumping
 	public override void BeginWind ()
 	{
 		base.BeginWind ();
-		// Seeding with Mg plus JumpCount gives each jump of a round its own noise that can be
+		// Seeding with Credit plus JumpCount gives each jump of a round its own noise that can be
 		// repeated.
-		this.WindNoiseSampler = new PerlinNoise (this.GetCurrentRound().Mg + this.GetCurrentRound().JumpCount);
+		this.WindNoiseSampler = new PerlinNoise (this.GetCurrentRound().Credit + this.GetCurrentRound().JumpCount);
 	}
 	
 	protected override void Reset()
@@ -156,7 +156,7 @@ namespace SkiJumping
 		this.rotationSampleCount = 0;
 		this.accumulatedRotation = 0;
 		
-		this.WindNoiseSampler = new PerlinNoise(this.GetCurrentRound().Mg + this.GetCurrentRound().JumpCount);
+		this.WindNoiseSampler = new PerlinNoise(this.GetCurrentRound().Credit + this.GetCurrentRound().JumpCount);
 		this.ElapsedTime = 0;
 		
 		this.SetTakeoffOffset(0);
@@ -182,7 +182,7 @@ namespace SkiJumping
 			this.SkierModel.SetActiveRecursively(true);
 		// Places the skier at RampsplineStartoffset along the ramp, as a fraction of its length.
 		// With the defaults, 7.5 m on a 100 m spline gives 0.075.
-		this.RampSplineController.SplineInterp.A (Constants.RampsplineStartoffset / this.RampSplineController.SplineInterp.Length, out this.PositionFrom, out this.RotationFrom);
+		this.RampSplineController.SplineInterp.Sample (Constants.RampsplineStartoffset / this.RampSplineController.SplineInterp.Length, out this.PositionFrom, out this.RotationFrom);
 		this.PositionTo = this.PositionFrom;
 		this.RotationTo = this.RotationFrom;
 	}
@@ -228,9 +228,9 @@ namespace SkiJumping
 			// changes the ramp speed.
 			this.RampVelocity += Constants.RampAcceleration;
 			this.RampFraction = (this.RampDistance + Constants.RampsplineStartoffset) / this.RampSplineController.SplineInterp.Length;
-			this.RampSplineController.SplineInterp.A (this.RampFraction, out this.PositionTo, out this.RotationTo);
-			this.SplinePosition = this.PositionTo.Ji;
-			this.SplineHeight = this.PositionTo.JI;
+			this.RampSplineController.SplineInterp.Sample (this.RampFraction, out this.PositionTo, out this.RotationTo);
+			this.SplinePosition = this.PositionTo.Z;
+			this.SplineHeight = this.PositionTo.Y;
 	
 			// Pressing before RunningdistPressMinimum (0.65 of the ramp) is ignored. At the end of
 			// the ramp the jump is forced with no charge.
@@ -251,9 +251,9 @@ namespace SkiJumping
 			this.RampFraction = (this.RampDistance + Constants.RampsplineStartoffset) / this.RampSplineController.SplineInterp.Length;
 			this.CurrentAngle = Constants.JumpInitialAngle;
 			this.TargetAngle = Constants.JumpInitialAngle;
-			this.RampSplineController.SplineInterp.A (this.RampFraction, out this.PositionTo, out this.RotationTo);
-			this.SplinePosition = this.PositionTo.Ji;
-			this.SplineHeight = this.PositionTo.JI;
+			this.RampSplineController.SplineInterp.Sample (this.RampFraction, out this.PositionTo, out this.RotationTo);
+			this.SplinePosition = this.PositionTo.Z;
+			this.SplineHeight = this.PositionTo.Y;
 	
 			// Takeoff happens on a release after RunningdistReleaseMinimum, or when the ramp runs
 			// out.
@@ -300,7 +300,7 @@ namespace SkiJumping
 				if (this.WindEnabled)
 				{
 					this.PoseBlend = 1f;
-					base.GetCurrentJump().JumpForce = 100 - (int)global::b.MathHelper.A (this.PoseBlend * 100, 0, 100);
+					base.GetCurrentJump().JumpForce = 100 - (int)global::b.MathHelper.Clamp (this.PoseBlend * 100, 0, 100);
 				}
 				
 				// Landung jump
@@ -330,15 +330,15 @@ namespace SkiJumping
 				}
 
 				// Begin of jump
-				float windFactor = 1-global::b.MathHelper.A((float)base.GetCurrentJump().WindForce)*0.01f* Constants.WindforceBeginnerInfluence;
+				float windFactor = 1-global::b.MathHelper.Abs((float)base.GetCurrentJump().WindForce)*0.01f* Constants.WindforceBeginnerInfluence;
 				windFactor = this.SetProgress(windFactor);
 				if (!this.BeginnerControls)
 				{
-					windFactor = 1-global::b.MathHelper.A((float)base.GetCurrentJump().WindForce)*0.01f* Constants.WindforceAdvancedInfluence;
+					windFactor = 1-global::b.MathHelper.Abs((float)base.GetCurrentJump().WindForce)*0.01f* Constants.WindforceAdvancedInfluence;
 				}
 
 				// Influence of pressed key.
-				float pressFactor = global::b.MathHelper.A(this.PoseBlend) * Constants.JumpforceInfluence + (1-Constants.JumpforceInfluence);
+				float pressFactor = global::b.MathHelper.Abs(this.PoseBlend) * Constants.JumpforceInfluence + (1-Constants.JumpforceInfluence);
 				this.Lift = takeoffVelocity * windFactor * pressFactor;
 				
 				if (this.BeginnerControls)
@@ -390,7 +390,7 @@ namespace SkiJumping
 			float angleStep = (this.TargetAngle - this.CurrentAngle) * Constants.AngleDampeningFactor;
 			// The step is limited to ±AngleDampeningFactor radians, so the angle follows the
 			// target with lag.
-			angleStep = global::b.MathHelper.A(angleStep, -Constants.AngleDampeningFactor, Constants.AngleDampeningFactor);
+			angleStep = global::b.MathHelper.Clamp(angleStep, -Constants.AngleDampeningFactor, Constants.AngleDampeningFactor);
 			this.CurrentAngle += angleStep;
 
 			// One sample of the angle every 10 steps, counted from takeoff.
@@ -404,9 +404,9 @@ namespace SkiJumping
 				int index;
 				// Reference samples are also 10 steps apart. The index is capped at the last
 				// entry, and the value is blended linearly between samples.
-				index = (global::b.MathHelper.a((this.GetFrameIndex() -this.flightStartFrame)/10, this.ReferenceAngles.Count-1));
+				index = (global::b.MathHelper.Min((this.GetFrameIndex() -this.flightStartFrame)/10, this.ReferenceAngles.Count-1));
 				int nextIndex;
-				nextIndex =(global::b.MathHelper.a(index + 1, this.ReferenceAngles.Count-1));
+				nextIndex =(global::b.MathHelper.Min(index + 1, this.ReferenceAngles.Count-1));
 			
 				float fraction;
 				fraction = ((this.GetFrameIndex() - this.flightStartFrame) % 10) * 0.1f;
@@ -425,7 +425,7 @@ namespace SkiJumping
 				base.SetRunOffset((this.CurrentAngle + 0.35f) * 2);
 			}
 
-			base.SetRunOffset(MathHelper.A (this.GetRunOffset(), -1, 1));
+			base.SetRunOffset(MathHelper.Clamp (this.GetRunOffset(), -1, 1));
 			base.SetTakeoffTime(this.GetRunOffset());
 			
 			if (!this.BeginnerControls)
@@ -438,8 +438,8 @@ namespace SkiJumping
 				
 				// Pulls the lean back to zero with a force proportional to lean², then limits it
 				// to ±LeanFactor.
-				this.Lean += -this.Lean * global::b.MathHelper.A(this.Lean) * Constants.LeanFactor;
-				this.Lean = global::b.MathHelper.A (this.Lean, -Constants.LeanFactor, Constants.LeanFactor);
+				this.Lean += -this.Lean * global::b.MathHelper.Abs(this.Lean) * Constants.LeanFactor;
+				this.Lean = global::b.MathHelper.Clamp (this.Lean, -Constants.LeanFactor, Constants.LeanFactor);
 				
 				// Side- & Drift-Force
 				this.LateralVelocity += this.WindDrift + this.Lean;
@@ -447,42 +447,42 @@ namespace SkiJumping
 				// Calculate skihill border
 				float border = Constants.BorderK * this.SplinePosition + Constants.BorderD;
 				
-				this.SideOffset = global::b.MathHelper.A (this.SideOffset, -border, border);							// cut X, if over the hill
+				this.SideOffset = global::b.MathHelper.Clamp (this.SideOffset, -border, border);							// cut X, if over the hill
 				
 				float borderRatio;
 				borderRatio = this.SideOffset / border;
-				borderRatio = global::b.MathHelper.A (borderRatio*borderRatio);
+				borderRatio = global::b.MathHelper.Abs (borderRatio*borderRatio);
 
 				// Acceleration grows quadradic from 0 at center to max at x from height - half width to middle
 				float halfBorder = border * 0.5f;
 				// 1 in the middle, falling to 0 at the wall over the outer half of the width, then
 				// squared.
-				float wallFactor = global::b.MathHelper.A (border - global::b.MathHelper.A (this.SideOffset), 0, halfBorder) * (1f / halfBorder);
+				float wallFactor = global::b.MathHelper.Clamp (border - global::b.MathHelper.Abs (this.SideOffset), 0, halfBorder) * (1f / halfBorder);
 				wallFactor *= wallFactor;
 			
-				this.LateralVelocity += borderRatio * Constants.SideforceFactor * MathHelper.e(-this.SideOffset);					// Side accel in border mode
+				this.LateralVelocity += borderRatio * Constants.SideforceFactor * MathHelper.Sign(-this.SideOffset);					// Side accel in border mode
 				
 				// Wind from left and skier pushed left? -> decelerate to left wall
 				if (this.SideOffset * this.LateralVelocity > 0)
 				{
 					// Outward speed is capped by the wall factor, so the skier cannot push past
 					// the border.
-					float limitedVelocity =  global::b.MathHelper.C(wallFactor, global::b.MathHelper.A(this.LateralVelocity)) * global::b.MathHelper.e(this.LateralVelocity);
+					float limitedVelocity =  global::b.MathHelper.Min(wallFactor, global::b.MathHelper.Abs(this.LateralVelocity)) * global::b.MathHelper.Sign(this.LateralVelocity);
 					this.LateralVelocity = limitedVelocity;
 				}	
 				
 				this.SideOffset += this.LateralVelocity;																			// integrate expZ 
 				
 				float drift;																					// drift factor for turn velocity slowdown
-				drift = global::b.MathHelper.A(this.SideOffset / border);
+				drift = global::b.MathHelper.Abs(this.SideOffset / border);
 				
-				base.SetJumpOffset(drift * drift * MathHelper.e(this.SideOffset));															// decelerate more, the more side drifting you have
+				base.SetJumpOffset(drift * drift * MathHelper.Sign(this.SideOffset));															// decelerate more, the more side drifting you have
 				
-				base.SetTakeoffTime(global::b.MathHelper.b(global::b.MathHelper.A(base.GetTakeoffTime()), (drift * drift)));
+				base.SetTakeoffTime(global::b.MathHelper.Max(global::b.MathHelper.Abs(base.GetTakeoffTime()), (drift * drift)));
 			
 				if (!this.CameraLocked)
 				{
-					this.Lift -= global::b.MathHelper.A(this.SideOffset * Constants.DriftSlowdown);
+					this.Lift -= global::b.MathHelper.Abs(this.SideOffset * Constants.DriftSlowdown);
 				}	
 			}
 			else
@@ -490,8 +490,8 @@ namespace SkiJumping
 				this.Lean = 0;
 			}
 
-			base.SetTakeoffTime(global::b.MathHelper.A(base.GetTakeoffTime(), -1f, 1f));
-			this.accumulatedRotation += global::b.MathHelper.A(base.GetTakeoffTime());
+			base.SetTakeoffTime(global::b.MathHelper.Clamp(base.GetTakeoffTime(), -1f, 1f));
+			this.accumulatedRotation += global::b.MathHelper.Abs(base.GetTakeoffTime());
 			this.rotationSampleCount++;
 			
 			float dragFactor; dragFactor = this.EvaluateKwPolynomial(-this.CurrentAngle);
@@ -500,9 +500,9 @@ namespace SkiJumping
 			this.IntegrateFlight(ref this.SplinePosition, ref this.SplineHeight, ref this.Lift, ref this.Phi, dragFactor, liftFactor); // Parabel + Vertikalspeed
 
 			this.StartSpeed = this.Lift;
-			this.PositionTo.Jh = this.SideOffset;
-			this.PositionTo.Ji = this.SplinePosition;
-			this.PositionTo.JI = this.SplineHeight;
+			this.PositionTo.X = this.SideOffset;
+			this.PositionTo.Z = this.SplinePosition;
+			this.PositionTo.Y = this.SplineHeight;
 			
 
 			float pitch;
@@ -513,15 +513,15 @@ namespace SkiJumping
 			this.RotationTo = new RotationTrack(pitchRotation * rollRotation);
 
 			// Maps lift·1000 from 3..7 to a 0..1 blend, and drag·1000 from 2.5..6.5 the same way.
-			this.PhaseBlend = global::b.MathHelper.A ((liftFactor * 1000 - 3) / 4, 0, 1);
-			this.FlightProgress = global::b.MathHelper.A ((dragFactor * 1000 - 2.5f) / 4, 0, 1);
+			this.PhaseBlend = global::b.MathHelper.Clamp ((liftFactor * 1000 - 3) / 4, 0, 1);
+			this.FlightProgress = global::b.MathHelper.Clamp ((dragFactor * 1000 - 2.5f) / 4, 0, 1);
 
 			// Apply turbulence
-			PositionTrack snowPoint; snowPoint = this.SnowSpline.SplineInterp.a(this.PositionTo);
-			this.SetHeightAboveSnow(this.PositionTo.JI - snowPoint.JI);
+			PositionTrack snowPoint; snowPoint = this.SnowSpline.SplineInterp.GetNearestPoint(this.PositionTo);
+			this.SetHeightAboveSnow(this.PositionTo.Y - snowPoint.Y);
 			
 			float snowDistance;
-			snowDistance = this.SnowSpline.SplineInterp.A(snowPoint);
+			snowDistance = this.SnowSpline.SplineInterp.GetDistanceAlong(snowPoint);
 			
 			float noiseInput;
 			noiseInput = snowDistance * 0.1f;
@@ -534,7 +534,7 @@ namespace SkiJumping
 			{
 				float windFactorScale;
 				// Wind results in turbulence effect (wobble)
-				windFactorScale = Constants.WindfactorMin + global::b.MathHelper.A ((float)base.GetCurrentJump().WindForce) * Constants.WindfactorK;
+				windFactorScale = Constants.WindfactorMin + global::b.MathHelper.Abs ((float)base.GetCurrentJump().WindForce) * Constants.WindfactorK;
 				this.WindDrift += windNoise * Constants.WindModulate * windFactorScale * this.WindModifierHorizontal;
 
 				// Wind erffects jump angle
@@ -561,13 +561,13 @@ namespace SkiJumping
 				this.LandingStartSpeed = this.LandingSpeedCurrent;
 				this.LandingSideOffset = this.SideOffset;		
 												
-				((SplineInterpolatorBase)this.SnowSpline.SplineInterp).a ();
+				((SplineInterpolatorBase)this.SnowSpline.SplineInterp).PlayOnce ();
 				
 				RotationTrack landingRotation;
 
 				landingRotation = default(RotationTrack);
 
-				this.SnowSpline.SplineInterp.A (this.LandingProgress, out snowPoint, out landingRotation);
+				this.SnowSpline.SplineInterp.Sample (this.LandingProgress, out snowPoint, out landingRotation);
 
 				int score;
 			    score = (int)(this.LandingBlend * 100); 
@@ -586,7 +586,7 @@ namespace SkiJumping
 							body.isKinematic = false;
 							body.detectCollisions = true;
 							// The crash bodies take the speed of the last step's movement.
-							body.velocity = ((this.PositionTo - this.PositionFrom) * (1f/this.GetPhysicStepDelta())).A();
+							body.velocity = ((this.PositionTo - this.PositionFrom) * (1f/this.GetPhysicStepDelta())).ToVector3();
 						}
 					}
 				}
@@ -630,11 +630,11 @@ namespace SkiJumping
 		
 			this.LandingProgress += this.GetPhysicStepDelta() * this.LandingSpeedCurrent;
 
-			this.SnowSpline.SplineInterp.A (this.LandingProgress, out this.PositionTo, out this.RotationTo);
+			this.SnowSpline.SplineInterp.Sample (this.LandingProgress, out this.PositionTo, out this.RotationTo);
 
-			if (((SplineInterpolatorBase)this.SnowSpline.SplineInterp).A() == SplineInterpolatorBase.EState.ONCE && this.LandingProgress < 1f)
+			if (((SplineInterpolatorBase)this.SnowSpline.SplineInterp).GetMode() == SplineInterpolatorBase.EState.ONCE && this.LandingProgress < 1f)
 			{
-				this.PositionTo.Jh += this.SideOffset;
+				this.PositionTo.X += this.SideOffset;
 			}
 			else
 			{
@@ -657,7 +657,7 @@ namespace SkiJumping
 			
 			if (this.CurrentState < SkiJumperState.DONE)
 			{
-				if (((SplineControllerBase)this.RampSpline).A () >= 0.95f)	// 95% of finished jumping animation
+				if (((SplineControllerBase)this.RampSpline).GetProgress () >= 0.95f)	// 95% of finished jumping animation
 				{
 					this.CurrentState = SkiJumperState.DONE;
 				}
@@ -709,33 +709,33 @@ namespace SkiJumping
 
 		protected float SetProgress (float value)
 		{
-			value = global::b.MathHelper.A ( value, 0, 1 ) * (1.5707964f);
-			float result = global::b.MathHelper.F ( value );
+			value = global::b.MathHelper.Clamp ( value, 0, 1 ) * (1.5707964f);
+			float result = global::b.MathHelper.Sin ( value );
 			return result;
 		}
 		
 		protected float EvaluateKaPolynomial (float angle)
 		{
 			float degrees = angle * 180 / (float) (Math.PI);
-			double result = Constants.KaFactor[0] + Constants.KaFactor[1] * degrees - Constants.KaFactor[2] * degrees * degrees - Constants.KaFactor[3] * global::b.MathHelper.c (degrees, 3) + Constants.KaFactor[4] * global::b.MathHelper.c (degrees, 4);
+			double result = Constants.KaFactor[0] + Constants.KaFactor[1] * degrees - Constants.KaFactor[2] * degrees * degrees - Constants.KaFactor[3] * global::b.MathHelper.Pow (degrees, 3) + Constants.KaFactor[4] * global::b.MathHelper.Pow (degrees, 4);
 			return (float)result;
 		}
 
 		protected float EvaluateKwPolynomial (float angle)
 		{
 			float degrees = angle * 180 / (float) (Math.PI);
-			double result = Constants.KwFactor[0] - Constants.KwFactor[1] * degrees + Constants.KwFactor[2] * degrees * degrees - Constants.KwFactor[3] * degrees * degrees * degrees + Constants.KwFactor[4] * global::b.MathHelper.c (degrees, 4);
+			double result = Constants.KwFactor[0] - Constants.KwFactor[1] * degrees + Constants.KwFactor[2] * degrees * degrees - Constants.KwFactor[3] * degrees * degrees * degrees + Constants.KwFactor[4] * global::b.MathHelper.Pow (degrees, 4);
 			return (float)result;
 		}
 		
 		protected void IntegrateFlight (ref float distance, ref float height, ref float speed, ref float angle, float dragFactor, float liftFactor)
 		{
-			float distanceStep = speed * global::b.MathHelper.c (angle) * this.GetPhysicStepDelta ();
-			float heightStep = -speed * global::b.MathHelper.F (angle) * this.GetPhysicStepDelta ();
+			float distanceStep = speed * global::b.MathHelper.Cos (angle) * this.GetPhysicStepDelta ();
+			float heightStep = -speed * global::b.MathHelper.Sin (angle) * this.GetPhysicStepDelta ();
 			// Angle is measured downward: gravity adds speed along the path and drag removes speed
 			// ∝ v². The path turns by (g·cos − lift·v²)/v, so speed must never be zero.
-			float speedStep = (Constants.G * global::b.MathHelper.F (angle) - dragFactor * speed * speed) * this.GetPhysicStepDelta ();
-			float angleStep = (Constants.G * global::b.MathHelper.c (angle) - liftFactor * speed * speed) / speed * this.GetPhysicStepDelta ();
+			float speedStep = (Constants.G * global::b.MathHelper.Sin (angle) - dragFactor * speed * speed) * this.GetPhysicStepDelta ();
+			float angleStep = (Constants.G * global::b.MathHelper.Cos (angle) - liftFactor * speed * speed) / speed * this.GetPhysicStepDelta ();
 			
 			distance = distance + distanceStep;
 			height = height + heightStep;
@@ -745,11 +745,11 @@ namespace SkiJumping
 		
 		protected void GetJumpOffset()
 		{
-			int lastIndex = this.SnowSpline.SplineInterp.A() - 1;
+			int lastIndex = this.SnowSpline.SplineInterp.GetPointCount() - 1;
 			// Landing ends at the third-last control point, and eases to the ramp's speed scaled
 			// by the ratio of ramp length to snow length.
-			this.LandingSplineEnd = this.SnowSpline.SplineInterp.B(lastIndex - 2);
-			this.LandingSplineStart = this.SnowSpline.SplineInterp.B(lastIndex - 1);
+			this.LandingSplineEnd = this.SnowSpline.SplineInterp.GetPointFraction(lastIndex - 2);
+			this.LandingSplineStart = this.SnowSpline.SplineInterp.GetPointFraction(lastIndex - 1);
 			
 			this.ReferenceSpeed = this.RampSpline.Speed;
 			this.LandingSpeed = this.ReferenceSpeed * this.RampSpline.SplineInterp.Length / this.SnowSpline.SplineInterp.Length;

@@ -345,7 +345,7 @@ namespace SkiJumping
             // from the spline.
             this.rampSpline.ControlledObject = this.jumper.SkierModel;
             this.rampSpline.Reset();
-            this.rampSpline.A(this.rampSpline.SplineInterp.B(2) * this.rampSpline.Speed);
+            this.rampSpline.StartFrom(this.rampSpline.SplineInterp.GetPointFraction(2) * this.rampSpline.Speed);
           }
           if (!this.jumper.AssistedJump && !this.jumper.SkierObject.animation.IsPlaying("finish_brake"))
           {

@@ -108,8 +108,8 @@ namespace SkiJumping
             this.RampSpline = (DSplineController)GameObject.Find("FinishCurve").GetComponent("DSplineController");
             this.SnowSpline = (DSplineController)GameObject.Find("SnowCurve").GetComponent("DSplineController");
             //We store the first points of the splines to make interpolations.
-            this.startPosition = this.RampSplineController.SplineInterp.A(1).A();
-            this.startRotation = this.RampSplineController.SplineInterp.a(1).A();
+            this.startPosition = this.RampSplineController.SplineInterp.GetPointPosition(1).ToVector3();
+            this.startRotation = this.RampSplineController.SplineInterp.GetPointRotation(1).ToQuaternion();
             this.Animator = new SkiJumperAnimator(this);
 
             this.WindsockObject = GameObject.Find("Windsock");
@@ -264,16 +264,16 @@ namespace SkiJumping
             float _distanceFromK = (_jumpDistance - this.JumpMeters) / 1000f;
             float _scoreJump = _scorePoints + _distanceFromK * _scorePointsPerMeter;
             // The distance score is not allowed to go below zero.
-            _scoreJump = MathHelper.b(0f, _scoreJump);
+            _scoreJump = MathHelper.Max(0f, _scoreJump);
             // Telemark points weigh 1.2 and plain landing points 0.8, over 200. Example: 100 and
             // 100 give a factor of 1.0, the full MaxJudgesScore.
             float _landingCoef = (this.GetCurrentJump().LandingPoints * 0.8f + this.GetCurrentJump().LandingTelemarkPoints * 1.2f) / 200f;
             float _scoreJudges = this.Constants.MaxJudgesScore * _landingCoef;
             this.GetCurrentJump().ScoreJumpDistance = (int)(_scoreJump * 1000f);
             this.GetCurrentJump().ScoreJudges = (int)(_scoreJudges * 1000f);
-            DebugLog.A(LogCat.PHYSICS, "kLineOffset: " + _distanceFromK);
-            DebugLog.A(LogCat.PHYSICS, "score jump: " + this.GetCurrentJump().ScoreJumpDistance);
-            DebugLog.A(LogCat.PHYSICS, "score judge: " + this.GetCurrentJump().ScoreJudges);
+            DebugLog.LogWarning(LogCat.PHYSICS, "kLineOffset: " + _distanceFromK);
+            DebugLog.LogWarning(LogCat.PHYSICS, "score jump: " + this.GetCurrentJump().ScoreJumpDistance);
+            DebugLog.LogWarning(LogCat.PHYSICS, "score judge: " + this.GetCurrentJump().ScoreJudges);
             this.GetCurrentJump().FinaleJumpDistance = _jumpDistance;
             this.GetCurrentJump().FinalScore = this.GetCurrentJump().ScoreJumpDistance + this.GetCurrentJump().ScoreJudges;
             // Live runs append the jump and add to the round totals; a replay only advances
@@ -281,14 +281,14 @@ namespace SkiJumping
             if (!this.IsReplayMode())
             {
                 this.GetCurrentRound().AddJump(this.GetCurrentJump());
-                this.GetCurrentRound().Mh += (int)((Time.time - this.startTime) * 1000f);
-                this.GetCurrentRound().MH += (int)this.windPoints;
-                if (!((ControlNode)this.simulationState).h())
+                this.GetCurrentRound().TotalTime += (int)((Time.time - this.startTime) * 1000f);
+                this.GetCurrentRound().WindPoints += (int)this.windPoints;
+                if (!((ControlNode)this.simulationState).IsVisible())
                 {
-                    int _revisionId = this.Timing.MN;
-                    int _trackId = this.Timing.f();
-                    int _eventTypeId = (int)this.Timing.g();
-                    int _trackProbePoints = this.GetCurrentRound().Mh;
+                    int _revisionId = this.Timing.TrackId;
+                    int _trackId = this.Timing.GetTournamentId();
+                    int _eventTypeId = (int)this.Timing.GetWeather();
+                    int _trackProbePoints = this.GetCurrentRound().TotalTime;
                     // Telemetry gets whole metres, dropping the fixed-point thousandths.
                     int _finalScore = _jumpDistance / 1000;
                     int _normalJumps = 1;
@@ -299,7 +299,7 @@ namespace SkiJumping
                         _assistedJumps = 1;
                     }
                     int _finalTrackDistance = _jumpDistance / 1000;
-                    this.telemetry.GetDataStore().a().A(_revisionId, _trackId, _eventTypeId, ((RaceModeState)this.Timing).F(), _trackProbePoints, _finalScore, 1, _normalJumps, 0, 0, _finalTrackDistance, _assistedJumps);
+                    this.telemetry.GetDataStore().GetLiveData().AddJump(_revisionId, _trackId, _eventTypeId, ((RaceModeState)this.Timing).GetRaceType(), _trackProbePoints, _finalScore, 1, _normalJumps, 0, 0, _finalTrackDistance, _assistedJumps);
                 }
             }
             else
@@ -319,14 +319,14 @@ namespace SkiJumping
         {
             // The seed comes only from saved round data, so replay draws the same wind; JumpCount
             // must match between the live run and its replay.
-            this.random = new SeededRandom(this.GetCurrentRound().Mg + this.GetCurrentRound().JumpCount + this.GetCurrentJump().StartFrame);
-            DebugLog.a(LogCat.PHYSICS, "BeginnerControls: " + this.BeginnerControls, null);
+            this.random = new SeededRandom(this.GetCurrentRound().Credit + this.GetCurrentRound().JumpCount + this.GetCurrentJump().StartFrame);
+            DebugLog.Log(LogCat.PHYSICS, "BeginnerControls: " + this.BeginnerControls, null);
 
             this.GetCurrentJump().BeginnerControls = this.BeginnerControls;
             // The starting wind is within -100 to 100.
-            this.GetCurrentJump().WindForce = (int)((this.random.a() - 0.5f) * 200f);
+            this.GetCurrentJump().WindForce = (int)((this.random.NextFloat() - 0.5f) * 200f);
             this.windValue = this.GetCurrentJump().WindForce;
-            this.windDirection = this.random.a() - 0.5f <= 0f ? -1f : 1f;
+            this.windDirection = this.random.NextFloat() - 0.5f <= 0f ? -1f : 1f;
             if (this.WindsockComponent != null)
             {
                 this.WindsockComponent.PauseRotation = true;
@@ -369,8 +369,8 @@ namespace SkiJumping
                 // Replay reuses the stored jump at JumpCount and rewinds its timeline to frame 0;
                 // JumpCount must be below Jumps.Count.
                 this.SetCurrentJump(this.GetCurrentRound().Jumps[this.GetCurrentRound().JumpCount]);
-                this.GetCurrentJump().Timeline.c(0);
-                this.GetCurrentJump().Timeline.C(0);
+                this.GetCurrentJump().Timeline.SetEventCursor(0);
+                this.GetCurrentJump().Timeline.SetCheckpointCursor(0);
                 this.BeginnerControls = this.GetCurrentJump().BeginnerControls;
             }
             if (this.WindsockComponent != null)
@@ -396,28 +396,28 @@ namespace SkiJumping
 
             // Live runs save a position every 100 frames; replays compare against the saved ones
             // and only log a mismatch.
-            if (!this.IsReplayMode() && !((ControlNode)this.simulationState).h())
+            if (!this.IsReplayMode() && !((ControlNode)this.simulationState).IsVisible())
             {
                 if (this.GetFrameIndex() % 100 == 0)
                 {
-                    this.GetCurrentJump().Timeline.A(this.GetFrameIndex(), this.PositionFrom);
+                    this.GetCurrentJump().Timeline.RecordCheckpoint(this.GetFrameIndex(), this.PositionFrom);
                 }
             }
             else
             {
-                _isRecordingOK = this.GetCurrentJump().Timeline.A(this.GetFrameIndex(), out _recorded);
+                _isRecordingOK = this.GetCurrentJump().Timeline.ReadCheckpoint(this.GetFrameIndex(), out _recorded);
                 if (_isRecordingOK && _recorded != this.PositionFrom)
                 {
-                    DebugLog.A("Physic is asynchron! " + this.GetFrameIndex(), null);
-                    DebugLog.A(_recorded.ToString(), null);
-                    DebugLog.A(this.PositionFrom.ToString(), null);
+                    DebugLog.LogError("Physic is asynchron! " + this.GetFrameIndex(), null);
+                    DebugLog.LogError(_recorded.ToString(), null);
+                    DebugLog.LogError(this.PositionFrom.ToString(), null);
                 }
             }
             int i;
             float v;
             // Drains every input event recorded for this frame before the state logic runs, so the
             // simulation depends only on the timeline.
-            for (bool fetched = this.GetCurrentJump().Timeline.A(this.GetFrameIndex(), out i, out v); fetched; fetched = this.GetCurrentJump().Timeline.A(this.GetFrameIndex(), out i, out v))
+            for (bool fetched = this.GetCurrentJump().Timeline.ReadEvent(this.GetFrameIndex(), out i, out v); fetched; fetched = this.GetCurrentJump().Timeline.ReadEvent(this.GetFrameIndex(), out i, out v))
             {
                 switch (i)
                 {
@@ -453,7 +453,7 @@ namespace SkiJumping
                     {
                         // Wind under 15 in either direction is set to exactly zero when the jumper
                         // starts.
-                        if (MathHelper.A(this.GetCurrentJump().WindForce) < 15f)
+                        if (MathHelper.Abs(this.GetCurrentJump().WindForce) < 15f)
                         {
                             this.GetCurrentJump().WindForce = 0;
                             this.SetWindEffect(0f);
@@ -479,9 +479,9 @@ namespace SkiJumping
                         // Force goes from -1 at press time to 0 at the peak time and is capped at
                         // 1; the pose is fullest at the peak.
                         float _jumpForce = (this.jumpPowerTime - this.Constants.JumpPowerPeakTime) / this.Constants.JumpPowerPeakTime;
-                        _jumpForce = MathHelper.C(1f, _jumpForce);
+                        _jumpForce = MathHelper.Min(1f, _jumpForce);
                         this.GetCurrentJump().JumpForce = (int)(_jumpForce * 100f);
-                        this.PoseBlend = 1f - MathHelper.A(_jumpForce);
+                        this.PoseBlend = 1f - MathHelper.Abs(_jumpForce);
                         this.jumpPowerTime += this.GetPhysicStepDelta();
                     }
                     break;
@@ -498,7 +498,7 @@ namespace SkiJumping
                     {
                         // The same peak curve as take-off, here driving the landing blend.
                         this.LandingBlend = (this.LandingTimer - this.Constants.LandingPeakTime) / this.Constants.LandingPeakTime;
-                        this.LandingBlend = 1f - MathHelper.A(MathHelper.C(1f, this.LandingBlend));
+                        this.LandingBlend = 1f - MathHelper.Abs(MathHelper.Min(1f, this.LandingBlend));
                         this.LandingTimer += this.GetPhysicStepDelta();
                     }
                     break;
@@ -538,7 +538,7 @@ namespace SkiJumping
             // most recent physics poses.
             int fixedUpdateSteps = (int)(_pending * this.Constants.PhysicStepSize);
 
-            if (DebugLog.c())
+            if (DebugLog.IsFastForwardEnabled())
             {
                 // The debug switch forces 50 steps per frame, running ahead of real time.
                 fixedUpdateSteps = 50;
@@ -564,11 +564,11 @@ namespace SkiJumping
             if (this.windDirection >= 0f && _windValueCurrent > this.windTarget || this.windDirection < 0f && _windValueCurrent < this.windTarget)
             {
                 this.windDirection = (_windValueCurrent <= 0f) ? 1f : -1f;
-                float _targetBlend = this.random.a();
+                float _targetBlend = this.random.NextFloat();
                 this.windTarget = _targetBlend * -50f + 100f * (1f - _targetBlend);
                 this.windTarget *= this.windDirection;
             }
-            float _windValueDelta = this.random.a();
+            float _windValueDelta = this.random.NextFloat();
             // Draws under 0.3 leave the wind unchanged for this step, so the wind sometimes holds
             // still.
             if (_windValueDelta < 0.3f)
@@ -578,8 +578,8 @@ namespace SkiJumping
             _windValueDelta *= this.windDirection;
             _windValueCurrent += _windValueDelta * 5f;
             // The wind is clamped to -100 to 100 after each step of at most 5.
-            _windValueCurrent = MathHelper.C(100f, _windValueCurrent);
-            _windValueCurrent = MathHelper.b(-100f, _windValueCurrent);
+            _windValueCurrent = MathHelper.Min(100f, _windValueCurrent);
+            _windValueCurrent = MathHelper.Max(-100f, _windValueCurrent);
             this.windValue = _windValueCurrent;
             this.GetCurrentJump().WindForce = (int)this.windValue;
             this.SetWindEffect(_windValueCurrent);
@@ -589,8 +589,8 @@ namespace SkiJumping
         {
             if (this.SkierModel != null)
             {
-                Vector3 _vector = Vector3.Lerp(this.PositionFrom.A(), this.PositionTo.A(), _alpha);
-                Quaternion _quaternion = Quaternion.Lerp(this.RotationFrom.A(), this.RotationTo.A(), _alpha);
+                Vector3 _vector = Vector3.Lerp(this.PositionFrom.ToVector3(), this.PositionTo.ToVector3(), _alpha);
+                Quaternion _quaternion = Quaternion.Lerp(this.RotationFrom.ToQuaternion(), this.RotationTo.ToQuaternion(), _alpha);
                 this.SkierModel.transform.position = _vector;
                 this.SkierModel.transform.rotation = _quaternion;
             }
@@ -598,11 +598,11 @@ namespace SkiJumping
 
         private void Customize()
         {
-            JumperAppearance _appearance = this.GetCurrentRound().Mj as JumperAppearance;
+            JumperAppearance _appearance = this.GetCurrentRound().Appearance as JumperAppearance;
             if (this.dressCustomizers != null && _appearance != null)
             {
-                Color _c0 = DebugLog.A(_appearance.DressColor, 0.8f, 1f);
-                Color _c1 = DebugLog.A(_appearance.DressColor, 1f, 0.5f);
+                Color _c0 = DebugLog.ColorFromHsv(_appearance.DressColor, 0.8f, 1f);
+                Color _c1 = DebugLog.ColorFromHsv(_appearance.DressColor, 1f, 0.5f);
                 foreach (DressCustomizer _dc in this.dressCustomizers)
                 {
                     _dc.Color0 = _c1;

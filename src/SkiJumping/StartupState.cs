@@ -8,7 +8,7 @@ namespace SkiJumping
 		protected override void OnLateEnable()
 		{
 			base.OnLateEnable();
-			XmlGameUserConfig config = (XmlGameUserConfig)GetState<global::c.UserConfigState>().B();
+			XmlGameUserConfig config = (XmlGameUserConfig)GetState<global::c.UserConfigState>().GetConfig();
 			if (!config.AcceptedLicense)
 			{
 				AddChild<LicenseState>();

@@ -29,16 +29,16 @@ namespace SkiJumping
             C.MessageDialog messageDialog = aChild as C.MessageDialog;
             if (messageDialog != null)
             {
-                J();
+                Close();
                 return;
             }
             C.CommandDialog commandDialog = aChild as C.CommandDialog;
             if (commandDialog != null)
             {
-                if (commandDialog.e())
+                if (commandDialog.HasFailed())
                 {
                     Result = ActivationResult.RESULT_UPDATE_FAILED;
-                    J();
+                    Close();
                     return;
                 }
                 C.TrackActivationCommand command = commandDialog.GetCommand<C.TrackActivationCommand>();
@@ -46,9 +46,9 @@ namespace SkiJumping
                 {
                     if (command.KR != null)
                     {
-                        GetState<c.UserConfigState>().B().TrackActivation.Encoded = command.KR;
-                        GetState<c.UserConfigState>().B().TrackActivation.UpdateXml();
-                        GetState<c.UserConfigState>().F();
+                        GetState<c.UserConfigState>().GetConfig().TrackActivation.Encoded = command.KR;
+                        GetState<c.UserConfigState>().GetConfig().TrackActivation.UpdateXml();
+                        GetState<c.UserConfigState>().Save();
                         ActivationDate = command.Kq;
                         LastServerTime = command.Kr;
                     }
@@ -60,7 +60,7 @@ namespace SkiJumping
         public override void OnEnable2()
         {
             base.OnEnable2();
-            GS = true;
+            IsModal = true;
             Result = ActivationResult.RESULT_CANCEL;
             if (LastServerTime > 0.0)
             {
@@ -68,33 +68,33 @@ namespace SkiJumping
                 if (xmlTrackActivatorEntry != null)
                 {
                     double num = (int)xmlTrackActivatorEntry.LocalStartDate.Subtract(ActivationDate).TotalSeconds;
-                    DebugLog.A(LogCat.TRACKACTIVATION, string.Empty + num + " seconds until the track gets activated");
+                    DebugLog.LogWarning(LogCat.TRACKACTIVATION, string.Empty + num + " seconds until the track gets activated");
                     if (num > 0.0)
                     {
-                        DebugLog.A(LogCat.TRACKACTIVATION, "track is still not active");
-                        double num2 = DebugLog.E() - LastServerTime;
-                        DebugLog.A(LogCat.TRACKACTIVATION, "it has been " + num2 + " seconds since the last getCompetitionCalendar");
+                        DebugLog.LogWarning(LogCat.TRACKACTIVATION, "track is still not active");
+                        double num2 = DebugLog.GetTime() - LastServerTime;
+                        DebugLog.LogWarning(LogCat.TRACKACTIVATION, "it has been " + num2 + " seconds since the last getCompetitionCalendar");
                         if (num2 <= num)
                         {
-                            DebugLog.A(LogCat.TRACKACTIVATION, "show result directly");
+                            DebugLog.LogWarning(LogCat.TRACKACTIVATION, "show result directly");
                             ShowResult(ActivationDate, num2);
                             return;
                         }
                     }
                 }
             }
-            string aTrackId = GetState<C.AccountState>().Kf.Id;
-            GetState<C.CommandDialog>().A(new C.TrackActivationCommand(null, aTrackId));
-            string text = Localizer.a("StateGameMenuActivateTracks.Text.ActivatingTrack");
-            text = text.Replace("[track]", Localizer.a(TrackName));
-            GetState<C.CommandDialog>().Ly = text;
+            string aTrackId = GetState<C.AccountState>().Edition.Id;
+            GetState<C.CommandDialog>().AddCommand(new C.TrackActivationCommand(null, aTrackId));
+            string text = Localizer.Get("StateGameMenuActivateTracks.Text.ActivatingTrack");
+            text = text.Replace("[track]", Localizer.Get(TrackName));
+            GetState<C.CommandDialog>().ProgressText = text;
             AddChild<C.CommandDialog>();
         }
 
         private XmlTrackActivatorEntry FindQualifierEntry()
         {
-            XmlTrackActivatorEntry[] tracks = GetState<c.UserConfigState>().B().TrackActivation.GetDecoded().Tracks;
-            int num = GetState<C.AccountState>().B(TrackName);
+            XmlTrackActivatorEntry[] tracks = GetState<c.UserConfigState>().GetConfig().TrackActivation.GetDecoded().Tracks;
+            int num = GetState<C.AccountState>().GetTrackIndex(TrackName);
             for (int i = 0; i < tracks.Length; i++)
             {
                 XmlTrackActivatorEntry xmlTrackActivatorEntry = tracks[i];
@@ -119,42 +119,42 @@ namespace SkiJumping
                 dateTime = xmlTrackActivatorEntry.LocalStartDate;
             }
             string text = "StateGameMenuActivateTracks.Text";
-            string text2 = Localizer.a(text + (flag2 ? ((!flag) ? ".ResultDisabled" : ".ResultEnabled") : ".ResultNoCompetition"));
-            string text3 = Localizer.a(TrackName);
+            string text2 = Localizer.Get(text + (flag2 ? ((!flag) ? ".ResultDisabled" : ".ResultEnabled") : ".ResultNoCompetition"));
+            string text3 = Localizer.Get(TrackName);
             text2 = text2.Replace("[track]", text3);
             if (flag2 && !flag)
             {
                 TimeSpan timeSpan = dateTime.Subtract(serverTime).Subtract(TimeSpan.FromSeconds(elapsedSeconds));
-                DebugLog.A(LogCat.TRACKACTIVATION, "diff from server: " + timeSpan.TotalSeconds);
+                DebugLog.LogWarning(LogCat.TRACKACTIVATION, "diff from server: " + timeSpan.TotalSeconds);
                 string text4;
                 if (timeSpan.TotalSeconds < 0.0)
                 {
-                    text4 = Localizer.a(text + ".Later");
+                    text4 = Localizer.Get(text + ".Later");
                 }
                 else
                 {
                     int hours = (int)timeSpan.TotalHours;
-                    text4 = Localizer.a(text + ((hours > 12) ? ".Later" : ".Time"));
+                    text4 = Localizer.Get(text + ((hours > 12) ? ".Later" : ".Time"));
                     if (hours <= 12)
                     {
                         if (hours > 0)
                         {
                             text4 = text4.Replace("[time]", hours.ToString());
-                            text4 = text4.Replace("[unit]", Localizer.a(text + ".Hours"));
+                            text4 = text4.Replace("[unit]", Localizer.Get(text + ".Hours"));
                         }
                         else
                         {
-                            int minutes = (int)MathHelper.C((float)timeSpan.TotalMinutes);
-                            minutes = MathHelper.A(minutes, 1);
+                            int minutes = (int)MathHelper.Ceiling((float)timeSpan.TotalMinutes);
+                            minutes = MathHelper.Max(minutes, 1);
                             text4 = text4.Replace("[time]", minutes.ToString());
-                            text4 = text4.Replace("[unit]", Localizer.a(text + ".Minutes"));
+                            text4 = text4.Replace("[unit]", Localizer.Get(text + ".Minutes"));
                         }
                     }
                 }
                 text2 = text2 + " " + text4;
             }
             AddChild<C.MessageDialog>();
-            GetState<C.MessageDialog>().Text.A(text2);
+            GetState<C.MessageDialog>().Text.SetText(text2);
             Result = ((!flag) ? ActivationResult.RESULT_TRACK_INACTIVE : ActivationResult.RESULT_TRACK_ACTIVE);
         }
     }

@@ -21,13 +21,13 @@ public class SeededRandom
 	}
 
 	/// <summary>In [0, 1).</summary>
-	public float a()
+	public float NextFloat()
 	{
 		return (Next() >> 8) * (1f / 16777216f);
 	}
 
 	/// <summary>In [0, n).</summary>
-	public int A(int n)
+	public int NextInt(int n)
 	{
 		return (int)((ulong)Next() * (uint)n >> 32);
 	}

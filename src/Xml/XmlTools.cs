@@ -15,7 +15,7 @@ public static class XmlTools
 		{
 			if (!quiet)
 			{
-				B.DebugLog.A("XmlTools: cannot read " + type.Name + ": " + e.Message);
+				B.DebugLog.LogError("XmlTools: cannot read " + type.Name + ": " + e.Message);
 			}
 			return fallback;
 		}

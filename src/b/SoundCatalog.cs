@@ -15,19 +15,19 @@ public class SoundCatalog : State
 
 	private readonly Dictionary<SoundGroup, float> volumes = new Dictionary<SoundGroup, float>();
 
-	public void A(SoundGroup group, float volume)
+	public void SetVolume(SoundGroup group, float volume)
 	{
 		volumes[group] = volume;
 	}
 
-	public float a(SoundGroup group)
+	public float GetVolume(SoundGroup group)
 	{
 		float volume;
 		if (volumes.TryGetValue(group, out volume))
 		{
 			return volume;
 		}
-		SoundGroupPair stored = ((XmlGameUserConfig)GetState<c.UserConfigState>().B()).SoundVolumes.Find(p => p.Id == group.ToString());
+		SoundGroupPair stored = ((XmlGameUserConfig)GetState<c.UserConfigState>().GetConfig()).SoundVolumes.Find(p => p.Id == group.ToString());
 		return stored != null ? stored.Value : 1f;
 	}
 }

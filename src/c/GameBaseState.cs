@@ -18,7 +18,7 @@ public class GameBaseState : State
 		Register(this);
 		// The game loop's object bears the name that the Facebook plug-in sends its replies to.
 		new GameObject("AndroidJavaManager", typeof(GameLoop));
-		E();
+		ApplyLanguage();
 		AddChild<ConnectionState>();
 		AddChild<Telemetry>();
 		AddChild<ModeGa>();
@@ -26,9 +26,9 @@ public class GameBaseState : State
 		int i = Array.IndexOf(args, "-validate");
 		if (i >= 0 && i + 2 < args.Length)
 		{
-			cQ validation = GetState<cQ>();
-			validation.Mt = args[i + 1];
-			validation.MT = args[i + 2];
+			ValidationModeState validation = GetState<ValidationModeState>();
+			validation.Nickname = args[i + 1];
+			validation.Password = args[i + 2];
 			AddChild(validation);
 		}
 		else
@@ -38,12 +38,12 @@ public class GameBaseState : State
 	}
 
 	/// <summary>Reloads the strings for the configured language.</summary>
-	public void E()
+	public void ApplyLanguage()
 	{
-		Localizer.Load(GetState<UserConfigState>().B().Language);
+		Localizer.Load(GetState<UserConfigState>().GetConfig().Language);
 		foreach (State open in Open())
 		{
-			Relabel(open.F());
+			Relabel(open.FindControl());
 		}
 	}
 
@@ -51,12 +51,12 @@ public class GameBaseState : State
 	private static void Relabel(Magic.Gui.Unity.Controls.Control control)
 	{
 		Magic.Gui.Unity.Controls.TextControl text = control as Magic.Gui.Unity.Controls.TextControl;
-		string value = text != null ? Localizer.a(text.E(), null) : null;
+		string value = text != null ? Localizer.Get(text.GetKey(), null) : null;
 		if (value != null)
 		{
-			text.A(value);
+			text.SetText(value);
 		}
-		foreach (Magic.Gui.Unity.Controls.Control child in control != null ? control.D() : new Magic.Gui.Unity.Controls.Control[0])
+		foreach (Magic.Gui.Unity.Controls.Control child in control != null ? control.GetChildren() : new Magic.Gui.Unity.Controls.Control[0])
 		{
 			Relabel(child);
 		}

@@ -7,7 +7,7 @@ using UnityEngine;
 namespace c
 {
 /// <summary>
-/// A player's round: credit (Mg, also the physics seed), run time, wind points, recording
+/// A player's round: credit (Credit, also the physics seed), run time, wind points, recording
 /// platform, appearance, physics revision, data type and competitor. Travels as base64 protobuf.
 /// </summary>
 [ProtoContract]
@@ -21,21 +21,21 @@ public abstract class JumpRoundBase
 	}
 
 	[ProtoMember(1)]
-	public int Mg;
+	public int Credit;
 	[ProtoMember(2)]
-	public int Mh;
+	public int TotalTime;
 	[ProtoMember(3)]
-	public int MH;
+	public int WindPoints;
 	[ProtoMember(4)]
-	public int Mi;
+	public int Platform;
 	[ProtoMember(5)]
-	public RoundSettings Mj;
+	public RoundSettings Appearance;
 	[ProtoMember(6)]
-	public int MJ;
+	public int PhysicsRevision;
 	[ProtoMember(7)]
-	public int Mk;
+	public int RoundType;
 	[ProtoMember(8)]
-	public Competitor MK;
+	public Competitor Player;
 
 	protected JumpRoundBase()
 	{
@@ -43,27 +43,27 @@ public abstract class JumpRoundBase
 
 	protected JumpRoundBase(DataType type, int credit, Competitor competitor, RoundSettings settings)
 	{
-		Mk = (int)type;
-		Mg = credit;
-		MK = competitor;
-		Mj = settings;
-		Mi = (int)Application.platform;
+		RoundType = (int)type;
+		Credit = credit;
+		Player = competitor;
+		Appearance = settings;
+		Platform = (int)Application.platform;
 	}
 
 	public virtual void Reset()
 	{
-		Mh = 0;
-		MH = 0;
+		TotalTime = 0;
+		WindPoints = 0;
 	}
 
 	public abstract string Serialize();
 
 	public override string ToString()
 	{
-		return GetType().Name + ": Type=" + Mk + " Credit=" + Mg + " Player=" + (MK == null ? "" : MK.Mf) + " Revision=" + MJ + " Platform=" + Mi + " Time=" + Mh;
+		return GetType().Name + ": Type=" + RoundType + " Credit=" + Credit + " Player=" + (Player == null ? "" : Player.Nickname) + " Revision=" + PhysicsRevision + " Platform=" + Platform + " Time=" + TotalTime;
 	}
 
-	public string A(JumpRoundBase round, RuntimeTypeModel model)
+	public string SerializeWithModel(JumpRoundBase round, RuntimeTypeModel model)
 	{
 		using (MemoryStream stream = new MemoryStream())
 		{
@@ -97,9 +97,9 @@ public abstract class JumpRoundBase
 public class Competitor
 {
 	[ProtoMember(1)]
-	public string Mf;
+	public string Nickname;
 	[ProtoMember(2)]
-	public string MF;
+	public string EditionId;
 }
 
 [ProtoContract]

@@ -3,7 +3,7 @@ namespace c
 /// <summary>Leaves the race mode for the menu mode.</summary>
 public class MenuState : State
 {
-	public void B()
+	public void Open()
 	{
 		State.GetState<RaceModeState>().ChangeState<ModeMenu>();
 	}

@@ -13,7 +13,7 @@ public class MainMenuState : State
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		a(GuiReader.A("StateMenuTrackSelection"));
+		ApplyLayout(GuiReader.Read("StateMenuTrackSelection"));
 	}
 
 	public override void Update()
@@ -37,8 +37,8 @@ public class SimpleMenuState : State
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		a(GuiReader.A("StateGameMenuAccept"));
-		ButtonNext.a(false);
+		ApplyLayout(GuiReader.Read("StateGameMenuAccept"));
+		ButtonNext.SetEnabled(false);
 		ButtonNext.OnClick = b => ChangeState<MainMenuState>();
 	}
 }
@@ -54,7 +54,7 @@ public class RankingMenuState : State
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		a(GuiReader.A("StateGameMenuRanking"));
+		ApplyLayout(GuiReader.Read("StateGameMenuRanking"));
 	}
 
 	protected override void OnLateEnable()
@@ -85,26 +85,26 @@ public class RankingMenuState : State
 	/// <summary>Track name (from the stored calendar), qualified or not, points and rank as the track selection shows them.</summary>
 	private void ShowRanks()
 	{
-		Dictionary<int, CO> ranks = GetState<ModeMenu>().CompetitionRanks;
+		Dictionary<int, CompetitionRank> ranks = GetState<ModeMenu>().CompetitionRanks;
 		if (ranks == null)
 		{
 			return;
 		}
-		XmlTrackActivatorEntry[] tracks = GetState<UserConfigState>().B().TrackActivation.GetDecoded().Tracks;
-		float? y = CanvasRank.j();
-		foreach (KeyValuePair<int, CO> rank in ranks)
+		XmlTrackActivatorEntry[] tracks = GetState<UserConfigState>().GetConfig().TrackActivation.GetDecoded().Tracks;
+		float? y = CanvasRank.GetBottom();
+		foreach (KeyValuePair<int, CompetitionRank> rank in ranks)
 		{
 			XmlTrackActivatorEntry track = Array.Find(tracks, t => t.Id == rank.Key);
-			Control row = CanvasRank.B(true);
-			row.OQ = true;
-			row.c(y);
-			y += CanvasRank.e();
-			row.GetControlById<Label>("LabelTrack").A(track == null ? string.Empty : global::B.Localizer.a(GetState<C.AccountState>().A(track.TrackId)));
-			row.GetControlById<Label>("LabelQualified").A(global::B.Localizer.a("StateMenuTrackSelection.TextTournamentInfo." + (rank.Value.kE ? "Qualified" : "NotQualified")));
-			row.GetControlById<Label>("LabelTimeValue").A(rank.Value.kf > 0 && rank.Value.kF > 0 ? global::B.Localizer.a("StateMenuTrackSelection.LabelTimeValue").Replace("[points]", string.Format("{0:0.00}", rank.Value.kf / 1000f)).Replace("[rank]", rank.Value.kF.ToString()) : "--");
-			CanvasRank.g().A(row);
+			Control row = CanvasRank.Clone(true);
+			row.Visible = true;
+			row.SetBottom(y);
+			y += CanvasRank.GetHeight();
+			row.GetControlById<Label>("LabelTrack").SetText(track == null ? string.Empty : global::B.Localizer.Get(GetState<C.AccountState>().GetTrackName(track.TrackId)));
+			row.GetControlById<Label>("LabelQualified").SetText(global::B.Localizer.Get("StateMenuTrackSelection.TextTournamentInfo." + (rank.Value.kE ? "Qualified" : "NotQualified")));
+			row.GetControlById<Label>("LabelTimeValue").SetText(rank.Value.kf > 0 && rank.Value.kF > 0 ? global::B.Localizer.Get("StateMenuTrackSelection.LabelTimeValue").Replace("[points]", string.Format("{0:0.00}", rank.Value.kf / 1000f)).Replace("[rank]", rank.Value.kF.ToString()) : "--");
+			CanvasRank.GetParent().AddChild(row);
 		}
-		CanvasRank.g().m();
+		CanvasRank.GetParent().RefreshLayout();
 	}
 }
 
@@ -113,7 +113,7 @@ public class PagedMenuState : State
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		a(GuiReader.A("StateGameMenuHelp"));
+		ApplyLayout(GuiReader.Read("StateGameMenuHelp"));
 	}
 }
 
@@ -125,7 +125,7 @@ public class CustomizeMenuState : State
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		a(GuiReader.A("StateGameMenuCustomize"));
+		ApplyLayout(GuiReader.Read("StateGameMenuCustomize"));
 	}
 
 	public override void Update()
@@ -157,12 +157,12 @@ public class OptionsBaseState : State
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		a(GuiReader.A("StateGameMenuOptions"));
+		ApplyLayout(GuiReader.Read("StateGameMenuOptions"));
 	}
 
 	public override void OnDisable2()
 	{
-		GetState<UserConfigState>().F();
+		GetState<UserConfigState>().Save();
 		base.OnDisable2();
 	}
 }
@@ -186,34 +186,34 @@ public class ProfileState : State
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		GS = true;
-		a(GuiReader.A("StateGameMenuLogin"));
-		ButtonBack.OnClick = b => J();
+		IsModal = true;
+		ApplyLayout(GuiReader.Read("StateGameMenuLogin"));
+		ButtonBack.OnClick = b => Close();
 		ButtonLogin.OnClick = b => Send(false);
 		ButtonRegister.OnClick = b => Send(true);
 	}
 
 	private void Send(bool register)
 	{
-		string nickname = TextInputNickname.c();
+		string nickname = TextInputNickname.GetText();
 		if (string.IsNullOrEmpty(nickname))
 		{
 			return;
 		}
-		string hash = global::B.DebugLog.B(TextInputPassword.c());
+		string hash = global::B.DebugLog.HashPassword(TextInputPassword.GetText());
 		C.CommandDialog dialog = GetState<C.CommandDialog>();
 		if (register)
 		{
 			C.ScoreSubmission request = new C.ScoreSubmission();
 			request.kz = nickname;
 			request.kV = hash;
-			request.ku = GetState<C.AccountState>().Kf.Id;
-			request.ky = GetState<UserConfigState>().B().Language;
-			request.kw = global::B.DeviceInfo.b();
-			request.kx = global::B.DebugLog.C();
-			dialog.A(request);
+			request.ku = GetState<C.AccountState>().Edition.Id;
+			request.ky = GetState<UserConfigState>().GetConfig().Language;
+			request.kw = global::B.DeviceInfo.GetDescription();
+			request.kx = global::B.DebugLog.GetDeviceId();
+			dialog.AddCommand(request);
 		}
-		dialog.A(nickname, hash);
+		dialog.AddLogin(nickname, hash);
 		AddChild(dialog);
 	}
 }

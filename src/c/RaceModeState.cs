@@ -9,7 +9,7 @@ namespace c
 /// </summary>
 public class RaceModeState : State
 {
-	public int MN;
+	public int TrackId;
 	private RaceType raceType;
 	private string track;
 	private Weather weather;
@@ -19,73 +19,73 @@ public class RaceModeState : State
 	private bool replaying;
 	private readonly Dictionary<string, InitWorldCallback> worldCallbacks = new Dictionary<string, InitWorldCallback>();
 
-	public new RaceType F()
+	public RaceType GetRaceType()
 	{
 		return raceType;
 	}
 
-	public void A(RaceType type)
+	public void SetRaceType(RaceType type)
 	{
 		raceType = type;
 	}
 
-	public string G()
+	public string GetTrackName()
 	{
 		return track;
 	}
 
-	public void B(string name)
+	public void SetTrackName(string name)
 	{
 		track = name;
 	}
 
-	public Weather g()
+	public Weather GetWeather()
 	{
 		return weather;
 	}
 
-	public void A(Weather w)
+	public void SetWeather(Weather w)
 	{
 		weather = w;
 	}
 
-	public int f()
+	public int GetTournamentId()
 	{
 		return tournament;
 	}
 
-	public void a(int id)
+	public void SetTournamentId(int id)
 	{
 		tournament = id;
 	}
 
-	public static JumpRoundBase.DataType a(RaceType type)
+	public static JumpRoundBase.DataType GetDataType(RaceType type)
 	{
 		return type == RaceType.TRAINING ? JumpRoundBase.DataType.TRAINING : type == RaceType.QUALIFYING ? JumpRoundBase.DataType.QUALIFYING : JumpRoundBase.DataType.TOURNAMENT;
 	}
 
-	public int B()
+	public int GetCredit()
 	{
 		return credit;
 	}
 
-	public void A(int value)
+	public void SetCredit(int value)
 	{
 		credit = value;
 	}
 
 	// The credit factor is not used.
-	public void A(float factor)
+	public void SetCreditFactor(float factor)
 	{
 	}
 
-	public void A(string name, InitWorldCallback callback)
+	public void RegisterWorldCallback(string name, InitWorldCallback callback)
 	{
 		worldCallbacks[name] = callback;
 	}
 
 	/// <summary>Game paused.</summary>
-	public new bool h()
+	public bool IsGamePaused()
 	{
 		return paused;
 	}
@@ -101,19 +101,19 @@ public class RaceModeState : State
 	}
 
 	/// <summary>Offline: no login, so no server races.</summary>
-	public new bool I()
+	public bool IsOffline()
 	{
-		return State.GetState<C.ProfileState>().B().IsDefaultProfile;
+		return State.GetState<C.ProfileState>().GetProfile().IsDefaultProfile;
 	}
 
-	protected void B(bool replay)
+	protected void SetReplaying(bool replay)
 	{
 		replaying = replay;
 	}
 
 	public virtual void PrepareJumper(bool replay)
 	{
-		B(replay);
+		SetReplaying(replay);
 	}
 
 	public virtual void InitSession()
@@ -151,7 +151,7 @@ public class RaceModeState : State
 		{
 			callback();
 		}
-		OnStateEntered(G());
+		OnStateEntered(GetTrackName());
 		SetupCameras();
 	}
 

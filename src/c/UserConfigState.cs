@@ -20,7 +20,7 @@ public class UserConfigState : State
 		}
 	}
 
-	public XmlUserConfig B()
+	public XmlUserConfig GetConfig()
 	{
 		if (config == null)
 		{
@@ -39,9 +39,9 @@ public class UserConfigState : State
 		return config;
 	}
 
-	public void F()
+	public void Save()
 	{
-		XmlGameUserConfig current = (XmlGameUserConfig)B();
+		XmlGameUserConfig current = (XmlGameUserConfig)GetConfig();
 		try
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
@@ -52,7 +52,7 @@ public class UserConfigState : State
 		}
 		catch (IOException e)
 		{
-			global::B.DebugLog.A("user config not saved: " + e.Message);
+			global::B.DebugLog.LogError("user config not saved: " + e.Message);
 		}
 	}
 }

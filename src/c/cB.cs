@@ -1,9 +1,9 @@
 namespace c
 {
 /// <summary>
-/// Connection check: asks the game server once; lM tells whether it answered.
+/// Connection check: asks the game server once; Connected tells whether it answered.
 /// </summary>
-public class cB : State
+public class ConnectionCheckState : State
 {
 	private class Ping : CommandBase
 	{
@@ -12,15 +12,15 @@ public class cB : State
 		}
 	}
 
-	public bool lM;
+	public bool Connected;
 
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		lM = false;
+		Connected = false;
 		C.CommandDialog dialog = GetState<C.CommandDialog>();
-		dialog.a(new Ping());
-		dialog.LZ = true;
+		dialog.AddAnonymousCommand(new Ping());
+		dialog.Silent = true;
 		AddChild(dialog);
 	}
 
@@ -30,8 +30,8 @@ public class cB : State
 		C.CommandDialog dialog = child as C.CommandDialog;
 		if (dialog != null)
 		{
-			lM = !dialog.E();
-			J();
+			Connected = !dialog.HasError();
+			Close();
 		}
 	}
 }

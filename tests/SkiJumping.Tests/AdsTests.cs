@@ -91,7 +91,7 @@ public class AdsTests
 
 	private static void AddJump(int track)
 	{
-		Telemetry.GetDataStore().a().A(track, -1, 3, Magic.Game.Common.User.RaceType.TRAINING, 5000, 95, 1, 1, 0, 0, 95, 0);
+		Telemetry.GetDataStore().GetLiveData().AddJump(track, -1, 3, Magic.Game.Common.User.RaceType.TRAINING, 5000, 95, 1, 1, 0, 0, 95, 0);
 	}
 
 	/// <summary>Enters a training race and goes back to the menu from its start menu; leaving sends the stored data.</summary>
@@ -119,7 +119,7 @@ public class AdsTests
 				{
 					Vector3 local = new Vector3(group * 5f + corners[i][0], corners[i][1], 0f);
 					Near(local, slot.AdRects[group * 4 + i]);
-					Near(slot.transform.TransformPoint(local), Instances(slot)[group].Jw[i]);
+					Near(slot.transform.TransformPoint(local), Instances(slot)[group].Corners[i]);
 				}
 			}
 		}
@@ -144,7 +144,7 @@ public class AdsTests
 
 			Place(camera, new Vector3(0f, 0f, -1000f), -Vector3.forward);
 			game.Frames(2);
-			Assert.True(Instances(big)[0].Ju);
+			Assert.True(Instances(big)[0].Parked);
 			float parked = Seconds(big);
 			game.Frames(20);
 			Assert.Equal(parked, Seconds(big));
@@ -152,7 +152,7 @@ public class AdsTests
 
 			Place(camera, Vector3.zero, Vector3.forward);
 			game.Frames(12);
-			Assert.False(Instances(big)[0].Ju);
+			Assert.False(Instances(big)[0].Parked);
 			Assert.True(Seconds(big) > parked);
 		}
 	}
@@ -169,17 +169,17 @@ public class AdsTests
 			game.Until(() => game.Shows("Replay"), 3000);
 
 			SkiJumperController jumper = race.GetActiveJumper();
-			DigaJump jump = Telemetry.GetDataStore().a().Jumps.Single();
-			Assert.Equal(race.MN, jump.Track);
+			DigaJump jump = Telemetry.GetDataStore().GetLiveData().Jumps.Single();
+			Assert.Equal(race.TrackId, jump.Track);
 			Assert.Equal(Magic.Game.Common.User.RaceType.TRAINING, jump.RaceType);
-			Assert.Equal(jumper.GetCurrentRound().Mh, jump.Time);
+			Assert.Equal(jumper.GetCurrentRound().TotalTime, jump.Time);
 			Assert.Equal((int)(jumper.JumpDistance * 1000f) / 1000, jump.Distance);
 			Assert.Equal(jumper.AssistedJump ? 1 : 0, jump.AssistedJumps);
 
 			game.Click("Replay");
 			game.Until(() => race.GetActiveJumper().IsReplayMode() && race.GetActiveJumper().CurrentState >= SkiJumperController.SkiJumperState.LANDING, 3000);
 			game.Frames(10);
-			Assert.Single(Telemetry.GetDataStore().a().Jumps);
+			Assert.Single(Telemetry.GetDataStore().GetLiveData().Jumps);
 		}
 	}
 
@@ -187,7 +187,7 @@ public class AdsTests
 	public void StoreFollowsTheProfileSurvivesARestartAndIsClearedByAGoodUpload()
 	{
 		string data;
-		string device = B.DebugLog.C();
+		string device = B.DebugLog.GetDeviceId();
 		using (TestGame game = new TestGame())
 		{
 			data = game.DataPath;
@@ -196,13 +196,13 @@ public class AdsTests
 		}
 		using (TestGame game = new TestGame(data))
 		{
-			Assert.Single(Telemetry.GetDataStore().a().Jumps);
+			Assert.Single(Telemetry.GetDataStore().GetLiveData().Jumps);
 			EnterAndLeaveARace(game);
-			game.Until(() => Telemetry.GetDataStore().a().Jumps.Count == 0, 3000);
+			game.Until(() => Telemetry.GetDataStore().GetLiveData().Jumps.Count == 0, 3000);
 			XElement upload = game.Server.DigaUploads[device].Single();
 			Assert.Equal("7", (string)upload.Element("Jumps").Element("item").Element("Track"));
 			Assert.Null(upload.Element("Player"));
-			Assert.Empty(Telemetry.GetDataStore().a().Jumps);
+			Assert.Empty(Telemetry.GetDataStore().GetLiveData().Jumps);
 			Assert.DoesNotContain("<Track>", File.ReadAllText(Path.Combine(data, "UserConfig.xml")));
 
 			XmlProjectSectionApplication settings = ConfigApp.Get<XmlProjectSectionApplication>();
@@ -213,7 +213,7 @@ public class AdsTests
 				EnterAndLeaveARace(game);
 				game.Frames(60);
 				Assert.Single(game.Server.DigaUploads[device]);
-				Assert.Empty(Telemetry.GetDataStore().a().Jumps);
+				Assert.Empty(Telemetry.GetDataStore().GetLiveData().Jumps);
 			}
 			finally
 			{
@@ -305,16 +305,16 @@ public class AdsTests
 			AdSlot slot = Slot(Group(1), new Vector3(-1f, -1f, 0f));
 			Camera camera = MainCamera(new Vector3(0f, 0f, -10f), Vector3.forward);
 			game.Frames(12);
-			Assert.False(Instances(slot)[0].Ju);
+			Assert.False(Instances(slot)[0].Parked);
 
 			Place(camera, new Vector3(0f, 0f, -390f), -Vector3.forward);
 			game.Frames(3);
-			Assert.False(Instances(slot)[0].JW);
-			Assert.False(Instances(slot)[0].Ju);
+			Assert.False(Instances(slot)[0].Visible);
+			Assert.False(Instances(slot)[0].Parked);
 
 			Place(camera, new Vector3(0f, 0f, -410f), -Vector3.forward);
 			game.Frames(3);
-			Assert.True(Instances(slot)[0].Ju);
+			Assert.True(Instances(slot)[0].Parked);
 		}
 	}
 
@@ -324,15 +324,15 @@ public class AdsTests
 		using (TestGame game = new TestGame())
 		{
 			AddJump(1);
-			State.GetState<C.ProfileState>().A("anna", "secret");
-			Assert.Empty(Telemetry.GetDataStore().a().Jumps);
+			State.GetState<C.ProfileState>().SelectProfile("anna", "secret");
+			Assert.Empty(Telemetry.GetDataStore().GetLiveData().Jumps);
 			AddJump(2);
 			EnterAndLeaveARace(game);
-			game.Until(() => Telemetry.GetDataStore().a().Jumps.Count == 0, 3000);
+			game.Until(() => Telemetry.GetDataStore().GetLiveData().Jumps.Count == 0, 3000);
 			Assert.Equal("anna", (string)game.Server.DigaUploads["anna"].Single().Element("Player"));
 
-			State.GetState<C.ProfileState>().A("", "");
-			Assert.Equal(1, Telemetry.GetDataStore().a().Jumps.Single().Track);
+			State.GetState<C.ProfileState>().SelectProfile("", "");
+			Assert.Equal(1, Telemetry.GetDataStore().GetLiveData().Jumps.Single().Track);
 		}
 	}
 }

@@ -88,8 +88,8 @@ public sealed class ChatTests : IDisposable
 			}
 		}) { IsBackground = true }.Start();
 		peers.Add(peer);
-		peer.Send(MessageParser.BuildRegRegister(name, display, name + "@example.org", false, true, DebugLog.B(name + "-pw")));
-		peer.Send(MessageParser.BuildLoginUser(name, DebugLog.B(name + "-pw")));
+		peer.Send(MessageParser.BuildRegRegister(name, display, name + "@example.org", false, true, DebugLog.HashPassword(name + "-pw")));
+		peer.Send(MessageParser.BuildLoginUser(name, DebugLog.HashPassword(name + "-pw")));
 		game.Until(() => peer.Lines.Any(l => l.StartsWith("userLoggedIn")));
 		return peer;
 	}
@@ -97,16 +97,16 @@ public sealed class ChatTests : IDisposable
 	/// <summary>Logs the game in with a new account, as the login screen's command dialog does.</summary>
 	private void LogIn(string nickname)
 	{
-		string hash = DebugLog.B(nickname + "-game");
+		string hash = DebugLog.HashPassword(nickname + "-game");
 		lock (gameServer.Lock)
 		{
 			gameServer.Accounts.Add(new Account { Id = gameServer.Accounts.Count + 1, Nickname = nickname, Password = hash, Edition = "Facebook" });
 		}
 		CommandDialog dialog = State.GetState<CommandDialog>();
-		dialog.A(nickname, hash);
+		dialog.AddLogin(nickname, hash);
 		State.GetState<SkiJumping.FacebookStartup>().AddChild(dialog);
-		game.Until(() => !dialog.h());
-		State.GetState<ProfileState>().A(nickname, hash).IsOnline = true;
+		game.Until(() => !dialog.IsVisible());
+		State.GetState<ProfileState>().SelectProfile(nickname, hash).IsOnline = true;
 	}
 
 	/// <summary>The game's user anna, logged in to the game but not yet associated, with the chat panel open.</summary>
@@ -125,7 +125,7 @@ public sealed class ChatTests : IDisposable
 	{
 		game.Type(State.GetState<LoginScreen>().TextInput, "anna-pw");
 		game.Click("Link");
-		game.Until(() => State.GetState<ContactsPanel>().h());
+		game.Until(() => State.GetState<ContactsPanel>().IsVisible());
 	}
 
 	/// <summary>The game's user anna, associated and in the roster screen, with the chat panel open.</summary>
@@ -145,7 +145,7 @@ public sealed class ChatTests : IDisposable
 	}
 
 	[Fact]
-	public void Job1_AssociationWantsTheGaPassword()
+	public void AssociationWantsTheGaPassword()
 	{
 		Unlinked();
 		Assert.True(game.Shows("Your game account is not linked to a GA user yet. Enter the GA password of anna to link it."));
@@ -158,7 +158,7 @@ public sealed class ChatTests : IDisposable
 	}
 
 	[Fact]
-	public void Job2_RosterInCompareOrderAndOfflineAvatarFades()
+	public void RosterInCompareOrderAndOfflineAvatarFades()
 	{
 		Line anna = Anna();
 		Line carl = Peer("carl", "Carl");
@@ -179,13 +179,13 @@ public sealed class ChatTests : IDisposable
 		bob.Send(MessageParser.BuildLogout());
 		game.Until(() => Manager.Friends.Single(f => f.Username == "bob").Presence == ChatManager.PresenceType.PT_OFFLINE);
 		Assert.Equal(0.3f, picture.GetPixels()[0].a, 3);
-		bob.Send(MessageParser.BuildLoginUser("bob", DebugLog.B("bob-pw")));
+		bob.Send(MessageParser.BuildLoginUser("bob", DebugLog.HashPassword("bob-pw")));
 		game.Until(() => Manager.Friends[0].Username == "bob");
 		Assert.Equal(1f, picture.GetPixels()[0].a, 3);
 	}
 
 	[Fact]
-	public void Job3_ApproveDeclineAndRemoveContacts()
+	public void ApproveDeclineAndRemoveContacts()
 	{
 		Line anna = Anna();
 		Line bob = Peer("bob", "Bob");
@@ -205,7 +205,7 @@ public sealed class ChatTests : IDisposable
 	}
 
 	[Fact]
-	public void Job4_MessagesArriveWithTimeAndOldestAreDropped()
+	public void MessagesArriveWithTimeAndOldestAreDropped()
 	{
 		Line anna = Anna();
 		Line bob = Peer("bob", "Bob");
@@ -233,7 +233,7 @@ public sealed class ChatTests : IDisposable
 	}
 
 	[Fact]
-	public void Job5_SearchByAFieldListsMatchesToAdd()
+	public void SearchByAFieldListsMatchesToAdd()
 	{
 		Manager.RequestSendMessage("clar", "All");
 		Anna();
@@ -255,7 +255,7 @@ public sealed class ChatTests : IDisposable
 	}
 
 	[Fact]
-	public void Job6_PresenceReachesFriendsRosters()
+	public void PresenceReachesFriendsRosters()
 	{
 		Line anna = Anna();
 		Line bob = Peer("bob", "Bob");
@@ -268,15 +268,15 @@ public sealed class ChatTests : IDisposable
 	}
 
 	[Fact]
-	public void Job7_ProfileOfflineLogsOutAndDropClearsRoster()
+	public void ProfileOfflineLogsOutAndDropClearsRoster()
 	{
 		Line anna = Anna();
 		Befriend(anna, Peer("bob", "Bob"), "bob");
-		State.GetState<ProfileState>().B().IsOnline = false;
+		State.GetState<ProfileState>().GetProfile().IsOnline = false;
 		game.Until(() => game.Shows("Log in to the game to use the chat."));
 		Assert.Empty(Manager.Friends);
 		Assert.Equal(ChatManager.AuthStatus.AUTH_UNDEFINED, Manager.Authentication);
-		State.GetState<ProfileState>().B().IsOnline = true;
+		State.GetState<ProfileState>().GetProfile().IsOnline = true;
 		game.Until(() => Manager.Friends.Count == 1);
 		chat.Dispose();
 		game.Until(() => game.Shows("No connection to the chat."));
@@ -284,7 +284,7 @@ public sealed class ChatTests : IDisposable
 	}
 
 	[Fact]
-	public void Job8_FocusSwitchesPanelInteractivity()
+	public void FocusSwitchesPanelInteractivity()
 	{
 		Engine.Broadcast("OnApplicationFocus", false);
 		game.Frames();

@@ -38,8 +38,8 @@ public class FacebookTests
 
 	private static string Row(FacebookRankingState ranking, string column, int row)
 	{
-		TextControl control = ranking.F().GetControlById<TextControl>(column + row);
-		return control.OQ ? control.c() : null;
+		TextControl control = ranking.FindControl().GetControlById<TextControl>(column + row);
+		return control.Visible ? control.GetText() : null;
 	}
 
 	/// <summary>A qualification on NormalHill as the online FACEBOOK player anna (OwnId), at the start menu.</summary>
@@ -49,7 +49,7 @@ public class FacebookTests
 		server.Accounts.Add(Player(1, "anna", OwnId, 0));
 		server.Accounts.AddRange(friends);
 		TestGame game = new TestGame(null, server);
-		game.EnterRace(Magic.Game.Common.User.RaceType.QUALIFYING, config => State.GetState<C.ProfileState>().A("anna", OwnId, SocialNetworkType.FACEBOOK).IsOnline = true);
+		game.EnterRace(Magic.Game.Common.User.RaceType.QUALIFYING, config => State.GetState<C.ProfileState>().SelectProfile("anna", OwnId, SocialNetworkType.FACEBOOK).IsOnline = true);
 		game.Click("Start");
 		return game;
 	}
@@ -64,7 +64,7 @@ public class FacebookTests
 	private static void Jump(TestGame game)
 	{
 		game.Jump();
-		game.Until(() => State.GetState<MessageDialog>().h() || State.GetState<RaceResultState>().h(), 1500);
+		game.Until(() => State.GetState<MessageDialog>().IsVisible() || State.GetState<RaceResultState>().IsVisible(), 1500);
 		game.Frames(2);
 		if (game.Shows("Qualified! You can now jump in the tournament."))
 		{
@@ -97,7 +97,7 @@ public class FacebookTests
 			game.Until(() => register.enabled && TestGame.Idle());
 			Assert.False(State.GetState<FacebookLoginState>().enabled);
 			game.Frames(2);
-			Assert.False(register.ButtonRegister.d());
+			Assert.False(register.ButtonRegister.IsEnabled());
 
 			game.Click("Back");
 			Assert.Equal("logout", State.GetState<FacebookBridge>().ResponseArgs[0]);
@@ -109,12 +109,12 @@ public class FacebookTests
 			game.Until(() => register.enabled && TestGame.Idle());
 			game.Type(register.TextInputNickname, "anna");
 			game.Frames();
-			Assert.True(register.ButtonRegister.d());
+			Assert.True(register.ButtonRegister.IsEnabled());
 			game.Click("Register");
 			game.Until(() => !register.enabled && TestGame.Idle());
 			Account account = game.Server.Accounts.Single();
 			Assert.Equal(("anna", OwnId, "jane.sample@example.com"), (account.Nickname, account.SocialId, account.Password));
-			XmlProfile profile = State.GetState<C.ProfileState>().B();
+			XmlProfile profile = State.GetState<C.ProfileState>().GetProfile();
 			Assert.Equal(("anna", OwnId, SocialNetworkType.FACEBOOK), (profile.Player.Nickname, profile.Player.SocialId, profile.Player.SocialNetworkType));
 			Assert.True(profile.IsOnline);
 			Assert.Empty(Engine.Errors);
@@ -135,7 +135,7 @@ public class FacebookTests
 		{
 			Ranking(game);
 			Assert.False(State.GetState<FacebookRegisterState>().enabled);
-			XmlProfile profile = State.GetState<C.ProfileState>().B();
+			XmlProfile profile = State.GetState<C.ProfileState>().GetProfile();
 			Assert.Equal(("anna", SocialNetworkType.FACEBOOK), (profile.Player.Nickname, profile.Player.SocialNetworkType));
 			Assert.True(profile.IsOnline);
 			Assert.Equal("42", profile.Settings["DressColor"]);
@@ -163,7 +163,7 @@ public class FacebookTests
 			game.Type(login.TextInputPassword, "pw");
 			game.Click("Register");
 			game.Until(() => State.GetState<ConfirmDialogNode>().enabled);
-			Assert.Equal(SocialNetworkType.NONE, State.GetState<C.ProfileState>().B().Player.SocialNetworkType);
+			Assert.Equal(SocialNetworkType.NONE, State.GetState<C.ProfileState>().GetProfile().Player.SocialNetworkType);
 			Account anna = server.Accounts.Single(a => a.Nickname == "anna");
 			lock (server.Lock)
 			{
@@ -174,33 +174,33 @@ public class FacebookTests
 			game.Until(() => ranking.enabled && TestGame.Idle());
 			game.Frames(2);
 			Assert.Equal(OwnId, anna.SocialId);
-			XmlProfile profile = State.GetState<C.ProfileState>().B();
+			XmlProfile profile = State.GetState<C.ProfileState>().GetProfile();
 			Assert.Equal(("anna", OwnId, SocialNetworkType.FACEBOOK), (profile.Player.Nickname, profile.Player.SocialId, profile.Player.SocialNetworkType));
 
 			// Ranked app friends and the player, then app friends without a result, then other friends.
 			string m = ranking.trackId == -1 ? " m" : "";
 			Assert.Equal(new[] { "1", "dora", "120.50" + m }, new[] { Row(ranking, "LabelRank", 0), Row(ranking, "LabelName", 0), Row(ranking, "LabelResult", 0) });
 			Assert.Equal(new[] { "2", "anna", "100.00" + m }, new[] { Row(ranking, "LabelRank", 1), Row(ranking, "LabelName", 1), Row(ranking, "LabelResult", 1) });
-			Assert.Equal(FontStyle.Bold, ranking.F().GetControlById<Label>("LabelName1").oy.fontStyle);
-			Assert.Equal(FontStyle.Normal, ranking.F().GetControlById<Label>("LabelName0").oy.fontStyle);
+			Assert.Equal(FontStyle.Bold, ranking.FindControl().GetControlById<Label>("LabelName1").Style.fontStyle);
+			Assert.Equal(FontStyle.Normal, ranking.FindControl().GetControlById<Label>("LabelName0").Style.fontStyle);
 			Assert.Equal(new[] { null, "Jane Sample", null }, new[] { Row(ranking, "LabelRank", 2), Row(ranking, "LabelName", 2), Row(ranking, "LabelResult", 2) });
 			Assert.Equal(new[] { "Jane Sample", "Test01", "Test02" }, new[] { Row(ranking, "LabelName", 3), Row(ranking, "LabelName", 4), Row(ranking, "LabelName", 5) });
-			Assert.False(ranking.F().GetControlById<Button>("ButtonInvite1").OQ);
-			Assert.True(ranking.F().GetControlById<Button>("ButtonInvite2").OQ);
+			Assert.False(ranking.FindControl().GetControlById<Button>("ButtonInvite1").Visible);
+			Assert.True(ranking.FindControl().GetControlById<Button>("ButtonInvite2").Visible);
 			Assert.False(game.Shows("emil") || game.Shows("zoe") || game.Shows("carl"));
 
-			Assert.False(ranking.ButtonPageUp.d());
+			Assert.False(ranking.ButtonPageUp.IsEnabled());
 			game.Click("Down");
 			game.Click("Down");
 			Assert.Equal(new[] { "Test09", "Test10", null }, new[] { Row(ranking, "LabelName", 0), Row(ranking, "LabelName", 1), Row(ranking, "LabelName", 2) });
-			Assert.False(ranking.ButtonPageDown.d());
-			Assert.False(ranking.F().GetControlById<Button>("ButtonInvite2").OQ);
+			Assert.False(ranking.ButtonPageDown.IsEnabled());
+			Assert.False(ranking.FindControl().GetControlById<Button>("ButtonInvite2").Visible);
 			game.Click("Up");
 			game.Click("Up");
 			Assert.Equal("dora", Row(ranking, "LabelName", 0));
 
-			game.Click(ranking.F().GetControlById<Button>("ButtonInvite2"));
-			Assert.Equal("Invite Jane Sample to jump with you?", State.GetState<ConfirmDialogNode>().Text.c());
+			game.Click(ranking.FindControl().GetControlById<Button>("ButtonInvite2"));
+			Assert.Equal("Invite Jane Sample to jump with you?", State.GetState<ConfirmDialogNode>().Text.GetText());
 			game.Click("Yes");
 			Assert.Equal("recommendApp", State.GetState<FacebookBridge>().ResponseArgs[0]);
 			Assert.False(State.GetState<ConfirmDialogNode>().enabled);
@@ -210,7 +210,7 @@ public class FacebookTests
 			GameObject.Find("AndroidJavaManager").SendMessage("OnResponse", "getAppFriends");
 			game.Until(() => TestGame.Idle() && Row(ranking, "LabelName", 0) == "anna");
 			Assert.Equal("1", Row(ranking, "LabelRank", 0));
-			Assert.True(ranking.F().GetControlById<Button>("ButtonInvite1").OQ);
+			Assert.True(ranking.FindControl().GetControlById<Button>("ButtonInvite1").Visible);
 
 			game.Click("Back");
 			Assert.False(ranking.enabled);
@@ -227,17 +227,17 @@ public class FacebookTests
 			Jump(game);
 			game.Click("OK");
 			FacebookFriendsMenu result = (FacebookFriendsMenu)State.GetState<RaceResultState>();
-			game.Until(() => result.h());
-			Assert.True(result.CanvasFacebook.OQ);
+			game.Until(() => result.IsVisible());
+			Assert.True(result.CanvasFacebook.Visible);
 			game.Click("Friends");
 			game.Until(() => TestGame.Idle() && game.Shows("carl"));
 			Assert.Equal(new[] { "dora", "anna", "carl" }, Names("dora", "anna", "carl"));
 			Assert.False(game.Shows("zoe"));
-			Assert.True(result.CanvasFacebook.GetControlById<Image>("ImageSelected").OQ);
-			Assert.False(result.CanvasInternational.GetControlById<Image>("ImageSelected").OQ);
+			Assert.True(result.CanvasFacebook.GetControlById<Image>("ImageSelected").Visible);
+			Assert.False(result.CanvasInternational.GetControlById<Image>("ImageSelected").Visible);
 			// The plugin's answer when no friend uses the app ranks the player alone.
 			result.AddChild(State.GetState<FacebookBridge>());
-			ControlNode.a(new ControlNode.ResponseEvent { eE = "getAppFriends" }, true);
+			ControlNode.Broadcast(new ControlNode.ResponseEvent { Reply = "getAppFriends" }, true);
 			game.Until(() => TestGame.Idle() && !game.Shows("dora"));
 			Assert.Equal(new[] { "anna" }, Names("dora", "anna", "carl"));
 			Assert.Empty(Engine.Errors);
@@ -253,23 +253,23 @@ public class FacebookTests
 			Jump(game);
 			game.Click("OK");
 			FacebookFriendsMenu result = (FacebookFriendsMenu)State.GetState<RaceResultState>();
-			game.Until(() => result.h());
+			game.Until(() => result.IsVisible());
 			// The plugin's answer with more app friends, as the device raises it.
 			result.AddChild(State.GetState<FacebookBridge>());
-			ControlNode.a(new ControlNode.ResponseEvent { eE = "getAppFriends;3000;" + string.Join(";", friends.Select(f => f.SocialId)) }, true);
+			ControlNode.Broadcast(new ControlNode.ResponseEvent { Reply = "getAppFriends;3000;" + string.Join(";", friends.Select(f => f.SocialId)) }, true);
 			game.Until(() => TestGame.Idle() && game.Shows("low"));
 			string[] all = friends.Select(f => f.Nickname).Concat(new[] { "anna", "low" }).ToArray();
 			Assert.Equal(new[] { "f5", "f6", "f7", "f8", "f9", "f10", "f11", "anna", "low" }, Names(all));
 
 			game.Click("Restart");
-			game.Until(() => State.GetState<RaceStartMenuState>().h() && game.Shows("Start"));
+			game.Until(() => State.GetState<RaceStartMenuState>().IsVisible() && game.Shows("Start"));
 			game.Click("Start");
 			Jump(game);
-			if (State.GetState<MessageDialog>().h())
+			if (State.GetState<MessageDialog>().IsVisible())
 			{
 				game.Click("OK");
 			}
-			game.Until(() => result.h());
+			game.Until(() => result.IsVisible());
 			game.Click("Friends");
 			// Now the editor's answer: none of the app friends has an account.
 			game.Until(() => TestGame.Idle() && game.Shows("anna"));
@@ -285,15 +285,15 @@ public class FacebookTests
 		{
 			Jump(game);
 			RacePostState message = State.GetState<RacePostState>();
-			Assert.True(message.CanvasPost.OQ && !message.ButtonOk.OQ);
+			Assert.True(message.CanvasPost.Visible && !message.ButtonOk.Visible);
 			Assert.True(game.Shows("Post") && game.Shows("OK"));
 			game.Click("Post");
-			Assert.Equal("Tell your friends about your first qualification jump on Normal Hill?", State.GetState<ConfirmDialogNode>().Text.c());
+			Assert.Equal("Tell your friends about your first qualification jump on Normal Hill?", State.GetState<ConfirmDialogNode>().Text.GetText());
 			Assert.Equal("My first qualification jump on Normal Hill!", message.PostMessage);
 			game.Click("Yes");
 			Assert.Equal("post", State.GetState<FacebookBridge>().ResponseArgs[0]);
-			Assert.False(message.h());
-			game.Until(() => State.GetState<RaceResultState>().h());
+			Assert.False(message.IsVisible());
+			game.Until(() => State.GetState<RaceResultState>().IsVisible());
 			Assert.Empty(Engine.Errors);
 		}
 	}
@@ -306,9 +306,9 @@ public class FacebookTests
 			Jump(game);
 			game.Click("Post");
 			game.Click("No");
-			Assert.False(State.GetState<RacePostState>().h());
+			Assert.False(State.GetState<RacePostState>().IsVisible());
 			Assert.Null(State.GetState<FacebookBridge>().ResponseArgs);
-			game.Until(() => State.GetState<RaceResultState>().h());
+			game.Until(() => State.GetState<RaceResultState>().IsVisible());
 			Assert.Empty(Engine.Errors);
 		}
 	}
@@ -326,7 +326,7 @@ public class FacebookTests
 			// The plugin's answer, delivered by the engine to the object it names.
 			GameObject.Find("AndroidJavaManager").SendMessage("OnResponse", "general;error");
 			game.Frames(2);
-			Assert.True(game.Shows(B.Localizer.a("AndroidJavaManager.FbError")));
+			Assert.True(game.Shows(B.Localizer.Get("AndroidJavaManager.FbError")));
 			Assert.True(bridge.enabled);
 			game.Click("OK");
 			Assert.False(bridge.enabled);

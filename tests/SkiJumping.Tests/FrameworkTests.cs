@@ -29,7 +29,7 @@ public class ProbeState : State
 
 	public override void OnChildClosed(ControlNode child)
 	{
-		Log.Add(GetType().Name + " told " + child.GetType().Name + (child.c() == null ? " detached" : " attached"));
+		Log.Add(GetType().Name + " told " + child.GetType().Name + (child.GetParent() == null ? " detached" : " attached"));
 		if (Reopen)
 		{
 			AddChild((State)child);
@@ -86,7 +86,7 @@ public class FrameworkTests
 		Assert.IsType<JumpRaceState>(State.GetState<RaceModeState>());
 		Assert.Same(game.Root, State.GetState<GameBaseState>());
 		Assert.IsType<LicenseState>(State.GetState<LicenseState>());
-		Assert.False(State.GetState<RaceModeState>().h());
+		Assert.False(State.GetState<RaceModeState>().IsGamePaused());
 	}
 
 	[Fact]
@@ -100,18 +100,18 @@ public class FrameworkTests
 		Assert.Equal(new[] { "ProbeChild open", "ProbeGrandchild open" }, ProbeState.Log);
 
 		ProbeState.Log.Clear();
-		parent.D(child);
+		parent.CloseChild(child);
 		Assert.Equal(new[] { "ProbeGrandchild close", "ProbeChild close", "ProbeParent told ProbeChild detached" }, ProbeState.Log);
-		Assert.False(child.h());
-		Assert.False(State.GetState<ProbeGrandchild>().h());
-		Assert.Empty(parent.EV);
+		Assert.False(child.IsVisible());
+		Assert.False(State.GetState<ProbeGrandchild>().IsVisible());
+		Assert.Empty(parent.Children);
 
 		parent.AddChild(child);
 		parent.Reopen = true;
-		child.J();
-		Assert.True(child.h());
-		Assert.Same(parent, child.c());
-		Assert.Single(parent.EV);
+		child.Close();
+		Assert.True(child.IsVisible());
+		Assert.Same(parent, child.GetParent());
+		Assert.Single(parent.Children);
 	}
 
 	[Fact]
@@ -127,15 +127,15 @@ public class FrameworkTests
 		child.ChangeState<ProbeSwap>();
 		ProbeSwap swap = State.GetState<ProbeSwap>();
 		Assert.Equal(new[] { "ProbeChild close", "ProbeSwap open" }, ProbeState.Log);
-		Assert.Same(swap, parent.B(1));
-		Assert.Same(parent, swap.c());
-		Assert.Same(child, swap.Gs);
-		Assert.False(child.h());
+		Assert.Same(swap, parent.GetChild(1));
+		Assert.Same(parent, swap.GetParent());
+		Assert.Same(child, swap.PreviousState);
+		Assert.False(child.IsVisible());
 
-		swap.ChangeState(swap.Gs);
-		Assert.Same(child, parent.B(1));
-		Assert.Same(swap, child.Gs);
-		Assert.Equal(2, parent.EV.Count);
+		swap.ChangeState(swap.PreviousState);
+		Assert.Same(child, parent.GetChild(1));
+		Assert.Same(swap, child.PreviousState);
+		Assert.Equal(2, parent.Children.Count);
 	}
 
 	[Fact]
@@ -143,13 +143,13 @@ public class FrameworkTests
 	{
 		using TestGame game = new TestGame();
 		ProbeLayout state = State.GetState<ProbeLayout>();
-		Control root = GuiReader.A("StateGameMenuLicense");
-		state.a(root);
-		Assert.Same(root, state.F());
+		Control root = GuiReader.Read("StateGameMenuLicense");
+		state.ApplyLayout(root);
+		Assert.Same(root, state.FindControl());
 		Assert.Same(root.GetControlById<Button>("ButtonOk"), state.ButtonOk);
 		Assert.NotNull(state.ButtonOk);
-		Assert.Equal("StateGameMenuLicense.TextLicense", state.TextLicense.E());
-		Assert.Equal(Localizer.a("StateGameMenuLicense.TextLicense"), state.TextLicense.c());
+		Assert.Equal("StateGameMenuLicense.TextLicense", state.TextLicense.GetKey());
+		Assert.Equal(Localizer.Get("StateGameMenuLicense.TextLicense"), state.TextLicense.GetText());
 		Assert.Null(state.ButtonMissing);
 	}
 
@@ -157,12 +157,12 @@ public class FrameworkTests
 	public void LocalizerFallsBackToTheGivenTextThenToEnglish()
 	{
 		using TestGame game = new TestGame();
-		Assert.Equal("OK", Localizer.a("StateGameMenuLicense.ButtonOk"));
-		Assert.Equal("No.Such.Key", Localizer.a("No.Such.Key"));
-		Assert.Equal(string.Empty, Localizer.a("No.Such.Key", string.Empty));
-		State.GetState<UserConfigState>().B().Language = "xx";
-		State.GetState<GameBaseState>().E();
-		Assert.Equal("OK", Localizer.a("StateGameMenuLicense.ButtonOk"));
+		Assert.Equal("OK", Localizer.Get("StateGameMenuLicense.ButtonOk"));
+		Assert.Equal("No.Such.Key", Localizer.Get("No.Such.Key"));
+		Assert.Equal(string.Empty, Localizer.Get("No.Such.Key", string.Empty));
+		State.GetState<UserConfigState>().GetConfig().Language = "xx";
+		State.GetState<GameBaseState>().ApplyLanguage();
+		Assert.Equal("OK", Localizer.Get("StateGameMenuLicense.ButtonOk"));
 	}
 
 	[Fact]
@@ -180,7 +180,7 @@ public class FrameworkTests
 			config.FirstTimePlaying = false;
 			config.TrainingGhosts.Add(new XmlGameUserConfig.GhostDataPair { Track = "LargeHill", Data = "d" });
 			config.SoundVolumes.Add(new SoundGroupPair { Id = "MUSIC", Value = 0.5f });
-			State.GetState<UserConfigState>().F();
+			State.GetState<UserConfigState>().Save();
 			data = game.DataPath;
 		}
 		using (TestGame game = new TestGame(data))
@@ -197,7 +197,7 @@ public class FrameworkTests
 			XmlGameUserConfig config = TestGame.Config;
 			Assert.Null(config.TrackName);
 			Assert.True(config.FirstTimePlaying);
-			Assert.True(State.GetState<LicenseState>().h());
+			Assert.True(State.GetState<LicenseState>().IsVisible());
 		}
 	}
 }

@@ -59,20 +59,20 @@ public class JumpResultTests
 		JumpData jump = Jump(95, 123400);
 		jump.FrameLog.RecordFrame(1, 1.5f, -2.25f, 20f, 0.1f);
 		jump.FrameLog.RecordFrame(2, 1.75f, -2.5f, 21f, 0.2f);
-		jump.Timeline.A(5, 0, 1f);
+		jump.Timeline.RecordEvent(5, 0, 1f);
 		result.AddJump(jump);
 
 		Assert.True(JumpResult.TryLoad(result.Serialize(), out JumpResult loaded));
 		Assert.Equal(95, loaded.FinalScore);
 		Assert.Equal(123400, loaded.FinaleDistance);
-		Assert.Equal(7, loaded.MJ);
-		JumperAppearance loadedAppearance = (JumperAppearance)loaded.Mj;
+		Assert.Equal(7, loaded.PhysicsRevision);
+		JumperAppearance loadedAppearance = (JumperAppearance)loaded.Appearance;
 		Assert.Equal(2, loadedAppearance.Suit);
 		Assert.Equal(0.25f, loadedAppearance.DressColor);
 		JumpData loadedJump = Assert.Single(loaded.Jumps);
 		Assert.True(loadedJump.FrameLog.VerifyFrame(1, 1.5f, -2.25f, 20f, 0.1f));
 		Assert.False(loadedJump.FrameLog.VerifyFrame(1, 1.5f, -2.25f, 20f, 0.3f));
-		Assert.True(loadedJump.Timeline.A(5, out int control, out float value));
+		Assert.True(loadedJump.Timeline.ReadEvent(5, out int control, out float value));
 		Assert.Equal(0, control);
 		Assert.Equal(1f, value);
 	}

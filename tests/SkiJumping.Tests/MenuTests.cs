@@ -13,7 +13,7 @@ public class MenuTests
 
 	private static void ShowTrack(TestGame game, string name)
 	{
-		while (State.GetState<TrackSelectMenu>().LabelTrackName.c() != B.Localizer.a(name))
+		while (State.GetState<TrackSelectMenu>().LabelTrackName.GetText() != B.Localizer.Get(name))
 		{
 			game.Click(">");
 		}
@@ -27,7 +27,7 @@ public class MenuTests
 		game.Type(screen.TextInputNickname, nickname);
 		game.Type(screen.TextInputPassword, password);
 		game.Click(button);
-		game.Until(() => !screen.enabled || (State.GetState<CommandDialog>().enabled && State.GetState<CommandDialog>().ButtonOk.OQ), Wait);
+		game.Until(() => !screen.enabled || (State.GetState<CommandDialog>().enabled && State.GetState<CommandDialog>().ButtonOk.Visible), Wait);
 	}
 
 	private static void Register(TestGame game, string nickname)
@@ -43,14 +43,14 @@ public class MenuTests
 		using (TestGame game = TestGame.Started())
 		{
 			Register(game, "anna");
-			Assert.True(State.GetState<C.ProfileState>().B().IsOnline);
-			State.GetState<DressCustomizeMenu>().SliderDressColor.oo = 100f;
+			Assert.True(State.GetState<C.ProfileState>().GetProfile().IsOnline);
+			State.GetState<DressCustomizeMenu>().SliderDressColor.Value = 100f;
 			game.Frames(2);
 			game.Click("Options");
 			game.Until(() => State.GetState<OptionsState>().enabled, Wait);
 			Assert.False(State.GetState<global::c.CustomizeMenuState>().enabled);
 			Assert.Contains("100", game.Server.Accounts.Single().Properties["APPEARANCE"]);
-			Assert.True(State.GetState<C.ProfileState>().B().Settings.OnlineSaved);
+			Assert.True(State.GetState<C.ProfileState>().GetProfile().Settings.OnlineSaved);
 			game.Click("Help");
 			Assert.True(State.GetState<HelpPagesMenu>().enabled);
 			Assert.False(State.GetState<OptionsState>().enabled);
@@ -63,14 +63,14 @@ public class MenuTests
 		using (TestGame game = TestGame.Started())
 		{
 			DressCustomizeMenu page = State.GetState<DressCustomizeMenu>();
-			page.SliderDressColor.oo = 42f;
+			page.SliderDressColor.Value = 42f;
 			game.Frames(2);
-			Assert.Equal("42", State.GetState<C.ProfileState>().B().Settings["DressColor"]);
-			float closed = page.CanvasToggleCustomize.H().x;
+			Assert.Equal("42", State.GetState<C.ProfileState>().GetProfile().Settings["DressColor"]);
+			float closed = page.CanvasToggleCustomize.GetRect().x;
 			game.Click("Dress");
 			game.Frames(30);
-			Assert.True(page.CanvasToggleCustomize.H().x > closed);
-			Assert.True(page.CanvasToggleCustomizeLeft.OQ);
+			Assert.True(page.CanvasToggleCustomize.GetRect().x > closed);
+			Assert.True(page.CanvasToggleCustomizeLeft.Visible);
 		}
 	}
 
@@ -81,11 +81,11 @@ public class MenuTests
 		{
 			game.Click("Play");
 			AcceptMenu page = State.GetState<AcceptMenu>();
-			Assert.False(page.ButtonNext.d());
+			Assert.False(page.ButtonNext.IsEnabled());
 			game.Click("I accept the competition rules");
-			Assert.True(page.ButtonNext.d() && page.ImageAccepted.OQ);
+			Assert.True(page.ButtonNext.IsEnabled() && page.ImageAccepted.Visible);
 			game.Click("I accept the competition rules");
-			Assert.False(page.ButtonNext.d());
+			Assert.False(page.ButtonNext.IsEnabled());
 			game.Click("I accept the competition rules");
 			game.Click("Next");
 			Assert.True(State.GetState<global::c.MainMenuState>().enabled);
@@ -98,18 +98,18 @@ public class MenuTests
 		using (TestGame game = TestGame.Started())
 		{
 			TrackSelectMenu menu = game.Tracks();
-			Assert.Equal("Normal Hill", menu.LabelTrackName.c());
-			Assert.False(menu.ButtonPrevTrack.d());
-			Assert.True(menu.CanvasTournamentRunning.OQ);
-			Assert.True(menu.ButtonTraining.d() && menu.ButtonQualification.d() && !menu.ButtonTournament.d());
+			Assert.Equal("Normal Hill", menu.LabelTrackName.GetText());
+			Assert.False(menu.ButtonPrevTrack.IsEnabled());
+			Assert.True(menu.CanvasTournamentRunning.Visible);
+			Assert.True(menu.ButtonTraining.IsEnabled() && menu.ButtonQualification.IsEnabled() && !menu.ButtonTournament.IsEnabled());
 			game.Click(">");
-			Assert.True(menu.ImageLocked.OQ && menu.LabelTrackNameLocked.OQ);
-			Assert.NotEqual(string.Empty, menu.LabelActivation.c());
-			Assert.False(menu.ButtonTraining.d() || menu.ButtonQualification.d() || menu.ButtonTournament.d());
-			Assert.True(menu.CanvasTournamentNotStarted.OQ);
+			Assert.True(menu.ImageLocked.Visible && menu.LabelTrackNameLocked.Visible);
+			Assert.NotEqual(string.Empty, menu.LabelActivation.GetText());
+			Assert.False(menu.ButtonTraining.IsEnabled() || menu.ButtonQualification.IsEnabled() || menu.ButtonTournament.IsEnabled());
+			Assert.True(menu.CanvasTournamentNotStarted.Visible);
 			game.Click(">");
-			Assert.True(menu.ButtonCode.OQ && !menu.ButtonTraining.OQ);
-			Assert.False(menu.ButtonNextTrack.d());
+			Assert.True(menu.ButtonCode.Visible && !menu.ButtonTraining.Visible);
+			Assert.False(menu.ButtonNextTrack.IsEnabled());
 			game.Click("<");
 			game.Click("<");
 			game.Click("Ranking");
@@ -129,8 +129,8 @@ public class MenuTests
 		using (TestGame game = TestGame.Started(data))
 		{
 			TrackSelectMenu menu = game.Tracks();
-			Assert.Equal("Normal Hill", menu.LabelTrackName.c());
-			Assert.True(menu.ButtonTraining.d() && menu.ButtonQualification.d());
+			Assert.Equal("Normal Hill", menu.LabelTrackName.GetText());
+			Assert.True(menu.ButtonTraining.IsEnabled() && menu.ButtonQualification.IsEnabled());
 		}
 	}
 
@@ -147,9 +147,9 @@ public class MenuTests
 			game.Click("I accept the competition rules");
 			game.Click("Next");
 			game.Until(() => State.GetState<MessageDialog>().enabled, Wait);
-			Assert.Equal("A new track is open: Large Hill!", State.GetState<MessageDialog>().Text.c());
+			Assert.Equal("A new track is open: Large Hill!", State.GetState<MessageDialog>().Text.GetText());
 			game.Click("OK");
-			Assert.Equal("Large Hill", State.GetState<TrackSelectMenu>().LabelTrackName.c());
+			Assert.Equal("Large Hill", State.GetState<TrackSelectMenu>().LabelTrackName.GetText());
 			game.Click("Help");
 			game.Click("Play");
 			game.Click("I accept the competition rules");
@@ -166,7 +166,7 @@ public class MenuTests
 		{
 			game.Tracks();
 			game.Click("Training");
-			Assert.Equal(0, State.GetState<global::c.UserConfigState>().B().RaceType);
+			Assert.Equal(0, State.GetState<global::c.UserConfigState>().GetConfig().RaceType);
 			Assert.False(State.GetState<ModeMenu>().enabled);
 		}
 		using (TestGame game = TestGame.Started())
@@ -177,9 +177,9 @@ public class MenuTests
 			LogIn(game, "carl", "pw", "Register");
 			game.Until(() => State.GetState<MessageDialog>().enabled, Wait);
 			Assert.Equal(11, game.Server.Accounts.Single().Entries.Single());
-			Assert.StartsWith("Welcome to the qualification", State.GetState<MessageDialog>().Text.c());
+			Assert.StartsWith("Welcome to the qualification", State.GetState<MessageDialog>().Text.GetText());
 			game.Click("OK");
-			Assert.Equal(2, State.GetState<global::c.UserConfigState>().B().RaceType);
+			Assert.Equal(2, State.GetState<global::c.UserConfigState>().GetConfig().RaceType);
 			Assert.False(State.GetState<ModeMenu>().enabled);
 		}
 	}
@@ -192,14 +192,14 @@ public class MenuTests
 			Register(game, "dora");
 			game.Server.Accounts.Single().Results[11] = 95000;
 			TrackSelectMenu menu = game.Tracks();
-			Assert.True(menu.ButtonTournament.d());
-			Assert.StartsWith("Tournament running, ", menu.TextTournamentInfo.c());
+			Assert.True(menu.ButtonTournament.IsEnabled());
+			Assert.StartsWith("Tournament running, ", menu.TextTournamentInfo.GetText());
 			game.Click("Tournament");
 			game.Until(() => State.GetState<MessageDialog>().enabled, Wait);
 			game.Click("OK");
-			Assert.Equal(3, State.GetState<global::c.UserConfigState>().B().RaceType);
-			Assert.Equal(12, State.GetState<global::c.UserConfigState>().B().TournamentId);
-			Assert.Equal(1, State.GetState<global::c.UserConfigState>().B().Weather);
+			Assert.Equal(3, State.GetState<global::c.UserConfigState>().GetConfig().RaceType);
+			Assert.Equal(12, State.GetState<global::c.UserConfigState>().GetConfig().TournamentId);
+			Assert.Equal(1, State.GetState<global::c.UserConfigState>().GetConfig().Weather);
 		}
 	}
 
@@ -216,19 +216,19 @@ public class MenuTests
 				game.Click("Enter code");
 				game.Type(page.TextInputCode, code);
 				game.Click("Redeem");
-				Assert.Equal("This code is not valid.", State.GetState<MessageDialog>().Text.c());
+				Assert.Equal("This code is not valid.", State.GetState<MessageDialog>().Text.GetText());
 				game.Click("OK");
 				game.Click("Back");
-				Assert.True(menu.ButtonCode.OQ);
+				Assert.True(menu.ButtonCode.Visible);
 			}
 			game.Click("Enter code");
 			game.Type(page.TextInputCode, "DEF");
 			game.Click("Redeem");
-			Assert.Equal("Code accepted, the track is unlocked.", State.GetState<MessageDialog>().Text.c());
+			Assert.Equal("Code accepted, the track is unlocked.", State.GetState<MessageDialog>().Text.GetText());
 			game.Click("OK");
 			Assert.False(page.enabled);
 			Assert.Equal("DEF", TestGame.Config.BrireRoCode);
-			Assert.True(menu.ButtonTraining.OQ && menu.ButtonTraining.d() && !menu.ButtonCode.OQ);
+			Assert.True(menu.ButtonTraining.Visible && menu.ButtonTraining.IsEnabled() && !menu.ButtonCode.Visible);
 		}
 	}
 
@@ -247,7 +247,7 @@ public class MenuTests
 			activation.TrackName = track;
 			State.GetState<ModeMenu>().AddChild(activation);
 			game.Until(() => State.GetState<MessageDialog>().enabled, Wait);
-			Assert.Equal(message, State.GetState<MessageDialog>().Text.c());
+			Assert.Equal(message, State.GetState<MessageDialog>().Text.GetText());
 		}
 	}
 
@@ -260,21 +260,21 @@ public class MenuTests
 			data = game.DataPath;
 			game.Click("Options");
 			game.Click("Language");
-			Assert.Equal("de", State.GetState<global::c.UserConfigState>().B().Language);
+			Assert.Equal("de", State.GetState<global::c.UserConfigState>().GetConfig().Language);
 			Assert.True(game.Shows("Deutsch") && game.Shows("Musik") && game.Shows("Optionen"));
 			game.Click("Sprache");
 			Assert.True(game.Shows("English") && game.Shows("Music") && game.Shows("Options"));
 			game.Click("Music");
 			Assert.True(game.Shows("Off"));
-			Assert.Equal(0f, State.GetState<b.SoundCatalog>().a(b.SoundCatalog.SoundGroup.MUSIC));
+			Assert.Equal(0f, State.GetState<b.SoundCatalog>().GetVolume(b.SoundCatalog.SoundGroup.MUSIC));
 			game.Click("Help");
 		}
 		using (TestGame game = TestGame.Started(data))
 		{
-			Assert.Equal(0f, State.GetState<b.SoundCatalog>().a(b.SoundCatalog.SoundGroup.MUSIC));
+			Assert.Equal(0f, State.GetState<b.SoundCatalog>().GetVolume(b.SoundCatalog.SoundGroup.MUSIC));
 			game.Click("Options");
-			Assert.Equal("Off", State.GetState<OptionsState>().LabelSelMusic.c());
-			Assert.Equal("On", State.GetState<OptionsState>().LabelSelSoundFx.c());
+			Assert.Equal("Off", State.GetState<OptionsState>().LabelSelMusic.GetText());
+			Assert.Equal("On", State.GetState<OptionsState>().LabelSelSoundFx.GetText());
 		}
 	}
 
@@ -285,14 +285,14 @@ public class MenuTests
 		{
 			game.Click("Help");
 			HelpPagesMenu page = State.GetState<HelpPagesMenu>();
-			Assert.Equal("Jumping", page.LabelTopic.c());
-			Assert.False(page.ButtonPrevPage.d());
+			Assert.Equal("Jumping", page.LabelTopic.GetText());
+			Assert.False(page.ButtonPrevPage.IsEnabled());
 			game.Click("Next");
 			game.Click("Next");
-			Assert.Equal("Competitions", page.LabelTopic.c());
-			Assert.False(page.ButtonNextPage.d());
+			Assert.Equal("Competitions", page.LabelTopic.GetText());
+			Assert.False(page.ButtonNextPage.IsEnabled());
 			game.Click("Previous");
-			Assert.Equal("Flying", page.LabelTopic.c());
+			Assert.Equal("Flying", page.LabelTopic.GetText());
 		}
 	}
 
@@ -308,7 +308,7 @@ public class MenuTests
 			game.Click("Help");
 			game.Click("Ranks");
 			game.Until(TestGame.Idle, Wait);
-			System.Collections.Generic.Dictionary<int, CO> ranks = State.GetState<ModeMenu>().CompetitionRanks;
+			System.Collections.Generic.Dictionary<int, CompetitionRank> ranks = State.GetState<ModeMenu>().CompetitionRanks;
 			Assert.Equal(123456, ranks[12].kf);
 			Assert.Equal(1, ranks[12].kF);
 			game.Click("Help");
@@ -323,19 +323,19 @@ public class MenuTests
 	{
 		using (TestGame game = TestGame.Started())
 		{
-			Account account = new Account { Id = 1, Nickname = "fred", Password = B.DebugLog.B("pw") };
+			Account account = new Account { Id = 1, Nickname = "fred", Password = B.DebugLog.HashPassword("pw") };
 			game.Server.Accounts.Add(account);
 			account.Properties["CONTROLS"] = "<XmlDictionary><Item Key=\"TiltSensitivity\" Value=\"0.7\" /></XmlDictionary>";
 			account.Properties["APPEARANCE"] = "<XmlDictionary><Item Key=\"DressColor\" Value=\"200\" /><Item Key=\"Suit\" Value=\"0\" /></XmlDictionary>";
 			TrackSelectMenu menu = game.Tracks();
 			menu.AddChild<global::c.ProfileState>();
 			LogIn(game, "fred", "wrong", "Log in");
-			Assert.Equal("Wrong password.", State.GetState<CommandDialog>().Text.c());
+			Assert.Equal("Wrong password.", State.GetState<CommandDialog>().Text.GetText());
 			game.Click("OK");
 			Assert.True(State.GetState<global::c.ProfileState>().enabled);
 			LogIn(game, "Fred", "pw", "Log in");
 			game.Until(TestGame.Idle, Wait);
-			Magic.Game.Common.Profile.XmlProfile profile = State.GetState<C.ProfileState>().B();
+			Magic.Game.Common.Profile.XmlProfile profile = State.GetState<C.ProfileState>().GetProfile();
 			Assert.True(profile.IsOnline);
 			Assert.Equal("0.7", profile.Controls["TiltSensitivity"]);
 			Assert.Equal("200", profile.Settings["DressColor"]);
@@ -349,24 +349,24 @@ public class MenuTests
 		using (TestGame game = TestGame.Started())
 		{
 			CommandDialog dialog = State.GetState<CommandDialog>();
-			dialog.a(new TrackActivationCommand(null, "Facebook"));
+			dialog.AddAnonymousCommand(new TrackActivationCommand(null, "Facebook"));
 			State.GetState<ModeMenu>().AddChild(dialog);
 			game.Until(() => !dialog.enabled, Wait);
-			Assert.False(dialog.e());
+			Assert.False(dialog.HasFailed());
 			Assert.NotNull(dialog.GetCommand<TrackActivationCommand>().KR);
-			dialog.A(new CompetitionRanksCommand(null));
-			dialog.LZ = true;
+			dialog.AddCommand(new CompetitionRanksCommand(null));
+			dialog.Silent = true;
 			State.GetState<ModeMenu>().AddChild(dialog);
 			game.Until(() => !dialog.enabled, Wait);
 			Assert.Null(dialog.GetCommand<TrackActivationCommand>());
-			Assert.True(dialog.e());
-			Assert.False(dialog.E());
+			Assert.True(dialog.HasFailed());
+			Assert.False(dialog.HasError());
 			game.Server.Dispose();
-			dialog.a(new CU(null));
+			dialog.AddAnonymousCommand(new QualificationStartCommand(null));
 			State.GetState<ModeMenu>().AddChild(dialog);
-			game.Until(() => dialog.ButtonOk.OQ, Wait);
-			Assert.True(dialog.e() && dialog.E());
-			Assert.Equal("The server could not be reached.", dialog.Text.c());
+			game.Until(() => dialog.ButtonOk.Visible, Wait);
+			Assert.True(dialog.HasFailed() && dialog.HasError());
+			Assert.Equal("The server could not be reached.", dialog.Text.GetText());
 		}
 	}
 
@@ -378,12 +378,12 @@ public class MenuTests
 			game.Server.Calendar.Find(c => c.Id == 21).Start = DateTime.UtcNow.AddSeconds(2);
 			TrackSelectMenu menu = game.Tracks();
 			ShowTrack(game, "LargeHill");
-			Assert.True(menu.ImageLocked.OQ);
+			Assert.True(menu.ImageLocked.Visible);
 			System.Threading.Thread.Sleep(2500);
 			game.Click("<");
 			game.Click(">");
-			Assert.True(menu.ButtonTraining.d());
-			Assert.False(menu.ImageLocked.OQ);
+			Assert.True(menu.ButtonTraining.IsEnabled());
+			Assert.False(menu.ImageLocked.Visible);
 			RedeemCodeMenu redeem = State.GetState<RedeemCodeMenu>();
 			Assert.True(redeem.IsValidCode("ABC") && redeem.IsValidCode("GHI"));
 		}

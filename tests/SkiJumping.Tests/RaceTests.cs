@@ -28,7 +28,7 @@ public class RaceTests
 	private static void Login(TestGame game, string nickname, string edition = "Facebook")
 	{
 		game.Server.Accounts.Add(new Account { Id = game.Server.Accounts.Count + 1, Nickname = nickname, Password = "pw", Edition = edition });
-		State.GetState<C.ProfileState>().A(nickname, "pw");
+		State.GetState<C.ProfileState>().SelectProfile(nickname, "pw");
 	}
 
 	private static JumpData LastJump
@@ -42,7 +42,7 @@ public class RaceTests
 		using (TestGame game = Race(RaceType.TRAINING))
 		{
 			game.Click("Start");
-			Assert.True(State.GetState<SkiJumpScreen>().h() && Jumper.CurrentState == SkiJumperState.WIND);
+			Assert.True(State.GetState<SkiJumpScreen>().IsVisible() && Jumper.CurrentState == SkiJumperState.WIND);
 			game.TakeOff();
 			string takeOffShown = Engine.Drawn.Select(e => e.Text).FirstOrDefault(t => t != null && t.EndsWith(" km/h"));
 			game.Fly();
@@ -50,13 +50,13 @@ public class RaceTests
 			Assert.True(game.Shows(Jumper.JumpDistance.ToString("0.00 m")));
 			SkiJumpScreen hud = State.GetState<SkiJumpScreen>();
 			Assert.Equal((Jumper.GetTakeoffTime() * 3.6f).ToString("0.0 km/h"), takeOffShown);
-			Assert.True(hud.CanvasStat.OQ && hud.CanvasStat.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageStatFrontJump1").k() > 0f);
+			Assert.True(hud.CanvasStat.Visible && hud.CanvasStat.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageStatFrontJump1").GetWidth() > 0f);
 			Animation animation = Jumper.SkierObject.animation;
 			string[] landing = { "telemark", "kacherl", "rodeln" };
 			game.StepUntil(() => !landing.Any(animation.IsPlaying));
 			game.Step(5);
 			Assert.DoesNotContain(landing, animation.IsPlaying);
-			game.Until(() => State.GetState<RaceResultState>().h());
+			game.Until(() => State.GetState<RaceResultState>().IsVisible());
 			Assert.True(game.Shows("Training") && game.Shows((Jumper.GetCurrentRound().FinaleDistance / 1000f).ToString("0.00 m")));
 			JumpResult ghost;
 			Assert.True(JumpResult.TryLoad(Config.TrainingGhosts.Single(g => g.Track == "NormalHill").Data, out ghost));
@@ -72,10 +72,10 @@ public class RaceTests
 			game.Click("Start");
 			game.Jump(landAt: 0f);
 			Assert.True(Jumper.AssistedJump);
-			game.Until(() => State.GetState<DisqualifiedState>().h());
+			game.Until(() => State.GetState<DisqualifiedState>().IsVisible());
 			Assert.True(game.Shows("Disqualified!") && game.Shows("Restart") && game.Shows("Replay") && game.Shows("Menu"));
 			game.Click("Restart");
-			Assert.True(State.GetState<RaceStartMenuState>().h());
+			Assert.True(State.GetState<RaceStartMenuState>().IsVisible());
 		}
 	}
 
@@ -90,15 +90,15 @@ public class RaceTests
 		}))
 		{
 			game.Click("Start");
-			game.Until(() => State.GetState<SkiJumpScreen>().h());
-			int credit = Jumper.GetCurrentRound().Mg;
+			game.Until(() => State.GetState<SkiJumpScreen>().IsVisible());
+			int credit = Jumper.GetCurrentRound().Credit;
 			Assert.NotEqual(0, credit);
 			game.Jump();
-			game.Until(() => State.GetState<C.MessageDialog>().h(), 900);
+			game.Until(() => State.GetState<C.MessageDialog>().IsVisible(), 900);
 			game.Click("OK");
 			Assert.True(game.Shows("New personal best! Rank 2, " + Jumper.GetCurrentRound().FinaleDistance / 1000 + " points."));
 			game.Click("OK");
-			game.Until(() => State.GetState<RaceResultState>().h());
+			game.Until(() => State.GetState<RaceResultState>().IsVisible());
 			StoredJump stored = game.Server.StoredJumps.Single();
 			Assert.Equal(credit, stored.Credit);
 			Assert.Equal(Jumper.GetCurrentRound().FinaleDistance, stored.Score);
@@ -108,9 +108,9 @@ public class RaceTests
 			Assert.Equal(new[] { "bert", "anna" }, result.InternationalEntries.Select(e => e.KX));
 			Assert.Equal(new[] { "anna" }, result.NationalEntries.Select(e => e.KX));
 			game.Click("National");
-			Assert.True(result.CanvasRank.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBgHl").OQ);
-			Assert.NotEqual(0, RaceMode.B());
-			Assert.NotEqual(credit, RaceMode.B());
+			Assert.True(result.CanvasRank.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBgHl").Visible);
+			Assert.NotEqual(0, RaceMode.GetCredit());
+			Assert.NotEqual(credit, RaceMode.GetCredit());
 		}
 	}
 
@@ -127,13 +127,13 @@ public class RaceTests
 			game.Click("Start");
 			for (int n = 1; n <= 4; n++)
 			{
-				game.Until(() => State.GetState<SkiJumpScreen>().h() && Jumper.CurrentState == SkiJumperState.WIND && Jumper.GetCurrentRound().JumpCount == n - 1, 900);
+				game.Until(() => State.GetState<SkiJumpScreen>().IsVisible() && Jumper.CurrentState == SkiJumperState.WIND && Jumper.GetCurrentRound().JumpCount == n - 1, 900);
 				Assert.True(game.Shows(n + "/4"));
 				game.Jump(0.3f + n * 0.1f);
 			}
-			game.Until(() => State.GetState<C.MessageDialog>().h(), 900);
+			game.Until(() => State.GetState<C.MessageDialog>().IsVisible(), 900);
 			game.Click("OK");
-			game.Until(() => State.GetState<RaceResultState>().h());
+			game.Until(() => State.GetState<RaceResultState>().IsVisible());
 			JumpResult round = Jumper.GetCurrentRound();
 			List<int> scores = round.Jumps.Select(j => j.FinalScore).OrderByDescending(s => s).ToList();
 			Assert.Equal(4, scores.Count);
@@ -154,24 +154,24 @@ public class RaceTests
 			game.Key(KeyCode.Space);
 			game.Until(() => Jumper.CurrentState == SkiJumperState.RUNNING);
 			game.Key(KeyCode.Escape);
-			Assert.True(RaceMode.h() && State.GetState<RacePausedState>().h());
+			Assert.True(RaceMode.IsGamePaused() && State.GetState<RacePausedState>().IsVisible());
 			int frame = Jumper.GetFrameIndex();
 			game.Frames(30);
 			Assert.Equal(frame, Jumper.GetFrameIndex());
 			game.Click("Resume");
 			Assert.True(game.Shows("3"));
 			game.Until(() => game.Shows("1"));
-			game.Until(() => !RaceMode.h());
+			game.Until(() => !RaceMode.IsGamePaused());
 			game.Frames(5);
 			Assert.True(Jumper.GetFrameIndex() > frame);
 			game.Click(1020f, 5f);
-			Assert.True(State.GetState<RacePausedState>().h());
+			Assert.True(State.GetState<RacePausedState>().IsVisible());
 			game.Click("Restart");
-			Assert.True(State.GetState<RaceStartMenuState>().h() && !RaceMode.h());
+			Assert.True(State.GetState<RaceStartMenuState>().IsVisible() && !RaceMode.IsGamePaused());
 			game.Click("Start");
 			game.Key(KeyCode.Escape);
 			game.Click("Menu");
-			Assert.True(State.GetState<ModeMenu>().h() && !RaceMode.h());
+			Assert.True(State.GetState<ModeMenu>().IsVisible() && !RaceMode.IsGamePaused());
 		}
 	}
 
@@ -183,7 +183,7 @@ public class RaceTests
 			Account bert = new Account { Id = 1, Nickname = "bert", Edition = "Facebook" };
 			g.Server.Accounts.Add(bert);
 			g.Server.Sessions["b"] = bert;
-			JumpResult round = new JumpResult(JumpRoundBase.DataType.QUALIFYING, 0, new Competitor { Mf = "bert" }, null, 1);
+			JumpResult round = new JumpResult(JumpRoundBase.DataType.QUALIFYING, 0, new Competitor { Nickname = "bert" }, null, 1);
 			round.AddJump(new JumpData { FinaleJumpDistance = 99000 });
 			string credit = XElement.Parse(g.Server.Handle("<request command=\"racestart\" session=\"b\"><TrackId>1</TrackId><Weather>3</Weather></request>")).Element("Credit").Value;
 			g.Server.Handle("<request command=\"racedata\" session=\"b\"><Data><Credit>" + credit + "</Credit><ReplayData>" + round.Serialize() + "</ReplayData><Score>99000</Score></Data></request>");
@@ -195,7 +195,7 @@ public class RaceTests
 			Assert.True(game.Shows("On") && Config.BeginnerControls && Jumper.BeginnerControls);
 			game.Click(282f + 460f * 0.75f, 305f);
 			game.Click("Close");
-			Assert.Equal(2.3f, float.Parse(State.GetState<C.ProfileState>().B().Controls["TiltSensitivity"]), 2);
+			Assert.Equal(2.3f, float.Parse(State.GetState<C.ProfileState>().GetProfile().Controls["TiltSensitivity"]), 2);
 			Assert.True(game.Shows("Beginner controls"));
 
 			game.Click("Settings");
@@ -208,16 +208,16 @@ public class RaceTests
 			game.Click(400f, 250f);
 			game.Type("\b\b\b\b\b\bbert");
 			game.Click(672f, 250f);
-			game.Until(() => State.GetState<SkiJumpScreen>().h());
+			game.Until(() => State.GetState<SkiJumpScreen>().IsVisible());
 			Assert.True(RaceMode.IsReplaying() && RaceMode.GetActiveJumper().IsReplayMode());
-			Assert.Equal("bert", Jumper.GetCurrentRound().MK.Mf);
+			Assert.Equal("bert", Jumper.GetCurrentRound().Player.Nickname);
 
 			game.Key(KeyCode.Escape);
 			game.Click("Restart");
 			game.Click("Settings");
 			game.Click("Tutorial");
-			game.Until(() => State.GetState<TutorialWindState>().h());
-			Assert.False(State.GetState<RaceOptionsState>().h());
+			game.Until(() => State.GetState<TutorialWindState>().IsVisible());
+			Assert.False(State.GetState<RaceOptionsState>().IsVisible());
 		}
 	}
 
@@ -231,14 +231,14 @@ public class RaceTests
 			{
 				foreach (Type t in new[] { typeof(TutorialWindState), typeof(TutorialJumpingState), typeof(TutorialFlyingState), typeof(TutorialLandingState), typeof(TutorialEndState) })
 				{
-					if (((State)typeof(State).GetMethod("GetState").MakeGenericMethod(t).Invoke(null, null)).h() && !seen.Contains(t))
+					if (((State)typeof(State).GetMethod("GetState").MakeGenericMethod(t).Invoke(null, null)).IsVisible() && !seen.Contains(t))
 					{
 						seen.Add(t);
 					}
 				}
 			};
 			game.Jump();
-			game.StepUntil(() => State.GetState<TutorialEndState>().h());
+			game.StepUntil(() => State.GetState<TutorialEndState>().IsVisible());
 			Assert.True(State.GetState<TutorialStartState>().StepCompleted);
 			Assert.Equal(new[] { "TutorialWindState", "TutorialJumpingState", "TutorialFlyingState", "TutorialLandingState", "TutorialEndState" }, seen.Select(t => t.Name));
 			string[] messages = { "Well done, all steps passed!", "The take-off failed: hold Space and release it at the edge.", "The flight failed: keep the marker in the middle.", "The landing failed: press Space just before the snow.", "The start failed: wait for calm wind." };
@@ -255,12 +255,12 @@ public class RaceTests
 			game.Click("Start");
 			game.Jump();
 			float live = Jumper.JumpDistance;
-			game.Until(() => State.GetState<RaceResultState>().h());
+			game.Until(() => State.GetState<RaceResultState>().IsVisible());
 			game.Click("Replay");
 			Assert.True(RaceMode.GetActiveJumper().IsReplayMode());
 			game.Until(() => Jumper.CurrentState >= SkiJumperState.LANDING, 1500);
 			Assert.Equal(live, Jumper.JumpDistance);
-			game.Until(() => State.GetState<RaceResultState>().h());
+			game.Until(() => State.GetState<RaceResultState>().IsVisible());
 		}
 	}
 
@@ -271,13 +271,13 @@ public class RaceTests
 		{
 			game.Click("Start");
 			game.Jump();
-			game.Until(() => State.GetState<RaceResultState>().h());
+			game.Until(() => State.GetState<RaceResultState>().IsVisible());
 			game.Key(KeyCode.R);
-			Assert.True(State.GetState<SkiJumpScreen>().h() && Jumper.CurrentState == SkiJumperState.WIND);
+			Assert.True(State.GetState<SkiJumpScreen>().IsVisible() && Jumper.CurrentState == SkiJumperState.WIND);
 			game.Jump();
-			game.Until(() => State.GetState<RaceResultState>().h());
+			game.Until(() => State.GetState<RaceResultState>().IsVisible());
 			game.Click("Menu");
-			Assert.True(State.GetState<ModeMenu>().h() && !RaceMode.h());
+			Assert.True(State.GetState<ModeMenu>().IsVisible() && !RaceMode.IsGamePaused());
 			Assert.Null(GameObject.Find("Track"));
 		}
 	}
@@ -333,13 +333,13 @@ public class RaceTests
 				{
 					game.Key(KeyCode.R);
 				}
-				game.Until(() => State.GetState<SkiJumpScreen>().h());
+				game.Until(() => State.GetState<SkiJumpScreen>().IsVisible());
 				Jumper.JumpMeters = k;
 				game.Jump();
 				bool flying = k >= constants.KpointTreshold;
 				float points = (flying ? 120f : 60f) + ((int)(Jumper.JumpDistance * 1000f) - k) / 1000f * (flying ? 1.2f : 1.8f);
 				Assert.Equal((int)(Math.Max(0f, points) * 1000f), LastJump.ScoreJumpDistance);
-				game.Until(() => State.GetState<RaceResultState>().h());
+				game.Until(() => State.GetState<RaceResultState>().IsVisible());
 			}
 		}
 	}
@@ -351,14 +351,14 @@ public class RaceTests
 		{
 			game.Click("Start");
 			game.Jump();
-			game.Until(() => State.GetState<RaceResultState>().h());
+			game.Until(() => State.GetState<RaceResultState>().IsVisible());
 			XmlGameUserConfig.GhostDataPair pair = Config.TrainingGhosts.Single();
 			JumpResult ghost;
 			JumpResult.TryLoad(pair.Data, out ghost);
-			ghost.MK.Mf = "ghost";
+			ghost.Player.Nickname = "ghost";
 			pair.Data = ghost.Serialize();
 			game.Click("Replay");
-			game.Until(() => State.GetState<RaceResultState>().h(), 1500);
+			game.Until(() => State.GetState<RaceResultState>().IsVisible(), 1500);
 			Assert.Equal(ghost.Serialize(), Config.TrainingGhosts.Single().Data);
 			Assert.True(game.Shows("ghost"));
 		}

@@ -17,7 +17,7 @@ public class RankingTests
 	{
 		Account account = new Account { Id = game.Server.Accounts.Count + 1, Nickname = nickname, Password = "pw", Edition = "Facebook" };
 		game.Server.Accounts.Add(account);
-		State.GetState<C.ProfileState>().A(nickname, "pw");
+		State.GetState<C.ProfileState>().SelectProfile(nickname, "pw");
 		return account;
 	}
 
@@ -28,10 +28,10 @@ public class RankingTests
 		server.Accounts.Add(new Account { Id = 1, Nickname = "anna", SocialId = "100000000000001", Edition = "Facebook" });
 		server.Accounts.AddRange(friends);
 		TestGame game = new TestGame(null, server);
-		game.EnterRace(RaceType.QUALIFYING, config => State.GetState<C.ProfileState>().A("anna", "100000000000001", SocialNetworkType.FACEBOOK).IsOnline = true);
+		game.EnterRace(RaceType.QUALIFYING, config => State.GetState<C.ProfileState>().SelectProfile("anna", "100000000000001", SocialNetworkType.FACEBOOK).IsOnline = true);
 		game.Click("Start");
 		game.Jump();
-		game.Until(() => State.GetState<MessageDialog>().h(), 1500);
+		game.Until(() => State.GetState<MessageDialog>().IsVisible(), 1500);
 		game.Frames(2);
 		return game;
 	}
@@ -48,12 +48,12 @@ public class RankingTests
 			game.Click("OK");
 			game.Click("OK");
 			RaceResultState result = State.GetState<RaceResultState>();
-			game.Until(() => result.h());
+			game.Until(() => result.IsVisible());
 			game.Click("Friends");
 			game.Until(() => TestGame.Idle() && game.Shows("carl"));
-			Control[] rows = result.CanvasRanking.D().Where(r => r.OQ).OrderBy(r => r.OW.y).ToArray();
-			Assert.Equal(new[] { "1 dora 33%", "2 anna 66%", "3 carl 100%" }, rows.Select(r => string.Join(" ", new[] { "LabelRank", "LabelName", "LabelPercent" }.Select(id => r.GetControlById<Label>(id).c()))));
-			Assert.All(rows, r => Assert.True(r.OW.y >= result.CanvasRanking.OW.y && r.OW.yMax <= result.CanvasRanking.OW.yMax));
+			Control[] rows = result.CanvasRanking.GetChildren().Where(r => r.Visible).OrderBy(r => r.ScreenRect.y).ToArray();
+			Assert.Equal(new[] { "1 dora 33%", "2 anna 66%", "3 carl 100%" }, rows.Select(r => string.Join(" ", new[] { "LabelRank", "LabelName", "LabelPercent" }.Select(id => r.GetControlById<Label>(id).GetText()))));
+			Assert.All(rows, r => Assert.True(r.ScreenRect.y >= result.CanvasRanking.ScreenRect.y && r.ScreenRect.yMax <= result.CanvasRanking.ScreenRect.yMax));
 		}
 	}
 
@@ -81,13 +81,13 @@ public class RankingTests
 		using (TestGame game = TestGame.Started())
 		{
 			Account anna = LogIn(game, "anna");
-			Assert.False(game.Tracks().ButtonTournament.d());
+			Assert.False(game.Tracks().ButtonTournament.IsEnabled());
 			// The qualifying result the server holds by the time the next race ends.
 			anna.Results[11] = 90000;
 			game.EnterRace(RaceType.TRAINING);
 			game.Click("Menu");
-			game.Until(() => State.GetState<ModeMenu>().h());
-			Assert.True(game.Tracks().ButtonTournament.d());
+			game.Until(() => State.GetState<ModeMenu>().IsVisible());
+			Assert.True(game.Tracks().ButtonTournament.IsEnabled());
 		}
 	}
 

@@ -10,7 +10,7 @@ public class StartTests
 {
 	private static string LicenceText
 	{
-		get { return Localizer.a("StateGameMenuLicense.TextLicense"); }
+		get { return Localizer.Get("StateGameMenuLicense.TextLicense"); }
 	}
 
 	private static string[] Drawn()
@@ -24,11 +24,11 @@ public class StartTests
 		using TestGame game = new TestGame();
 		StartupState page = State.GetState<StartupState>();
 		LicenseState licence = State.GetState<LicenseState>();
-		Assert.True(page.h());
-		Assert.Same(State.GetState<ModeMenu>(), page.c());
-		Assert.True(licence.h());
-		Assert.Same(page, licence.c());
-		Assert.True(licence.GS);
+		Assert.True(page.IsVisible());
+		Assert.Same(State.GetState<ModeMenu>(), page.GetParent());
+		Assert.True(licence.IsVisible());
+		Assert.Same(page, licence.GetParent());
+		Assert.True(licence.IsModal);
 		Assert.True(game.Shows(LicenceText));
 		Assert.True(game.Shows("OK"));
 		Assert.True(game.Shows("Play"));
@@ -42,8 +42,8 @@ public class StartTests
 		using (TestGame game = new TestGame())
 		{
 			game.Click("OK");
-			Assert.False(State.GetState<LicenseState>().h());
-			Assert.True(State.GetState<StartupState>().h());
+			Assert.False(State.GetState<LicenseState>().IsVisible());
+			Assert.True(State.GetState<StartupState>().IsVisible());
 			Assert.False(game.Shows(LicenceText));
 			Assert.True(TestGame.Config.AcceptedLicense);
 			Assert.Contains("<AcceptedLicense>true</AcceptedLicense>", File.ReadAllText(Directory.GetFiles(game.DataPath).Single()));
@@ -51,8 +51,8 @@ public class StartTests
 		}
 		using (TestGame second = new TestGame(data))
 		{
-			Assert.True(State.GetState<StartupState>().h());
-			Assert.False(State.GetState<LicenseState>().h());
+			Assert.True(State.GetState<StartupState>().IsVisible());
+			Assert.False(State.GetState<LicenseState>().IsVisible());
 			Assert.False(second.Shows(LicenceText));
 			Assert.True(second.Shows("Play"));
 			Assert.Empty(Engine.Errors);
@@ -64,7 +64,7 @@ public class StartTests
 	{
 		using TestGame game = new TestGame();
 		game.Key(KeyCode.Return);
-		Assert.False(State.GetState<LicenseState>().h());
+		Assert.False(State.GetState<LicenseState>().IsVisible());
 		Assert.True(TestGame.Config.AcceptedLicense);
 	}
 
@@ -78,8 +78,8 @@ public class StartTests
 		// the menu bar lies below the modal licence: its buttons ignore clicks
 		game.Click("Play");
 		Assert.Equal(before, Drawn());
-		Assert.True(State.GetState<LicenseState>().h());
-		Assert.Same(State.GetState<StartupState>(), State.GetState<ModeMenu>().B(0));
+		Assert.True(State.GetState<LicenseState>().IsVisible());
+		Assert.Same(State.GetState<StartupState>(), State.GetState<ModeMenu>().GetChild(0));
 		Assert.Empty(Directory.GetFiles(game.DataPath));
 
 		game.Click("OK");
@@ -87,7 +87,7 @@ public class StartTests
 		game.Click(40f, 700f);
 		game.Click(900f, 400f);
 		Assert.Equal(before, Drawn());
-		Assert.Same(State.GetState<StartupState>(), State.GetState<ModeMenu>().B(0));
+		Assert.Same(State.GetState<StartupState>(), State.GetState<ModeMenu>().GetChild(0));
 		Assert.Empty(Engine.Errors);
 	}
 }

@@ -54,7 +54,7 @@ public sealed class TestGame : IDisposable
 
 	public static XmlGameUserConfig Config
 	{
-		get { return (XmlGameUserConfig)State.GetState<c.UserConfigState>().B(); }
+		get { return (XmlGameUserConfig)State.GetState<c.UserConfigState>().GetConfig(); }
 	}
 
 	public static JumpRaceState RaceMode
@@ -70,7 +70,7 @@ public sealed class TestGame : IDisposable
 	/// <summary>No server request, connection check or message is open.</summary>
 	public static bool Idle()
 	{
-		return !State.GetState<C.CommandDialog>().enabled && !State.GetState<c.cB>().enabled && !State.GetState<C.MessageDialog>().enabled;
+		return !State.GetState<C.CommandDialog>().enabled && !State.GetState<c.ConnectionCheckState>().enabled && !State.GetState<C.MessageDialog>().enabled;
 	}
 
 	public void Frames(int count = 1)
@@ -121,7 +121,7 @@ public sealed class TestGame : IDisposable
 	/// <summary>Clicks the centre of a control.</summary>
 	public void Click(Control control)
 	{
-		Rect r = control.H();
+		Rect r = control.GetRect();
 		Click(r.x + r.width / 2, r.y + r.height / 2);
 	}
 
@@ -142,8 +142,8 @@ public sealed class TestGame : IDisposable
 	/// <summary>Empties the input, clicks it and types the text.</summary>
 	public void Type(TextInput input, string text)
 	{
-		input.A(string.Empty);
-		Rect r = input.H();
+		input.SetText(string.Empty);
+		Rect r = input.GetRect();
 		Click(r.x + 5, r.y + 5);
 		Type(text);
 	}
@@ -171,8 +171,8 @@ public sealed class TestGame : IDisposable
 		config.TournamentId = type == RaceType.TOURNAMENT ? 12 : -1;
 		config.FirstTimePlaying = false;
 		setup?.Invoke(config);
-		State.GetState<ModeMenu>().B();
-		Until(() => State.GetState<SkiJumpScreen>().h() || State.GetState<RaceStartMenuState>().h() && Shows("Start"));
+		State.GetState<ModeMenu>().EnterRaceMode();
+		Until(() => State.GetState<SkiJumpScreen>().IsVisible() || State.GetState<RaceStartMenuState>().IsVisible() && Shows("Start"));
 	}
 
 	/// <summary>Race frames; a pause of the race mode other than the pause panel (a tutorial message) is clicked away.</summary>
@@ -182,7 +182,7 @@ public sealed class TestGame : IDisposable
 		{
 			Frames();
 			Watch?.Invoke();
-			if (RaceMode.h() && !State.GetState<RacePausedState>().h())
+			if (RaceMode.IsGamePaused() && !State.GetState<RacePausedState>().IsVisible())
 			{
 				Click(512f, 300f);
 			}
@@ -210,10 +210,10 @@ public sealed class TestGame : IDisposable
 	/// <summary>Space in the wind phase, then hold Space from three quarters of the ramp for the given seconds; returns in flight.</summary>
 	public void TakeOff(float hold = 0.7f)
 	{
-		StepUntil(() => Jumper.CurrentState == SkiJumperState.WIND && !RaceMode.h());
+		StepUntil(() => Jumper.CurrentState == SkiJumperState.WIND && !RaceMode.IsGamePaused());
 		Step(20);
 		Key(KeyCode.Space);
-		StepUntil(() => Jumper.CurrentState == SkiJumperState.RUNNING && Jumper.IsReplayMode() > 0.75f && !RaceMode.h());
+		StepUntil(() => Jumper.CurrentState == SkiJumperState.RUNNING && Jumper.IsReplayMode() > 0.75f && !RaceMode.IsGamePaused());
 		Engine.KeyDown(KeyCode.Space);
 		Step((int)(hold * 60f));
 		Engine.KeyUp(KeyCode.Space);
@@ -232,7 +232,7 @@ public sealed class TestGame : IDisposable
 		{
 			Engine.SetAxis("Mouse Y", -Jumper.GetRunOffset() * 2f);
 			float height = heights[i] = Jumper.GetJumpLanded();
-			if (!pressed && i > 60 && !RaceMode.h() && (landAt > 0f ? height < landAt : height < (heights[i - 10] - height) * 2.7f * -landAt))
+			if (!pressed && i > 60 && !RaceMode.IsGamePaused() && (landAt > 0f ? height < landAt : height < (heights[i - 10] - height) * 2.7f * -landAt))
 			{
 				pressed = true;
 				Engine.KeyDown(KeyCode.Space);

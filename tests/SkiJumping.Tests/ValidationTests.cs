@@ -16,10 +16,10 @@ public class ValidationTests
 	private static void Race(TestGame game, RaceType type, int jumps = 1)
 	{
 		int stored = game.Server.StoredJumps.Count;
-		Account racer = new Account { Id = 901, Nickname = "racer", Password = DebugLog.B("pw"), Edition = "Facebook" };
+		Account racer = new Account { Id = 901, Nickname = "racer", Password = DebugLog.HashPassword("pw"), Edition = "Facebook" };
 		racer.Results[11] = 90000;
 		game.Server.Accounts.Add(racer);
-		State.GetState<C.ProfileState>().A("racer", DebugLog.B("pw"));
+		State.GetState<C.ProfileState>().SelectProfile("racer", DebugLog.HashPassword("pw"));
 		game.EnterRace(type);
 		game.Click("Start");
 		for (int i = 0; i < jumps; i++)
@@ -28,7 +28,7 @@ public class ValidationTests
 			game.Jump();
 		}
 		game.Until(() => game.Server.StoredJumps.Count > stored, 10000);
-		State.GetState<c.MenuState>().B();
+		State.GetState<c.MenuState>().Open();
 		game.Frames(2);
 	}
 
@@ -38,18 +38,18 @@ public class ValidationTests
 	/// </summary>
 	private static void Validate(TestGame game, int tournamentId = -1, bool visible = true)
 	{
-		game.Server.Accounts.Add(new Account { Id = 900, Nickname = "validator", Password = DebugLog.B("secret") });
+		game.Server.Accounts.Add(new Account { Id = 900, Nickname = "validator", Password = DebugLog.HashPassword("secret") });
 		new TestGame(null, game.Server);
 		if (tournamentId >= 0)
 		{
 			TestGame.Config.RaceType = (int)RaceType.TOURNAMENT;
 			TestGame.Config.TournamentId = tournamentId;
 		}
-		State.GetState<ModeMenu>().J();
+		State.GetState<ModeMenu>().Close();
 		JumpSimulationState validation = State.GetState<JumpSimulationState>();
-		validation.Mt = "validator";
-		validation.MT = "secret";
-		validation.Mv = visible;
+		validation.Nickname = "validator";
+		validation.Password = "secret";
+		validation.ShowJumper = visible;
 		State.GetState<c.GameBaseState>().AddChild(validation);
 	}
 

@@ -9,12 +9,12 @@ public class AdData
 
 	public float[] Views = new float[5];
 
-	public void A(float value, int level)
+	public void AddSeconds(float value, int level)
 	{
 		Seconds[level] += value;
 	}
 
-	public void a(float value, int level)
+	public void AddViews(float value, int level)
 	{
 		Views[level] += value;
 	}

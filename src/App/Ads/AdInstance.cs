@@ -11,19 +11,19 @@ public class AdInstance
 	// Beyond this many times its size an ad is too small on screen to count.
 	private const float VIEW_RANGE = 100f;
 
-	public bool JW;
+	public bool Visible;
 
-	public AdExposure JT = new AdExposure();
+	public AdExposure Exposure = new AdExposure();
 
-	public List<Vector3> Jw;
+	public List<Vector3> Corners;
 
-	public float JU;
+	public float SquaredDistance;
 
-	public float Jv;
+	public float ViewDistance;
 
-	public bool Ju = true;
+	public bool Parked = true;
 
-	public Vector3 Jt;
+	public Vector3 Centre;
 
 	private int level;
 
@@ -33,55 +33,55 @@ public class AdInstance
 
 	public AdInstance(List<Vector3> localCorners)
 	{
-		Jw = new List<Vector3>(localCorners);
+		Corners = new List<Vector3>(localCorners);
 	}
 
-	public void A(int level)
+	public void SetLevel(int level)
 	{
 		this.level = level;
 	}
 
 	// Visible share of the view: world area over squared distance, times how squarely it faces
 	// the camera; 0 when not visible.
-	public float A()
+	public float GetVisibleArea()
 	{
-		if (!JW || JU <= 0f)
+		if (!Visible || SquaredDistance <= 0f)
 		{
 			return 0f;
 		}
-		Vector3 toCamera = (Camera.current.transform.position - Jt).normalized;
-		return area * Mathf.Abs(Vector3.Dot(normal, toCamera)) / JU;
+		Vector3 toCamera = (Camera.current.transform.position - Centre).normalized;
+		return area * Mathf.Abs(Vector3.Dot(normal, toCamera)) / SquaredDistance;
 	}
 
-	public void A(Transform slot)
+	public void ApplyTransform(Transform slot)
 	{
-		for (int i = 0; i < Jw.Count; i++)
+		for (int i = 0; i < Corners.Count; i++)
 		{
-			Jw[i] = slot.TransformPoint(Jw[i]);
+			Corners[i] = slot.TransformPoint(Corners[i]);
 		}
-		Jt = (Jw[0] + Jw[1] + Jw[2] + Jw[3]) * 0.25f;
-		Vector3 cross = Vector3.Cross(Jw[2] - Jw[0], Jw[3] - Jw[1]);
+		Centre = (Corners[0] + Corners[1] + Corners[2] + Corners[3]) * 0.25f;
+		Vector3 cross = Vector3.Cross(Corners[2] - Corners[0], Corners[3] - Corners[1]);
 		area = cross.magnitude * 0.5f;
 		normal = area > 0f ? cross.normalized : Vector3.zero;
-		Jv = Mathf.Max((Jw[2] - Jw[0]).magnitude, (Jw[3] - Jw[1]).magnitude) * VIEW_RANGE;
+		ViewDistance = Mathf.Max((Corners[2] - Corners[0]).magnitude, (Corners[3] - Corners[1]).magnitude) * VIEW_RANGE;
 	}
 
-	public void A(Transform slot, Plane[] planes, float dt)
+	public void UpdateVisibility(Transform slot, Plane[] planes, float dt)
 	{
-		JU = (Camera.current.transform.position - Jt).sqrMagnitude;
-		bool visible = JU < Jv * Jv;
+		SquaredDistance = (Camera.current.transform.position - Centre).sqrMagnitude;
+		bool visible = SquaredDistance < ViewDistance * ViewDistance;
 		foreach (Plane plane in planes)
 		{
-			if (!Jw.Exists(p => plane.GetSide(p)))
+			if (!Corners.Exists(p => plane.GetSide(p)))
 			{
 				visible = false;
 			}
 		}
 		if (visible)
 		{
-			JT.Add(level, dt, !JW);
+			Exposure.Add(level, dt, !Visible);
 		}
-		JW = visible;
+		Visible = visible;
 	}
 }
 
@@ -94,7 +94,7 @@ public class AdExposure
 
 	private readonly float[] views = new float[5];
 
-	public void a()
+	public void Clear()
 	{
 		for (int i = 0; i < 5; i++)
 		{
@@ -103,12 +103,12 @@ public class AdExposure
 		}
 	}
 
-	public float A(int level)
+	public float GetSeconds(int level)
 	{
 		return seconds[level];
 	}
 
-	public float a(int level)
+	public float GetViews(int level)
 	{
 		return views[level];
 	}

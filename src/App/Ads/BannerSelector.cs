@@ -5,7 +5,7 @@ namespace App.Ads
 /// </summary>
 public class BannerSelector
 {
-	public int A(int groupId, bool removeable)
+	public int SelectBanner(int groupId, bool removeable)
 	{
 		return groupId > 0 ? groupId : 0;
 	}
@@ -16,14 +16,14 @@ public class BannerSelector
 /// </summary>
 public static class AssetResolver
 {
-	public static bool A()
+	public static bool UseAssetLoader()
 	{
 		return true;
 	}
 
-	public static UnityEngine.Object A(string path)
+	public static UnityEngine.Object Load(string path)
 	{
-		return Race.Base.AssetLoader.B(path.StartsWith("Assets/") ? path.Substring(7) : path);
+		return Race.Base.AssetLoader.Load(path.StartsWith("Assets/") ? path.Substring(7) : path);
 	}
 }
 }

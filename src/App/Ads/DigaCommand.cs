@@ -26,9 +26,9 @@ public class DigaCommand : CommandBase
 /// </summary>
 public class DigaResultState : State
 {
-	public void A(DigaCommand command)
+	public void ReceiveResult(DigaCommand command)
 	{
-		DebugLog.a(LogCat.DIGA, command == null ? "no DIGA command" : command.E() ? "DIGA send failed" : "DIGA send done");
+		DebugLog.Log(LogCat.DIGA, command == null ? "no DIGA command" : command.HasFailed() ? "DIGA send failed" : "DIGA send done");
 	}
 }
 

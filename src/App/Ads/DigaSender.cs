@@ -5,9 +5,9 @@ namespace App.Ads
 {
 public interface IDigaTransport
 {
-	void A(DigaCommand command);
+	void Send(DigaCommand command);
 
-	DigaCommand d();
+	DigaCommand GetCommand();
 }
 
 /// <summary>
@@ -20,7 +20,7 @@ public class DigaRequestFactory
 	{
 	}
 
-	public WWW A(DigaCommand command, string session)
+	public WWW CreateRequest(DigaCommand command, string session)
 	{
 		return new WWW(ConfigApp.Get<XmlAppSectionEditions>().AdServer, Encoding.UTF8.GetBytes(command.Request(string.IsNullOrEmpty(session) ? null : session)));
 	}
@@ -49,7 +49,7 @@ public class DigaSender : IDigaTransport
 		this.session = session;
 	}
 
-	public void a()
+	public void Cancel()
 	{
 		request = null;
 	}
@@ -59,15 +59,15 @@ public class DigaSender : IDigaTransport
 	{
 	}
 
-	void IDigaTransport.A(DigaCommand command)
+	void IDigaTransport.Send(DigaCommand command)
 	{
 		this.command = command;
-		WWW sent = request = factory.A(command, session);
+		WWW sent = request = factory.CreateRequest(command, session);
 		bool over = false;
 		Scheduler.Schedule(tick => over = over || Poll(sent, tick), POLL_SECONDS, POLL_SECONDS, POLL_COUNT);
 	}
 
-	DigaCommand IDigaTransport.d()
+	DigaCommand IDigaTransport.GetCommand()
 	{
 		return command;
 	}
@@ -80,7 +80,7 @@ public class DigaSender : IDigaTransport
 		{
 			if (request == null)
 			{
-				ControlNode.a(new DigaCancelledEvent(), true);
+				ControlNode.Broadcast(new DigaCancelledEvent(), true);
 			}
 			return true;
 		}
@@ -94,7 +94,7 @@ public class DigaSender : IDigaTransport
 		{
 			command.Owner.HandleCommandResult(command);
 		}
-		ControlNode.a(!sent.isDone ? new DigaTimeoutEvent() : command.E() ? (object)new DigaFailedEvent() : new DigaCompletedEvent(), true);
+		ControlNode.Broadcast(!sent.isDone ? new DigaTimeoutEvent() : command.HasFailed() ? (object)new DigaFailedEvent() : new DigaCompletedEvent(), true);
 		return true;
 	}
 }

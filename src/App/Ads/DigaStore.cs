@@ -21,31 +21,31 @@ public class DigaStore
 	{
 		get
 		{
-			return ((XmlGameUserConfig)State.GetState<UserConfigState>().B()).Diga;
+			return ((XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig()).Diga;
 		}
 	}
 
-	public void A(string key, bool isUserProfile)
+	public void SelectProfile(string key, bool isUserProfile)
 	{
-		b();
+		SaveToConfig();
 		this.key = key ?? string.Empty;
 		userProfile = isUserProfile;
 		data = Stored.Find(d => d.Key == this.key) ?? new DigaLiveData { Key = this.key };
 	}
 
-	public void A()
+	public void Clear()
 	{
 		data.Ads.Clear();
 		data.Jumps.Clear();
 	}
 
-	public DigaLiveData a()
+	public DigaLiveData GetLiveData()
 	{
 		return data;
 	}
 
 	// Keeps the data in the user config while it holds anything.
-	public void b()
+	public void SaveToConfig()
 	{
 		bool empty = data.Ads.Count == 0 && data.Jumps.Count == 0;
 		if (empty)
@@ -60,11 +60,11 @@ public class DigaStore
 
 	// Takes in what the owner's slots have seen since the last time, then builds the upload; null
 	// when there is nothing to send.
-	public DigaCommand A(Telemetry owner)
+	public DigaCommand BuildCommand(Telemetry owner)
 	{
 		foreach (AdSlot slot in owner.AdSlots)
 		{
-			data.A(slot);
+			data.AddAd(slot);
 		}
 		owner.ClearLiveData();
 		if (data.Ads.Count == 0 && data.Jumps.Count == 0)
@@ -90,7 +90,7 @@ public class DigaLiveData
 	public List<DigaJump> Jumps { get; } = new List<DigaJump>();
 
 	// Adds what the slot's instances have seen (AdSlot.BuildAd) to the slot's record.
-	public void A(AdSlot slot)
+	public void AddAd(AdSlot slot)
 	{
 		if (slot.AdGroup == null)
 		{
@@ -109,13 +109,13 @@ public class DigaLiveData
 		}
 		for (int i = 0; i < 5; i++)
 		{
-			record.Data.A(ad.Seconds[i], i);
-			record.Data.a(ad.Views[i], i);
+			record.Data.AddSeconds(ad.Seconds[i], i);
+			record.Data.AddViews(ad.Views[i], i);
 		}
 	}
 
 	// One live jump; the two unnamed values are always 0.
-	public void A(int trackId, int tournamentId, int weather, RaceType raceType, int timeMs, int score, int jumps, int normalJumps, int unused9, int unused10, int distance, int assistedJumps)
+	public void AddJump(int trackId, int tournamentId, int weather, RaceType raceType, int timeMs, int score, int jumps, int normalJumps, int unused9, int unused10, int distance, int assistedJumps)
 	{
 		Jumps.Add(new DigaJump
 		{

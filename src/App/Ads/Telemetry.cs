@@ -43,13 +43,13 @@ namespace App.Ads
 			mDIGADataStorage = new DigaStore();
 			// The default profile keys the store from DebugLog.C() with a false flag; any other
 			// profile uses the player's nickname with true.
-			if (State.GetState<C.ProfileState>().B().IsDefaultProfile)
+			if (State.GetState<C.ProfileState>().GetProfile().IsDefaultProfile)
 			{
-				mDIGADataStorage.A(DebugLog.C(), false);
+				mDIGADataStorage.SelectProfile(DebugLog.GetDeviceId(), false);
 			}
 			else
 			{
-				mDIGADataStorage.A(State.GetState<C.ProfileState>().B().Player.Nickname, true);
+				mDIGADataStorage.SelectProfile(State.GetState<C.ProfileState>().GetProfile().Player.Nickname, true);
 			}
 			RegisterScriptList(AdSlots, TryAddSlot, RemoveSlot);
 			// The array gets one more entry than there are distinct banner ids among the slots
@@ -58,7 +58,7 @@ namespace App.Ads
 			mGroupAreaCount = new float[num];
 			AccountState state = State.GetState<AccountState>();
 			DigaRequestFactory dt = new DigaRequestFactory(this);
-			mInfoCommandHandler = new DigaSender(dt, state.D(), 0);
+			mInfoCommandHandler = new DigaSender(dt, state.GetAccountKey(), 0);
 			mInfoCommandHandler.A(false);
 		}
 
@@ -66,13 +66,13 @@ namespace App.Ads
 		{
 			if (data is C.ProfileState.ProfileChangedEvent)
 			{
-				if (State.GetState<C.ProfileState>().B().IsDefaultProfile)
+				if (State.GetState<C.ProfileState>().GetProfile().IsDefaultProfile)
 				{
-					mDIGADataStorage.A(DebugLog.C(), false);
+					mDIGADataStorage.SelectProfile(DebugLog.GetDeviceId(), false);
 				}
 				else
 				{
-					mDIGADataStorage.A(State.GetState<C.ProfileState>().B().Player.Nickname, true);
+					mDIGADataStorage.SelectProfile(State.GetState<C.ProfileState>().GetProfile().Player.Nickname, true);
 				}
 			}
 			// Any terminal DIGA event hands the sender's result to DigaResultState and drops the
@@ -81,8 +81,8 @@ namespace App.Ads
 			{
 				if (mInfoCommandHandler != null)
 				{
-					mInfoCommandHandler.a();
-					State.GetState<DigaResultState>().A(((IDigaTransport)mInfoCommandHandler).d());
+					mInfoCommandHandler.Cancel();
+					State.GetState<DigaResultState>().ReceiveResult(((IDigaTransport)mInfoCommandHandler).GetCommand());
 					mInfoCommandHandler = null;
 				}
 			}
@@ -98,9 +98,9 @@ namespace App.Ads
 			}
 			// Stored data is cleared only when E() is false, but the profile is saved in every
 			// case.
-			if (!dr.E())
+			if (!dr.HasFailed())
 			{
-				DebugLog.a(LogCat.DIGA, "command succeeded, clearing data");
+				DebugLog.Log(LogCat.DIGA, "command succeeded, clearing data");
 				ClearStoredData();
 			}
 			SaveToProfile(false);
@@ -110,7 +110,7 @@ namespace App.Ads
 		{
 			if (slot == null)
 			{
-				DebugLog.A(LogCat.DIGA, "TryAddAdSlot: slot is null");
+				DebugLog.LogWarning(LogCat.DIGA, "TryAddAdSlot: slot is null");
 			}
 			else if (!RegisterSlot(slot))
 			{
@@ -126,24 +126,24 @@ namespace App.Ads
 			CheckIds();
 			if (slot == null)
 			{
-				DebugLog.A(LogCat.DIGA, "error, slot is null");
+				DebugLog.LogWarning(LogCat.DIGA, "error, slot is null");
 				return false;
 			}
 			if (slot.AdGroup == null)
 			{
-				DebugLog.A(LogCat.DIGA, "error, adgroup for slot " + slot.Id + " is null", slot.gameObject);
+				DebugLog.LogWarning(LogCat.DIGA, "error, adgroup for slot " + slot.Id + " is null", slot.gameObject);
 				return false;
 			}
 			// BannerId 0 means no banner is assigned yet; if the selector also returns 0, a
 			// removeable slot is dropped without an error.
 			if (slot.AdGroup.BannerId == 0)
 			{
-				slot.AdGroup.BannerId = mDIGAAssetManager.A(slot.AdGroup.Id, slot.AdGroup.Removeable);
+				slot.AdGroup.BannerId = mDIGAAssetManager.SelectBanner(slot.AdGroup.Id, slot.AdGroup.Removeable);
 				if (slot.AdGroup.BannerId == 0)
 				{
 					if (!slot.AdGroup.Removeable)
 					{
-						DebugLog.A(LogCat.DIGA, "error, no banner found for non-removeable slot " + slot.Id + ", group " + slot.AdGroup.Id, slot.gameObject);
+						DebugLog.LogWarning(LogCat.DIGA, "error, no banner found for non-removeable slot " + slot.Id + ", group " + slot.AdGroup.Id, slot.gameObject);
 					}
 					return false;
 				}
@@ -163,7 +163,7 @@ namespace App.Ads
 
 		public void ClearLiveData()
 		{
-			DebugLog.a(LogCat.DIGA, "clearing live data");
+			DebugLog.Log(LogCat.DIGA, "clearing live data");
 			foreach (AdSlot item in AdSlots)
 			{
 				item.ResetInstances();
@@ -172,20 +172,20 @@ namespace App.Ads
 
 		public void ClearStoredData()
 		{
-			DebugLog.a(LogCat.DIGA, "clearing stored data");
-			mDIGADataStorage.A();
+			DebugLog.Log(LogCat.DIGA, "clearing stored data");
+			mDIGADataStorage.Clear();
 		}
 
 		public DigaCommand BuildDigaCommand(bool forceEvenIfFuzzInfoEmpty)
 		{
-			DigaCommand ci = mDIGADataStorage.A(this);
-			DebugLog.a(LogCat.DIGA, (ci != null) ? "Returning diga command" : "Returning empty diga command");
-			// In developer mode without Fd, stored data is discarded and null is returned, so
+			DigaCommand ci = mDIGADataStorage.BuildCommand(this);
+			DebugLog.Log(LogCat.DIGA, (ci != null) ? "Returning diga command" : "Returning empty diga command");
+			// In developer mode without ForceDiga, stored data is discarded and null is returned, so
 			// nothing is sent.
-			if (DebugLog.FE && !DebugLog.Fd)
+			if (DebugLog.FE && !DebugLog.ForceDiga)
 			{
-				DebugLog.a(LogCat.DIGA, "developer mode is on, not sending DIGA data");
-				mDIGADataStorage.A();
+				DebugLog.Log(LogCat.DIGA, "developer mode is on, not sending DIGA data");
+				mDIGADataStorage.Clear();
 				return null;
 			}
 			return ci;
@@ -198,13 +198,13 @@ namespace App.Ads
 
 		public void OnApplicationPause()
 		{
-			DebugLog.a(LogCat.DIGA, "application goes to background, saving DIGA data");
+			DebugLog.Log(LogCat.DIGA, "application goes to background, saving DIGA data");
 			SaveToProfile(false);
 		}
 
 		public void RemoveSlot(AdSlot slot)
 		{
-			mDIGADataStorage.a().A(slot);
+			mDIGADataStorage.GetLiveData().AddAd(slot);
 			slot.AdGroup.AdRefCount--;
 			// When the last slot of a banner goes, its index is removed and every higher index
 			// shifts down by one so the indices stay contiguous. Example: {A:0, B:1, C:2} without
@@ -218,7 +218,7 @@ namespace App.Ads
 				}
 				catch (Exception)
 				{
-					DebugLog.A(LogCat.DIGA, "banner " + slot.AdGroup.BannerId + " not found in groupindex list, list size = " + mSlotGroupIndexMap.Count);
+					DebugLog.LogWarning(LogCat.DIGA, "banner " + slot.AdGroup.BannerId + " not found in groupindex list, list size = " + mSlotGroupIndexMap.Count);
 					// An unknown banner returns here, so the index count is left unchanged.
 					return;
 				}
@@ -241,19 +241,19 @@ namespace App.Ads
 
 		public void SaveToProfile(bool savingPermanently = false)
 		{
-			DebugLog.a(LogCat.DIGA, "saving stored data to profile");
-			mDIGADataStorage.b();
+			DebugLog.Log(LogCat.DIGA, "saving stored data to profile");
+			mDIGADataStorage.SaveToConfig();
 			// UserConfigState.F() runs only when savingPermanently is false.
 			if (!savingPermanently)
 			{
 				UserConfigState state = State.GetState<UserConfigState>();
-				state.F();
+				state.Save();
 			}
 		}
 
 		public void SendDigaData()
 		{
-			DebugLog.a(LogCat.DIGA, "AdManager.SendDigaData()");
+			DebugLog.Log(LogCat.DIGA, "AdManager.SendDigaData()");
 			DigaCommand ci = BuildDigaCommand(false);
 			if (ci == null)
 			{
@@ -263,11 +263,11 @@ namespace App.Ads
 			{
 				AccountState state = State.GetState<AccountState>();
 				DigaRequestFactory dt = new DigaRequestFactory(this);
-				mInfoCommandHandler = new DigaSender(dt, state.D(), 0);
+				mInfoCommandHandler = new DigaSender(dt, state.GetAccountKey(), 0);
 			}
-			mInfoCommandHandler.a();
+			mInfoCommandHandler.Cancel();
 			mInfoCommandHandler.A(false);
-			((IDigaTransport)mInfoCommandHandler).A(ci);
+			((IDigaTransport)mInfoCommandHandler).Send(ci);
 		}
 
 		public bool SetAdTextures()
@@ -275,10 +275,10 @@ namespace App.Ads
 			AccountState state = State.GetState<AccountState>();
 			if (state == null)
 			{
-				DebugLog.A("AdManager.SetAdTextures failed, args == null");
+				DebugLog.LogError("AdManager.SetAdTextures failed, args == null");
 				return false;
 			}
-			ApplyTextures(state.Kf.Id, AdSlots, mDIGAAssetManager);
+			ApplyTextures(state.Edition.Id, AdSlots, mDIGAAssetManager);
 			return true;
 		}
 
@@ -313,7 +313,7 @@ namespace App.Ads
 				// texture entry leaves the current texture unchanged.
 				if (num >= 0 && num < ad.AdGroup.Textures.Count)
 				{
-					Texture texture = (!AssetResolver.A()) ? (AssetResolver.A("Assets/" + ad.AdGroup.Textures[num]) as Texture) : (AssetLoader.B(ad.AdGroup.Textures[num]) as Texture);
+					Texture texture = (!AssetResolver.UseAssetLoader()) ? (AssetResolver.Load("Assets/" + ad.AdGroup.Textures[num]) as Texture) : (AssetLoader.Load(ad.AdGroup.Textures[num]) as Texture);
 					if (texture != null)
 					{
 						gameObject.renderer.sharedMaterial.mainTexture = texture;
@@ -322,18 +322,18 @@ namespace App.Ads
 					{
 						if (string.IsNullOrEmpty(ad.AdGroup.Textures[num]))
 						{
-							DebugLog.A("Ad Group '" + ad.AdGroup.name + "' (Id: " + ad.AdGroup.Id + "): No Texture was assigned for '" + edition + "'");
+							DebugLog.LogError("Ad Group '" + ad.AdGroup.name + "' (Id: " + ad.AdGroup.Id + "): No Texture was assigned for '" + edition + "'");
 						}
 						else
 						{
-							DebugLog.A("Ad Group '" + ad.AdGroup.name + "' (Id: " + ad.AdGroup.Id + "): Could not load '" + ad.AdGroup.Textures[num] + "'");
+							DebugLog.LogError("Ad Group '" + ad.AdGroup.name + "' (Id: " + ad.AdGroup.Id + "): Could not load '" + ad.AdGroup.Textures[num] + "'");
 						}
 					}
 				}
 				// BannerId is reassigned even when no texture was applied.
 				if (assetManager != null)
 				{
-					ad.AdGroup.BannerId = assetManager.A(ad.AdGroup.Id, ad.AdGroup.Removeable);
+					ad.AdGroup.BannerId = assetManager.SelectBanner(ad.AdGroup.Id, ad.AdGroup.Removeable);
 				}
 			}
 		}
@@ -369,7 +369,7 @@ namespace App.Ads
 					}
 					catch (Exception)
 					{
-						DebugLog.a(LogCat.DIGA, "groupindex " + mScriptAdslot2.AdGroup.BannerId + " not found for banner");
+						DebugLog.Log(LogCat.DIGA, "groupindex " + mScriptAdslot2.AdGroup.BannerId + " not found for banner");
 						continue;
 					}
 					mGroupAreaCount[num2] += mScriptAdslot2.VisibleArea;
@@ -387,7 +387,7 @@ namespace App.Ads
 					}
 					catch (Exception)
 					{
-						DebugLog.a(LogCat.DIGA, "groupindex " + mScriptAdslot3.AdGroup.BannerId + "not found for banner");
+						DebugLog.Log(LogCat.DIGA, "groupindex " + mScriptAdslot3.AdGroup.BannerId + "not found for banner");
 						continue;
 					}
 					// The level is the group's share of the total visible area times 5, with 5
@@ -435,7 +435,7 @@ namespace App.Ads
 				{
 					if (AdSlots[i].Id == AdSlots[j].Id)
 					{
-						DebugLog.A(LogCat.DIGA, "ERROR: duplicate adslot IDs (" + AdSlots[i].Id + ") found on gameobjects '" + AdSlots[i].gameObject.name + "' and '" + AdSlots[j].gameObject.name + "'");
+						DebugLog.LogWarning(LogCat.DIGA, "ERROR: duplicate adslot IDs (" + AdSlots[i].Id + ") found on gameobjects '" + AdSlots[i].gameObject.name + "' and '" + AdSlots[j].gameObject.name + "'");
 					}
 				}
 			}

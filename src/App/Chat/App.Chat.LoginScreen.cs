@@ -78,7 +78,7 @@ namespace App.Chat
 		
 		public override void OnDisable2()
 		{
-			Scheduler.A();
+			Scheduler.CancelAll();
 			base.OnDisable2();
 		}
 		
@@ -87,21 +87,21 @@ namespace App.Chat
 			base.OnLateEnable();
 			this.chatManager = State.GetState<ChatManager>();
 			this.connection = State.GetState<ConnectionState>();
-			base.a(GuiReader.A("StateGaNotConnected"));
-			((Control)this.F()).A();
+			base.ApplyLayout(GuiReader.Read("StateGaNotConnected"));
+			((Control)this.FindControl()).PerformLayout();
 			this.ButtonToggleLeft.OnClick = (this.ButtonToggleRight.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnToggleClicked));
 			this.ButtonLink.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnLinkClicked);
 			this.ButtonTextInput.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnSubmitClicked);
 			this.ButtonReconnect.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnReconnectClicked);
-			((Control)this.F()).OP = new Action(this.OnLayoutChanged);
+			((Control)this.FindControl()).OnLayout = new Action(this.OnLayoutChanged);
 			float width;
-			if (State.GetState<ContactsPanel>().nP)
+			if (State.GetState<ContactsPanel>().RosterOpen)
 			{
-				width = this.CanvasToggleLeft.H().width + this.CanvasRoster.H().width;
+				width = this.CanvasToggleLeft.GetRect().width + this.CanvasRoster.GetRect().width;
 			}
 			else
 			{
-				width = this.CanvasToggleLeft.H().width;
+				width = this.CanvasToggleLeft.GetRect().width;
 			}
 			this.targetWidth = width;
 			this.startWidth = width;
@@ -114,15 +114,15 @@ namespace App.Chat
 		public override void Update()
 		{
 			base.Update();
-			if (this.F() == null)
+			if (this.FindControl() == null)
 			{
 				return;
 			}
-			if (!this.connection.B())
+			if (!this.connection.IsConnected())
 			{
 				this.SetStatus(LoginScreen.Status.NO_CONNECTION);
 			}
-			else if (!State.GetState<ProfileState>().B().IsOnline)
+			else if (!State.GetState<ProfileState>().GetProfile().IsOnline)
 			{
 				this.SetStatus(LoginScreen.Status.NO_GAME_USER);
 			}
@@ -145,7 +145,7 @@ namespace App.Chat
 			this.UpdateTransition(false);
 			if (this.CurrentStatus == LoginScreen.Status.NOT_ASSOCIATED || this.CurrentStatus == LoginScreen.Status.ASSOCIATION_FAILED || this.CurrentStatus == LoginScreen.Status.WRONG_PWD)
 			{
-				this.ButtonTextInput.a(!string.IsNullOrEmpty(this.TextInput.c()));
+				this.ButtonTextInput.SetEnabled(!string.IsNullOrEmpty(this.TextInput.GetText()));
 			}
 		}
 		
@@ -156,7 +156,7 @@ namespace App.Chat
 				return;
 			}
 			this.CurrentStatus = status;
-			DebugLog.a(LogCat.GA, "Set status to " + this.CurrentStatus, null);
+			DebugLog.Log(LogCat.GA, "Set status to " + this.CurrentStatus, null);
 			string text;
 			switch (this.CurrentStatus)
 			{
@@ -164,12 +164,12 @@ namespace App.Chat
 			case LoginScreen.Status.WRONG_ASSOCIATION:
 			case LoginScreen.Status.ASSOCIATION_FAILED:
 			case LoginScreen.Status.WRONG_PWD:
-				text = Localizer.a(this.Text.E() + "." + this.CurrentStatus, string.Empty);
+				text = Localizer.Get(this.Text.GetKey() + "." + this.CurrentStatus, string.Empty);
 				text = string.Format(text, State.GetState<ChatManager>().GetSelf().Username);
-				this.Text.A(text);
-				this.TextCentered.OQ = false;
-				this.CanvasInput.OQ = true;
-				this.CanvasNoConnection.OQ = false;
+				this.Text.SetText(text);
+				this.TextCentered.Visible = false;
+				this.CanvasInput.Visible = true;
+				this.CanvasNoConnection.Visible = false;
 				break;
 			case LoginScreen.Status.OTHER_EDITION:
 			case LoginScreen.Status.VERSION_ERROR:
@@ -177,56 +177,56 @@ namespace App.Chat
 			case LoginScreen.Status.PROCESSING:
 			case LoginScreen.Status.NO_GAME_USER:
 			case LoginScreen.Status.NO_GA_USER:
-				text = Localizer.a(this.Text.E() + "." + this.CurrentStatus, string.Empty);
-				this.TextCentered.A(text);
-				this.TextCentered.OQ = true;
-				this.CanvasInput.OQ = false;
-				this.CanvasNoConnection.OQ = false;
+				text = Localizer.Get(this.Text.GetKey() + "." + this.CurrentStatus, string.Empty);
+				this.TextCentered.SetText(text);
+				this.TextCentered.Visible = true;
+				this.CanvasInput.Visible = false;
+				this.CanvasNoConnection.Visible = false;
 				break;
 			case LoginScreen.Status.AUTH_SUCCESS:
-				this.TextCentered.OQ = false;
-				this.CanvasInput.OQ = false;
-				this.CanvasNoConnection.OQ = false;
+				this.TextCentered.Visible = false;
+				this.CanvasInput.Visible = false;
+				this.CanvasNoConnection.Visible = false;
 				break;
 			case LoginScreen.Status.NO_CONNECTION:
-				this.ButtonReconnect.OQ = (DebugLog.d() == MagicPlatform.WEBPLAYER);
-				this.TextCentered.OQ = false;
-				this.CanvasInput.OQ = false;
-				this.CanvasNoConnection.OQ = true;
+				this.ButtonReconnect.Visible = (DebugLog.GetPlatform() == MagicPlatform.WEBPLAYER);
+				this.TextCentered.Visible = false;
+				this.CanvasInput.Visible = false;
+				this.CanvasNoConnection.Visible = true;
 				break;
 			}
 		}
 		
 		private void OnSubmitClicked(Magic.Gui.Unity.Controls.Button button)
 		{
-			XmlProfile xmlProfile = State.GetState<ProfileState>().B();
+			XmlProfile xmlProfile = State.GetState<ProfileState>().GetProfile();
 			AccountState account = State.GetState<AccountState>();
 			string nickname = xmlProfile.Player.Nickname;
-			string accountKey = account.Dx;
-			string id = account.Kf.Id;
+			string accountKey = account.AccountKey;
+			string id = account.Edition.Id;
 			string password = xmlProfile.Player.Password;
-			string text = DebugLog.B(this.TextInput.c());
+			string text = DebugLog.HashPassword(this.TextInput.GetText());
 			State.GetState<ChatManager>().RequestAuthentication(nickname, accountKey, id, password, text);
-			this.TextInput.A(string.Empty);
-			this.ButtonTextInput.a(false);
+			this.TextInput.SetText(string.Empty);
+			this.ButtonTextInput.SetEnabled(false);
 		}
 		
 		private void OnReconnectClicked(Magic.Gui.Unity.Controls.Button button)
 		{
 			LoginScreen.ReconnectContext context = new LoginScreen.ReconnectContext();
 			context.Target = button;
-			State.GetState<ConnectionState>().E();
-			context.Target.a(false);
-			Scheduler.A(new Action(context.Run), 2.0);
+			State.GetState<ConnectionState>().Reconnect();
+			context.Target.SetEnabled(false);
+			Scheduler.Schedule(new Action(context.Run), 2.0);
 		}
 		
 		private void OnToggleClicked(Magic.Gui.Unity.Controls.Button button)
 		{
 			this.startWidth = this.startWidth * (1f - this.transitionProgress) + this.targetWidth * this.transitionProgress;
-			this.targetWidth = ((this.targetWidth == this.CanvasToggleLeft.H().width) ? (this.CanvasToggleLeft.H().width + this.CanvasRoster.H().width) : this.CanvasToggleLeft.H().width);
+			this.targetWidth = ((this.targetWidth == this.CanvasToggleLeft.GetRect().width) ? (this.CanvasToggleLeft.GetRect().width + this.CanvasRoster.GetRect().width) : this.CanvasToggleLeft.GetRect().width);
 			this.transitionProgress = 0f;
-			this.CanvasRoster.OQ = true;
-			base.GS = true;
+			this.CanvasRoster.Visible = true;
+			base.IsModal = true;
 			this.RosterOpen = true;
 		}
 		
@@ -241,24 +241,24 @@ namespace App.Chat
 				this.transitionProgress = Math.Min(1f, this.transitionProgress + Time.deltaTime / TransitionDuration);
 			}
 			float width = this.startWidth * (1f - this.transitionProgress) + this.targetWidth * this.transitionProgress;
-			float? offset = this.Canvas.k();
+			float? offset = this.Canvas.GetWidth();
 			if (offset != null)
 			{
-				this.Canvas.D(this.dockedRight ? (-this.Canvas.k().Value + width) : (((Control)this.F()).H().width - width));
+				this.Canvas.SetX(this.dockedRight ? (-this.Canvas.GetWidth().Value + width) : (((Control)this.FindControl()).GetRect().width - width));
 			}
 			if (this.transitionProgress == 1f)
 			{
-				this.CanvasRoster.OQ = (this.targetWidth > this.CanvasToggleLeft.H().width);
-				this.CanvasToggleLeft.OQ = !this.dockedRight;
-				this.CanvasToggleRight.OQ = this.dockedRight;
-				base.GS = this.CanvasRoster.OQ;
-				this.RosterOpen = this.CanvasRoster.OQ;
+				this.CanvasRoster.Visible = (this.targetWidth > this.CanvasToggleLeft.GetRect().width);
+				this.CanvasToggleLeft.Visible = !this.dockedRight;
+				this.CanvasToggleRight.Visible = this.dockedRight;
+				base.IsModal = this.CanvasRoster.Visible;
+				this.RosterOpen = this.CanvasRoster.Visible;
 			}
 		}
 		
 		private void OnLinkClicked(Magic.Gui.Unity.Controls.Button button)
 		{
-			Application.OpenURL(Localizer.a(this.ButtonLink.E() + ".URL"));
+			Application.OpenURL(Localizer.Get(this.ButtonLink.GetKey() + ".URL"));
 		}
 		
 		private void OnLayoutChanged()
@@ -276,7 +276,7 @@ namespace App.Chat
 			
 			internal void Run()
 			{
-				this.Target.a(true);
+				this.Target.SetEnabled(true);
 			}
 		}
 	}

@@ -109,9 +109,9 @@ namespace App.Chat
 		/// </summary>
 		public override void Update()
 		{
-			if (connection.B() != wasConnected)
+			if (connection.IsConnected() != wasConnected)
 			{
-				wasConnected = connection.B();
+				wasConnected = connection.IsConnected();
 				if (wasConnected)
 				{
 					RequestOpenSession();
@@ -122,7 +122,7 @@ namespace App.Chat
 					ClearFriendData();
 				}
 			}
-			XmlProfile profile = GetState<ProfileState>().B();
+			XmlProfile profile = GetState<ProfileState>().GetProfile();
 			if (!profile.IsOnline && !string.IsNullOrEmpty(GetCurrentNickname()))
 			{
 				SetCurrentNickname(string.Empty);
@@ -194,9 +194,9 @@ namespace App.Chat
 		{
 			GetSelf().Avatar.Picture = picture;
 			ContactsPanel state = GetState<ContactsPanel>();
-			if (((ControlNode)state).h())
+			if (((ControlNode)state).IsVisible())
 			{
-				state.ImageOwn.A(picture);
+				state.ImageOwn.SetTexture(picture);
 			}
 		}
 
@@ -222,7 +222,7 @@ namespace App.Chat
 
 		public void OnGaCommandError()
 		{
-			DebugLog.A("Received GA command error");
+			DebugLog.LogError("Received GA command error");
 		}
 
 		public void AddFriend(Contact contact)
@@ -314,7 +314,7 @@ namespace App.Chat
 
 		public void OnLoginFailed(string reason)
 		{
-			DebugLog.A("ManagerGa.ReceivedLoginFailed not implemented");
+			DebugLog.LogError("ManagerGa.ReceivedLoginFailed not implemented");
 		}
 
 		public void OnLoginFailedById(int userId)
@@ -322,11 +322,11 @@ namespace App.Chat
 			if (loginUserId == userId)
 			{
 				loginUserId = 0;
-				DebugLog.A("ManagerGa.ReceivedLoginFailedById not implemented");
+				DebugLog.LogError("ManagerGa.ReceivedLoginFailedById not implemented");
 			}
 			else
 			{
-				DebugLog.A("ManagerGa.ReceivedLoginFailedById: mismatching user ids");
+				DebugLog.LogError("ManagerGa.ReceivedLoginFailedById: mismatching user ids");
 			}
 		}
 
@@ -356,12 +356,12 @@ namespace App.Chat
 
 		public void OnRegSuccess(int userId, string username)
 		{
-			DebugLog.A("ManagerGa.ReceivedRegSuccess not implemented");
+			DebugLog.LogError("ManagerGa.ReceivedRegSuccess not implemented");
 		}
 
 		public void OnRegUsernameAvailable(int result, string username)
 		{
-			DebugLog.A("ManagerGa.ReceivedRegUsernameAvailable not implemented");
+			DebugLog.LogError("ManagerGa.ReceivedRegUsernameAvailable not implemented");
 		}
 
 		/// <summary>
@@ -379,15 +379,15 @@ namespace App.Chat
 			// Sorts the caller's list in place.
 			results.Sort(CompareContacts);
 			ContactsPanel state = GetState<ContactsPanel>();
-			if (((ControlNode)state).h())
+			if (((ControlNode)state).IsVisible())
 			{
-				state.A(results);
+				state.ShowSearchResults(results);
 			}
 		}
 
 		public void OnUserData(string username, string displayName, string email, bool first, bool second, string extra)
 		{
-			DebugLog.A("ManagerGa.ReceivedUserData not implemented");
+			DebugLog.LogError("ManagerGa.ReceivedUserData not implemented");
 		}
 
 		public void OnUserLogin(int version, Contact contact)
@@ -435,53 +435,53 @@ namespace App.Chat
 
 		public void RequestLogin(string username)
 		{
-			connection.B(MessageParser.BuildAdd(username));
+			connection.Send(MessageParser.BuildAdd(username));
 		}
 
 		public void RequestRegistration(string username)
 		{
-			connection.B(MessageParser.BuildApprove(username));
+			connection.Send(MessageParser.BuildApprove(username));
 		}
 
 		public void RequestAuthentication(string first, string second, string third, string fourth, string fifth)
 		{
 			Authentication = AuthStatus.PROCESSING;
-			connection.B(MessageParser.BuildAssociate(first, second, third, fourth, fifth));
+			connection.Send(MessageParser.BuildAssociate(first, second, third, fourth, fifth));
 		}
 
 		public void RequestUserData(string username)
 		{
-			connection.B(MessageParser.BuildCancel(username));
+			connection.Send(MessageParser.BuildCancel(username));
 		}
 
 		public void RequestAvatar(string username)
 		{
-			connection.B(MessageParser.BuildDecline(username));
+			connection.Send(MessageParser.BuildDecline(username));
 		}
 
 		public void RequestGroups()
 		{
-			connection.B(MessageParser.BuildGetRoster());
+			connection.Send(MessageParser.BuildGetRoster());
 		}
 
 		public void RequestOpenSession()
 		{
-			connection.B(MessageParser.BuildGetVersion());
+			connection.Send(MessageParser.BuildGetVersion());
 		}
 
 		public void RequestSubscriptions()
 		{
-			connection.B(MessageParser.BuildLogout());
+			connection.Send(MessageParser.BuildLogout());
 		}
 
 		public void RequestAddFriend(string username, string text)
 		{
-			connection.B(MessageParser.BuildSendMessage(username, text));
+			connection.Send(MessageParser.BuildSendMessage(username, text));
 		}
 
 		public void RequestRemoveFriend(string username)
 		{
-			connection.B(MessageParser.BuildRemove(username));
+			connection.Send(MessageParser.BuildRemove(username));
 		}
 
 		/// <summary>
@@ -494,7 +494,7 @@ namespace App.Chat
 			{
 				if (GetGroupNames()[i] == groupName)
 				{
-					connection.B(MessageParser.BuildSearch(GetGroupIds()[i], GetGroupTypes()[i], text));
+					connection.Send(MessageParser.BuildSearch(GetGroupIds()[i], GetGroupTypes()[i], text));
 					break;
 				}
 			}
@@ -502,12 +502,12 @@ namespace App.Chat
 
 		public void RequestPresence(PresenceType presence, string status)
 		{
-			connection.B(MessageParser.BuildSetPresence((int)presence, status));
+			connection.Send(MessageParser.BuildSetPresence((int)presence, status));
 		}
 
 		public void RequestLogout()
 		{
-			connection.B(MessageParser.BuildUserLoggedOut());
+			connection.Send(MessageParser.BuildUserLoggedOut());
 		}
 
 		/// <summary>
@@ -555,7 +555,7 @@ namespace App.Chat
 
 		private void LoginUserById(int userId)
 		{
-			if (connection.B())
+			if (connection.IsConnected())
 			{
 				pendingUserId = userId;
 				if (!string.IsNullOrEmpty(GetNickname()))
@@ -563,7 +563,7 @@ namespace App.Chat
 					RequestSubscriptions();
 					SetNickname(string.Empty);
 				}
-				DebugLog.A("ManagerGa.LoginXmppUser not implemented");
+				DebugLog.LogError("ManagerGa.LoginXmppUser not implemented");
 			}
 		}
 
@@ -577,11 +577,11 @@ namespace App.Chat
 			{
 				return;
 			}
-			if (GetState<ProfileState>().B().IsOnline)
+			if (GetState<ProfileState>().GetProfile().IsOnline)
 			{
-				SetCurrentNickname(GetState<ProfileState>().B().Player.Nickname);
+				SetCurrentNickname(GetState<ProfileState>().GetProfile().Player.Nickname);
 				AccountState state = GetState<AccountState>();
-				connection.B(MessageParser.BuildAuth(GetCurrentNickname(), state.Dx, state.Kf.Id));
+				connection.Send(MessageParser.BuildAuth(GetCurrentNickname(), state.AccountKey, state.Edition.Id));
 				Authentication = AuthStatus.PROCESSING;
 			}
 			else
@@ -627,11 +627,11 @@ namespace App.Chat
 		{
 			if (contact.Subscription == SubscriptionStatus.IS_REQUESTING_FRIENDSHIP || contact.Subscription == SubscriptionStatus.FRIENDSHIP_REQUESTED || contact.Subscription == SubscriptionStatus.FRIENDSHIP_DECLINED || contact.Subscription == SubscriptionStatus.FRIENDSHIP_REMOVED)
 			{
-				contact.Group = Localizer.a("GA." + contact.Subscription);
+				contact.Group = Localizer.Get("GA." + contact.Subscription);
 			}
 			else if (contact.Presence == PresenceType.PT_OFFLINE)
 			{
-				contact.Group = Localizer.a("GA." + PresenceType.PT_OFFLINE);
+				contact.Group = Localizer.Get("GA." + PresenceType.PT_OFFLINE);
 			}
 		}
 

@@ -35,13 +35,13 @@ public class ChatPanel : State
 		base.OnEnable2();
 		chatManager = GetState<ChatManager>();
 		username = null;
-		a(GuiReader.A("StateGaChat"));
+		ApplyLayout(GuiReader.Read("StateGaChat"));
 		ButtonSend.OnClick = b => Send();
 		ButtonClose.OnClick = b => username = null;
 	}
 
 	/// <summary>Opens the conversation with a friend; its messages count as read.</summary>
-	public void A(string name)
+	public void OpenConversation(string name)
 	{
 		username = name;
 		Show(true);
@@ -51,17 +51,17 @@ public class ChatPanel : State
 	{
 		base.Update();
 		Contact contact = Current();
-		CanvasChat.OQ = contact != null && GetState<ContactsPanel>().h();
+		CanvasChat.Visible = contact != null && GetState<ContactsPanel>().IsVisible();
 		if (contact == null)
 		{
 			return;
 		}
-		string text = TextInput.c() ?? string.Empty;
+		string text = TextInput.GetText() ?? string.Empty;
 		if (text.Length > Contact.MaxTextLength)
 		{
-			TextInput.A(text.Substring(0, Contact.MaxTextLength));
+			TextInput.SetText(text.Substring(0, Contact.MaxTextLength));
 		}
-		ButtonSend.a(text.Length > 0);
+		ButtonSend.SetEnabled(text.Length > 0);
 		Show(chatManager.ConsumeMessagesChanged());
 	}
 
@@ -81,27 +81,27 @@ public class ChatPanel : State
 		{
 			contact.IsHidden = false;
 		}
-		LabelName.A(contact.DisplayName);
+		LabelName.SetText(contact.DisplayName);
 		StringBuilder lines = new StringBuilder();
 		for (int i = Math.Max(0, contact.Tags.Count - VisibleMessages); i < contact.Tags.Count; i++)
 		{
 			Contact.ContactTag tag = contact.Tags[i];
 			lines.Append(tag.Category + " " + (tag.IsImportant ? contact.DisplayName : chatManager.GetSelf().DisplayName) + ": " + tag.Text + "\n");
 		}
-		TextMessages.A(lines.ToString());
+		TextMessages.SetText(lines.ToString());
 	}
 
 	private void Send()
 	{
 		Contact contact = Current();
-		string text = TextInput.c();
+		string text = TextInput.GetText();
 		if (contact == null || string.IsNullOrEmpty(text))
 		{
 			return;
 		}
 		chatManager.RequestAddFriend(contact.Username, text);
 		contact.Tags.Add(new Contact.ContactTag { Text = text, Category = DateTime.Now.ToString("HH:mm") });
-		TextInput.A(string.Empty);
+		TextInput.SetText(string.Empty);
 		Show(false);
 	}
 }
@@ -119,11 +119,11 @@ public class SettingsPanel : State
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		if (F() == null)
+		if (FindControl() == null)
 		{
-			a(GuiReader.A("StateGaSettings"));
-			RadioButtonShowIngame.OnChanged = r => GetState<ContactsPanel>().B().ShowIngame = r.IsChecked();
-			ButtonClose.OnClick = b => J();
+			ApplyLayout(GuiReader.Read("StateGaSettings"));
+			RadioButtonShowIngame.OnChanged = r => GetState<ContactsPanel>().GetSettings().ShowIngame = r.IsChecked();
+			ButtonClose.OnClick = b => Close();
 		}
 	}
 }

@@ -22,12 +22,12 @@ public class ConnectionState : State
 
 	private volatile bool connected;
 
-	public bool B()
+	public bool IsConnected()
 	{
 		return connected;
 	}
 
-	public void B(string line)
+	public void Send(string line)
 	{
 		if (!connected)
 		{
@@ -40,14 +40,14 @@ public class ConnectionState : State
 		}
 		catch (Exception e)
 		{
-			DebugLog.a(LogCat.GA, "send failed: " + e.Message);
-			Close();
+			DebugLog.Log(LogCat.GA, "send failed: " + e.Message);
+			Disconnect();
 		}
 	}
 
-	public void E()
+	public void Reconnect()
 	{
-		Close();
+		Disconnect();
 		Open();
 	}
 
@@ -59,7 +59,7 @@ public class ConnectionState : State
 
 	public override void OnDisable2()
 	{
-		Close();
+		Disconnect();
 		base.OnDisable2();
 	}
 
@@ -88,7 +88,7 @@ public class ConnectionState : State
 		int port;
 		if (colon < 0 || !int.TryParse(address.Substring(colon + 1), out port))
 		{
-			DebugLog.a(LogCat.GA, "no chat server address");
+			DebugLog.Log(LogCat.GA, "no chat server address");
 			return;
 		}
 		string host = address.Substring(0, colon);
@@ -137,7 +137,7 @@ public class ConnectionState : State
 		tcp.Close();
 	}
 
-	private void Close()
+	private void Disconnect()
 	{
 		lock (received)
 		{

@@ -41,7 +41,7 @@ public class ContactsPanel : State
 
 	public TextInput TextInputSearch;
 
-	public bool nP;
+	public bool RosterOpen;
 
 	private readonly Settings settings = new Settings();
 
@@ -60,23 +60,23 @@ public class ContactsPanel : State
 		base.OnEnable2();
 		chatManager = GetState<ChatManager>();
 		connection = GetState<ConnectionState>();
-		nP = GetState<LoginScreen>().RosterOpen;
+		RosterOpen = GetState<LoginScreen>().RosterOpen;
 		searchResults = new List<Contact>();
-		a(GuiReader.A("StateGaContacts"));
-		F().OP = Place;
+		ApplyLayout(GuiReader.Read("StateGaContacts"));
+		FindControl().OnLayout = Place;
 		ButtonToggle.OnClick = b => Toggle();
-		ButtonPresence.OnClick = b => chatManager.RequestPresence(chatManager.GetSelf().Presence == ChatManager.PresenceType.PT_AVAILABLE ? ChatManager.PresenceType.PT_AWAY : ChatManager.PresenceType.PT_AVAILABLE, TextInputStatus.c());
-		ButtonStatus.OnClick = b => chatManager.RequestPresence(chatManager.GetSelf().Presence, TextInputStatus.c());
+		ButtonPresence.OnClick = b => chatManager.RequestPresence(chatManager.GetSelf().Presence == ChatManager.PresenceType.PT_AVAILABLE ? ChatManager.PresenceType.PT_AWAY : ChatManager.PresenceType.PT_AVAILABLE, TextInputStatus.GetText());
+		ButtonStatus.OnClick = b => chatManager.RequestPresence(chatManager.GetSelf().Presence, TextInputStatus.GetText());
 		ButtonSettings.OnClick = b => AddChild<SettingsPanel>();
 		ButtonSearchField.OnClick = b => searchField++;
-		ButtonSearch.OnClick = b => chatManager.RequestSendMessage(TextInputSearch.c(), FieldName());
-		CanvasContact.OQ = false;
-		CanvasResult.OQ = false;
+		ButtonSearch.OnClick = b => chatManager.RequestSendMessage(TextInputSearch.GetText(), FieldName());
+		CanvasContact.Visible = false;
+		CanvasResult.Visible = false;
 		rows.Clear();
 		if (Authenticated())
 		{
 			chatManager.RequestGroups();
-			TextInputStatus.A(chatManager.GetSelf().Group);
+			TextInputStatus.SetText(chatManager.GetSelf().Group);
 		}
 		Refresh();
 	}
@@ -86,9 +86,9 @@ public class ContactsPanel : State
 		base.Update();
 		if (!Authenticated())
 		{
-			if (GetState<LoginScreen>().h())
+			if (GetState<LoginScreen>().IsVisible())
 			{
-				J();
+				Close();
 			}
 			else
 			{
@@ -102,17 +102,17 @@ public class ContactsPanel : State
 			Refresh();
 		}
 		string field = FieldName();
-		ButtonSearchField.A(field ?? string.Empty);
-		ButtonSearch.a(field != null);
+		ButtonSearchField.SetText(field ?? string.Empty);
+		ButtonSearch.SetEnabled(field != null);
 	}
 
-	public Settings B()
+	public Settings GetSettings()
 	{
 		return settings;
 	}
 
 	/// <summary>Shows search results.</summary>
-	public void A(List<Contact> results)
+	public void ShowSearchResults(List<Contact> results)
 	{
 		searchResults = results;
 		Refresh();
@@ -120,7 +120,7 @@ public class ContactsPanel : State
 
 	private bool Authenticated()
 	{
-		return connection.B() && chatManager.HasNickname() && chatManager.Authentication == ChatManager.AuthStatus.AUTH_SUCCESS && chatManager.GetSelf() != null;
+		return connection.IsConnected() && chatManager.HasNickname() && chatManager.Authentication == ChatManager.AuthStatus.AUTH_SUCCESS && chatManager.GetSelf() != null;
 	}
 
 	private string FieldName()
@@ -131,30 +131,30 @@ public class ContactsPanel : State
 
 	private void Toggle()
 	{
-		nP = !nP;
+		RosterOpen = !RosterOpen;
 		Place();
 	}
 
 	/// <summary>Open: the whole panel shows at the right edge; closed: only the toggle.</summary>
 	private void Place()
 	{
-		CanvasRoster.OQ = nP;
-		Canvas.D(F().H().width - (nP ? Canvas.H().width : ButtonToggle.H().width));
+		CanvasRoster.Visible = RosterOpen;
+		Canvas.SetX(FindControl().GetRect().width - (RosterOpen ? Canvas.GetRect().width : ButtonToggle.GetRect().width));
 	}
 
 	private void Refresh()
 	{
 		foreach (Control row in rows)
 		{
-			row.M();
+			row.RemoveFromParent();
 		}
 		rows.Clear();
 		Contact self = chatManager.GetSelf();
 		if (self != null)
 		{
-			ImageOwn.A(self.Avatar.Picture);
-			LabelOwn.A(self.DisplayName);
-			ButtonPresence.A(Localizer.a("GA." + self.Presence));
+			ImageOwn.SetTexture(self.Avatar.Picture);
+			LabelOwn.SetText(self.DisplayName);
+			ButtonPresence.SetText(Localizer.Get("GA." + self.Presence));
 		}
 		List<Contact> friends = chatManager.Friends;
 		for (int i = 0; i < friends.Count && i < 8; i++)
@@ -163,20 +163,20 @@ public class ContactsPanel : State
 			Contact contact = friends[i];
 			string name = contact.Username;
 			bool requesting = contact.Subscription == ChatManager.SubscriptionStatus.IS_REQUESTING_FRIENDSHIP;
-			row.GetControlById<Image>("ImageAvatar").A(contact.Avatar.Picture);
+			row.GetControlById<Image>("ImageAvatar").SetTexture(contact.Avatar.Picture);
 			Button chat = row.GetControlById<Button>("ButtonName");
-			chat.A(contact.DisplayName + (contact.IsHidden ? " *" : string.Empty));
-			chat.a(contact.Subscription == ChatManager.SubscriptionStatus.IS_FRIEND);
-			chat.OnClick = b => GetState<ChatPanel>().A(name);
-			row.GetControlById<Label>("LabelStatus").A(contact.Group ?? Localizer.a("GA." + contact.Presence));
+			chat.SetText(contact.DisplayName + (contact.IsHidden ? " *" : string.Empty));
+			chat.SetEnabled(contact.Subscription == ChatManager.SubscriptionStatus.IS_FRIEND);
+			chat.OnClick = b => GetState<ChatPanel>().OpenConversation(name);
+			row.GetControlById<Label>("LabelStatus").SetText(contact.Group ?? Localizer.Get("GA." + contact.Presence));
 			Button approve = row.GetControlById<Button>("ButtonApprove");
-			approve.OQ = requesting;
+			approve.Visible = requesting;
 			approve.OnClick = b => chatManager.RequestRegistration(name);
 			Button decline = row.GetControlById<Button>("ButtonDecline");
-			decline.OQ = requesting;
+			decline.Visible = requesting;
 			decline.OnClick = b => chatManager.RequestAvatar(name);
 			Button remove = row.GetControlById<Button>("ButtonRemove");
-			remove.OQ = !requesting;
+			remove.Visible = !requesting;
 			if (contact.Subscription == ChatManager.SubscriptionStatus.FRIENDSHIP_REQUESTED)
 			{
 				remove.OnClick = b => chatManager.RequestUserData(name);
@@ -191,21 +191,21 @@ public class ContactsPanel : State
 			Control row = Row(CanvasResult, i);
 			Contact contact = searchResults[i];
 			string name = contact.Username;
-			row.GetControlById<Label>("LabelResult").A(contact.DisplayName + " (" + name + ")");
+			row.GetControlById<Label>("LabelResult").SetText(contact.DisplayName + " (" + name + ")");
 			Button add = row.GetControlById<Button>("ButtonAdd");
-			add.OQ = contact.Subscription == ChatManager.SubscriptionStatus.NO_FRIEND || contact.Subscription == ChatManager.SubscriptionStatus.FRIENDSHIP_REMOVED || contact.Subscription == ChatManager.SubscriptionStatus.FRIENDSHIP_DECLINED;
+			add.Visible = contact.Subscription == ChatManager.SubscriptionStatus.NO_FRIEND || contact.Subscription == ChatManager.SubscriptionStatus.FRIENDSHIP_REMOVED || contact.Subscription == ChatManager.SubscriptionStatus.FRIENDSHIP_DECLINED;
 			add.OnClick = b => chatManager.RequestLogin(name);
 		}
-		F().A();
+		FindControl().PerformLayout();
 	}
 
 	/// <summary>A copy of the template row, placed index rows below it.</summary>
 	private Control Row(Control template, int index)
 	{
-		Control row = template.B(true);
-		row.OQ = true;
-		row.c(template.L().yMax - template.g().L().y + index * template.L().height);
-		template.g().A(row);
+		Control row = template.Clone(true);
+		row.Visible = true;
+		row.SetBottom(template.GetDesignRect().yMax - template.GetParent().GetDesignRect().y + index * template.GetDesignRect().height);
+		template.GetParent().AddChild(row);
 		rows.Add(row);
 		return row;
 	}

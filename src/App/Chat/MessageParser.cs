@@ -650,7 +650,7 @@ namespace App.Chat
 				// sent.
 				if (name == "all")
 				{
-					description = Localizer.a("GA_all");
+					description = Localizer.Get("GA_all");
 				}
 				
 				values.Add(value);

@@ -1,25 +1,25 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>A node of the state tree: its open children (EV), its parent, and the event broadcast.</summary>
+/// <summary>A node of the state tree: its open children (Children), its parent, and the event broadcast.</summary>
 public class ControlNode : MonoBehaviour
 {
 	public class ResponseEvent
 	{
-		public string eE;
+		public string Reply;
 	}
 
-	public readonly List<ControlNode> EV = new List<ControlNode>();
+	public readonly List<ControlNode> Children = new List<ControlNode>();
 	internal ControlNode parent;
 	internal bool hidden;
 
-	public ControlNode c()
+	public ControlNode GetParent()
 	{
 		return parent;
 	}
 
 	/// <summary>Open.</summary>
-	public bool h()
+	public bool IsVisible()
 	{
 		return enabled;
 	}
@@ -31,7 +31,7 @@ public class ControlNode : MonoBehaviour
 	}
 
 	/// <summary>Calls OnEvent synchronously on every open state.</summary>
-	public static void a(object evt, bool all)
+	public static void Broadcast(object evt, bool all)
 	{
 		bool handled = false;
 		foreach (State s in State.Open())

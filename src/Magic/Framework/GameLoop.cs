@@ -6,12 +6,12 @@ using UnityEngine;
 /// <summary>
 /// Per frame: timers, late enables, Escape/Return for the top-most open state; in OnGUI the
 /// layouts of the open states, drawn parents first (input events go to the top-most first), then
-/// the deferred click fg. Its object receives the Facebook plug-in's replies (OnResponse).
+/// the deferred click PendingClick. Its object receives the Facebook plug-in's replies (OnResponse).
 /// </summary>
 public class GameLoop : MonoBehaviour
 {
 	private static GameLoop instance;
-	public Action fg;
+	public Action PendingClick;
 	private int width;
 	private int height;
 
@@ -23,7 +23,7 @@ public class GameLoop : MonoBehaviour
 	private void Awake()
 	{
 		instance = this;
-		Scheduler.A();
+		Scheduler.CancelAll();
 	}
 
 	private void Update()
@@ -47,12 +47,12 @@ public class GameLoop : MonoBehaviour
 		object evt = escape ? (object)new KeyDownEvent() : new MouseDownEvent();
 		for (int i = open.Count - 1; i >= 0 && !handled; i--)
 		{
-			Control root = open[i].F();
-			if (root != null && open[i].h())
+			Control root = open[i].FindControl();
+			if (root != null && open[i].IsVisible())
 			{
-				if (root.n())
+				if (root.IsLayoutPending())
 				{
-					root.A();
+					root.PerformLayout();
 				}
 				root.Key(evt, ref handled);
 			}
@@ -62,7 +62,7 @@ public class GameLoop : MonoBehaviour
 	/// <summary>A reply of the Facebook plug-in (UnitySendMessage), broadcast for FacebookBridge.</summary>
 	private void OnResponse(string reply)
 	{
-		ControlNode.a(new ControlNode.ResponseEvent { eE = reply }, true);
+		ControlNode.Broadcast(new ControlNode.ResponseEvent { Reply = reply }, true);
 	}
 
 	private void OnGUI()
@@ -71,28 +71,28 @@ public class GameLoop : MonoBehaviour
 		bool resized = width != Screen.width || height != Screen.height;
 		width = Screen.width;
 		height = Screen.height;
-		int modal = open.FindLastIndex(s => s.GS);
+		int modal = open.FindLastIndex(s => s.IsModal);
 		Event e = Event.current;
 		bool input = e != null && e.type != EventType.Repaint && e.type != EventType.Layout;
 		for (int k = 0; k < open.Count; k++)
 		{
 			int i = input ? open.Count - 1 - k : k;
-			Control root = open[i].F();
-			if (root == null || open[i].hidden || !open[i].h())
+			Control root = open[i].FindControl();
+			if (root == null || open[i].hidden || !open[i].IsVisible())
 			{
 				continue;
 			}
-			if (resized || root.n())
+			if (resized || root.IsLayoutPending())
 			{
-				root.A();
+				root.PerformLayout();
 			}
 			State.blocked = i < modal;
 			root.Draw(true);
 			GUI.enabled = true;
 		}
 		State.blocked = false;
-		Action click = fg;
-		fg = null;
+		Action click = PendingClick;
+		PendingClick = null;
 		if (click != null)
 		{
 			click();
@@ -115,7 +115,7 @@ public static class Scheduler
 	private static readonly List<Job> jobs = new List<Job>();
 	private static double now;
 
-	public static void A(Action action, double delay)
+	public static void Schedule(Action action, double delay)
 	{
 		Schedule(i => action(), delay, 0.0, 1);
 	}
@@ -126,7 +126,7 @@ public static class Scheduler
 		jobs.Add(new Job { Run = action, Due = now + first, Step = interval, Count = count });
 	}
 
-	public static void A()
+	public static void CancelAll()
 	{
 		jobs.Clear();
 	}

@@ -14,13 +14,13 @@ using UnityEngine;
 public class State : ControlNode
 {
 	private static readonly Dictionary<Type, State> states = new Dictionary<Type, State>();
-	private static readonly List<State> all = new List<State>();
+	private static readonly List<State> registered = new List<State>();
 	private static Type[] types;
 	private static GameObject host;
 	internal static bool blocked;
 
-	public bool GS;
-	public State Gs;
+	public bool IsModal;
+	public State PreviousState;
 	private Control layout;
 	private bool lateDone = true;
 	private bool closing;
@@ -46,7 +46,7 @@ public class State : ControlNode
 		{
 			host = host ? host : new GameObject("Framework");
 			s = (State)host.AddComponent(impl);
-			if (!all.Contains(s))
+			if (!registered.Contains(s))
 			{
 				s.enabled = false;
 				Register(s);
@@ -82,7 +82,7 @@ public class State : ControlNode
 	protected static void Register(State s)
 	{
 		host = host ? host : s.gameObject;
-		all.Add(s);
+		registered.Add(s);
 		states[s.GetType()] = s;
 	}
 
@@ -90,7 +90,7 @@ public class State : ControlNode
 	public static List<State> Open()
 	{
 		List<State> list = new List<State>();
-		foreach (State s in all.ToArray())
+		foreach (State s in registered.ToArray())
 		{
 			if (s && s.enabled && s.parent == null)
 			{
@@ -103,14 +103,14 @@ public class State : ControlNode
 	private void Collect(List<State> list)
 	{
 		list.Add(this);
-		foreach (ControlNode n in EV.ToArray())
+		foreach (ControlNode n in Children.ToArray())
 		{
 			(n as State)?.Collect(list);
 		}
 	}
 
-	/// <summary>True while a layout below an open modal (GS) state is drawn.</summary>
-	public static bool B()
+	/// <summary>True while a layout below an open modal (IsModal) state is drawn.</summary>
+	public static bool IsInputBlocked()
 	{
 		return blocked;
 	}
@@ -128,10 +128,10 @@ public class State : ControlNode
 		}
 		if (child.enabled)
 		{
-			child.J();
+			child.Close();
 		}
 		child.parent = this;
-		EV.Add(child);
+		Children.Add(child);
 		child.Enter();
 	}
 
@@ -164,17 +164,17 @@ public class State : ControlNode
 	public void ChangeState(State target)
 	{
 		ControlNode p = parent;
-		int slot = p != null ? p.EV.IndexOf(this) : -1;
+		int slot = p != null ? p.Children.IndexOf(this) : -1;
 		Leave();
 		if (target.enabled)
 		{
-			target.J();
+			target.Close();
 		}
-		target.Gs = this;
+		target.PreviousState = this;
 		target.parent = p;
 		if (p != null)
 		{
-			p.EV.Insert(Math.Min(Math.Max(slot, 0), p.EV.Count), target);
+			p.Children.Insert(Math.Min(Math.Max(slot, 0), p.Children.Count), target);
 		}
 		target.Enter();
 	}
@@ -182,7 +182,7 @@ public class State : ControlNode
 	private void Leave()
 	{
 		closing = true;
-		I();
+		CloseChildren();
 		if (enabled)
 		{
 			OnDisable2();
@@ -191,13 +191,13 @@ public class State : ControlNode
 		closing = false;
 		if (parent != null)
 		{
-			parent.EV.Remove(this);
+			parent.Children.Remove(this);
 		}
 		parent = null;
 	}
 
 	/// <summary>Closes this state: children, OnDisable2, detach, then parent.OnChildClosed.</summary>
-	public void J()
+	public void Close()
 	{
 		if (!enabled && parent == null)
 		{
@@ -212,42 +212,42 @@ public class State : ControlNode
 	}
 
 	/// <summary>Closes a child.</summary>
-	public void D(ControlNode child)
+	public void CloseChild(ControlNode child)
 	{
-		if (child.c() == this)
+		if (child.GetParent() == this)
 		{
-			(child as State)?.J();
+			(child as State)?.Close();
 		}
 	}
 
-	public ControlNode B(int index)
+	public ControlNode GetChild(int index)
 	{
-		return index >= 0 && index < EV.Count ? EV[index] : null;
+		return index >= 0 && index < Children.Count ? Children[index] : null;
 	}
 
 	/// <summary>Closes all children.</summary>
-	public void I()
+	public void CloseChildren()
 	{
-		foreach (ControlNode n in EV.ToArray())
+		foreach (ControlNode n in Children.ToArray())
 		{
-			(n as State)?.J();
+			(n as State)?.Close();
 		}
 	}
 
-	public Control F()
+	public Control FindControl()
 	{
 		return layout;
 	}
 
 	/// <summary>Applies a layout and binds every public Control field to the control with that id.</summary>
-	public void a(JumpSettings root)
+	public void ApplyLayout(JumpSettings root)
 	{
 		layout = root as Control;
 		if (layout == null)
 		{
 			return;
 		}
-		layout.Ow = this;
+		layout.Owner = this;
 		for (Type t = GetType(); t != typeof(State); t = t.BaseType)
 		{
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
@@ -262,7 +262,7 @@ public class State : ControlNode
 	}
 
 	/// <summary>Requests a scene; OnLateEnable waits until it has loaded.</summary>
-	public void A(string scene, bool activate)
+	public void LoadScene(string scene, bool activate)
 	{
 		Application.LoadLevelAdditive(scene);
 	}

@@ -4,15 +4,11 @@ using UnityEngine;
 namespace Race.Base
 {
 /// <summary>Loads an asset by its project path ("Avatar/.../Avatar.prefab") from the resources.</summary>
-public class al
+public class AssetLoader
 {
-	public static Object B(string path)
+	public static Object Load(string path)
 	{
 		return Resources.Load(Path.ChangeExtension(path, null));
 	}
-}
-
-public class AssetLoader : al
-{
 }
 }

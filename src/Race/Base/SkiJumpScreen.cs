@@ -29,23 +29,23 @@ namespace Race.Base
         public override void OnEnable2()
         {
             base.OnEnable2();
-            this.a((JumpSettings) GetState<JumpRaceState>().GetHudControl());
+            this.ApplyLayout((JumpSettings) GetState<JumpRaceState>().GetHudControl());
             this.race = GetState<JumpRaceState>();
             this.jumper = (SkiJumpPhysics) this.race.GetActiveJumper();
             this.previousState = this.jumper.CurrentState;
-            this.CanvasJumpInfo.OQ = false;
+            this.CanvasJumpInfo.Visible = false;
             this.RaceInfo = this.race.GetReplayDirector();
             // The wind bar is shown only when there is no windsock object or beginner controls are
             // on.
             bool flag = (this.jumper.WindsockObject == null) || this.jumper.BeginnerControls;
-            this.CanvasStat.OQ = false;
-            this.CanvasWindBar.OQ = flag;
+            this.CanvasStat.Visible = false;
+            this.CanvasWindBar.Visible = flag;
             this.jumper.BeginWind();
-            this.CanvasJumpNr.OQ = ((RaceModeState) this.race).F() == Magic.Game.Common.User.RaceType.TOURNAMENT;
-            if (this.CanvasJumpNr.OQ)
+            this.CanvasJumpNr.Visible = ((RaceModeState) this.race).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+            if (this.CanvasJumpNr.Visible)
             {
                 // The round index JumpCount counts from zero, so it is shown as 1/4 to 4/4.
-                this.LabelJumpNr.A((this.race.GetActiveJumper().GetCurrentRound().JumpCount + 1).ToString() + "/4");
+                this.LabelJumpNr.SetText((this.race.GetActiveJumper().GetCurrentRound().JumpCount + 1).ToString() + "/4");
             }
             this.race.SetAdVisible("AdTop", false);
             this.race.SetAdVisible("AdBottom", true);
@@ -56,7 +56,7 @@ namespace Race.Base
         {
             // Exit is always allowed; the hint is added only when race.h() is false.
             k = true;
-            if (!this.race.h())
+            if (!this.race.IsGamePaused())
             {
                 this.AddHintIfNeeded();
             }
@@ -81,10 +81,10 @@ namespace Race.Base
                         // Maps WindForce from -100..100 across the bar width: -100 puts the ball at the
                         // left edge, 0 at the centre and 100 at the right edge; other values fall
                         // outside the bar.
-                        float windX = this.CanvasWindBar.H().x + this.CanvasWindBar.H().width * (((SkiJumperController) this.jumper).GetCurrentJump().WindForce + 100) / 200f;
+                        float windX = this.CanvasWindBar.GetRect().x + this.CanvasWindBar.GetRect().width * (((SkiJumperController) this.jumper).GetCurrentJump().WindForce + 100) / 200f;
                         // Offsets by half the ball width so the ball is centred on the computed
                         // point rather than starting there.
-                        this.ImageWindBall.D(windX - this.ImageWindBall.H().width / 2f);
+                        this.ImageWindBall.SetX(windX - this.ImageWindBall.GetRect().width / 2f);
                         break;
                     }
                 case SkiJumperState.STARTING:
@@ -93,9 +93,9 @@ namespace Race.Base
                         {
                             if (DebugLog.FE)
                             {
-                                DebugLog.a(LogCat.PHYSICS, "  Wind: " + ((SkiJumperController) this.jumper).GetCurrentJump().WindForce, null);
+                                DebugLog.Log(LogCat.PHYSICS, "  Wind: " + ((SkiJumperController) this.jumper).GetCurrentJump().WindForce, null);
                             }
-                            this.CanvasJumpNr.OQ = this.CanvasWindBar.OQ = false;
+                            this.CanvasJumpNr.Visible = this.CanvasWindBar.Visible = false;
                         }
                         break;
                     }
@@ -106,18 +106,18 @@ namespace Race.Base
                     {
                         if (this.previousState != bL)
                         {
-                            this.CanvasJumpInfo.OQ = true;
+                            this.CanvasJumpInfo.Visible = true;
                             // Multiplying by 3.6 converts metres per second to km/h, so 25 gives
                             // "90.0 km/h".
-                            this.LabelJumpInfo.A((this.jumper.GetTakeoffTime() * 3.6f).ToString("0.0 km/h"));
+                            this.LabelJumpInfo.SetText((this.jumper.GetTakeoffTime() * 3.6f).ToString("0.0 km/h"));
                             // Hides the takeoff speed 1.5 seconds after takeoff; the landing case
                             // calls Scheduler.A() with no arguments before it shows the distance
                             // in the same label.
-                            Scheduler.A(new Action(this.HideJumpInfo), 1.5);
+                            Scheduler.Schedule(new Action(this.HideJumpInfo), 1.5);
                             if (DebugLog.FE)
                             {
-                                DebugLog.a(LogCat.PHYSICS, "  Jump Position: " + (((SkiJumperController) this.jumper).GetCurrentJump().JumpPosition / 1000f), null);
-                                DebugLog.a(LogCat.PHYSICS, "  Jump Force: " + ((SkiJumperController) this.jumper).GetCurrentJump().JumpForce, null);
+                                DebugLog.Log(LogCat.PHYSICS, "  Jump Position: " + (((SkiJumperController) this.jumper).GetCurrentJump().JumpPosition / 1000f), null);
+                                DebugLog.Log(LogCat.PHYSICS, "  Jump Force: " + ((SkiJumperController) this.jumper).GetCurrentJump().JumpForce, null);
                             }
                         }
                         break;
@@ -127,16 +127,16 @@ namespace Race.Base
                     {
                         // Runs before the distance is written, so the pending hide from the flying
                         // case is not left to blank the label.
-                        Scheduler.A();
+                        Scheduler.CancelAll();
                         string str = this.jumper.JumpDistance.ToString("0.00 m");
-                        this.LabelJumpInfo.A(str);
-                        this.CanvasJumpInfo.OQ = true;
+                        this.LabelJumpInfo.SetText(str);
+                        this.CanvasJumpInfo.Visible = true;
                         ShowStatBars(this.CanvasStat);
-                        this.CanvasStat.m();
+                        this.CanvasStat.RefreshLayout();
                         if (DebugLog.FE)
                         {
-                            DebugLog.a(LogCat.PHYSICS, "  Distance: " + (((SkiJumperController) this.jumper).GetCurrentJump().FinaleJumpDistance / 1000f), null);
-                            DebugLog.a(LogCat.PHYSICS, "  Landing points: " + ((SkiJumperController) this.jumper).GetCurrentJump().LandingTelemarkPoints, null);
+                            DebugLog.Log(LogCat.PHYSICS, "  Distance: " + (((SkiJumperController) this.jumper).GetCurrentJump().FinaleJumpDistance / 1000f), null);
+                            DebugLog.Log(LogCat.PHYSICS, "  Landing points: " + ((SkiJumperController) this.jumper).GetCurrentJump().LandingTelemarkPoints, null);
                         }
                     }
                     break;
@@ -160,11 +160,11 @@ namespace Race.Base
                     // The marker is only positioned while debug logging is on; otherwise both
                     // images are hidden. A run offset of -1..1 spans the back image from top to
                     // bottom around its centre.
-                    this.ImageFlyMarker.d((this.ImageFlyBack.H().y + (this.ImageFlyBack.H().height / 2f)) + ((this.ImageFlyBack.H().height / 2f) * this.jumper.GetRunOffset()));
+                    this.ImageFlyMarker.SetY((this.ImageFlyBack.GetRect().y + (this.ImageFlyBack.GetRect().height / 2f)) + ((this.ImageFlyBack.GetRect().height / 2f) * this.jumper.GetRunOffset()));
                 }
                 else
                 {
-                    this.ImageFlyMarker.OQ = this.ImageFlyBack.OQ = false;
+                    this.ImageFlyMarker.Visible = this.ImageFlyBack.Visible = false;
                 }
             }
         }
@@ -178,8 +178,8 @@ namespace Race.Base
             SkiJumpPhysics l = GetState<JumpRaceState>().GetActiveJumper() as SkiJumpPhysics;
             if ((l != null) && (k != null))
             {
-                k.OQ = true;
-                float? m = k.GetControlById<Image>("ImageStatBackWind").k();
+                k.Visible = true;
+                float? m = k.GetControlById<Image>("ImageStatBackWind").GetWidth();
                 Image n = k.GetControlById<Image>("ImageStatFrontWind");
                 Image o = k.GetControlById<Image>("ImageStatFrontJump1");
                 Image p = k.GetControlById<Image>("ImageStatFrontJump2");
@@ -188,11 +188,11 @@ namespace Race.Base
                 Label s = k.GetControlById<Label>("LabelStatJump2");
                 // A wind of 0 gives a full bar and a wind of ±100 gives an empty one; for example,
                 // WindForce = -40 gives 60% of the back width.
-                n.d(m.HasValue ?
+                n.SetWidth(m.HasValue ?
                     new float?(m.Value * (1f - Math.Abs(((SkiJumperController) l).GetCurrentJump().WindForce) / 100f)) : 
                     new float?());
 
-                o.d(m.HasValue ?
+                o.SetWidth(m.HasValue ?
                     new float?(m.Value * (1f - Math.Abs(((SkiJumperController) l).GetCurrentJump().JumpForce) / 100f)) : 
                     new float?());
 
@@ -202,11 +202,11 @@ namespace Race.Base
                     new float?(m.Value * (MaxJumpTiming - Math.Min(MaxJumpTiming, l.GetCurrentJump()))) : 
                     new float?();
 
-                p.d(nullable3.HasValue ?
+                p.SetWidth(nullable3.HasValue ?
                     new float?(nullable3.Value / MaxJumpTiming) :
                     new float?());
 
-                q.d(m.HasValue ?
+                q.SetWidth(m.HasValue ?
                     new float?(m.Value * (1f - l.GetSpeedScale())) : 
                     new float?());
 
@@ -219,18 +219,18 @@ namespace Race.Base
                     new float?(nullable4.Value / 100f) : 
                     new float?();
 
-                r.d(nullable2);
+                r.SetWidth(nullable2);
 
                 // A bar is shown only when its width is positive; a zero or negative result hides
                 // it instead of drawing it.
-                n.OQ = (n.k() != null) && (n.k().Value > 0f);
-                o.OQ = (o.k() != null) && (o.k().Value > 0f);
+                n.Visible = (n.GetWidth() != null) && (n.GetWidth().Value > 0f);
+                o.Visible = (o.GetWidth() != null) && (o.GetWidth().Value > 0f);
                 // A negative GetCurrentJump() hides the second jump bar, and LabelStatJump2 is
                 // then shown in its place.
-                p.OQ = (l.GetCurrentJump() >= 0f) && ((p.k() != null) && (p.k().Value > 0f));
-                s.OQ = !p.OQ;
-                q.OQ = (q.k() != null) && (q.k().Value > 0f);
-                r.OQ = (r.k() != null) && (r.k().Value > 0f);
+                p.Visible = (l.GetCurrentJump() >= 0f) && ((p.GetWidth() != null) && (p.GetWidth().Value > 0f));
+                s.Visible = !p.Visible;
+                q.Visible = (q.GetWidth() != null) && (q.GetWidth().Value > 0f);
+                r.Visible = (r.GetWidth() != null) && (r.GetWidth().Value > 0f);
             }
         }
 
@@ -241,13 +241,13 @@ namespace Race.Base
         protected virtual void NavigateNext()
         {
             JumpRaceState dh = GetState<JumpRaceState>();
-            bool flag = ((RaceModeState) dh).F() != Magic.Game.Common.User.RaceType.TRAINING;
+            bool flag = ((RaceModeState) dh).GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING;
             if (flag)
             {
                 flag = !dh.GetActiveJumper().AssistedJump && !dh.GetActiveJumper().IsReplayMode();
                 // While JumpCount is below 4 the tournament continues, so the screen does not go to
                 // results.
-                if ((flag && ((RaceModeState) dh).F().Equals(Magic.Game.Common.User.RaceType.TOURNAMENT)) && (dh.GetActiveJumper().GetCurrentRound().JumpCount < 4))
+                if ((flag && ((RaceModeState) dh).GetRaceType().Equals(Magic.Game.Common.User.RaceType.TOURNAMENT)) && (dh.GetActiveJumper().GetCurrentRound().JumpCount < 4))
                 {
                     flag = false;
                 }
@@ -283,7 +283,7 @@ namespace Race.Base
 
         private void HideJumpInfo()
         {
-            this.CanvasJumpInfo.OQ = false;
+            this.CanvasJumpInfo.Visible = false;
         }
     }
 }

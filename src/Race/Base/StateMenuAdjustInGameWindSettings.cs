@@ -17,7 +17,7 @@ namespace Race.Base
         {
             base.OnChildClosed(child);
             CommandDialog dialog = child as CommandDialog;
-            if (dialog != null && !dialog.e())
+            if (dialog != null && !dialog.HasFailed())
             {
                 JumpRaceState race = State.GetState<JumpRaceState>();
                 RaceStartCommand command = dialog.GetCommand<RaceStartCommand>();
@@ -41,17 +41,17 @@ namespace Race.Base
         {
             base.OnEnable2();
             JumpRaceState race = State.GetState<JumpRaceState>();
-            switch (((RaceModeState)race).F())
+            switch (((RaceModeState)race).GetRaceType())
             {
                 case RaceType.QUALIFYING:
                     // Commands must be queued before the dialog is added. Race types other than
                     // these three add an empty dialog.
-                    State.GetState<CommandDialog>().A(new RaceStartCommand(null, race.MN, (int)race.g()));
+                    State.GetState<CommandDialog>().AddCommand(new RaceStartCommand(null, race.TrackId, (int)race.GetWeather()));
                     break;
                 case RaceType.TOURNAMENT:
                 case RaceType.PRIVATETOURNAMENT:
-                    bool isPrivate = ((RaceModeState)race).F() == RaceType.PRIVATETOURNAMENT;
-                    State.GetState<CommandDialog>().A(new RaceStartCommand(null, race.f(), isPrivate));
+                    bool isPrivate = ((RaceModeState)race).GetRaceType() == RaceType.PRIVATETOURNAMENT;
+                    State.GetState<CommandDialog>().AddCommand(new RaceStartCommand(null, race.GetTournamentId(), isPrivate));
                     break;
             }
             AddChild<CommandDialog>();
@@ -91,7 +91,7 @@ namespace Race.Base
             base.OnDisable2();
             // Pending countdown calls must not fire after the state is gone. The game is unpaused
             // however the state was closed.
-            Scheduler.A();
+            Scheduler.CancelAll();
             State.GetState<JumpRaceState>().SetGamePaused(false);
         }
 
@@ -101,13 +101,13 @@ namespace Race.Base
             Paused = false;
             base.OnEnable2();
             State.GetState<JumpRaceState>().SetGamePaused(true);
-            a((JumpSettings)GuiReader.A("StateGameRacePaused"));
-            CanvasResume.OQ = false;
+            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRacePaused"));
+            CanvasResume.Visible = false;
             ButtonResume.OnClick = OnResumeClicked;
             ButtonRestart.OnClick = OnRestartClicked;
             ButtonMenu.OnClick = delegate(Button button)
             {
-                State.GetState<MenuState>().B();
+                State.GetState<MenuState>().Open();
             };
         }
 
@@ -128,18 +128,18 @@ namespace Race.Base
             {
                 // Resume closes this state after 3 seconds, or at once during a replay. Closing
                 // fires OnDisable2, which unpauses the game.
-                Scheduler.A(Resume, State.GetState<JumpRaceState>().IsReplaying() ? 0 : 3);
+                Scheduler.Schedule(Resume, State.GetState<JumpRaceState>().IsReplaying() ? 0 : 3);
                 // The label shows 3 minus the tick, so ticks 0, 1 and 2 read 3, 2, 1.
                 Scheduler.Schedule(ShowCountdown, 0.0, 1.0, 3);
-                CanvasMenu.OQ = false;
+                CanvasMenu.Visible = false;
             }
             else
             {
                 // Cancelling also stops a pending Resume, so pressing back during the countdown
                 // returns to the menu without unpausing.
-                Scheduler.A();
-                CanvasResume.OQ = false;
-                CanvasMenu.OQ = true;
+                Scheduler.CancelAll();
+                CanvasResume.Visible = false;
+                CanvasMenu.Visible = true;
             }
             Paused = paused;
         }
@@ -147,21 +147,21 @@ namespace Race.Base
         private void Restart()
         {
             // Restart does nothing unless the parent is a State.
-            if (((ControlNode)this).c() is State)
+            if (((ControlNode)this).GetParent() is State)
             {
-                ((State)((ControlNode)this).c()).ChangeState<RaceStartMenuState>();
+                ((State)((ControlNode)this).GetParent()).ChangeState<RaceStartMenuState>();
             }
         }
 
         private void Resume()
         {
-            J();
+            Close();
         }
 
         private void ShowCountdown(int tick)
         {
-            LabelResumeCountdown.A((3 - tick).ToString());
-            CanvasResume.OQ = true;
+            LabelResumeCountdown.SetText((3 - tick).ToString());
+            CanvasResume.Visible = true;
         }
 
         private void OnResumeClicked(Button button)
@@ -189,7 +189,7 @@ namespace Race.Base
         {
             base.OnChildClosed(child);
             CommandDialog dialog = child as CommandDialog;
-            if (dialog != null && !dialog.e())
+            if (dialog != null && !dialog.HasFailed())
             {
                 GhostLoadCommand command = dialog.GetCommand<GhostLoadCommand>();
                 if (command != null)
@@ -205,7 +205,7 @@ namespace Race.Base
                     {
                         // The dialog is added before its text is set.
                         AddChild<MessageDialog>();
-                        State.GetState<MessageDialog>().Text.A(Localizer.a("StateGameRaceSearchReplay.NoReplayFound"));
+                        State.GetState<MessageDialog>().Text.SetText(Localizer.Get("StateGameRaceSearchReplay.NoReplayFound"));
                     }
                 }
             }
@@ -215,10 +215,10 @@ namespace Race.Base
         {
             // The nickname is saved before base disable so it is reopened next time. A config of
             // another type is skipped.
-            XmlGameUserConfig config = State.GetState<UserConfigState>().B() as XmlGameUserConfig;
+            XmlGameUserConfig config = State.GetState<UserConfigState>().GetConfig() as XmlGameUserConfig;
             if (config != null)
             {
-                config.GhostParam = TextInputNickname.c();
+                config.GhostParam = TextInputNickname.GetText();
             }
             base.OnDisable2();
         }
@@ -226,11 +226,11 @@ namespace Race.Base
         public override void OnEnable2()
         {
             base.OnEnable2();
-            a((JumpSettings)GuiReader.A("StateGameRaceSearchReplay"));
+            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceSearchReplay"));
             ButtonReplay.OnClick = OnReplayClicked;
-            ButtonReplay.a(false);
-            XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().B();
-            TextInputNickname.A(config.GhostParam);
+            ButtonReplay.SetEnabled(false);
+            XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig();
+            TextInputNickname.SetText(config.GhostParam);
         }
 
         public override void Update()
@@ -244,14 +244,14 @@ namespace Race.Base
                 position.y = Screen.height - position.y;
                 // A click outside the panel closes it, unless the message dialog is up so that the
                 // click belongs to that dialog.
-                if (!Canvas.H().Contains(position) && !State.GetState<MessageDialog>().h())
+                if (!Canvas.GetRect().Contains(position) && !State.GetState<MessageDialog>().IsVisible())
                 {
-                    J();
+                    Close();
                 }
             }
-            if (Input.GetKeyDown(KeyCode.Escape) && !State.GetState<MessageDialog>().h())
+            if (Input.GetKeyDown(KeyCode.Escape) && !State.GetState<MessageDialog>().IsVisible())
             {
-                J();
+                Close();
             }
             // This is re-evaluated every frame, so the button tracks edits to the nickname.
             RefreshReplayButton();
@@ -259,33 +259,33 @@ namespace Race.Base
 
         public virtual void RefreshReplayButton()
         {
-            ButtonReplay.a(!string.IsNullOrEmpty(TextInputNickname.c()));
+            ButtonReplay.SetEnabled(!string.IsNullOrEmpty(TextInputNickname.GetText()));
         }
 
         protected virtual void GoToReplayPlayback()
         {
-            ((State)((ControlNode)this).c()).ChangeState(State.GetState<ReplayPlaybackState>());
+            ((State)((ControlNode)this).GetParent()).ChangeState(State.GetState<ReplayPlaybackState>());
         }
 
         private void SearchReplay()
         {
-            if (string.IsNullOrEmpty(TextInputNickname.c()))
+            if (string.IsNullOrEmpty(TextInputNickname.GetText()))
             {
                 return;
             }
-            XmlUserConfig config = State.GetState<UserConfigState>().B();
-            int trackIndex = State.GetState<AccountState>().B(config.TrackName);
+            XmlUserConfig config = State.GetState<UserConfigState>().GetConfig();
+            int trackIndex = State.GetState<AccountState>().GetTrackIndex(config.TrackName);
             int weather = config.Weather;
-            int tournamentId = State.GetState<JumpRaceState>().f();
+            int tournamentId = State.GetState<JumpRaceState>().GetTournamentId();
             // A tournament id of -1 means no tournament, so the replay is looked up by track and
             // weather rather than by tournament.
             if (tournamentId == -1)
             {
-                State.GetState<CommandDialog>().A(new GhostLoadCommand(null, GhostLoadCommand.GhostModes.NAME, TextInputNickname.c(), trackIndex, weather));
+                State.GetState<CommandDialog>().AddCommand(new GhostLoadCommand(null, GhostLoadCommand.GhostModes.NAME, TextInputNickname.GetText(), trackIndex, weather));
             }
             else
             {
-                State.GetState<CommandDialog>().A(new GhostLoadCommand(null, GhostLoadCommand.GhostModes.NAME, TextInputNickname.c(), tournamentId, false));
+                State.GetState<CommandDialog>().AddCommand(new GhostLoadCommand(null, GhostLoadCommand.GhostModes.NAME, TextInputNickname.GetText(), tournamentId, false));
             }
             AddChild<CommandDialog>();
         }
@@ -302,7 +302,7 @@ namespace Race.Base
         {
             base.OnChildClosed(child);
             CommandDialog dialog = child as CommandDialog;
-            if (dialog != null && !dialog.e())
+            if (dialog != null && !dialog.HasFailed())
             {
                 JumpRaceState race = State.GetState<JumpRaceState>();
                 RaceResultState results = State.GetState<RaceResultState>();
@@ -344,31 +344,31 @@ namespace Race.Base
             JumpRaceState race = State.GetState<JumpRaceState>();
             RaceDataCommand.Request request = default(RaceDataCommand.Request);
             JumpResult result = race.GetActiveJumper().GetCurrentRound();
-            if (result.Mg == 0)
+            if (result.Credit == 0)
             {
                 DebugLog.Log("Credit in race data is 0");
             }
-            bool isTournament = ((RaceModeState)race).F() == RaceType.TOURNAMENT || ((RaceModeState)race).F() == RaceType.PRIVATETOURNAMENT;
+            bool isTournament = ((RaceModeState)race).GetRaceType() == RaceType.TOURNAMENT || ((RaceModeState)race).GetRaceType() == RaceType.PRIVATETOURNAMENT;
             // Credit is copied into the request before it is zeroed below. A successful
             // RaceStartCommand applies the new credit on close.
-            request.Credit = result.Mg;
+            request.Credit = result.Credit;
             request.ReplayData = result.Serialize();
             // Tournaments submit the final score, and other races submit the distance.
             request.Score = (isTournament ? result.FinalScore : result.FinaleDistance);
             // 720000 ms is 12 minutes.
             request.TimeoutMilliseconds = 720000;
-            State.GetState<CommandDialog>().A(new RaceDataCommand(null, request));
-            switch (((RaceModeState)race).F())
+            State.GetState<CommandDialog>().AddCommand(new RaceDataCommand(null, request));
+            switch (((RaceModeState)race).GetRaceType())
             {
                 case RaceType.QUALIFYING:
-                    State.GetState<CommandDialog>().A(new RaceSetupCommand(null, race.MN, (int)race.g(), 9));
-                    State.GetState<CommandDialog>().A(new RaceStartCommand(null, race.MN, (int)race.g()));
+                    State.GetState<CommandDialog>().AddCommand(new RaceSetupCommand(null, race.TrackId, (int)race.GetWeather(), 9));
+                    State.GetState<CommandDialog>().AddCommand(new RaceStartCommand(null, race.TrackId, (int)race.GetWeather()));
                     break;
                 case RaceType.TOURNAMENT:
                 case RaceType.PRIVATETOURNAMENT:
-                    bool isPrivate = ((RaceModeState)race).F() == RaceType.PRIVATETOURNAMENT;
-                    State.GetState<CommandDialog>().A(new RaceSetupCommand(null, race.f(), 9));
-                    State.GetState<CommandDialog>().A(new RaceStartCommand(null, race.f(), isPrivate));
+                    bool isPrivate = ((RaceModeState)race).GetRaceType() == RaceType.PRIVATETOURNAMENT;
+                    State.GetState<CommandDialog>().AddCommand(new RaceSetupCommand(null, race.GetTournamentId(), 9));
+                    State.GetState<CommandDialog>().AddCommand(new RaceStartCommand(null, race.GetTournamentId(), isPrivate));
                     break;
             }
             AddChild<CommandDialog>();
@@ -416,7 +416,7 @@ namespace Race.Base
             race.SetAdVisible("AdTop", false);
             race.SetAdVisible("AdBottom", true);
             race.SetAdVisible("AdResult", false);
-            a((JumpSettings)GuiReader.A("StateGameRaceStartMenu"));
+            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceStartMenu"));
             ButtonMenu.OnClick = delegate(Button button)
             {
                 GoToMenu();
@@ -427,9 +427,9 @@ namespace Race.Base
             };
             // The cheat toggles are visible only when cheats are enabled, and they write to
             // whichever jumper is active when toggled.
-            RadioButtonCheatJump.OQ = (RadioButtonCheatWind.OQ = DebugLog.CheatsEnabled);
-            RadioButtonCheatJump.A("Cheat Jump");
-            RadioButtonCheatWind.A("Cheat Wind");
+            RadioButtonCheatJump.Visible = (RadioButtonCheatWind.Visible = DebugLog.CheatsEnabled);
+            RadioButtonCheatJump.SetText("Cheat Jump");
+            RadioButtonCheatWind.SetText("Cheat Wind");
             RadioButtonCheatJump.OnChanged = delegate(RadioButton radio)
             {
                 race.GetActiveJumper().WindEnabled = radio.IsChecked();
@@ -438,7 +438,7 @@ namespace Race.Base
             {
                 race.GetActiveJumper().CameraLocked = radio.IsChecked();
             };
-            isTournament = ((RaceModeState)race).F() == RaceType.TOURNAMENT;
+            isTournament = ((RaceModeState)race).GetRaceType() == RaceType.TOURNAMENT;
             // The session is kept only when retrying a plain TOURNAMENT; every other case,
             // including a private tournament retry, starts a new session.
             if (!IsRetry || !isTournament)
@@ -447,7 +447,7 @@ namespace Race.Base
             }
             race.PrepareJumper(false);
             race.GetActiveJumper().Start();
-            config = (XmlGameUserConfig)State.GetState<UserConfigState>().B();
+            config = (XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig();
             State.GetState<JumpRaceState>().GetActiveJumper().BeginnerControls = config.BeginnerControls;
             if (config.FirstTimePlaying)
             {
@@ -481,16 +481,16 @@ namespace Race.Base
         private void GoToMenu()
         {
             ((ControlNode)this).Hide();
-            InvokeAction(State.GetState<MenuState>().B);
+            InvokeAction(State.GetState<MenuState>().Open);
         }
 
         private void StartRace()
         {
             JumpRaceState race = State.GetState<JumpRaceState>();
-            bool isTournament = ((RaceModeState)race).F() == RaceType.TOURNAMENT;
+            bool isTournament = ((RaceModeState)race).GetRaceType() == RaceType.TOURNAMENT;
             // Loading goes through the server only for race types whose value is not 0 and only
             // while online. A tournament retry skips it and keeps the registered race.
-            bool needsLoading = ((RaceModeState)race).F() != 0 && !race.I();
+            bool needsLoading = ((RaceModeState)race).GetRaceType() != 0 && !race.IsOffline();
             if (isTournament && IsRetry)
             {
                 needsLoading = false;
@@ -522,7 +522,7 @@ namespace Race.Base
         {
             base.OnEnable2();
             JumpRaceState race = State.GetState<JumpRaceState>();
-            bool isTournament = ((RaceModeState)race).F() == RaceType.TOURNAMENT;
+            bool isTournament = ((RaceModeState)race).GetRaceType() == RaceType.TOURNAMENT;
             // The replay restarts from its first jump unless this is a tournament and
             // KeepReplayPosition was set. The flag is cleared when the state is left.
             if (!isTournament || !KeepReplayPosition)
@@ -563,7 +563,7 @@ namespace Race.Base
         {
             // Cancelling, unpausing and dropping FlightData stop a later step from inheriting a
             // paused game or stale flight data.
-            Scheduler.A();
+            Scheduler.CancelAll();
             if (RaceSession != null)
             {
                 RaceSession.SetGamePaused(false);
@@ -579,7 +579,7 @@ namespace Race.Base
             // The active jumper must be a SkiJumpPhysics, or this cast throws.
             FlightData = (SkiJumpPhysics)RaceSession.GetActiveJumper();
             // StartTime is the origin for the five-second hint timeout.
-            StartTime = DebugLog.E();
+            StartTime = DebugLog.GetTime();
         }
 
         protected void ExitTutorial()
@@ -606,32 +606,32 @@ namespace Race.Base
         protected override void OnLateEnable()
         {
             base.OnLateEnable();
-            a((JumpSettings)GuiReader.A("StateGameRaceTutorialEnd"));
+            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceTutorialEnd"));
             ButtonOk.OnClick = OnRetryClicked;
             // The first incomplete step, in the order jumping, flying, landing, wind, picks the
             // message. OK restarts the tutorial unless every step passed, for example key +
             // ".Flying".
             if (!State.GetState<TutorialJumpingState>().StepCompleted)
             {
-                Text.A(Localizer.a(Text.E() + ".Jumping"));
+                Text.SetText(Localizer.Get(Text.GetKey() + ".Jumping"));
                 return;
             }
             if (!State.GetState<TutorialFlyingState>().StepCompleted)
             {
-                Text.A(Localizer.a(Text.E() + ".Flying"));
+                Text.SetText(Localizer.Get(Text.GetKey() + ".Flying"));
                 return;
             }
             if (!State.GetState<TutorialLandingState>().StepCompleted)
             {
-                Text.A(Localizer.a(Text.E() + ".Landing"));
+                Text.SetText(Localizer.Get(Text.GetKey() + ".Landing"));
                 return;
             }
             if (!State.GetState<TutorialWindState>().StepCompleted)
             {
-                Text.A(Localizer.a(Text.E() + ".Wind"));
+                Text.SetText(Localizer.Get(Text.GetKey() + ".Wind"));
                 return;
             }
-            Text.A(Localizer.a(Text.E() + ".Success"));
+            Text.SetText(Localizer.Get(Text.GetKey() + ".Success"));
             ButtonOk.OnClick = OnFinishClicked;
         }
 
@@ -669,12 +669,12 @@ namespace Race.Base
         protected override void OnLateEnable()
         {
             base.OnLateEnable();
-            a((JumpSettings)GuiReader.A("StateGameRaceTutorial"));
-            CanvasFlying.OQ = true;
-            CanvasWind.OQ = (CanvasJumping.OQ = (CanvasLanding.OQ = false));
-            ImageFlyMarker.OQ = (ImageFlyBack.OQ = true);
-            Canvas.OQ = !StepCompleted;
-            ButtonRestart.OQ = false;
+            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceTutorial"));
+            CanvasFlying.Visible = true;
+            CanvasWind.Visible = (CanvasJumping.Visible = (CanvasLanding.Visible = false));
+            ImageFlyMarker.Visible = (ImageFlyBack.Visible = true);
+            Canvas.Visible = !StepCompleted;
+            ButtonRestart.Visible = false;
             ButtonRestart.OnClick = OnRestartClicked;
             ButtonCancel.OnClick = OnCancelClicked;
             // The game is paused for the hint only on the first pass. StepCompleted is then set to
@@ -686,13 +686,13 @@ namespace Race.Base
         public override void Update()
         {
             base.Update();
-            float elapsed = DebugLog.E() - StartTime;
+            float elapsed = DebugLog.GetTime() - StartTime;
             // The hint is dismissed by a click while the race is visible, or after TimeoutSeconds
             // (5) have passed since the state was enabled. Once that happens, the unpause is
             // repeated every frame.
-            if ((RaceSession.h() && Input.GetMouseButtonUp(0)) || elapsed > 5f)
+            if ((RaceSession.IsGamePaused() && Input.GetMouseButtonUp(0)) || elapsed > 5f)
             {
-                Canvas.OQ = false;
+                Canvas.Visible = false;
                 RaceSession.SetGamePaused(false);
             }
             if (FlightData != null)
@@ -700,7 +700,7 @@ namespace Race.Base
                 // The marker sits at the middle of the back image and moves half its height per
                 // unit of balance, so -1 is the top edge and +1 the bottom. With y 20, height 100
                 // and balance 0.5, it lands at 20 + 50 + 25 = 95.
-                ImageFlyMarker.d(ImageFlyBack.H().y + ImageFlyBack.H().height / 2f + ImageFlyBack.H().height / 2f * FlightData.GetRunOffset());
+                ImageFlyMarker.SetY(ImageFlyBack.GetRect().y + ImageFlyBack.GetRect().height / 2f + ImageFlyBack.GetRect().height / 2f * FlightData.GetRunOffset());
                 // Once the balance magnitude has gone past 0.7, the step stays failed for this
                 // flight, because nothing here sets it back to true.
                 if (Mathf.Abs(FlightData.GetRunOffset()) > 0.7f)

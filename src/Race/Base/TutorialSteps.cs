@@ -20,8 +20,8 @@ public class TutorialStartState : TutorialStepState
 		started = false;
 		RaceSession.ConfigureMode(true);
 		UserConfigState configs = State.GetState<UserConfigState>();
-		((XmlGameUserConfig)configs.B()).FirstTimePlaying = false;
-		configs.F();
+		((XmlGameUserConfig)configs.GetConfig()).FirstTimePlaying = false;
+		configs.Save();
 		StepCompleted = true;
 	}
 
@@ -57,10 +57,10 @@ public abstract class TutorialHintState : TutorialStepState
 	protected override void OnLateEnable()
 	{
 		base.OnLateEnable();
-		a((JumpSettings)GuiReader.A("StateGameRaceTutorial"));
-		CanvasWind.OQ = CanvasJumping.OQ = CanvasFlying.OQ = CanvasLanding.OQ = false;
-		ImageFlyBack.OQ = ImageFlyMarker.OQ = ButtonRestart.OQ = false;
-		Hint().OQ = Canvas.OQ = true;
+		ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceTutorial"));
+		CanvasWind.Visible = CanvasJumping.Visible = CanvasFlying.Visible = CanvasLanding.Visible = false;
+		ImageFlyBack.Visible = ImageFlyMarker.Visible = ButtonRestart.Visible = false;
+		Hint().Visible = Canvas.Visible = true;
 		ButtonRestart.OnClick = delegate(Button b) { RetryTutorial(); };
 		ButtonCancel.OnClick = delegate(Button b) { ExitTutorial(); };
 		RaceSession.SetGamePaused(true);
@@ -69,11 +69,11 @@ public abstract class TutorialHintState : TutorialStepState
 	public override void Update()
 	{
 		base.Update();
-		if (Canvas.OQ)
+		if (Canvas.Visible)
 		{
-			if ((RaceSession.h() && Input.GetMouseButtonUp(0)) || DebugLog.E() - StartTime > TimeoutSeconds)
+			if ((RaceSession.IsGamePaused() && Input.GetMouseButtonUp(0)) || DebugLog.GetTime() - StartTime > TimeoutSeconds)
 			{
-				Canvas.OQ = false;
+				Canvas.Visible = false;
 				RaceSession.SetGamePaused(false);
 			}
 		}

@@ -1,37 +1,37 @@
 using UnityEngine;
 
-/// <summary>Physics position: Jh = x (sideways), JI = y (height), Ji = z (forward along the hill).</summary>
+/// <summary>Physics position: X = x (sideways), Y = y (height), Z = z (forward along the hill).</summary>
 public struct PositionTrack
 {
-	public float Jh;
-	public float JI;
-	public float Ji;
+	public float X;
+	public float Y;
+	public float Z;
 
 	public PositionTrack(Vector3 v)
 	{
-		Jh = v.x;
-		JI = v.y;
-		Ji = v.z;
+		X = v.x;
+		Y = v.y;
+		Z = v.z;
 	}
 
-	public Vector3 A()
+	public Vector3 ToVector3()
 	{
-		return new Vector3(Jh, JI, Ji);
+		return new Vector3(X, Y, Z);
 	}
 
 	public static PositionTrack operator -(PositionTrack p, PositionTrack q)
 	{
-		return new PositionTrack { Jh = p.Jh - q.Jh, JI = p.JI - q.JI, Ji = p.Ji - q.Ji };
+		return new PositionTrack { X = p.X - q.X, Y = p.Y - q.Y, Z = p.Z - q.Z };
 	}
 
 	public static PositionTrack operator *(PositionTrack p, float f)
 	{
-		return new PositionTrack { Jh = p.Jh * f, JI = p.JI * f, Ji = p.Ji * f };
+		return new PositionTrack { X = p.X * f, Y = p.Y * f, Z = p.Z * f };
 	}
 
 	public static bool operator ==(PositionTrack p, PositionTrack q)
 	{
-		return p.Jh == q.Jh && p.JI == q.JI && p.Ji == q.Ji;
+		return p.X == q.X && p.Y == q.Y && p.Z == q.Z;
 	}
 
 	public static bool operator !=(PositionTrack p, PositionTrack q)
@@ -46,26 +46,26 @@ public struct PositionTrack
 
 	public override int GetHashCode()
 	{
-		return Jh.GetHashCode() ^ JI.GetHashCode() * 31 ^ Ji.GetHashCode() * 17;
+		return X.GetHashCode() ^ Y.GetHashCode() * 31 ^ Z.GetHashCode() * 17;
 	}
 
 	public override string ToString()
 	{
-		return "(" + Jh.ToString("R") + ", " + JI.ToString("R") + ", " + Ji.ToString("R") + ")";
+		return "(" + X.ToString("R") + ", " + Y.ToString("R") + ", " + Z.ToString("R") + ")";
 	}
 }
 
 public struct RotationTrack
 {
-	private Quaternion q;
+	private Quaternion rotation;
 
 	public RotationTrack(Quaternion r)
 	{
-		q = r;
+		rotation = r;
 	}
 
-	public Quaternion A()
+	public Quaternion ToQuaternion()
 	{
-		return q;
+		return rotation;
 	}
 }

@@ -12,13 +12,13 @@ public class SplineInterpolatorBase
 
 	protected EState Mode;
 
-	public EState A()
+	public EState GetMode()
 	{
 		return Mode;
 	}
 
 	/// <summary>Arms a one-shot run: A() reports ONCE until a sample at the end of the spline.</summary>
-	public void a()
+	public void PlayOnce()
 	{
 		Mode = EState.ONCE;
 	}
@@ -58,7 +58,7 @@ public class DSplineInterpolator : SplineInterpolatorBase
 		{
 			samples[i] = Eval((i - 1) / Steps, (float)((i - 1) % Steps + 1) / Steps);
 			PositionTrack d = samples[i] - samples[i - 1];
-			lengths[i] = lengths[i - 1] + (float)Math.Sqrt(d.Jh * d.Jh + d.JI * d.JI + d.Ji * d.Ji);
+			lengths[i] = lengths[i - 1] + (float)Math.Sqrt(d.X * d.X + d.Y * d.Y + d.Z * d.Z);
 		}
 		Length = lengths[n - 1];
 	}
@@ -67,15 +67,15 @@ public class DSplineInterpolator : SplineInterpolatorBase
 	{
 		int last = points.Length - 1;
 		PositionTrack p0 = points[Math.Max(k - 1, 0)], p1 = points[k], p2 = points[Math.Min(k + 1, last)], p3 = points[Math.Min(k + 2, last)];
-		return new PositionTrack { Jh = Cr(p0.Jh, p1.Jh, p2.Jh, p3.Jh, u), JI = Cr(p0.JI, p1.JI, p2.JI, p3.JI, u), Ji = Cr(p0.Ji, p1.Ji, p2.Ji, p3.Ji, u) };
+		return new PositionTrack { X = CatmullRom(p0.X, p1.X, p2.X, p3.X, u), Y = CatmullRom(p0.Y, p1.Y, p2.Y, p3.Y, u), Z = CatmullRom(p0.Z, p1.Z, p2.Z, p3.Z, u) };
 	}
 
-	private static float Cr(float a, float b, float c, float d, float u)
+	private static float CatmullRom(float a, float b, float c, float d, float u)
 	{
 		return 0.5f * (2f * b + (c - a) * u + (2f * a - 5f * b + 4f * c - d) * u * u + (3f * b - a - 3f * c + d) * u * u * u);
 	}
 
-	public new int A()
+	public int GetPointCount()
 	{
 		return points.Length + 2;
 	}
@@ -85,24 +85,24 @@ public class DSplineInterpolator : SplineInterpolatorBase
 		return Math.Max(0, Math.Min(i - 1, points.Length - 1));
 	}
 
-	public PositionTrack A(int i)
+	public PositionTrack GetPointPosition(int i)
 	{
 		return points[Real(i)];
 	}
 
-	public RotationTrack a(int i)
+	public RotationTrack GetPointRotation(int i)
 	{
 		return new RotationTrack(rotations[Real(i)]);
 	}
 
 	/// <summary>Fraction (0..1 of the arc length) of control point i.</summary>
-	public float B(int i)
+	public float GetPointFraction(int i)
 	{
 		return Length > 0f ? lengths[Real(i) * Steps] / Length : 0f;
 	}
 
 	/// <summary>Position and rotation at fraction t of the arc length.</summary>
-	public void A(float t, out PositionTrack pos, out RotationTrack rot)
+	public void Sample(float t, out PositionTrack pos, out RotationTrack rot)
 	{
 		if (Mode == EState.ONCE && t >= 1f)
 		{
@@ -137,7 +137,7 @@ public class DSplineInterpolator : SplineInterpolatorBase
 	}
 
 	/// <summary>Nearest point on the spline to p, measured in the vertical y-z plane.</summary>
-	public PositionTrack a(PositionTrack p)
+	public PositionTrack GetNearestPoint(PositionTrack p)
 	{
 		PositionTrack q;
 		Project(p, out q);
@@ -145,7 +145,7 @@ public class DSplineInterpolator : SplineInterpolatorBase
 	}
 
 	/// <summary>Distance in metres along the spline of the point nearest to p.</summary>
-	public float A(PositionTrack p)
+	public float GetDistanceAlong(PositionTrack p)
 	{
 		PositionTrack q;
 		return Project(p, out q);
@@ -158,10 +158,10 @@ public class DSplineInterpolator : SplineInterpolatorBase
 		for (int i = 0; i + 1 < samples.Length; i++)
 		{
 			PositionTrack a = samples[i], d = samples[i + 1] - a;
-			float len2 = d.JI * d.JI + d.Ji * d.Ji;
-			float w = len2 > 0f ? Math.Max(0f, Math.Min(1f, ((p.JI - a.JI) * d.JI + (p.Ji - a.Ji) * d.Ji) / len2)) : 0f;
-			PositionTrack c = new PositionTrack { Jh = a.Jh + d.Jh * w, JI = a.JI + d.JI * w, Ji = a.Ji + d.Ji * w };
-			float dist = (p.JI - c.JI) * (p.JI - c.JI) + (p.Ji - c.Ji) * (p.Ji - c.Ji);
+			float len2 = d.Y * d.Y + d.Z * d.Z;
+			float w = len2 > 0f ? Math.Max(0f, Math.Min(1f, ((p.Y - a.Y) * d.Y + (p.Z - a.Z) * d.Z) / len2)) : 0f;
+			PositionTrack c = new PositionTrack { X = a.X + d.X * w, Y = a.Y + d.Y * w, Z = a.Z + d.Z * w };
+			float dist = (p.Y - c.Y) * (p.Y - c.Y) + (p.Z - c.Z) * (p.Z - c.Z);
 			if (dist < best)
 			{
 				best = dist;
@@ -178,7 +178,7 @@ public class SplineControllerBase : MonoBehaviour
 	protected float Progress;
 
 	/// <summary>Progress of the follower, 0..1.</summary>
-	public float A()
+	public float GetProgress()
 	{
 		return Progress;
 	}
@@ -223,7 +223,7 @@ public class DSplineController : SplineControllerBase
 	}
 
 	/// <summary>Starts following from progress p.</summary>
-	public void A(float p)
+	public void StartFrom(float p)
 	{
 		Progress = Math.Max(0f, Math.Min(p, 1f));
 		running = true;
@@ -238,9 +238,9 @@ public class DSplineController : SplineControllerBase
 		Progress = Math.Min(1f, Progress + Time.deltaTime * Speed);
 		PositionTrack pos;
 		RotationTrack rot;
-		SplineInterp.A(Progress, out pos, out rot);
-		ControlledObject.transform.position = pos.A();
-		ControlledObject.transform.rotation = rot.A();
+		SplineInterp.Sample(Progress, out pos, out rot);
+		ControlledObject.transform.position = pos.ToVector3();
+		ControlledObject.transform.rotation = rot.ToQuaternion();
 		running = Progress < 1f;
 	}
 }

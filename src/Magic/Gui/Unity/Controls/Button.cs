@@ -23,64 +23,64 @@ namespace Magic.Gui.Unity.Controls
 			{
 				return;
 			}
-			GuiReader.A(node, "autoRepeat", out this.autoRepeat, false);
-			GuiReader.A(node, "clickSound", out this.clickSound, string.Empty);
+			GuiReader.ReadAttribute(node, "autoRepeat", out this.autoRepeat, false);
+			GuiReader.ReadAttribute(node, "clickSound", out this.clickSound, string.Empty);
 			string textAlign;
-			GuiReader.A(node, "textAlign", out textAlign, "center");
-			GuiReader.A(node, "fontWeight", out this.ox, "bold");
-			GuiReader.A(node, "fontStyle", out this.oX, "normal");
-			GuiReader.A(node, "fontFamily", out this.oW, "Ubuntu");
-			this.oy.alignment = ((!(textAlign == "left")) ? ((!(textAlign == "center")) ? TextAnchor.MiddleRight : TextAnchor.MiddleCenter) : TextAnchor.MiddleLeft);
-			if (DebugLog.d() != MagicPlatform.MOBILE)
+			GuiReader.ReadAttribute(node, "textAlign", out textAlign, "center");
+			GuiReader.ReadAttribute(node, "fontWeight", out this.FontWeight, "bold");
+			GuiReader.ReadAttribute(node, "fontStyle", out this.FontStyleName, "normal");
+			GuiReader.ReadAttribute(node, "fontFamily", out this.FontFamily, "Ubuntu");
+			this.Style.alignment = ((!(textAlign == "left")) ? ((!(textAlign == "center")) ? TextAnchor.MiddleRight : TextAnchor.MiddleCenter) : TextAnchor.MiddleLeft);
+			if (DebugLog.GetPlatform() != MagicPlatform.MOBILE)
 			{
-				this.oy.fontStyle = GuiHelper.A(this.ox, this.oX);
+				this.Style.fontStyle = GuiHelper.GetFontStyle(this.FontWeight, this.FontStyleName);
 			}
 			else
 			{
-				this.oy.font = GuiHelper.A(this.oW, this.ow, this.ox, this.oX);
+				this.Style.font = GuiHelper.LoadFont(this.FontFamily, this.FontSize, this.FontWeight, this.FontStyleName);
 			}
 			string upSkin;
-			GuiReader.A(node, "upSkin", out upSkin, string.Empty);
+			GuiReader.ReadAttribute(node, "upSkin", out upSkin, string.Empty);
 			string overSkin;
-			GuiReader.A(node, "overSkin", out overSkin, string.Empty);
+			GuiReader.ReadAttribute(node, "overSkin", out overSkin, string.Empty);
 			string downSkin;
-			GuiReader.A(node, "downSkin", out downSkin, string.Empty);
+			GuiReader.ReadAttribute(node, "downSkin", out downSkin, string.Empty);
 			string disabledSkin;
-			GuiReader.A(node, "disabledSkin", out disabledSkin, string.Empty);
+			GuiReader.ReadAttribute(node, "disabledSkin", out disabledSkin, string.Empty);
 			string rollOverColor;
-			GuiReader.A(node, "textRollOverColor", out rollOverColor, string.Empty);
+			GuiReader.ReadAttribute(node, "textRollOverColor", out rollOverColor, string.Empty);
 			string selectedColor;
-			GuiReader.A(node, "textSelectedColor", out selectedColor, string.Empty);
+			GuiReader.ReadAttribute(node, "textSelectedColor", out selectedColor, string.Empty);
 			string disabledColor;
-			GuiReader.A(node, "disabledColor", out disabledColor, string.Empty);
+			GuiReader.ReadAttribute(node, "disabledColor", out disabledColor, string.Empty);
 			Dictionary<string, string> borders = new Dictionary<string, string>();
-			Texture2D normal = GuiHelper.A(upSkin, borders);
-			Texture2D overTexture = GuiHelper.B(overSkin);
-			Texture2D downTexture = GuiHelper.B(downSkin);
-			Texture2D disabledTexture = GuiHelper.B(disabledSkin);
-			this.oy.normal.background = (normal ?? this.oy.normal.background);
-			this.oy.hover.background = (overTexture ?? normal ?? this.oy.hover.background);
-			this.oy.active.background = (downTexture ?? normal ?? this.oy.active.background);
-			GuiHelper.A(borders, normal, this.oy.border);
-			this.oy.hover.textColor = (string.IsNullOrEmpty(rollOverColor) ? this.oy.normal.textColor : GuiHelper.b(rollOverColor));
-			this.oy.active.textColor = (string.IsNullOrEmpty(selectedColor) ? this.oy.normal.textColor : GuiHelper.b(selectedColor));
-			this.oy.padding.left = -4;
-			this.oy.padding.bottom = 0;
-			this.oy.padding.top = 0;
-			this.oy.padding.right = 0;
+			Texture2D normal = GuiHelper.LoadTexture(upSkin, borders);
+			Texture2D overTexture = GuiHelper.LoadTexture(overSkin);
+			Texture2D downTexture = GuiHelper.LoadTexture(downSkin);
+			Texture2D disabledTexture = GuiHelper.LoadTexture(disabledSkin);
+			this.Style.normal.background = (normal ?? this.Style.normal.background);
+			this.Style.hover.background = (overTexture ?? normal ?? this.Style.hover.background);
+			this.Style.active.background = (downTexture ?? normal ?? this.Style.active.background);
+			GuiHelper.ApplyBorders(borders, normal, this.Style.border);
+			this.Style.hover.textColor = (string.IsNullOrEmpty(rollOverColor) ? this.Style.normal.textColor : GuiHelper.ParseColor(rollOverColor));
+			this.Style.active.textColor = (string.IsNullOrEmpty(selectedColor) ? this.Style.normal.textColor : GuiHelper.ParseColor(selectedColor));
+			this.Style.padding.left = -4;
+			this.Style.padding.bottom = 0;
+			this.Style.padding.top = 0;
+			this.Style.padding.right = 0;
 			if (disabledTexture != null)
 			{
-				this.disabledStyle = new GUIStyle(this.oy);
+				this.disabledStyle = new GUIStyle(this.Style);
 				this.disabledStyle.normal.background = disabledTexture;
 				this.disabledStyle.hover.background = disabledTexture;
 				if (!string.IsNullOrEmpty(disabledColor))
 				{
-					Color color = GuiHelper.b(disabledColor);
+					Color color = GuiHelper.ParseColor(disabledColor);
 					this.disabledStyle.hover.textColor = color;
 					this.disabledStyle.normal.textColor = color;
 				}
 			}
-			this.a(65f, 22f);
+			this.SetDefaultSize(65f, 22f);
 		}
 		
 		public Button(Button source) : base(source)
@@ -90,12 +90,12 @@ namespace Magic.Gui.Unity.Controls
 		public override void OnPressed()
 		{
 			base.OnPressed();
-			bool clicked = this.DrawButton(this.OW);
-			if (clicked && !State.B())
+			bool clicked = this.DrawButton(this.ScreenRect);
+			if (clicked && !State.IsInputBlocked())
 			{
 				if (this.OnClick != null)
 				{
-					GameLoop.Get().fg = new Action(this.InvokeClick);
+					GameLoop.Get().PendingClick = new Action(this.InvokeClick);
 				}
 				if (!string.IsNullOrEmpty(this.clickSound))
 				{
@@ -113,13 +113,13 @@ namespace Magic.Gui.Unity.Controls
 			base.ApplyFontSize(width, height);
 			if (this.disabledStyle != null)
 			{
-				if (DebugLog.d() != MagicPlatform.MOBILE)
+				if (DebugLog.GetPlatform() != MagicPlatform.MOBILE)
 				{
-					this.disabledStyle.fontSize = this.oy.fontSize;
+					this.disabledStyle.fontSize = this.Style.fontSize;
 				}
 				else
 				{
-					this.disabledStyle.font = this.oy.font;
+					this.disabledStyle.font = this.Style.font;
 				}
 			}
 		}
@@ -136,13 +136,13 @@ namespace Magic.Gui.Unity.Controls
 		
 		private bool DrawButton(Rect area)
 		{
-			if (!this.d() && this.disabledStyle != null)
+			if (!this.IsEnabled() && this.disabledStyle != null)
 			{
 				GUI.enabled = true;
-				GUI.Box(area, this.c(), this.disabledStyle);
+				GUI.Box(area, this.GetText(), this.disabledStyle);
 				return false;
 			}
-			return (!this.autoRepeat) ? GUI.Button(area, new GUIContent(this.c(), this.Op), this.oy) : GUI.RepeatButton(area, new GUIContent(this.c(), this.Op), this.oy);
+			return (!this.autoRepeat) ? GUI.Button(area, new GUIContent(this.GetText(), this.Tooltip), this.Style) : GUI.RepeatButton(area, new GUIContent(this.GetText(), this.Tooltip), this.Style);
 		}
 		
 		private void InvokeClick()

@@ -48,14 +48,14 @@ namespace Magic.Gui.Unity.Controls
 				return;
 			}
 			string horizontalPolicy;
-			GuiReader.A(node, "horizontalScrollPolicy", out horizontalPolicy, "off");
+			GuiReader.ReadAttribute(node, "horizontalScrollPolicy", out horizontalPolicy, "off");
 			string verticalPolicy;
-			GuiReader.A(node, "verticalScrollPolicy", out verticalPolicy, "off");
-			GuiReader.A(node, "enterState", out this.enterButtonId, string.Empty);
-			GuiReader.A(node, "exitState", out this.escapeButtonId, string.Empty);
-			GuiReader.A(node, "maintainAspectRatio", out this.aspectMode, string.Empty);
+			GuiReader.ReadAttribute(node, "verticalScrollPolicy", out verticalPolicy, "off");
+			GuiReader.ReadAttribute(node, "enterState", out this.enterButtonId, string.Empty);
+			GuiReader.ReadAttribute(node, "exitState", out this.escapeButtonId, string.Empty);
+			GuiReader.ReadAttribute(node, "maintainAspectRatio", out this.aspectMode, string.Empty);
 			string cameraName;
-			GuiReader.A(node, "camera", out cameraName, string.Empty);
+			GuiReader.ReadAttribute(node, "camera", out cameraName, string.Empty);
 			this.IsScrollable = (horizontalPolicy == "on" || verticalPolicy == "on");
 			if (this.IsScrollable)
 			{
@@ -66,11 +66,11 @@ namespace Magic.Gui.Unity.Controls
 				Texture2D downTexture = this.LoadSkin(node, "horizontalScrollBarStyleName", "thumbDownSkin", borders);
 				if (upTexture != null || overTexture != null || downTexture != null)
 				{
-					this.horizontalThumbStyle = GuiHelper.A("horizontalscrollbarthumb");
+					this.horizontalThumbStyle = GuiHelper.CopyStyle("horizontalscrollbarthumb");
 					this.horizontalThumbStyle.normal.background = (upTexture ?? this.horizontalThumbStyle.normal.background);
 					this.horizontalThumbStyle.hover.background = (overTexture ?? upTexture ?? this.horizontalThumbStyle.hover.background);
 					this.horizontalThumbStyle.active.background = (downTexture ?? upTexture ?? this.horizontalThumbStyle.active.background);
-					GuiHelper.A(borders, upTexture, this.horizontalThumbStyle.border);
+					GuiHelper.ApplyBorders(borders, upTexture, this.horizontalThumbStyle.border);
 					this.horizontalBarHeight = this.horizontalThumbStyle.normal.background.height;
 					this.horizontalThumbStyle.padding.bottom = 0;
 					this.horizontalThumbStyle.padding.top = 0;
@@ -84,9 +84,9 @@ namespace Magic.Gui.Unity.Controls
 				upTexture = this.LoadSkin(node, "horizontalScrollBarStyleName", "trackSkin", borders);
 				if (upTexture != null)
 				{
-					this.horizontalTrackStyle = GuiHelper.A("horizontalscrollbar");
+					this.horizontalTrackStyle = GuiHelper.CopyStyle("horizontalscrollbar");
 					this.horizontalTrackStyle.normal.background = upTexture;
-					GuiHelper.A(borders, upTexture, this.horizontalTrackStyle.border);
+					GuiHelper.ApplyBorders(borders, upTexture, this.horizontalTrackStyle.border);
 					this.horizontalBarHeight = Math.Max(upTexture.height, this.horizontalBarHeight);
 				}
 				borders.Clear();
@@ -95,11 +95,11 @@ namespace Magic.Gui.Unity.Controls
 				downTexture = this.LoadSkin(node, "verticalScrollBarStyleName", "thumbDownSkin", borders);
 				if (upTexture != null || overTexture != null || downTexture != null)
 				{
-					this.verticalThumbStyle = GuiHelper.A("verticalscrollbarthumb");
+					this.verticalThumbStyle = GuiHelper.CopyStyle("verticalscrollbarthumb");
 					this.verticalThumbStyle.normal.background = (upTexture ?? this.verticalThumbStyle.normal.background);
 					this.verticalThumbStyle.hover.background = (overTexture ?? upTexture ?? this.verticalThumbStyle.hover.background);
 					this.verticalThumbStyle.active.background = (downTexture ?? upTexture ?? this.verticalThumbStyle.active.background);
-					GuiHelper.A(borders, upTexture, this.verticalThumbStyle.border);
+					GuiHelper.ApplyBorders(borders, upTexture, this.verticalThumbStyle.border);
 					this.verticalBarWidth = this.verticalThumbStyle.normal.background.width;
 					this.verticalThumbStyle.padding.bottom = 0;
 					this.verticalThumbStyle.padding.top = 0;
@@ -114,9 +114,9 @@ namespace Magic.Gui.Unity.Controls
 				upTexture = this.LoadSkin(node, "verticalScrollBarStyleName", "trackSkin", borders);
 				if (upTexture != null)
 				{
-					this.verticalTrackStyle = GuiHelper.A("verticalscrollbar");
+					this.verticalTrackStyle = GuiHelper.CopyStyle("verticalscrollbar");
 					this.verticalTrackStyle.normal.background = upTexture;
-					GuiHelper.A(borders, upTexture, this.verticalTrackStyle.border);
+					GuiHelper.ApplyBorders(borders, upTexture, this.verticalTrackStyle.border);
 					this.verticalBarWidth = Math.Max(upTexture.width, this.verticalBarWidth);
 				}
 			}
@@ -129,7 +129,7 @@ namespace Magic.Gui.Unity.Controls
 				}
 				if (this.targetCamera == null)
 				{
-					DebugLog.A(LogCat.GUI, "Failed to get camera '" + cameraName + "' for canvas '" + base.f() + "'", null);
+					DebugLog.LogWarning(LogCat.GUI, "Failed to get camera '" + cameraName + "' for canvas '" + base.GetId() + "'", null);
 				}
 			}
 		}
@@ -153,47 +153,47 @@ namespace Magic.Gui.Unity.Controls
 		protected override void ApplyAspectRatio(float width, float height)
 		{
 			base.ApplyAspectRatio(width, height);
-			if (!string.IsNullOrEmpty(this.aspectMode) && !this.Ou)
+			if (!string.IsNullOrEmpty(this.aspectMode) && !this.Unscaled)
 			{
-				float designAspect = this.L().width / this.L().height;
-				float parentAspect = this.g().H().width / this.g().H().height;
+				float designAspect = this.GetDesignRect().width / this.GetDesignRect().height;
+				float parentAspect = this.GetParent().GetRect().width / this.GetParent().GetRect().height;
 				if (this.aspectMode == "height" || (this.aspectMode == "both" && parentAspect > designAspect))
 				{
-					float newWidth = this.L().width / this.L().height * this.H().height;
-					if (this.F().HasValue)
+					float newWidth = this.GetDesignRect().width / this.GetDesignRect().height * this.GetRect().height;
+					if (this.GetHorizontalCenter().HasValue)
 					{
-						this.OW.x = this.OW.x + this.OW.width / 2f - newWidth / 2f;
+						this.ScreenRect.x = this.ScreenRect.x + this.ScreenRect.width / 2f - newWidth / 2f;
 					}
-					else if (this.h().HasValue)
+					else if (this.GetRight().HasValue)
 					{
-						this.OW.x = this.OW.x + this.OW.width - newWidth;
+						this.ScreenRect.x = this.ScreenRect.x + this.ScreenRect.width - newWidth;
 					}
-					this.OW.width = newWidth;
+					this.ScreenRect.width = newWidth;
 				}
 				else if (this.aspectMode == "width" || (this.aspectMode == "both" && parentAspect < designAspect))
 				{
-					float newHeight = this.L().height / this.L().width * this.H().width;
-					if (this.K().HasValue)
+					float newHeight = this.GetDesignRect().height / this.GetDesignRect().width * this.GetRect().width;
+					if (this.GetVerticalCenter().HasValue)
 					{
-						this.OW.y = this.OW.y + this.OW.height / 2f - newHeight / 2f;
+						this.ScreenRect.y = this.ScreenRect.y + this.ScreenRect.height / 2f - newHeight / 2f;
 					}
-					else if (this.j().HasValue)
+					else if (this.GetBottom().HasValue)
 					{
-						this.OW.y = this.OW.y + this.OW.height - newHeight;
+						this.ScreenRect.y = this.ScreenRect.y + this.ScreenRect.height - newHeight;
 					}
-					this.OW.height = newHeight;
+					this.ScreenRect.height = newHeight;
 				}
 			}
 		}
 		
 		protected override void TryHandleKey(object inputEvent, ref bool handled)
 		{
-			if (inputEvent is KeyDownEvent && this.J().EV.Count == 0 && this.escapeButton != null && this.escapeButton.d() && this.escapeButton.OQ && this.escapeButton.OnClick != null)
+			if (inputEvent is KeyDownEvent && this.GetOwner().Children.Count == 0 && this.escapeButton != null && this.escapeButton.IsEnabled() && this.escapeButton.Visible && this.escapeButton.OnClick != null)
 			{
 				handled = true;
 				this.escapeButton.OnClick(this.escapeButton);
 			}
-			if (inputEvent is MouseDownEvent && this.enterButton != null && this.enterButton.d() && this.enterButton.OQ && this.enterButton.OnClick != null)
+			if (inputEvent is MouseDownEvent && this.enterButton != null && this.enterButton.IsEnabled() && this.enterButton.Visible && this.enterButton.OnClick != null)
 			{
 				handled = true;
 				this.enterButton.OnClick(this.enterButton);
@@ -213,7 +213,7 @@ namespace Magic.Gui.Unity.Controls
 				GUI.skin.horizontalScrollbarThumb = (this.horizontalThumbStyle ?? horizontalScrollbarThumb);
 				GUI.skin.verticalScrollbar = (this.verticalTrackStyle ?? verticalScrollbar);
 				GUI.skin.verticalScrollbarThumb = (this.verticalThumbStyle ?? verticalScrollbarThumb);
-				this.ScrollPosition = GUI.BeginScrollView(this.OW, this.ScrollPosition, this.scrollContent, GUI.skin.horizontalScrollbar, GUI.skin.verticalScrollbar);
+				this.ScrollPosition = GUI.BeginScrollView(this.ScreenRect, this.ScrollPosition, this.scrollContent, GUI.skin.horizontalScrollbar, GUI.skin.verticalScrollbar);
 				GUI.skin.horizontalScrollbar = horizontalScrollbar;
 				GUI.skin.horizontalScrollbarThumb = horizontalScrollbarThumb;
 				GUI.skin.verticalScrollbar = verticalScrollbar;
@@ -232,28 +232,28 @@ namespace Magic.Gui.Unity.Controls
 		
 		protected override void LayoutCanvas(int width, int height)
 		{
-			if (!this.Ou)
+			if (!this.Unscaled)
 			{
 				if (this.horizontalBarHeight != -1)
 				{
 					if (this.horizontalThumbStyle != null)
 					{
-						this.horizontalThumbStyle.fixedHeight = (float)this.horizontalBarHeight * this.H().height / this.L().height;
+						this.horizontalThumbStyle.fixedHeight = (float)this.horizontalBarHeight * this.GetRect().height / this.GetDesignRect().height;
 					}
 					if (this.horizontalTrackStyle != null)
 					{
-						this.horizontalTrackStyle.fixedHeight = (float)this.horizontalBarHeight * this.H().height / this.L().height;
+						this.horizontalTrackStyle.fixedHeight = (float)this.horizontalBarHeight * this.GetRect().height / this.GetDesignRect().height;
 					}
 				}
 				if (this.verticalBarWidth != -1)
 				{
 					if (this.verticalThumbStyle != null)
 					{
-						this.verticalThumbStyle.fixedWidth = (float)this.verticalBarWidth * this.H().width / this.L().width;
+						this.verticalThumbStyle.fixedWidth = (float)this.verticalBarWidth * this.GetRect().width / this.GetDesignRect().width;
 					}
 					if (this.verticalTrackStyle != null)
 					{
-						this.verticalTrackStyle.fixedWidth = (float)this.verticalBarWidth * this.H().width / this.L().width;
+						this.verticalTrackStyle.fixedWidth = (float)this.verticalBarWidth * this.GetRect().width / this.GetDesignRect().width;
 					}
 				}
 			}
@@ -261,26 +261,26 @@ namespace Magic.Gui.Unity.Controls
 			this.RefreshScrollArea();
 			if (this.enterButton == null && !string.IsNullOrEmpty(this.enterButtonId))
 			{
-				this.enterButton = this.I().GetControlById<Button>(this.enterButtonId);
+				this.enterButton = this.GetRoot().GetControlById<Button>(this.enterButtonId);
 				if (this.enterButton == null)
 				{
-					DebugLog.A(LogCat.GUI, string.Format("Failed to set '{0}' as button enter for canvas '{1}'", this.enterButtonId, base.f()), null);
+					DebugLog.LogWarning(LogCat.GUI, string.Format("Failed to set '{0}' as button enter for canvas '{1}'", this.enterButtonId, base.GetId()), null);
 				}
 				this.enterButtonId = string.Empty;
 			}
 			if (this.escapeButton == null && !string.IsNullOrEmpty(this.escapeButtonId))
 			{
-				this.escapeButton = this.I().GetControlById<Button>(this.escapeButtonId);
+				this.escapeButton = this.GetRoot().GetControlById<Button>(this.escapeButtonId);
 				if (this.escapeButton == null)
 				{
-					DebugLog.A(LogCat.GUI, string.Format("Failed to set '{0}' as button esc for canvas '{1}'", this.escapeButtonId, base.f()), null);
+					DebugLog.LogWarning(LogCat.GUI, string.Format("Failed to set '{0}' as button esc for canvas '{1}'", this.escapeButtonId, base.GetId()), null);
 				}
 				this.escapeButtonId = string.Empty;
 			}
 			if (this.targetCamera != null)
 			{
 				this.targetCamera.orthographic = true;
-				this.targetCamera.rect = new Rect(this.OW.x / (float)Screen.width, 1f - (this.OW.y + this.OW.height) / (float)Screen.height, this.OW.width / (float)Screen.width, this.OW.height / (float)Screen.height);
+				this.targetCamera.rect = new Rect(this.ScreenRect.x / (float)Screen.width, 1f - (this.ScreenRect.y + this.ScreenRect.height) / (float)Screen.height, this.ScreenRect.width / (float)Screen.width, this.ScreenRect.height / (float)Screen.height);
 			}
 		}
 		
@@ -316,7 +316,7 @@ namespace Magic.Gui.Unity.Controls
 			Vector2 max = new Vector2(float.MinValue, float.MinValue);
 			Vector2 min = new Vector2(float.MaxValue, float.MaxValue);
 			Canvas.ComputeBounds(this, ref min, ref max, true);
-			this.ScrollPosition.y = this.H().y - min.y + (max.y - min.y) - this.H().height;
+			this.ScrollPosition.y = this.GetRect().y - min.y + (max.y - min.y) - this.GetRect().height;
 		}
 		
 		public void ScrollToTop()
@@ -328,7 +328,7 @@ namespace Magic.Gui.Unity.Controls
 			Vector2 max = new Vector2(float.MinValue, float.MinValue);
 			Vector2 min = new Vector2(float.MaxValue, float.MaxValue);
 			Canvas.ComputeBounds(this, ref min, ref max, true);
-			this.ScrollPosition.y = this.H().y - min.y;
+			this.ScrollPosition.y = this.GetRect().y - min.y;
 		}
 		
 		public void RefreshScrollArea()
@@ -345,28 +345,28 @@ namespace Magic.Gui.Unity.Controls
 			Vector2 max = new Vector2(float.MinValue, float.MinValue);
 			Vector2 min = new Vector2(float.MaxValue, float.MaxValue);
 			Canvas.ComputeBounds(this, ref min, ref max, true);
-			this.isScrolling = (this.H().x > min.x || this.H().y > min.y || this.H().x + this.H().width < max.x || this.H().y + this.H().height < max.y);
+			this.isScrolling = (this.GetRect().x > min.x || this.GetRect().y > min.y || this.GetRect().x + this.GetRect().width < max.x || this.GetRect().y + this.GetRect().height < max.y);
 			if (this.isScrolling)
 			{
-				this.ScrollPosition = ((position == null) ? new Vector2(this.H().x - min.x, this.H().y - min.y) : position.Value);
+				this.ScrollPosition = ((position == null) ? new Vector2(this.GetRect().x - min.x, this.GetRect().y - min.y) : position.Value);
 				this.scrollContent = new Rect(min.x, min.y, max.x - min.x, max.y - min.y);
 			}
 		}
 		
 		private static void ComputeBounds(Control control, ref Vector2 min, ref Vector2 max, bool skipMax)
 		{
-			if (!control.OQ)
+			if (!control.Visible)
 			{
 				return;
 			}
-			min.x = Mathf.Min(control.H().x, min.x);
-			min.y = Mathf.Min(control.H().y, min.y);
+			min.x = Mathf.Min(control.GetRect().x, min.x);
+			min.y = Mathf.Min(control.GetRect().y, min.y);
 			if (!skipMax)
 			{
-				max.x = Mathf.Max(control.H().x + control.H().width, max.x);
-				max.y = Mathf.Max(control.H().y + control.H().height, max.y);
+				max.x = Mathf.Max(control.GetRect().x + control.GetRect().width, max.x);
+				max.y = Mathf.Max(control.GetRect().y + control.GetRect().height, max.y);
 			}
-			foreach (Control child in control.D())
+			foreach (Control child in control.GetChildren())
 			{
 				Canvas.ComputeBounds(child, ref min, ref max, false);
 			}
@@ -374,11 +374,11 @@ namespace Magic.Gui.Unity.Controls
 		
 		private Texture2D LoadSkin(XmlNode node, string styleName, string skinName, Dictionary<string, string> borders)
 		{
-			if (GuiReader.A(node, styleName, out styleName, string.Empty))
+			if (GuiReader.ReadAttribute(node, styleName, out styleName, string.Empty))
 			{
 				string textureName;
-				GuiReader.A(styleName, skinName, out textureName);
-				return GuiHelper.A(textureName, borders);
+				GuiReader.GetStyleProperty(styleName, skinName, out textureName);
+				return GuiHelper.LoadTexture(textureName, borders);
 			}
 			return null;
 		}

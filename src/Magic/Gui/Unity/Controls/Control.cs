@@ -11,52 +11,52 @@ namespace Magic.Gui.Unity.Controls
 /// <summary>
 /// A control of a layout tree. Positions are design units from the XML (x, y, width, height and
 /// the left/right/top/bottom/horizontalCenter/verticalCenter anchors; bottom is where the bottom
-/// edge lies, measured from the parent's top); OW is the screen rect of the last layout pass.
+/// edge lies, measured from the parent's top); ScreenRect is the screen rect of the last layout pass.
 /// </summary>
 public class Control : JumpSettings
 {
 	internal static string Reading;
-	public Rect OW;
-	public bool Ou;
-	public string Op;
-	public Action OP;
-	public object OO;
-	internal ControlNode Ow;
-	internal string Ln;
+	public Rect ScreenRect;
+	public bool Unscaled;
+	public string Tooltip;
+	public Action OnLayout;
+	public object Tag;
+	internal ControlNode Owner;
+	internal string LayoutName;
 	private string id = string.Empty;
 	private float? x, y, width, height, left, right, top, bottom, centerX, centerY;
 	private float defaultWidth, defaultHeight;
 	private bool visible = true;
-	private bool on = true;
+	private bool isEnabled = true;
 	private bool pending = true;
 	private Control parent;
 	private readonly List<Control> children = new List<Control>();
 
 	protected Control(XmlNode node)
 	{
-		Ln = Reading;
+		LayoutName = Reading;
 		if (node == null)
 		{
 			return;
 		}
-		GuiReader.A(node, "id", out id, string.Empty);
-		GuiReader.A(node, "visible", out visible, true);
-		GuiReader.A(node, "enabled", out on, true);
-		x = Num(node, "x");
-		y = Num(node, "y");
-		width = Num(node, "width");
-		height = Num(node, "height");
-		left = Num(node, "left");
-		right = Num(node, "right");
-		top = Num(node, "top");
-		bottom = Num(node, "bottom");
-		centerX = Num(node, "horizontalCenter");
-		centerY = Num(node, "verticalCenter");
+		GuiReader.ReadAttribute(node, "id", out id, string.Empty);
+		GuiReader.ReadAttribute(node, "visible", out visible, true);
+		GuiReader.ReadAttribute(node, "enabled", out isEnabled, true);
+		x = ReadNumber(node, "x");
+		y = ReadNumber(node, "y");
+		width = ReadNumber(node, "width");
+		height = ReadNumber(node, "height");
+		left = ReadNumber(node, "left");
+		right = ReadNumber(node, "right");
+		top = ReadNumber(node, "top");
+		bottom = ReadNumber(node, "bottom");
+		centerX = ReadNumber(node, "horizontalCenter");
+		centerY = ReadNumber(node, "verticalCenter");
 	}
 
 	public Control(Control source)
 	{
-		Ln = source.Ln;
+		LayoutName = source.LayoutName;
 		id = source.id;
 		x = source.x;
 		y = source.y;
@@ -71,21 +71,21 @@ public class Control : JumpSettings
 		defaultWidth = source.defaultWidth;
 		defaultHeight = source.defaultHeight;
 		visible = source.visible;
-		on = source.on;
-		Op = source.Op;
-		Ou = source.Ou;
-		OW = source.OW;
+		isEnabled = source.isEnabled;
+		Tooltip = source.Tooltip;
+		Unscaled = source.Unscaled;
+		ScreenRect = source.ScreenRect;
 	}
 
-	private static float? Num(XmlNode node, string name)
+	private static float? ReadNumber(XmlNode node, string name)
 	{
 		string s;
 		float v;
-		return GuiReader.A(node, name, out s, null) && float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : (float?)null;
+		return GuiReader.ReadAttribute(node, name, out s, null) && float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : (float?)null;
 	}
 
 	/// <summary>Visible.</summary>
-	public bool OQ
+	public bool Visible
 	{
 		get { return visible; }
 		set { visible = value; }
@@ -93,45 +93,45 @@ public class Control : JumpSettings
 
 	public bool enabled
 	{
-		get { return on; }
-		set { on = value; }
+		get { return isEnabled; }
+		set { isEnabled = value; }
 	}
 
-	public bool d()
+	public bool IsEnabled()
 	{
-		return on;
+		return isEnabled;
 	}
 
-	public void a(bool value)
+	public void SetEnabled(bool value)
 	{
-		on = value;
+		isEnabled = value;
 	}
 
 	/// <summary>Size used when the XML gives none.</summary>
-	public void a(float w, float h)
+	public void SetDefaultSize(float w, float h)
 	{
 		defaultWidth = w;
 		defaultHeight = h;
 	}
 
-	public string f()
+	public string GetId()
 	{
 		return id;
 	}
 
-	public Rect H()
+	public Rect GetRect()
 	{
-		return OW;
+		return ScreenRect;
 	}
 
 	/// <summary>Design rect, in the parent's design units.</summary>
-	public Rect L()
+	public Rect GetDesignRect()
 	{
 		if (parent == null)
 		{
 			return new Rect(0f, 0f, width ?? Screen.width, height ?? Screen.height);
 		}
-		return Place(parent.L(), 1f, 1f);
+		return Place(parent.GetDesignRect(), 1f, 1f);
 	}
 
 	private Rect Place(Rect p, float sx, float sy)
@@ -143,65 +143,65 @@ public class Control : JumpSettings
 		return new Rect(px, py, w, h);
 	}
 
-	public float? F()
+	public float? GetHorizontalCenter()
 	{
 		return centerX;
 	}
 
-	public float? h()
+	public float? GetRight()
 	{
 		return right;
 	}
 
-	public float? K()
+	public float? GetVerticalCenter()
 	{
 		return centerY;
 	}
 
-	public float? j()
+	public float? GetBottom()
 	{
 		return bottom;
 	}
 
-	public void c(float? value)
+	public void SetBottom(float? value)
 	{
 		bottom = value;
 	}
 
 	/// <summary>Design width.</summary>
-	public float? k()
+	public float? GetWidth()
 	{
 		return width;
 	}
 
 	/// <summary>Design height.</summary>
-	public float? e()
+	public float? GetHeight()
 	{
 		return height;
 	}
 
 	/// <summary>Sets the design width and lays this control out again.</summary>
-	public void d(float? value)
+	public void SetWidth(float? value)
 	{
 		width = value;
-		m();
+		RefreshLayout();
 	}
 
 	/// <summary>Moves to screen x.</summary>
-	public void D(float value)
+	public void SetX(float value)
 	{
-		ShiftX(value - OW.x);
+		ShiftX(value - ScreenRect.x);
 	}
 
 	/// <summary>Moves to screen y.</summary>
-	public void d(float value)
+	public void SetY(float value)
 	{
-		ShiftY(value - OW.y);
+		ShiftY(value - ScreenRect.y);
 	}
 
 	public virtual void ShiftX(float offset)
 	{
-		OW.x += offset;
+		ScreenRect.x += offset;
 		foreach (Control c in children)
 		{
 			c.ShiftX(offset);
@@ -210,42 +210,42 @@ public class Control : JumpSettings
 
 	public virtual void ShiftY(float offset)
 	{
-		OW.y += offset;
+		ScreenRect.y += offset;
 		foreach (Control c in children)
 		{
 			c.ShiftY(offset);
 		}
 	}
 
-	public Control g()
+	public Control GetParent()
 	{
 		return parent;
 	}
 
-	public Control I()
+	public Control GetRoot()
 	{
-		return parent == null ? this : parent.I();
+		return parent == null ? this : parent.GetRoot();
 	}
 
 	/// <summary>The state that applied the tree.</summary>
-	public ControlNode J()
+	public ControlNode GetOwner()
 	{
-		return I().Ow;
+		return GetRoot().Owner;
 	}
 
-	public IEnumerable<Control> D()
+	public IEnumerable<Control> GetChildren()
 	{
 		return children;
 	}
 
-	public void A(Control child)
+	public void AddChild(Control child)
 	{
-		child.M();
+		child.RemoveFromParent();
 		child.parent = this;
 		children.Add(child);
 	}
 
-	public void M()
+	public void RemoveFromParent()
 	{
 		if (parent != null)
 		{
@@ -255,14 +255,14 @@ public class Control : JumpSettings
 	}
 
 	/// <summary>Clone of the same runtime type, with its children when deep.</summary>
-	public Control B(bool deep)
+	public Control Clone(bool deep)
 	{
 		Control copy = (Control)Activator.CreateInstance(GetType(), this);
 		if (deep)
 		{
 			foreach (Control c in children)
 			{
-				copy.A(c.B(true));
+				copy.AddChild(c.Clone(true));
 			}
 		}
 		return copy;
@@ -285,44 +285,44 @@ public class Control : JumpSettings
 		return null;
 	}
 
-	/// <summary>Lays the tree out now for the current screen, then calls OP.</summary>
-	public void A()
+	/// <summary>Lays the tree out now for the current screen, then calls OnLayout.</summary>
+	public void PerformLayout()
 	{
 		LayoutCanvas(Screen.width, Screen.height);
-		if (OP != null)
+		if (OnLayout != null)
 		{
-			OP();
+			OnLayout();
 		}
 	}
 
 	/// <summary>Lays this control and its children out again inside the parent's current rect.</summary>
-	public void m()
+	public void RefreshLayout()
 	{
 		LayoutCanvas(Screen.width, Screen.height);
 	}
 
 	/// <summary>Layout pending.</summary>
-	public bool n()
+	public bool IsLayoutPending()
 	{
 		return pending;
 	}
 
 	/// <summary>The mouse is over the control.</summary>
-	public bool N()
+	public bool IsMouseOver()
 	{
-		return OQ && OW.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y));
+		return Visible && ScreenRect.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y));
 	}
 
 	protected virtual void LayoutCanvas(int w, int h)
 	{
 		if (parent == null)
 		{
-			OW = new Rect(0f, 0f, w, h);
+			ScreenRect = new Rect(0f, 0f, w, h);
 		}
 		else
 		{
-			Rect p = parent.L();
-			OW = Place(parent.OW, Ou || p.width == 0f ? 1f : parent.OW.width / p.width, Ou || p.height == 0f ? 1f : parent.OW.height / p.height);
+			Rect p = parent.GetDesignRect();
+			ScreenRect = Place(parent.ScreenRect, Unscaled || p.width == 0f ? 1f : parent.ScreenRect.width / p.width, Unscaled || p.height == 0f ? 1f : parent.ScreenRect.height / p.height);
 		}
 		ApplyAspectRatio(w, h);
 		ApplyFontSize(w, h);
@@ -364,7 +364,7 @@ public class Control : JumpSettings
 		{
 			return;
 		}
-		bool active = enabledAbove && on;
+		bool active = enabledAbove && isEnabled;
 		GUI.enabled = active;
 		OnPressed();
 		BeginScroll();
@@ -393,7 +393,7 @@ public class Control : JumpSettings
 
 	public override string ToString()
 	{
-		return GetType().Name + " '" + id + "' " + OW;
+		return GetType().Name + " '" + id + "' " + ScreenRect;
 	}
 }
 }

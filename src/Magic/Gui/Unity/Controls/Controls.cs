@@ -23,7 +23,7 @@ public class Label : TextControl
 	public override void OnPressed()
 	{
 		base.OnPressed();
-		GUI.Label(OW, c(), oy);
+		GUI.Label(ScreenRect, GetText(), Style);
 	}
 }
 
@@ -50,7 +50,7 @@ public class TextInput : TextControl
 
 	private TextInput(XmlNode node) : base(node, "textfield")
 	{
-		GuiReader.A(node, "displayAsPassword", out password, false);
+		GuiReader.ReadAttribute(node, "displayAsPassword", out password, false);
 	}
 
 	public TextInput(TextInput source) : base(source)
@@ -66,7 +66,7 @@ public class TextInput : TextControl
 	public override void OnPressed()
 	{
 		base.OnPressed();
-		A(password ? GUI.PasswordField(OW, c(), '*', oy) : GUI.TextField(OW, c(), oy));
+		SetText(password ? GUI.PasswordField(ScreenRect, GetText(), '*', Style) : GUI.TextField(ScreenRect, GetText(), Style));
 	}
 }
 
@@ -88,7 +88,7 @@ public class Image : Control
 		return node != null && node.Name == "mx:Image" ? new Image(node) : null;
 	}
 
-	public void A(Texture2D value)
+	public void SetTexture(Texture2D value)
 	{
 		texture = value;
 	}
@@ -96,27 +96,27 @@ public class Image : Control
 	public override void OnPressed()
 	{
 		base.OnPressed();
-		GUI.DrawTexture(OW, texture);
+		GUI.DrawTexture(ScreenRect, texture);
 	}
 }
 
 public class Slider : Control
 {
-	public float oo;
-	public Action<Slider> oN;
+	public float Value;
+	public Action<Slider> OnChanged;
 	private float minimum;
 	private float maximum;
 
 	private Slider(XmlNode node) : base(node)
 	{
-		GuiReader.A(node, "minimum", out minimum, 0f);
-		GuiReader.A(node, "maximum", out maximum, 1f);
-		oo = minimum;
+		GuiReader.ReadAttribute(node, "minimum", out minimum, 0f);
+		GuiReader.ReadAttribute(node, "maximum", out maximum, 1f);
+		Value = minimum;
 	}
 
 	public Slider(Slider source) : base(source)
 	{
-		oo = source.oo;
+		Value = source.Value;
 		minimum = source.minimum;
 		maximum = source.maximum;
 	}
@@ -129,13 +129,13 @@ public class Slider : Control
 	public override void OnPressed()
 	{
 		base.OnPressed();
-		float value = GUI.HorizontalSlider(OW, oo, minimum, maximum);
-		if (value != oo)
+		float value = GUI.HorizontalSlider(ScreenRect, Value, minimum, maximum);
+		if (value != Value)
 		{
-			oo = value;
-			if (oN != null)
+			Value = value;
+			if (OnChanged != null)
 			{
-				oN(this);
+				OnChanged(this);
 			}
 		}
 	}
@@ -169,7 +169,7 @@ public class RadioButton : TextControl
 	public override void OnPressed()
 	{
 		base.OnPressed();
-		bool value = GUI.Toggle(OW, selected, c(), oy);
+		bool value = GUI.Toggle(ScreenRect, selected, GetText(), Style);
 		if (value != selected)
 		{
 			selected = value;

@@ -9,73 +9,73 @@ namespace Magic.Gui.Unity.Controls
 /// <summary>A control with a text, a style and font attributes. Its text key is "&lt;layout&gt;.&lt;id&gt;".</summary>
 public class TextControl : Control
 {
-	public GUIStyle oy;
-	public string ox;
-	public string oX;
-	public string oW;
-	public int ow;
+	public GUIStyle Style;
+	public string FontWeight;
+	public string FontStyleName;
+	public string FontFamily;
+	public int FontSize;
 	private string text;
 
 	protected TextControl(XmlNode node, string style) : base(node)
 	{
-		oy = GuiHelper.A(style);
+		Style = GuiHelper.CopyStyle(style);
 		if (node == null)
 		{
 			return;
 		}
 		string fallback;
-		GuiReader.A(node, "label", out fallback, string.Empty);
-		text = Localizer.a(E(), fallback);
-		GuiReader.A(node, "fontSize", out ow, 12);
-		GuiReader.A(node, "fontWeight", out ox, "normal");
-		GuiReader.A(node, "fontStyle", out oX, "normal");
-		GuiReader.A(node, "fontFamily", out oW, "Ubuntu");
-		oy.fontStyle = GuiHelper.A(ox, oX);
+		GuiReader.ReadAttribute(node, "label", out fallback, string.Empty);
+		text = Localizer.Get(GetKey(), fallback);
+		GuiReader.ReadAttribute(node, "fontSize", out FontSize, 12);
+		GuiReader.ReadAttribute(node, "fontWeight", out FontWeight, "normal");
+		GuiReader.ReadAttribute(node, "fontStyle", out FontStyleName, "normal");
+		GuiReader.ReadAttribute(node, "fontFamily", out FontFamily, "Ubuntu");
+		Style.fontStyle = GuiHelper.GetFontStyle(FontWeight, FontStyleName);
 	}
 
 	public TextControl(TextControl source) : base(source)
 	{
-		oy = new GUIStyle(source.oy);
-		ox = source.ox;
-		oX = source.oX;
-		oW = source.oW;
-		ow = source.ow;
+		Style = new GUIStyle(source.Style);
+		FontWeight = source.FontWeight;
+		FontStyleName = source.FontStyleName;
+		FontFamily = source.FontFamily;
+		FontSize = source.FontSize;
 		text = source.text;
 	}
 
-	public string E()
+	public string GetKey()
 	{
-		return Ln + "." + f();
+		return LayoutName + "." + GetId();
 	}
 
-	public string c()
+	public string GetText()
 	{
 		return text;
 	}
 
-	public void A(string value)
+	public void SetText(string value)
 	{
 		text = value;
 	}
 
-	public void A(FontStyle style)
+	public void SetFontStyle(FontStyle style)
 	{
-		oy.fontStyle = style;
+		Style.fontStyle = style;
 	}
 
 	protected override void ApplyFontSize(int width, int height)
 	{
 		base.ApplyFontSize(width, height);
-		Control root = I();
-		float design = root.L().height;
-		int size = Math.Max(1, (int)Math.Round(ow * (design > 0f ? root.OW.height / design : 1f)));
-		if (DebugLog.d() != MagicPlatform.MOBILE)
+		Control root = GetRoot();
+		float design = root.GetDesignRect().height;
+		int size = Math.Max(1, (int)Math.Round(FontSize * (design > 0f ? root.ScreenRect.height / design : 1f)));
+		if (DebugLog.GetPlatform() != MagicPlatform.MOBILE)
 		{
-			oy.fontSize = size;
+			Style.fontSize = size;
 		}
 		else
 		{
-			oy.font = GuiHelper.A(oW, size, ox, oX);
+			Style.font = GuiHelper.LoadFont(FontFamily, size, FontWeight, FontStyleName);
 		}
 	}
 }

@@ -17,12 +17,12 @@ public static class GuiReader
 {
 	private static List<Func<XmlNode, Control>> makers;
 
-	public static Control A(string name)
+	public static Control Read(string name)
 	{
 		TextAsset asset = Resources.Load("Gui/" + name) as TextAsset;
 		if (asset == null)
 		{
-			DebugLog.A(LogCat.GUI, "Layout '" + name + "' not found");
+			DebugLog.LogWarning(LogCat.GUI, "Layout '" + name + "' not found");
 			return null;
 		}
 		XmlDocument doc = new XmlDocument();
@@ -60,7 +60,7 @@ public static class GuiReader
 				Control c = child is XmlElement ? Build(child) : null;
 				if (c != null)
 				{
-					control.A(c);
+					control.AddChild(c);
 				}
 			}
 		}
@@ -68,7 +68,7 @@ public static class GuiReader
 	}
 
 	/// <summary>Reads an attribute; false (and the default) when it is absent.</summary>
-	public static bool A<T>(XmlNode node, string name, out T value, T fallback)
+	public static bool ReadAttribute<T>(XmlNode node, string name, out T value, T fallback)
 	{
 		value = fallback;
 		XmlAttribute attribute = node.Attributes != null ? node.Attributes[name] : null;
@@ -87,7 +87,7 @@ public static class GuiReader
 	}
 
 	/// <summary>A property of a named style; no styles are shipped, so it is always empty.</summary>
-	public static void A(string style, string property, out string value)
+	public static void GetStyleProperty(string style, string property, out string value)
 	{
 		value = string.Empty;
 	}

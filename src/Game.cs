@@ -3,7 +3,7 @@ using c;
 
 /// <summary>
 /// Turns the ModeGa panel's interaction on and off as the game is hidden and shown, but only while
-/// that panel reports h().
+/// that panel reports IsVisible().
 /// </summary>
 public class Game : GameBaseState
 {
@@ -21,7 +21,7 @@ public class Game : GameBaseState
 		base.OnGameShown();
 		if (State.GetState<ModeGa>().IsVisible())
 		{
-			// Interaction is allowed while the login screen reports h(), or when contacts are not
+			// Interaction is allowed while the login screen reports IsVisible(), or when contacts are not
 			// set to show in game.
 			State.GetState<ModeGa>().SetInteractable(State.GetState<LoginScreen>().IsVisible() || !State.GetState<ContactsPanel>().GetSettings().ShowIngame);
 		}

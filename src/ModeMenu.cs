@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Magic.Gui.Unity.Controls;
 
 /// <summary>
-/// The menu mode: a menu bar over one page (customize first); B() changes to the race mode.
+/// The menu mode: a menu bar over one page (customize first); EnterRaceMode() changes to the race mode.
 /// </summary>
 public class ModeMenu : State
 {

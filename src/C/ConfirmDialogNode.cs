@@ -3,7 +3,7 @@ using Magic.Gui.Unity.Controls;
 namespace C
 {
 /// <summary>
-/// Modal yes/no question; B() tells whether it was accepted.
+/// Modal yes/no question; IsAccepted() tells whether it was accepted.
 /// </summary>
 public class ConfirmDialogNode : State
 {

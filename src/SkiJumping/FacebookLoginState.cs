@@ -79,7 +79,7 @@ namespace SkiJumping
 				AddChild(p);
 				return;
 			}
-			// The login failed with no error flagged by E(); this is taken to mean the id has no
+			// The login failed with no error flagged by HasError(); this is taken to mean the id has no
 			// account, so registration opens.
 			if (p.HasLogin() && p.HasFailed() && !p.HasError())
 			{

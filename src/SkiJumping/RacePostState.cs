@@ -32,7 +32,7 @@ namespace SkiJumping
 				if (confirmDialog.IsAccepted())
 				{
 					// "[bundleId]" and "[platform]" in the localized link are filled from the
-					// product state and DebugLog.B().
+					// product state and DebugLog.GetRuntimePlatform().
 					string actionLink = Localizer.Get("AndroidJavaManager.PostActionLink", string.Empty).Replace("[bundleId]", State.GetState<ProductState>().CurrentProduct.ProductIdentifier).Replace("[platform]", DebugLog.GetRuntimePlatform().ToString());
 					string format = "'fbid':'{0}', 'message':'{1}', 'name':'{2}', 'link':'{3}', 'caption':'{4}', 'description':'{5}', 'picture':'{6}', 'actionName':'{7}', 'actionLink':'{8}'";
 					// The values are inserted inside single quotes, with backslashes and quotes escaped.

@@ -72,7 +72,7 @@ public abstract class JumpRoundBase
 		}
 	}
 
-	/// <summary>The inverse of A(...); null for null, empty or unreadable data.</summary>
+	/// <summary>The inverse of SerializeWithModel(...); null for null, empty or unreadable data.</summary>
 	public static T CreateFromModel<T>(string data, RuntimeTypeModel model) where T : JumpRoundBase
 	{
 		if (string.IsNullOrEmpty(data))

@@ -6,7 +6,7 @@ using Magic.Game.Common.User;
 namespace c
 {
 /// <summary>
-/// Loads the user config from Application.persistentDataPath on first use; F() saves it.
+/// Loads the user config from Application.persistentDataPath on first use; Save() saves it.
 /// </summary>
 public class UserConfigState : State
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace App.Ads
 {
 /// <summary>
-/// One ad rectangle of a slot (four corners, local to the slot until A(Transform)).
+/// One ad rectangle of a slot (four corners, local to the slot until ApplyTransform(Transform)).
 /// </summary>
 public class AdInstance
 {

@@ -72,7 +72,7 @@ public class DigaSender : IDigaTransport
 		return command;
 	}
 
-	// True once the send has ended: answered, timed out, or stopped by a() (cancelled unless a new
+	// True once the send has ended: answered, timed out, or stopped by Cancel() (cancelled unless a new
 	// send replaced it).
 	private bool Poll(WWW sent, int tick)
 	{

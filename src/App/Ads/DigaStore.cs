@@ -7,7 +7,7 @@ namespace App.Ads
 {
 /// <summary>
 /// The exposure and jump data of the current profile key until it has been sent; it lives in the
-/// user config, which b() updates and UserConfigState.F() writes.
+/// user config, which SaveToConfig() updates and UserConfigState.Save() writes.
 /// </summary>
 public class DigaStore
 {

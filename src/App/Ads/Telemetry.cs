@@ -41,7 +41,7 @@ namespace App.Ads
 			base.OnEnable2();
 			mDIGAAssetManager = new BannerSelector();
 			mDIGADataStorage = new DigaStore();
-			// The default profile keys the store from DebugLog.C() with a false flag; any other
+			// The default profile keys the store from DebugLog.GetDeviceId() with a false flag; any other
 			// profile uses the player's nickname with true.
 			if (State.GetState<C.ProfileState>().GetProfile().IsDefaultProfile)
 			{
@@ -96,7 +96,7 @@ namespace App.Ads
 			{
 				return;
 			}
-			// Stored data is cleared only when E() is false, but the profile is saved in every
+			// Stored data is cleared only when HasFailed() is false, but the profile is saved in every
 			// case.
 			if (!dr.HasFailed())
 			{
@@ -243,7 +243,7 @@ namespace App.Ads
 		{
 			DebugLog.Log(LogCat.DIGA, "saving stored data to profile");
 			mDIGADataStorage.SaveToConfig();
-			// UserConfigState.F() runs only when savingPermanently is false.
+			// UserConfigState.Save() runs only when savingPermanently is false.
 			if (!savingPermanently)
 			{
 				UserConfigState state = State.GetState<UserConfigState>();

@@ -100,7 +100,7 @@ public class GameLoop : MonoBehaviour
 	}
 }
 
-/// <summary>Timers run by the game loop. A() cancels every pending call.</summary>
+/// <summary>Timers run by the game loop. CancelAll() cancels every pending call.</summary>
 public static class Scheduler
 {
 	private class Job

@@ -54,7 +54,7 @@ namespace Race.Base
 
         public override void OnBackRequested(ref bool k)
         {
-            // Exit is always allowed; the hint is added only when race.h() is false.
+            // Exit is always allowed; the hint is added only when race.IsGamePaused() is false.
             k = true;
             if (!this.race.IsGamePaused())
             {
@@ -111,7 +111,7 @@ namespace Race.Base
                             // "90.0 km/h".
                             this.LabelJumpInfo.SetText((this.jumper.GetTakeoffTime() * 3.6f).ToString("0.0 km/h"));
                             // Hides the takeoff speed 1.5 seconds after takeoff; the landing case
-                            // calls Scheduler.A() with no arguments before it shows the distance
+                            // calls Scheduler.CancelAll() before it shows the distance
                             // in the same label.
                             Scheduler.Schedule(new Action(this.HideJumpInfo), 1.5);
                             if (DebugLog.FE)

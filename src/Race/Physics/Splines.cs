@@ -17,7 +17,7 @@ public class SplineInterpolatorBase
 		return Mode;
 	}
 
-	/// <summary>Arms a one-shot run: A() reports ONCE until a sample at the end of the spline.</summary>
+	/// <summary>Arms a one-shot run: GetMode() reports ONCE until a sample at the end of the spline.</summary>
 	public void PlayOnce()
 	{
 		Mode = EState.ONCE;
@@ -30,7 +30,7 @@ public class SplineInterpolatorBase
 }
 
 /// <summary>
-/// Catmull-Rom spline through the control points, sampled by arc length. Index 0 and A()-1 are the
+/// Catmull-Rom spline through the control points, sampled by arc length. Index 0 and GetPointCount()-1 are the
 /// automatic duplicated end points; 1 is the first real point.
 /// </summary>
 public class DSplineInterpolator : SplineInterpolatorBase

@@ -16,7 +16,7 @@ namespace SkiJumping
         public override void OnEnable2()
         {
             base.OnEnable2();
-            base.ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceDisqualified"));
+            base.ApplyLayout(GuiReader.Read("StateGameRaceDisqualified"));
             this.ButtonRestart.OnClick = new System.Action<Button>(this.OnRestartClicked);
             this.ButtonReplay.OnClick = new System.Action<Button>(this.OnReplayClicked);
             this.ButtonMenu.OnClick = new System.Action<Button>(DisqualifiedState.OnMenuClicked);

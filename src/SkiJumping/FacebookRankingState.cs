@@ -131,7 +131,7 @@ namespace SkiJumping
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			base.ApplyLayout((global::B.JumpSettings)Magic.Gui.Unity.Reader.GuiReader.Read("StateGameMenuFbRanking"));
+			base.ApplyLayout(Magic.Gui.Unity.Reader.GuiReader.Read("StateGameMenuFbRanking"));
 			ButtonBack.OnClick = OnBack;
 			ButtonPageUp.OnClick = OnPageUp;
 			ButtonPageDown.OnClick = OnPageDown;
@@ -151,7 +151,7 @@ namespace SkiJumping
 					break;
 				}
 				row.ButtonInvite.OnClick = OnInvite;
-				((TextControl)row.ButtonInvite).SetText(inviteText);
+				row.ButtonInvite.SetText(inviteText);
 				rows.Add(row);
 			}
 			friends = new List<FriendEntry>();

@@ -46,7 +46,7 @@ namespace SkiJumping
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			base.ApplyLayout((global::B.JumpSettings)Magic.Gui.Unity.Reader.GuiReader.Read("StateGameMenuRegisterFb"));
+			base.ApplyLayout(Magic.Gui.Unity.Reader.GuiReader.Read("StateGameMenuRegisterFb"));
 			ButtonBack.OnClick = OnBack;
 			ButtonRegister.OnClick = OnRegister;
 			// Stays disabled until the nickname input is valid; the per-frame update turns it on.
@@ -70,7 +70,7 @@ namespace SkiJumping
 			Magic.Game.Common.User.XmlUserConfig config = GetState<global::c.UserConfigState>().GetConfig();
 			global::C.CommandDialog dialog = GetState<global::C.CommandDialog>();
 			global::C.ScoreSubmission request = new global::C.ScoreSubmission();
-			request.kz = ((TextControl)TextInputNickname).GetText();
+			request.kz = TextInputNickname.GetText();
 			request.kW = accountId;
 			request.kV = accountSecret;
 			request.LB = 1;

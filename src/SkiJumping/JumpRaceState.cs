@@ -261,7 +261,7 @@ namespace SkiJumping
         protected override void OnLateEnable()
         {
             base.OnLateEnable();
-            base.ApplyLayout((JumpSettings)GuiReader.Read("ModeRace"));
+            base.ApplyLayout(GuiReader.Read("ModeRace"));
             // All three ad slots start hidden. This also fills the ads cache for later toggles.
             SetAdVisible("AdTop", false);
             SetAdVisible("AdBottom", false);

@@ -122,15 +122,15 @@ namespace SkiJumping
 			{
 				permutation[index] = index;
 				// A.(512) - 256 over 256 gives values in [-1, 1).
-				gradients1D[index] = (float)(random.NextInt(512) - TableSize) / 256f;
+				gradients1D[index] = (random.NextInt(512) - TableSize) / 256f;
 				for (int k = 0; k < 2; k++)
 				{
-					gradients2D[index, k] = (float)(random.NextInt(512) - TableSize) / 256f;
+					gradients2D[index, k] = (random.NextInt(512) - TableSize) / 256f;
 				}
 				Normalize2(ref gradients2D[index, 0], ref gradients2D[index, 1]);
 				for (int k = 0; k < 3; k++)
 				{
-					gradients3D[index, k] = (float)(random.NextInt(512) - TableSize) / 256f;
+					gradients3D[index, k] = (random.NextInt(512) - TableSize) / 256f;
 				}
 				Normalize3(ref gradients3D[index, 0], ref gradients3D[index, 1], ref gradients3D[index, 2]);
 				index++;

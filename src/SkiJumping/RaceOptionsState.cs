@@ -40,7 +40,7 @@ namespace SkiJumping
 			ControlsChanged = false;
 			ApplyLayout(GuiReader.Read("StateGameRaceOptions"));
 			// The replay tab is hidden in training.
-			CanvasReplay.Visible = ((RaceModeState)State.GetState<JumpRaceState>()).GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING;
+			CanvasReplay.Visible = State.GetState<JumpRaceState>().GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING;
 			ButtonCatControls.OnClick = OnCategoryClick;
 			ButtonCatReplay.OnClick = OnCategoryClick;
 			AddChild<RaceControlsOptionsState>();

@@ -46,7 +46,7 @@ namespace SkiJumping
             var state = this; // for closures
 
             base.OnEnable2();
-            this.ApplyLayout((JumpSettings)Magic.Gui.Unity.Reader.GuiReader.Read("StateGameRaceFinished"));
+            this.ApplyLayout(Magic.Gui.Unity.Reader.GuiReader.Read("StateGameRaceFinished"));
 
             State.GetState<JumpRaceState>().SetAdVisible("AdTop", false);
             State.GetState<JumpRaceState>().SetAdVisible("AdBottom", false);

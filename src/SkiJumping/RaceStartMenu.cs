@@ -40,7 +40,7 @@ namespace SkiJumping
 						using (StringWriter stringWriter = new StringWriter(stringBuilder))
 						{
 							XmlSerializer xmlSerializer = new XmlSerializer(typeof(XmlDictionary));
-							xmlSerializer.Serialize((TextWriter)stringWriter, (object)State.GetState<ProfileState>().GetProfile().Controls);
+							xmlSerializer.Serialize(stringWriter, State.GetState<ProfileState>().GetProfile().Controls);
 						}
 						controlsXml = stringBuilder.ToString();
 						if (!string.IsNullOrEmpty(controlsXml))

@@ -330,11 +330,11 @@ namespace SkiJumping
 				}
 
 				// Begin of jump
-				float windFactor = 1-global::b.MathHelper.Abs((float)base.GetCurrentJump().WindForce)*0.01f* Constants.WindforceBeginnerInfluence;
+				float windFactor = 1-global::b.MathHelper.Abs(base.GetCurrentJump().WindForce)*0.01f* Constants.WindforceBeginnerInfluence;
 				windFactor = this.SetProgress(windFactor);
 				if (!this.BeginnerControls)
 				{
-					windFactor = 1-global::b.MathHelper.Abs((float)base.GetCurrentJump().WindForce)*0.01f* Constants.WindforceAdvancedInfluence;
+					windFactor = 1-global::b.MathHelper.Abs(base.GetCurrentJump().WindForce)*0.01f* Constants.WindforceAdvancedInfluence;
 				}
 
 				// Influence of pressed key.
@@ -534,7 +534,7 @@ namespace SkiJumping
 			{
 				float windFactorScale;
 				// Wind results in turbulence effect (wobble)
-				windFactorScale = Constants.WindfactorMin + global::b.MathHelper.Abs ((float)base.GetCurrentJump().WindForce) * Constants.WindfactorK;
+				windFactorScale = Constants.WindfactorMin + global::b.MathHelper.Abs (base.GetCurrentJump().WindForce) * Constants.WindfactorK;
 				this.WindDrift += windNoise * Constants.WindModulate * windFactorScale * this.WindModifierHorizontal;
 
 				// Wind erffects jump angle
@@ -561,7 +561,7 @@ namespace SkiJumping
 				this.LandingStartSpeed = this.LandingSpeedCurrent;
 				this.LandingSideOffset = this.SideOffset;		
 												
-				((SplineInterpolatorBase)this.SnowSpline.SplineInterp).PlayOnce ();
+				this.SnowSpline.SplineInterp.PlayOnce ();
 				
 				RotationTrack landingRotation;
 
@@ -632,7 +632,7 @@ namespace SkiJumping
 
 			this.SnowSpline.SplineInterp.Sample (this.LandingProgress, out this.PositionTo, out this.RotationTo);
 
-			if (((SplineInterpolatorBase)this.SnowSpline.SplineInterp).GetMode() == SplineInterpolatorBase.EState.ONCE && this.LandingProgress < 1f)
+			if (this.SnowSpline.SplineInterp.GetMode() == SplineInterpolatorBase.EState.ONCE && this.LandingProgress < 1f)
 			{
 				this.PositionTo.X += this.SideOffset;
 			}
@@ -657,7 +657,7 @@ namespace SkiJumping
 			
 			if (this.CurrentState < SkiJumperState.DONE)
 			{
-				if (((SplineControllerBase)this.RampSpline).GetProgress () >= 0.95f)	// 95% of finished jumping animation
+				if (this.RampSpline.GetProgress () >= 0.95f)	// 95% of finished jumping animation
 				{
 					this.CurrentState = SkiJumperState.DONE;
 				}

@@ -283,7 +283,7 @@ namespace SkiJumping
                 this.GetCurrentRound().AddJump(this.GetCurrentJump());
                 this.GetCurrentRound().TotalTime += (int)((Time.time - this.startTime) * 1000f);
                 this.GetCurrentRound().WindPoints += (int)this.windPoints;
-                if (!((ControlNode)this.simulationState).IsVisible())
+                if (!this.simulationState.IsVisible())
                 {
                     int _revisionId = this.Timing.TrackId;
                     int _trackId = this.Timing.GetTournamentId();
@@ -299,7 +299,7 @@ namespace SkiJumping
                         _assistedJumps = 1;
                     }
                     int _finalTrackDistance = _jumpDistance / 1000;
-                    this.telemetry.GetDataStore().GetLiveData().AddJump(_revisionId, _trackId, _eventTypeId, ((RaceModeState)this.Timing).GetRaceType(), _trackProbePoints, _finalScore, 1, _normalJumps, 0, 0, _finalTrackDistance, _assistedJumps);
+                    this.telemetry.GetDataStore().GetLiveData().AddJump(_revisionId, _trackId, _eventTypeId, this.Timing.GetRaceType(), _trackProbePoints, _finalScore, 1, _normalJumps, 0, 0, _finalTrackDistance, _assistedJumps);
                 }
             }
             else
@@ -396,7 +396,7 @@ namespace SkiJumping
 
             // Live runs save a position every 100 frames; replays compare against the saved ones
             // and only log a mismatch.
-            if (!this.IsReplayMode() && !((ControlNode)this.simulationState).IsVisible())
+            if (!this.IsReplayMode() && !this.simulationState.IsVisible())
             {
                 if (this.GetFrameIndex() % 100 == 0)
                 {

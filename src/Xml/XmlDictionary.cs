@@ -21,7 +21,7 @@ public class XmlDictionary : Dictionary<string, string>, IXmlSerializable
 	{
 		reader.MoveToContent();
 		string saved = reader.GetAttribute("OnlineSaved");
-		OnlineSaved = saved == null ? (bool?)null : XmlConvert.ToBoolean(saved);
+		OnlineSaved = saved == null ? null : XmlConvert.ToBoolean(saved);
 		bool empty = reader.IsEmptyElement;
 		reader.ReadStartElement();
 		if (empty)

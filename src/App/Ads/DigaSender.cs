@@ -94,7 +94,7 @@ public class DigaSender : IDigaTransport
 		{
 			command.Owner.HandleCommandResult(command);
 		}
-		ControlNode.Broadcast(!sent.isDone ? new DigaTimeoutEvent() : command.HasFailed() ? (object)new DigaFailedEvent() : new DigaCompletedEvent(), true);
+		ControlNode.Broadcast(!sent.isDone ? new DigaTimeoutEvent() : command.HasFailed() ? new DigaFailedEvent() : new DigaCompletedEvent(), true);
 		return true;
 	}
 }

@@ -88,12 +88,12 @@ namespace App.Chat
 			this.chatManager = State.GetState<ChatManager>();
 			this.connection = State.GetState<ConnectionState>();
 			base.ApplyLayout(GuiReader.Read("StateGaNotConnected"));
-			((Control)this.FindControl()).PerformLayout();
+			this.FindControl().PerformLayout();
 			this.ButtonToggleLeft.OnClick = (this.ButtonToggleRight.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnToggleClicked));
 			this.ButtonLink.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnLinkClicked);
 			this.ButtonTextInput.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnSubmitClicked);
 			this.ButtonReconnect.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnReconnectClicked);
-			((Control)this.FindControl()).OnLayout = new Action(this.OnLayoutChanged);
+			this.FindControl().OnLayout = new Action(this.OnLayoutChanged);
 			float width;
 			if (State.GetState<ContactsPanel>().RosterOpen)
 			{
@@ -244,7 +244,7 @@ namespace App.Chat
 			float? offset = this.Canvas.GetWidth();
 			if (offset != null)
 			{
-				this.Canvas.SetX(this.dockedRight ? (-this.Canvas.GetWidth().Value + width) : (((Control)this.FindControl()).GetRect().width - width));
+				this.Canvas.SetX(this.dockedRight ? (-this.Canvas.GetWidth().Value + width) : (this.FindControl().GetRect().width - width));
 			}
 			if (this.transitionProgress == 1f)
 			{

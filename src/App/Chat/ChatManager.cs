@@ -194,7 +194,7 @@ namespace App.Chat
 		{
 			GetSelf().Avatar.Picture = picture;
 			ContactsPanel state = GetState<ContactsPanel>();
-			if (((ControlNode)state).IsVisible())
+			if (state.IsVisible())
 			{
 				state.ImageOwn.SetTexture(picture);
 			}
@@ -379,7 +379,7 @@ namespace App.Chat
 			// Sorts the caller's list in place.
 			results.Sort(CompareContacts);
 			ContactsPanel state = GetState<ContactsPanel>();
-			if (((ControlNode)state).IsVisible())
+			if (state.IsVisible())
 			{
 				state.ShowSearchResults(results);
 			}

@@ -44,7 +44,7 @@ public class GameLoop : MonoBehaviour
 		{
 			open[open.Count - 1].OnBackRequested(ref handled);
 		}
-		object evt = escape ? (object)new KeyDownEvent() : new MouseDownEvent();
+		object evt = escape ? new KeyDownEvent() : new MouseDownEvent();
 		for (int i = open.Count - 1; i >= 0 && !handled; i--)
 		{
 			Control root = open[i].FindControl();

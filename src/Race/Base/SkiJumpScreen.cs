@@ -29,7 +29,7 @@ namespace Race.Base
         public override void OnEnable2()
         {
             base.OnEnable2();
-            this.ApplyLayout((JumpSettings) GetState<JumpRaceState>().GetHudControl());
+            this.ApplyLayout(GetState<JumpRaceState>().GetHudControl());
             this.race = GetState<JumpRaceState>();
             this.jumper = (SkiJumpPhysics) this.race.GetActiveJumper();
             this.previousState = this.jumper.CurrentState;
@@ -41,7 +41,7 @@ namespace Race.Base
             this.CanvasStat.Visible = false;
             this.CanvasWindBar.Visible = flag;
             this.jumper.BeginWind();
-            this.CanvasJumpNr.Visible = ((RaceModeState) this.race).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+            this.CanvasJumpNr.Visible = this.race.GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
             if (this.CanvasJumpNr.Visible)
             {
                 // The round index JumpCount counts from zero, so it is shown as 1/4 to 4/4.
@@ -241,13 +241,13 @@ namespace Race.Base
         protected virtual void NavigateNext()
         {
             JumpRaceState dh = GetState<JumpRaceState>();
-            bool flag = ((RaceModeState) dh).GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING;
+            bool flag = dh.GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING;
             if (flag)
             {
                 flag = !dh.GetActiveJumper().AssistedJump && !dh.GetActiveJumper().IsReplayMode();
                 // While JumpCount is below 4 the tournament continues, so the screen does not go to
                 // results.
-                if ((flag && ((RaceModeState) dh).GetRaceType().Equals(Magic.Game.Common.User.RaceType.TOURNAMENT)) && (dh.GetActiveJumper().GetCurrentRound().JumpCount < 4))
+                if ((flag && dh.GetRaceType().Equals(Magic.Game.Common.User.RaceType.TOURNAMENT)) && (dh.GetActiveJumper().GetCurrentRound().JumpCount < 4))
                 {
                     flag = false;
                 }

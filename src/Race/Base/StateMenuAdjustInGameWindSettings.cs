@@ -41,7 +41,7 @@ namespace Race.Base
         {
             base.OnEnable2();
             JumpRaceState race = State.GetState<JumpRaceState>();
-            switch (((RaceModeState)race).GetRaceType())
+            switch (race.GetRaceType())
             {
                 case RaceType.QUALIFYING:
                     // Commands must be queued before the dialog is added. Race types other than
@@ -50,7 +50,7 @@ namespace Race.Base
                     break;
                 case RaceType.TOURNAMENT:
                 case RaceType.PRIVATETOURNAMENT:
-                    bool isPrivate = ((RaceModeState)race).GetRaceType() == RaceType.PRIVATETOURNAMENT;
+                    bool isPrivate = race.GetRaceType() == RaceType.PRIVATETOURNAMENT;
                     State.GetState<CommandDialog>().AddCommand(new RaceStartCommand(null, race.GetTournamentId(), isPrivate));
                     break;
             }
@@ -101,7 +101,7 @@ namespace Race.Base
             Paused = false;
             base.OnEnable2();
             State.GetState<JumpRaceState>().SetGamePaused(true);
-            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRacePaused"));
+            ApplyLayout(GuiReader.Read("StateGameRacePaused"));
             CanvasResume.Visible = false;
             ButtonResume.OnClick = OnResumeClicked;
             ButtonRestart.OnClick = OnRestartClicked;
@@ -147,9 +147,9 @@ namespace Race.Base
         private void Restart()
         {
             // Restart does nothing unless the parent is a State.
-            if (((ControlNode)this).GetParent() is State)
+            if (this.GetParent() is State)
             {
-                ((State)((ControlNode)this).GetParent()).ChangeState<RaceStartMenuState>();
+                ((State)this.GetParent()).ChangeState<RaceStartMenuState>();
             }
         }
 
@@ -226,7 +226,7 @@ namespace Race.Base
         public override void OnEnable2()
         {
             base.OnEnable2();
-            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceSearchReplay"));
+            ApplyLayout(GuiReader.Read("StateGameRaceSearchReplay"));
             ButtonReplay.OnClick = OnReplayClicked;
             ButtonReplay.SetEnabled(false);
             XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig();
@@ -264,7 +264,7 @@ namespace Race.Base
 
         protected virtual void GoToReplayPlayback()
         {
-            ((State)((ControlNode)this).GetParent()).ChangeState(State.GetState<ReplayPlaybackState>());
+            ((State)this.GetParent()).ChangeState(State.GetState<ReplayPlaybackState>());
         }
 
         private void SearchReplay()
@@ -348,7 +348,7 @@ namespace Race.Base
             {
                 DebugLog.Log("Credit in race data is 0");
             }
-            bool isTournament = ((RaceModeState)race).GetRaceType() == RaceType.TOURNAMENT || ((RaceModeState)race).GetRaceType() == RaceType.PRIVATETOURNAMENT;
+            bool isTournament = race.GetRaceType() == RaceType.TOURNAMENT || race.GetRaceType() == RaceType.PRIVATETOURNAMENT;
             // Credit is copied into the request before it is zeroed below. A successful
             // RaceStartCommand applies the new credit on close.
             request.Credit = result.Credit;
@@ -358,7 +358,7 @@ namespace Race.Base
             // 720000 ms is 12 minutes.
             request.TimeoutMilliseconds = 720000;
             State.GetState<CommandDialog>().AddCommand(new RaceDataCommand(null, request));
-            switch (((RaceModeState)race).GetRaceType())
+            switch (race.GetRaceType())
             {
                 case RaceType.QUALIFYING:
                     State.GetState<CommandDialog>().AddCommand(new RaceSetupCommand(null, race.TrackId, (int)race.GetWeather(), 9));
@@ -366,7 +366,7 @@ namespace Race.Base
                     break;
                 case RaceType.TOURNAMENT:
                 case RaceType.PRIVATETOURNAMENT:
-                    bool isPrivate = ((RaceModeState)race).GetRaceType() == RaceType.PRIVATETOURNAMENT;
+                    bool isPrivate = race.GetRaceType() == RaceType.PRIVATETOURNAMENT;
                     State.GetState<CommandDialog>().AddCommand(new RaceSetupCommand(null, race.GetTournamentId(), 9));
                     State.GetState<CommandDialog>().AddCommand(new RaceStartCommand(null, race.GetTournamentId(), isPrivate));
                     break;
@@ -416,7 +416,7 @@ namespace Race.Base
             race.SetAdVisible("AdTop", false);
             race.SetAdVisible("AdBottom", true);
             race.SetAdVisible("AdResult", false);
-            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceStartMenu"));
+            ApplyLayout(GuiReader.Read("StateGameRaceStartMenu"));
             ButtonMenu.OnClick = delegate(Button button)
             {
                 GoToMenu();
@@ -438,7 +438,7 @@ namespace Race.Base
             {
                 race.GetActiveJumper().CameraLocked = radio.IsChecked();
             };
-            isTournament = ((RaceModeState)race).GetRaceType() == RaceType.TOURNAMENT;
+            isTournament = race.GetRaceType() == RaceType.TOURNAMENT;
             // The session is kept only when retrying a plain TOURNAMENT; every other case,
             // including a private tournament retry, starts a new session.
             if (!IsRetry || !isTournament)
@@ -487,10 +487,10 @@ namespace Race.Base
         private void StartRace()
         {
             JumpRaceState race = State.GetState<JumpRaceState>();
-            bool isTournament = ((RaceModeState)race).GetRaceType() == RaceType.TOURNAMENT;
+            bool isTournament = race.GetRaceType() == RaceType.TOURNAMENT;
             // Loading goes through the server only for race types whose value is not 0 and only
             // while online. A tournament retry skips it and keeps the registered race.
-            bool needsLoading = ((RaceModeState)race).GetRaceType() != 0 && !race.IsOffline();
+            bool needsLoading = race.GetRaceType() != 0 && !race.IsOffline();
             if (isTournament && IsRetry)
             {
                 needsLoading = false;
@@ -522,7 +522,7 @@ namespace Race.Base
         {
             base.OnEnable2();
             JumpRaceState race = State.GetState<JumpRaceState>();
-            bool isTournament = ((RaceModeState)race).GetRaceType() == RaceType.TOURNAMENT;
+            bool isTournament = race.GetRaceType() == RaceType.TOURNAMENT;
             // The replay restarts from its first jump unless this is a tournament and
             // KeepReplayPosition was set. The flag is cleared when the state is left.
             if (!isTournament || !KeepReplayPosition)
@@ -606,7 +606,7 @@ namespace Race.Base
         protected override void OnLateEnable()
         {
             base.OnLateEnable();
-            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceTutorialEnd"));
+            ApplyLayout(GuiReader.Read("StateGameRaceTutorialEnd"));
             ButtonOk.OnClick = OnRetryClicked;
             // The first incomplete step, in the order jumping, flying, landing, wind, picks the
             // message. OK restarts the tutorial unless every step passed, for example key +
@@ -669,7 +669,7 @@ namespace Race.Base
         protected override void OnLateEnable()
         {
             base.OnLateEnable();
-            ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceTutorial"));
+            ApplyLayout(GuiReader.Read("StateGameRaceTutorial"));
             CanvasFlying.Visible = true;
             CanvasWind.Visible = (CanvasJumping.Visible = (CanvasLanding.Visible = false));
             ImageFlyMarker.Visible = (ImageFlyBack.Visible = true);

@@ -57,7 +57,7 @@ public abstract class TutorialHintState : TutorialStepState
 	protected override void OnLateEnable()
 	{
 		base.OnLateEnable();
-		ApplyLayout((JumpSettings)GuiReader.Read("StateGameRaceTutorial"));
+		ApplyLayout(GuiReader.Read("StateGameRaceTutorial"));
 		CanvasWind.Visible = CanvasJumping.Visible = CanvasFlying.Visible = CanvasLanding.Visible = false;
 		ImageFlyBack.Visible = ImageFlyMarker.Visible = ButtonRestart.Visible = false;
 		Hint().Visible = Canvas.Visible = true;

@@ -238,22 +238,22 @@ namespace Magic.Gui.Unity.Controls
 				{
 					if (this.horizontalThumbStyle != null)
 					{
-						this.horizontalThumbStyle.fixedHeight = (float)this.horizontalBarHeight * this.GetRect().height / this.GetDesignRect().height;
+						this.horizontalThumbStyle.fixedHeight = this.horizontalBarHeight * this.GetRect().height / this.GetDesignRect().height;
 					}
 					if (this.horizontalTrackStyle != null)
 					{
-						this.horizontalTrackStyle.fixedHeight = (float)this.horizontalBarHeight * this.GetRect().height / this.GetDesignRect().height;
+						this.horizontalTrackStyle.fixedHeight = this.horizontalBarHeight * this.GetRect().height / this.GetDesignRect().height;
 					}
 				}
 				if (this.verticalBarWidth != -1)
 				{
 					if (this.verticalThumbStyle != null)
 					{
-						this.verticalThumbStyle.fixedWidth = (float)this.verticalBarWidth * this.GetRect().width / this.GetDesignRect().width;
+						this.verticalThumbStyle.fixedWidth = this.verticalBarWidth * this.GetRect().width / this.GetDesignRect().width;
 					}
 					if (this.verticalTrackStyle != null)
 					{
-						this.verticalTrackStyle.fixedWidth = (float)this.verticalBarWidth * this.GetRect().width / this.GetDesignRect().width;
+						this.verticalTrackStyle.fixedWidth = this.verticalBarWidth * this.GetRect().width / this.GetDesignRect().width;
 					}
 				}
 			}
@@ -280,7 +280,7 @@ namespace Magic.Gui.Unity.Controls
 			if (this.targetCamera != null)
 			{
 				this.targetCamera.orthographic = true;
-				this.targetCamera.rect = new Rect(this.ScreenRect.x / (float)Screen.width, 1f - (this.ScreenRect.y + this.ScreenRect.height) / (float)Screen.height, this.ScreenRect.width / (float)Screen.width, this.ScreenRect.height / (float)Screen.height);
+				this.targetCamera.rect = new Rect(this.ScreenRect.x / Screen.width, 1f - (this.ScreenRect.y + this.ScreenRect.height) / Screen.height, this.ScreenRect.width / Screen.width, this.ScreenRect.height / Screen.height);
 			}
 		}
 		

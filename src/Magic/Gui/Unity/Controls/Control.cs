@@ -81,7 +81,7 @@ public class Control : JumpSettings
 	{
 		string s;
 		float v;
-		return GuiReader.ReadAttribute(node, name, out s, null) && float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : (float?)null;
+		return GuiReader.ReadAttribute(node, name, out s, null) && float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : null;
 	}
 
 	/// <summary>Visible.</summary>

@@ -65,8 +65,8 @@ public class JumpResult : JumpRoundBase
 		FinalScore = 0;
 		FinaleDistance = 0;
 
-		// When RoundType is 0 or 1, the round result is simply the latest jump.
-		if(RoundType == 0 || RoundType == 1)
+		// In a training or qualifying round, the round result is simply the latest jump.
+		if(RoundType == (int)DataType.TRAINING || RoundType == (int)DataType.QUALIFYING)
 		{
 			FinalScore = oneJump.FinalScore;
 			FinaleDistance = oneJump.FinaleJumpDistance;

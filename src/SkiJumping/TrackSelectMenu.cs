@@ -518,15 +518,15 @@ namespace SkiJumping
 			config.Weather = 3;
 			if (ReferenceEquals(selectedButton, ButtonTraining))
 			{
-				config.RaceType = 0;
+				config.RaceType = (int)RaceType.TRAINING;
 			}
 			else if (ReferenceEquals(selectedButton, ButtonQualification))
 			{
-				config.RaceType = 2;
+				config.RaceType = (int)RaceType.QUALIFYING;
 			}
 			else if (ReferenceEquals(selectedButton, ButtonTournament))
 			{
-				config.RaceType = 3;
+				config.RaceType = (int)RaceType.TOURNAMENT;
 				// The tournament's weather and track override the defaults. The field is then
 				// cleared so that a later dialog close cannot start the same tournament twice.
 				config.Weather = tournament.Ls;

@@ -240,14 +240,14 @@ namespace Race.Base
         /// </summary>
         protected virtual void NavigateNext()
         {
-            JumpRaceState dh = GetState<JumpRaceState>();
-            bool flag = dh.GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING;
+            JumpRaceState raceMode = GetState<JumpRaceState>();
+            bool flag = raceMode.GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING;
             if (flag)
             {
-                flag = !dh.GetActiveJumper().AssistedJump && !dh.GetActiveJumper().IsReplayMode();
+                flag = !raceMode.GetActiveJumper().AssistedJump && !raceMode.GetActiveJumper().IsReplayMode();
                 // While JumpCount is below 4 the tournament continues, so the screen does not go to
                 // results.
-                if ((flag && dh.GetRaceType().Equals(Magic.Game.Common.User.RaceType.TOURNAMENT)) && (dh.GetActiveJumper().GetCurrentRound().JumpCount < 4))
+                if ((flag && raceMode.GetRaceType().Equals(Magic.Game.Common.User.RaceType.TOURNAMENT)) && (raceMode.GetActiveJumper().GetCurrentRound().JumpCount < 4))
                 {
                     flag = false;
                 }
@@ -255,9 +255,9 @@ namespace Race.Base
             if (!flag)
             {
                 // When the track is ready, no state change is made here.
-                if (!dh.IsTrackReady())
+                if (!raceMode.IsTrackReady())
                 {
-                    if (dh.GetActiveJumper().AssistedJump)
+                    if (raceMode.GetActiveJumper().AssistedJump)
                     {
                         this.ChangeState<DisqualifiedState>();
                     }

@@ -490,7 +490,7 @@ namespace Race.Base
             bool isTournament = race.GetRaceType() == RaceType.TOURNAMENT;
             // Loading goes through the server only for race types whose value is not 0 and only
             // while online. A tournament retry skips it and keeps the registered race.
-            bool needsLoading = race.GetRaceType() != 0 && !race.IsOffline();
+            bool needsLoading = race.GetRaceType() != RaceType.TRAINING && !race.IsOffline();
             if (isTournament && IsRetry)
             {
                 needsLoading = false;

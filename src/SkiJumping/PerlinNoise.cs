@@ -104,14 +104,12 @@ namespace SkiJumping
 
 		private float Dot2(float rx, float ry, float gx, float gy)
 		{
-			float result = rx * gx + ry * gy;
-			return result;
+			return rx * gx + ry * gy;
 		}
 
 		private float Dot3(float rx, float ry, float rz, float gx, float gy, float gz)
 		{
-			float result = rx * gx + ry * gy + rz * gz;
-			return result;
+			return rx * gx + ry * gy + rz * gz;
 		}
 
 		private void Init(int seed)
@@ -162,8 +160,7 @@ namespace SkiJumping
 
 		private float Lerp(float t, float from, float to)
 		{
-			float result = from + t * (to - from);
-			return result;
+			return from + t * (to - from);
 		}
 
 		private void Normalize2(ref float x, ref float y)
@@ -185,8 +182,7 @@ namespace SkiJumping
 		{
 			// Smoothstep 3t^2 - 2t^3: 0 at 0, 1 at 1 and flat at both ends; for example t = 0.5
 			// gives 0.5.
-			float result = t * t * (3f - 2f * t);
-			return result;
+			return t * t * (3f - 2f * t);
 		}
 
 		private void Setup(float value, out int b0, out int b1, out float r0, out float r1)

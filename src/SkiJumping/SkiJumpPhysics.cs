@@ -29,7 +29,7 @@ namespace SkiJumping
 	protected float LandingSpeedCurrent			= 0;
 	protected float LandingProgress			= 0;
 	
-	protected SkiJumperState CurrentState2;
+	protected SkiJumperState PreviousState;
 	protected float Lean			= 0;
 	protected PerlinNoise WindNoiseSampler				= null;
 	private		int	  rotationSampleCount		= 0;
@@ -260,7 +260,7 @@ namespace SkiJumping
 			if ((this.PowerCharging && !jumpPressed && this.RampFraction > Constants.RunningdistReleaseMinimum) || this.RampFraction >= 1 )
 			{
 				// Set relative KP
-				this.PoseBlend = this.SetProgress(this.PoseBlend);
+				this.PoseBlend = this.EaseOut(this.PoseBlend);
 				
 				// If user pressed jump too early release PoseBlend
 				if(this.PowerCharging)
@@ -331,7 +331,7 @@ namespace SkiJumping
 
 				// Begin of jump
 				float windFactor = 1-global::b.MathHelper.Abs(base.GetCurrentJump().WindForce)*0.01f* Constants.WindforceBeginnerInfluence;
-				windFactor = this.SetProgress(windFactor);
+				windFactor = this.EaseOut(windFactor);
 				if (!this.BeginnerControls)
 				{
 					windFactor = 1-global::b.MathHelper.Abs(base.GetCurrentJump().WindForce)*0.01f* Constants.WindforceAdvancedInfluence;
@@ -704,14 +704,13 @@ namespace SkiJumping
 			break;
 		}
 		
-		this.CurrentState2 = this.CurrentState;
+		this.PreviousState = this.CurrentState;
 	}
 
-		protected float SetProgress (float value)
+		protected float EaseOut (float value)
 		{
 			value = global::b.MathHelper.Clamp ( value, 0, 1 ) * (1.5707964f);
-			float result = global::b.MathHelper.Sin ( value );
-			return result;
+			return global::b.MathHelper.Sin ( value );
 		}
 		
 		protected float EvaluateKaPolynomial (float angle)

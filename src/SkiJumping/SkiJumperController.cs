@@ -236,15 +236,13 @@ namespace SkiJumping
         protected float GetPhysicTime()
         {
             // Example: frame 150 at a step size of 100 gives 1.5 s of simulated time.
-            float _physicTime = (float)this.GetFrameIndex() / (float)this.Constants.PhysicStepSize;
-            return _physicTime;
+            return (float)this.GetFrameIndex() / this.Constants.PhysicStepSize;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         protected float GetPhysicStepDelta()
         {
-            float _dT = 1f / this.Constants.PhysicStepSize;
-            return _dT;
+            return 1f / this.Constants.PhysicStepSize;
         }
 
         /**

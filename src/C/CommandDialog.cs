@@ -8,7 +8,8 @@ namespace C
 {
 /// <summary>
 /// Modal state that sends its queued commands in order to the game server and closes when all
-/// have answered. Results (GetCommand, e, E, f, G) describe only the last run.
+/// have answered. Results (GetCommand, HasFailed, HasError, HasLogin, HasRegistration) describe
+/// only the last run.
 /// </summary>
 public class CommandDialog : State
 {
@@ -188,8 +189,7 @@ public class CommandDialog : State
 		}
 		sending = command;
 		string key = anonymous.Contains(command) || session == null ? null : session.Key;
-		string url = ConfigApp.Get<XmlAppSectionEditions>().GameServer;
-		request = new WWW(url, Encoding.UTF8.GetBytes(command.Request(key)));
+		request = new WWW(ConfigApp.Get<XmlAppSectionEditions>().GameServer, Encoding.UTF8.GetBytes(command.Request(key)));
 	}
 }
 }

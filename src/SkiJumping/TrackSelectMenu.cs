@@ -5,7 +5,6 @@ using B;
 using C;
 using c;
 using Magic;
-using Magic.Game.Common.Profile;
 using Magic.Game.Common.User;
 using Magic.Gui.Unity.Controls;
 namespace SkiJumping
@@ -339,10 +338,8 @@ namespace SkiJumping
 			// overriding the settings above.
 			if (((XmlGameEdition)State.GetState<AccountState>().Edition).OnlineMode != true)
 			{
-				Button qualificationButton = ButtonQualification;
-				bool enabled = false;
-				ButtonTournament.SetEnabled(enabled);
-				qualificationButton.SetEnabled(enabled);
+				ButtonTournament.SetEnabled(false);
+				ButtonQualification.SetEnabled(false);
 			}
 		}
 
@@ -408,8 +405,7 @@ namespace SkiJumping
 				StartRace();
 				return;
 			}
-			XmlProfile profile = State.GetState<C.ProfileState>().GetProfile();
-			if (profile.IsDefaultProfile)
+			if (State.GetState<C.ProfileState>().GetProfile().IsDefaultProfile)
 			{
 				AddChild<c.ProfileState>();
 			}
@@ -446,8 +442,7 @@ namespace SkiJumping
 		{
 			string language = State.GetState<UserConfigState>().GetConfig().Language;
 			string cultureName = State.GetState<AccountState>().Edition.Culture;
-			System.Globalization.CultureInfo culture = CultureHelper.GetCulture(cultureName, language);
-			return date.ToString("g", culture);
+			return date.ToString("g", CultureHelper.GetCulture(cultureName, language));
 		}
 
 		private void LoadRaceCalendar()
@@ -538,8 +533,7 @@ namespace SkiJumping
 
 		private bool IsTrackAvailable(int trackId)
 		{
-			List<XmlAppTrack> tracks = State.GetState<AccountState>().Edition.GetTracks();
-			return tracks.Any(delegate(XmlAppTrack track)
+			return State.GetState<AccountState>().Edition.GetTracks().Any(delegate(XmlAppTrack track)
 			{
 				return track.Id == trackId;
 			});
@@ -583,8 +577,7 @@ namespace SkiJumping
 
 		private void RefreshLayout(string trackName)
 		{
-			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig();
-			config.TrackName = trackName;
+			State.GetState<UserConfigState>().GetConfig().TrackName = trackName;
 			currentTrackName = trackName;
 			isTrackLocked = false;
 			isCountdownRunning = false;
@@ -705,8 +698,7 @@ namespace SkiJumping
 						// kf is also stored in thousandths, so 123456 is shown as "123.46". The
 						// label is filled only when both kf and kF are positive; otherwise "--" is
 						// shown.
-						float points = competitionRank.kf / 1000f;
-						string pointsText = string.Format("{0:0.00}", points);
+						string pointsText = string.Format("{0:0.00}", competitionRank.kf / 1000f);
 						string timeText = Localizer.Get("StateMenuTrackSelection.LabelTimeValue");
 						timeText = timeText.Replace("[points]", pointsText);
 						timeText = timeText.Replace("[rank]", string.Empty + competitionRank.kF);
@@ -976,7 +968,7 @@ namespace SkiJumping
 			{
 				// The score is applied only before the jumper leaves its initial state, so a
 				// running jump is never rescored.
-				if (LiveJumper.CurrentState <= 0)
+				if (LiveJumper.CurrentState <= SkiJumperController.SkiJumperState.SITTING)
 				{
 					LiveJumper.GetCurrentRound().Credit = score;
 				}

@@ -262,7 +262,7 @@ public sealed class ChatTests : IDisposable
 		Befriend(anna, bob, "bob");
 		game.Click(State.GetState<ContactsPanel>().ButtonPresence);
 		game.Until(() => bob.Got("entryUpdated 4 anna 8 Anna Alm 4 2 "));
-		bob.Send(MessageParser.BuildSetPresence(2, "on the hill"));
+		bob.Send(MessageParser.BuildSetPresence((int)ChatManager.PresenceType.PT_AWAY, "on the hill"));
 		game.Until(() => game.Shows("on the hill"));
 		Assert.Equal(ChatManager.PresenceType.PT_AWAY, Manager.Friends[0].Presence);
 	}

@@ -24,7 +24,7 @@ public class JumpResultTests
 	[Fact]
 	public void LatestJumpIsTheResultForTrainingAndQualification()
 	{
-		foreach (JumpRoundBase.DataType type in new[] { (JumpRoundBase.DataType)0, (JumpRoundBase.DataType)1 })
+		foreach (JumpRoundBase.DataType type in new[] { JumpRoundBase.DataType.TRAINING, JumpRoundBase.DataType.QUALIFYING })
 		{
 			JumpResult result = Round(type, 90, 70);
 			Assert.Equal(70, result.FinalScore);
@@ -36,7 +36,7 @@ public class JumpResultTests
 	[Fact]
 	public void FourJumpsDropTheLowestAndFewerAllCount()
 	{
-		JumpResult result = Round((JumpRoundBase.DataType)2, 90, 70, 80);
+		JumpResult result = Round(JumpRoundBase.DataType.TOURNAMENT, 90, 70, 80);
 		Assert.Equal(240, result.FinalScore);
 		result.AddJump(Jump(100, 99000));
 		Assert.Equal(270, result.FinalScore);
@@ -46,7 +46,7 @@ public class JumpResultTests
 	[Fact]
 	public void TiedLowestDropsOnlyTheEarliest()
 	{
-		JumpResult result = Round((JumpRoundBase.DataType)2, 80, 70, 70, 90);
+		JumpResult result = Round(JumpRoundBase.DataType.TOURNAMENT, 80, 70, 70, 90);
 		Assert.Equal(240, result.FinalScore);
 		Assert.Equal(103000, result.FinaleDistance);
 	}
@@ -55,7 +55,7 @@ public class JumpResultTests
 	public void SerializeAndTryLoadKeepJumpsAppearanceAndLogs()
 	{
 		JumperAppearance appearance = new JumperAppearance { Suit = 2, DressColor = 0.25f };
-		JumpResult result = new JumpResult((JumpRoundBase.DataType)2, 3, new Competitor(), appearance, 7);
+		JumpResult result = new JumpResult(JumpRoundBase.DataType.TOURNAMENT, 3, new Competitor(), appearance, 7);
 		JumpData jump = Jump(95, 123400);
 		jump.FrameLog.RecordFrame(1, 1.5f, -2.25f, 20f, 0.1f);
 		jump.FrameLog.RecordFrame(2, 1.75f, -2.5f, 21f, 0.2f);

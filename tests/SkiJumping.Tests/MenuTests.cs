@@ -166,7 +166,7 @@ public class MenuTests
 		{
 			game.Tracks();
 			game.Click("Training");
-			Assert.Equal(0, State.GetState<global::c.UserConfigState>().GetConfig().RaceType);
+			Assert.Equal((int)Magic.Game.Common.User.RaceType.TRAINING, State.GetState<global::c.UserConfigState>().GetConfig().RaceType);
 			Assert.False(State.GetState<ModeMenu>().enabled);
 		}
 		using (TestGame game = TestGame.Started())
@@ -179,7 +179,7 @@ public class MenuTests
 			Assert.Equal(11, game.Server.Accounts.Single().Entries.Single());
 			Assert.StartsWith("Welcome to the qualification", State.GetState<MessageDialog>().Text.GetText());
 			game.Click("OK");
-			Assert.Equal(2, State.GetState<global::c.UserConfigState>().GetConfig().RaceType);
+			Assert.Equal((int)Magic.Game.Common.User.RaceType.QUALIFYING, State.GetState<global::c.UserConfigState>().GetConfig().RaceType);
 			Assert.False(State.GetState<ModeMenu>().enabled);
 		}
 	}
@@ -197,7 +197,7 @@ public class MenuTests
 			game.Click("Tournament");
 			game.Until(() => State.GetState<MessageDialog>().enabled, Wait);
 			game.Click("OK");
-			Assert.Equal(3, State.GetState<global::c.UserConfigState>().GetConfig().RaceType);
+			Assert.Equal((int)Magic.Game.Common.User.RaceType.TOURNAMENT, State.GetState<global::c.UserConfigState>().GetConfig().RaceType);
 			Assert.Equal(12, State.GetState<global::c.UserConfigState>().GetConfig().TournamentId);
 			Assert.Equal(1, State.GetState<global::c.UserConfigState>().GetConfig().Weather);
 		}

@@ -47,8 +47,7 @@ public class DigaStore
 	// Keeps the data in the user config while it holds anything.
 	public void SaveToConfig()
 	{
-		bool empty = data.Ads.Count == 0 && data.Jumps.Count == 0;
-		if (empty)
+		if (data.Ads.Count == 0 && data.Jumps.Count == 0)
 		{
 			Stored.Remove(data);
 		}
